@@ -1,0 +1,11 @@
+using Caltavex.Utils.Agent.Interfaces;
+namespace Caltavex {
+    /// <summary>
+    /// Raises UserChanged between Start and Stop.
+    /// </summary>
+    public interface ILogonMonitor {
+    	event LogonTypes.UserChangedEventHandler UserChanged;
+    	void Start();
+    	void Stop();
+    }
+}

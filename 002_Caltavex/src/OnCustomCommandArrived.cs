@@ -1,0 +1,9 @@
+using Caltavex.ClientConstants;
+using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+    /// <summary>
+    /// Handles an arriving server control command.
+    /// </summary>
+    public delegate void OnCustomCommandArrived(ServerControlCommands command);
+}

@@ -1,0 +1,8 @@
+namespace Caltavex {
+    /// <summary>
+    /// Enum value of a performance counter.
+    /// </summary>
+    public enum PerformanceCounters {
+        PriorityQueueSize = 0
+    }
+}

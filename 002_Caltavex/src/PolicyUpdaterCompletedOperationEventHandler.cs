@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+    /// <summary>
+    /// Receives the session context and a collection of strings.
+    /// </summary>
+    public delegate void PolicyUpdaterCompletedOperationEventHandler(PolicyUpdaterSessionContext sessionContext, ICollection<string> updatedBodies);
+}

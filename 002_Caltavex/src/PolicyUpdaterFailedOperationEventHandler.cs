@@ -1,0 +1,8 @@
+using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+    /// <summary>
+    /// The flag says whether the policy update should be retried.
+    /// </summary>
+    public delegate void PolicyUpdaterFailedOperationEventHandler(bool retryUpdatePolicy);
+}

@@ -1,0 +1,9 @@
+using System.IO;
+using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+    /// <summary>
+    /// Reports the transmit result for one session file.
+    /// </summary>
+    public delegate void TransmittedEventSession(FileInfo session, EventTransmitResult transmitResult);
+}

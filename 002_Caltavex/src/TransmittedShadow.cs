@@ -1,0 +1,9 @@
+using Caltavex.Utils;
+using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+    /// <summary>
+    /// Reports the transmit result for one shadowed data item.
+    /// </summary>
+    public delegate void TransmittedShadow(RawBytes data, EventTransmitResult transmitResult);
+}

@@ -1,0 +1,12 @@
+using Caltavex.Utils.Debug; using Caltavex.Utils.Debug;
+
+namespace Caltavex {
+
+	/// <summary>
+	/// Value type; an unset instance has both fields null.
+	/// </summary>
+	public struct UserCredentials {
+        public string UserName;
+        public string UserNameSID;
+	}
+}

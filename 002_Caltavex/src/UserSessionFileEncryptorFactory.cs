@@ -1,0 +1,23 @@
+using System;
+using System.Linq;
+
+using Caltavex.Utils.Crypto;
+using Caltavex.Utils.Crypto.DPAPi;
+
+namespace Caltavex
+{
+    public class UserSessionFileEncryptorFactory : IFileEncryptorFactory
+    {
+        public IFileEncryptor GetFileEncryptor(Common.Policy.Inspector.Context incidentContext)
+        {
+            if (incidentContext != null && incidentContext.Contains("WindowsSessionIdInt32"))
+            {
+                return new UserSessionFileEncryptor((uint)incidentContext.GetNonString("WindowsSessionIdInt32"));
+            }
+            else
+            {
+                return new UserSessionFileEncryptor();
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Caltavex.Common.Agent.Interfaces
+{
+}

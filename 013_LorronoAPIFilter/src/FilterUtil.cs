@@ -1,0 +1,81 @@
+using System;
+
+namespace Lorrono.API.Filter
+{
+  internal class FilterUtil
+  {
+    internal static string GetCharset(int nCharset)
+    {
+      // Returns null for a code that is not a member of the enum.
+      return Enum.GetName(typeof (FilterConstant.CharSetConstant), (object) nCharset);
+    }
+
+    /// <summary>
+    /// Name lookup is case-insensitive on input by upper-casing it, so it only matches enum members
+    /// whose names are all upper case; an unknown name yields 0. A null string throws.
+    /// </summary>
+    internal static int GetCharset(string s)
+    {
+      bool flag = false;
+      foreach (string name in Enum.GetNames(typeof (FilterConstant.CharSetConstant)))
+      {
+        if (s.ToUpper() == name)
+        {
+          flag = true;
+          break;
+        }
+      }
+      // Parse is only reached after the exact-name check, so it cannot fail on an unknown name.
+      return !flag ? 0 : (int) Enum.Parse(typeof (FilterConstant.CharSetConstant), s.ToUpper());
+    }
+
+    internal static string GetDocFormat(int nDocFormat)
+    {
+      return Enum.GetName(typeof (FilterConstant.DocFormat), (object) nDocFormat);
+    }
+
+    internal static int GetDocFormat(string s)
+    {
+      bool flag = false;
+      foreach (string name in Enum.GetNames(typeof (FilterConstant.DocFormat)))
+      {
+        if (s.ToUpper() == name)
+        {
+          flag = true;
+          break;
+        }
+      }
+      return !flag ? 0 : (int) Enum.Parse(typeof (FilterConstant.DocFormat), s.ToUpper());
+    }
+
+    internal static string GetDocClass(int nDocClass)
+    {
+      return Enum.GetName(typeof (FilterConstant.DocClass), (object) nDocClass);
+    }
+
+    /// <summary>
+    /// Same rule as the other name lookups: upper-cased match or 0.
+    /// </summary>
+    internal static int GetDocClass(string s)
+    {
+      bool flag = false;
+      foreach (string name in Enum.GetNames(typeof (FilterConstant.DocClass)))
+      {
+        if (s.ToUpper() == name)
+        {
+          flag = true;
+          break;
+        }
+      }
+      if (!flag)
+        return 0;
+      return (int) Enum.Parse(typeof (FilterConstant.DocClass), s.ToUpper());
+    }
+
+    internal static string GetMetaDataType(int nDataType)
+    {
+      // Returns null when the code is not a MetadataType member.
+      return Enum.GetName(typeof (FilterConstant.MetadataType), (object) nDataType);
+    }
+  }
+}
