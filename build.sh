@@ -21,7 +21,9 @@ if [ "${1:-}" = "test" ]; then
   export MONO_IOMAP=all
   log=$(mktemp)
   set +e
-  (cd "$out" && mono "$runner" $(ls *.Tests.dll) -noshadow -parallel none) 2>&1 | tee "$log"
+  xvfb=""
+  [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null && xvfb="xvfb-run -a"
+  (cd "$out" && $xvfb mono "$runner" $(ls *.Tests.dll) -noshadow -parallel none) 2>&1 | tee "$log"
   rc=${PIPESTATUS[0]}
   set -e
   total=$(grep -oE 'Total: [0-9]+' "$log" | awk '{s+=$2} END {print s+0}')
