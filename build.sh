@@ -23,8 +23,12 @@ if [ "${1:-}" = "test" ]; then
   set +e
   xvfb=""
   [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null && xvfb="xvfb-run -a"
-  (cd "$out" && $xvfb mono "$runner" $(ls *.Tests.dll) -noshadow -parallel none) 2>&1 | tee "$log"
-  rc=${PIPESTATUS[0]}
+  rc=0
+  # One process per test assembly: Mono on arm64 can crash when one runner unloads several app domains.
+  for dll in $(cd "$out" && ls *.Tests.dll); do
+    (cd "$out" && $xvfb mono "$runner" "$dll" -noshadow -parallel none) 2>&1 | tee -a "$log"
+    [ "${PIPESTATUS[0]}" -eq 0 ] || rc=1
+  done
   set -e
   total=$(grep -oE 'Total: [0-9]+' "$log" | awk '{s+=$2} END {print s+0}')
   failed=$(grep -oE 'Failed: [0-9]+' "$log" | awk '{s+=$2} END {print s+0}')

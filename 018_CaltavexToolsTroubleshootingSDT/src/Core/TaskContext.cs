@@ -74,7 +74,7 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core
 		private void SetBasicParams_()
 		{
 			SystemDir = System.Environment.SystemDirectory;
-			WindowsSysTempDir = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.Machine);
+			WindowsSysTempDir = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath();
 			AppDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 			ProductDir = FileUtils.ExtractDirectoryPathFromFileUri(Assembly.GetExecutingAssembly().CodeBase);
 			ProductName = BrandingUtils.GetText("PRODUCT_NAME");

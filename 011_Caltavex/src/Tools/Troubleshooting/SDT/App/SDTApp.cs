@@ -11,7 +11,6 @@ using Caltavex.Tools.Troubleshooting.SDT.Core;
 using Caltavex.Tools.Troubleshooting.SDT.Core.Tasks;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.TraceUtils;
 
 namespace Caltavex.Tools.Troubleshooting.SDT.App
 {

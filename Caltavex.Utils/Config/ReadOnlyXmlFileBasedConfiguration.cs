@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using Caltavex.Utils.Xml;
+
+namespace Caltavex.Utils.Config
+{
+    /// <summary>
+    /// The items of one section of an XML file, read once: the first element named like the
+    /// section, anywhere in the file, holds items of the form &lt;add key="..." value="..."/&gt;.
+    /// </summary>
+    public class ReadOnlyXmlFileBasedConfiguration : IConfiguration
+    {
+        private const string ITEM_KEY = "key";
+        private const string ITEM_VALUE = "value";
+        private readonly Dictionary<string, object> items_ = new Dictionary<string, object>();
+
+        public ReadOnlyXmlFileBasedConfiguration(string file, string sectionName)
+        {
+            XmlElement section = XmlUtils.Load(file, false).GetElementsByTagName(sectionName)[0] as XmlElement;
+            if (section == null)
+            {
+                throw new XmlException(string.Format("No section <{0}> in {1}", sectionName, file));
+            }
+            foreach (XmlNode node in section.ChildNodes)
+            {
+                XmlElement item = node as XmlElement;
+                if (item != null && item.HasAttribute(ITEM_KEY))
+                {
+                    items_[item.GetAttribute(ITEM_KEY)] = item.GetAttribute(ITEM_VALUE);
+                }
+            }
+        }
+
+        public object this[string key]
+        {
+            get { return items_[key]; }
+            set { throw new NotSupportedException("The configuration is read-only"); }
+        }
+
+        public bool HasItem(string key)
+        {
+            return items_.ContainsKey(key);
+        }
+
+        public int ItemCount
+        {
+            get { return items_.Count; }
+        }
+
+        public ICollection<string> ItemNames
+        {
+            get { return items_.Keys; }
+        }
+
+        public void AcquireModificationLock()
+        {
+            throw new NotSupportedException("The configuration is read-only");
+        }
+
+        public void ReleaseModificationLock()
+        {
+            throw new NotSupportedException("The configuration is read-only");
+        }
+    }
+}

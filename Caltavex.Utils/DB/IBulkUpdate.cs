@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.DB
+{
+    /// <summary>Several updates run one after the other.</summary>
+    public interface IBulkUpdate : IUpdate
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.DB
+{
+    /// <summary>column = value, in an UPDATE.</summary>
+    public interface IColumnAssignment
+    {
+    }
+}

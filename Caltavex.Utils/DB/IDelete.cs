@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.DB
+{
+    /// <summary>A statement that deletes rows.</summary>
+    public interface IDelete
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.DB
+{
+    /// <summary>MAX of an expression.</summary>
+    public interface IFuncMax : IExpression
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.DB
+{
+    /// <summary>A statement that inserts rows.</summary>
+    public interface IInsert
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Caltavex.Utils
+{
+    /// <summary>The kind of operating system the process runs on.</summary>
+    public enum OSFamilies
+    {
+        Windows,
+        Mac,
+        Unix
+    }
+}

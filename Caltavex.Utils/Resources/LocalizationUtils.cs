@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml;
+
+namespace Caltavex.Utils.Resources
+{
+    /// <summary>
+    /// Localized strings: resource managers over the embedded .resources of the product's assemblies,
+    /// lookups in the program's culture, and resource keys marked inside texts and files.
+    /// </summary>
+    public static class LocalizationUtils
+    {
+        private const string RESOURCES_EXTENSION = ".resources";
+        private static CultureInfo cultureInfo_;
+
+        /// <summary>The culture the program shows its texts in; the thread's UI culture until one is set.</summary>
+        public static CultureInfo CultureInfo
+        {
+            get { return cultureInfo_ ?? Thread.CurrentThread.CurrentUICulture; }
+            set { cultureInfo_ = value; }
+        }
+
+        /// <summary>
+        /// A resource manager over the embedded resource of that base name (e.g. "Caltavex.Common.Policy.Strings"):
+        /// the caller's assembly is searched first, then every assembly loaded.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ResourceManager OpenResource(string baseName)
+        {
+            if (string.IsNullOrEmpty(baseName))
+            {
+                throw new ArgumentNullException("baseName");
+            }
+            Assembly caller = Assembly.GetCallingAssembly();
+            List<Assembly> candidates = new List<Assembly>();
+            candidates.Add(caller);
+            candidates.AddRange(AppDomain.CurrentDomain.GetAssemblies());
+            foreach (Assembly assembly in candidates)
+            {
+                if (HasResource_(assembly, baseName + RESOURCES_EXTENSION))
+                {
+                    return new ResourceManager(baseName, assembly);
+                }
+            }
+            // Lookups through this manager report the missing resource.
+            return new ResourceManager(baseName, caller);
+        }
+
+        /// <summary>The string of that key in the program's culture.</summary>
+        public static string GetString(ResourceManager resourceManager, string key)
+        {
+            return GetString(resourceManager, CultureInfo, key);
+        }
+
+        /// <summary>The string of that key in the culture given; a key the resources lack is an error.</summary>
+        public static string GetString(ResourceManager resourceManager, CultureInfo cultureInfo, string key)
+        {
+            if (resourceManager == null)
+            {
+                throw new ArgumentNullException("resourceManager");
+            }
+            string text = resourceManager.GetString(key, cultureInfo);
+            if (text == null)
+            {
+                throw new KeyNotFoundException(string.Format("No string '{0}' in the resource {1}", key, resourceManager.BaseName));
+            }
+            return text;
+        }
+
+        /// <summary>The string of an enum value (key "&lt;EnumName&gt;_&lt;Member&gt;") in the program's culture.</summary>
+        public static string GetString<T>(ResourceManager resourceManager, T value) where T : struct
+        {
+            return GetString<T>(resourceManager, CultureInfo, value);
+        }
+
+        /// <summary>
+        /// The string of an enum value (key "&lt;EnumName&gt;_&lt;Member&gt;") in the culture given; a
+        /// combination of flags that no member names is the strings of its flags joined by ", ".
+        /// </summary>
+        public static string GetString<T>(ResourceManager resourceManager, CultureInfo cultureInfo, T value) where T : struct
+        {
+            Type type = typeof(T);
+            if (!type.IsEnum)
+            {
+                throw new ArgumentException(type.FullName + " is not an enum");
+            }
+            if (Enum.IsDefined(type, value) || !type.IsDefined(typeof(FlagsAttribute), false))
+            {
+                return GetString(resourceManager, cultureInfo, type.Name + "_" + value.ToString());
+            }
+            List<string> texts = new List<string>();
+            foreach (string name in value.ToString().Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                texts.Add(GetString(resourceManager, cultureInfo, type.Name + "_" + name));
+            }
+            return string.Join(", ", texts.ToArray());
+        }
+
+        /// <summary>
+        /// The text with each match of the key pattern (its first group being the resource key) replaced
+        /// by that key's string in the culture given.
+        /// </summary>
+        public static string Localize(string text, Regex keyPattern, ResourceManager resourceManager, CultureInfo cultureInfo)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+            return keyPattern.Replace(text, delegate(Match match)
+            {
+                return GetString(resourceManager, cultureInfo, match.Groups[1].Value);
+            });
+        }
+
+        /// <summary>Reads an XML file whose text the localizer (when given) localizes before it is parsed.</summary>
+        public static XmlDocument ReadLocalizedFile(string filePath, ILocalizer localizer)
+        {
+            string text = File.ReadAllText(filePath);
+            if (localizer != null)
+            {
+                text = localizer.Localize(text);
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(text);
+            return doc;
+        }
+
+        private static bool HasResource_(Assembly assembly, string resourceName)
+        {
+            if (assembly.IsDynamic)
+            {
+                return false;
+            }
+            try
+            {
+                return Array.IndexOf(assembly.GetManifestResourceNames(), resourceName) >= 0;
+            }
+            catch (NotSupportedException)
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Caltavex.Utils.Services
+{
+    /// <summary>Hands out the services registered with it, by type.</summary>
+    public interface IServiceRegistry
+    {
+        T GetService<T>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltavex.Utils.TextExtraction
+{
+    /// <summary>A recognition pattern that text is searched with; a matched item records the one that found it.</summary>
+    public interface IPattern
+    {
+    }
+}
