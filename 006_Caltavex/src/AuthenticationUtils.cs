@@ -1,7 +1,5 @@
 using System;
 
-using ClientConstants;
-
 namespace Caltavex
 {
     namespace Common
@@ -13,8 +11,8 @@ namespace Caltavex
             /// </summary>
             public static class AuthenticationUtils
             {
-                public static readonly string LocalUsersPrefix = ClientConstants.ClientConstants.LocalUsersPrefix;
-                public static readonly string CertificateAuthenticationPrefix = ClientConstants.ClientConstants.CertificateAuthenticationPrefix;
+                public static readonly string LocalUsersPrefix = ClientConstants.LocalUsersPrefix;
+                public static readonly string CertificateAuthenticationPrefix = ClientConstants.CertificateAuthenticationPrefix;
 
                 /// <summary>
                 /// Determines whether a given named is for a local user

@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 
-using ClientConstants;
-
 using Caltavex.Common;
 using Caltavex.Common.Domain;
 using Caltavex.Utils.DB;
+using Caltavex.Utils.Licensing;
 using Caltavex.Utils.Trace;
 
 namespace Caltavex
@@ -315,8 +314,8 @@ namespace Caltavex
             // Each data source serves a single table; a search aimed only at the other host type
             // gets an empty table instead of a query.
             HostSearchType type = (HostSearchType) ((dataTable_ == Tables.Computers) ? 
-                HostSearchType.Client : HostSearchType.MobileDevice);
-            if ((options.HostType != HostSearchType.All) && (options.HostType != type))
+                HostSearchType.SearchComputer : HostSearchType.SearchMobileDevice);
+            if ((options.HostType != HostSearchType.SearchAll) && (options.HostType != type))
             {
                 return new DataTable();
             }
@@ -324,7 +323,7 @@ namespace Caltavex
             tracer_.Debug(">> GetAllExtendedHostsInfo");
             switch (options.SearchBy)
             {
-                case SearchByType.ByDnPk:
+                case SearchByType.ByContainer:
                     // An empty DN list is rejected here; WhereByPks_ would otherwise turn it into
                     // a match-everything predicate.
                     if (options.DnPks.Length == 0)

@@ -7,7 +7,7 @@ using Caltavex.Common.Domain;
 using Caltavex.Common.Policy;
 using Caltavex.Utils;
 using Caltavex.Utils.DB;
-using Caltavex.Utils.DB.SchemaUtils;
+using Caltavex.Utils.Licensing;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Exceptions.DB;
 using Caltavex.Utils.Trace;
@@ -207,12 +207,12 @@ namespace Caltavex
 			string hostName = string.Empty;
 			// The host name is normalised in place in the client dictionary, so the later column
 			// mapping for HOST_NAME stores the type-less form too.
-			if (client.ContainsKey(ClientInformation.HOST_NAME) && !string.IsNullOrEmpty((string)client[ClientInformation.HOST_NAME]))
+			if (client.ContainsKey(ClientInformation.ClientKeys.HostName) && !string.IsNullOrEmpty((string)client[ClientInformation.ClientKeys.HostName]))
 			{
-				client[ClientInformation.HOST_NAME] = hostName = LdapUtils.ExtractEDirectoryTypeLessName((string)client[ClientInformation.HOST_NAME]);
-				if (client.ContainsKey(ClientInformation.PREVIOUS_HOST_NAME))
+				client[ClientInformation.ClientKeys.HostName] = hostName = LdapUtils.ExtractEDirectoryTypeLessName((string)client[ClientInformation.ClientKeys.HostName]);
+				if (client.ContainsKey(ClientInformation.ClientKeys.PrevousHostName))
 				{
-					string previousHostName = LdapUtils.ExtractEDirectoryTypeLessName((string)client[ClientInformation.PREVIOUS_HOST_NAME]).Trim();
+					string previousHostName = LdapUtils.ExtractEDirectoryTypeLessName((string)client[ClientInformation.ClientKeys.PrevousHostName]).Trim();
 					tracer_.Info("Machine rename is required {0} => {1}", previousHostName, hostName);
 					// Skips the rename when there is no previous name or the names differ only in
 					// letter case, since the comparison ignores case.
@@ -309,11 +309,11 @@ namespace Caltavex
 				IUpdateFromValues updateCommand = builder.UpdateFromValues(Tables.Computers.ToString(),
 					GetColumnAssignmentsFromClientInfo_(builder, client), WhereClientId_(builder, client.ClientId));
 
-				if (client.ContainsKey(ClientInformation.USER_NAME))
+				if (client.ContainsKey(ClientInformation.ClientKeys.UserName))
 				{
-					if (client.ContainsKey(ClientInformation.USER_POLICY_NAME))
-						UpdateUserDetails_(dbManager, builder, (string)client[ClientInformation.USER_NAME], (string)client[ClientInformation.USER_POLICY_NAME], hostName, DataColumns.LAST_USER_POLICY_NAME);
-					if (client.ContainsKey(ClientInformation.INSPECTOR_USER_POLICY_NAME))
+					if (client.ContainsKey(ClientInformation.ClientKeys.UserPolicyName))
+						UpdateUserDetails_(dbManager, builder, (string)client[ClientInformation.ClientKeys.UserName], (string)client[ClientInformation.ClientKeys.UserPolicyName], hostName, DataColumns.LAST_USER_POLICY_NAME);
+					if (client.ContainsKey(ClientInformation.ClientKeys.InspectorUserPolicyName))
 					{
 						// Fix for bug #21740
 						// The in the table the Configuration User Policy Name is saved in DataColumns.LAST_USER_INSPECTOR_POLICY_NAME
@@ -321,10 +321,10 @@ namespace Caltavex
 						// (because it is identical) under DataColumns.LAST_USER_POLICY_NAME
 						// Therefore, when we don't get the information on DataColumns.LAST_USER_INSPECTOR_POLICY_NAME
 						// we should take it from DataColumns.LAST_USER_POLICY_NAME
-						string policyName = Convert.ToString(client[ClientInformation.INSPECTOR_USER_POLICY_NAME]);
+						string policyName = Convert.ToString(client[ClientInformation.ClientKeys.InspectorUserPolicyName]);
 						// An empty or missing inspector policy name is sent as empty, which
 						// UpdateUserDetails_ writes as NULL.
-						UpdateUserDetails_(dbManager, builder, (string)client[ClientInformation.USER_NAME], string.IsNullOrEmpty(policyName) ? string.Empty : policyName, hostName, DataColumns.LAST_USER_INSPECTOR_POLICY_NAME);
+						UpdateUserDetails_(dbManager, builder, (string)client[ClientInformation.ClientKeys.UserName], string.IsNullOrEmpty(policyName) ? string.Empty : policyName, hostName, DataColumns.LAST_USER_INSPECTOR_POLICY_NAME);
 					}
 				}
 				return dbManager.Update(updateCommand);
@@ -541,33 +541,33 @@ namespace Caltavex
 		{
 			ArrayList columnAssignments = new ArrayList();
 
-			CheckAndAddColumn_(builder, client, ClientInformation.USER_POLICY_NAME, columnAssignments, DataColumns.UPDATED_USER_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.USER_POLICY_LAST_UPDATE, columnAssignments, DataColumns.UPDATED_USER_POLICY_LAST_UPDATE);
-			CheckAndAddColumn_(builder, client, ClientInformation.MACHINE_POLICY_NAME, columnAssignments, DataColumns.UPDATED_MACHINE_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.MACHINE_POLICY_LAST_UPDATE, columnAssignments, DataColumns.UPDATED_MACHINE_POLICY_LAST_UPDATE);
-			CheckAndAddColumn_(builder, client, ClientInformation.EFECTIVE_POLICY_NAME, columnAssignments, DataColumns.EFECTIVE_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.EFECTIVE_POLICY_LAST_UPDATE, columnAssignments, DataColumns.EFECTIVE_POLICY_LAST_UPDATE);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTION_PROGRESS, columnAssignments, DataColumns.ENCRYPTION_PROGRESS);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTION_STATUS, columnAssignments, DataColumns.ENCRYPTION_STATUS);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTION_COMPLETED_ON, columnAssignments, DataColumns.ENCRYPTION_COMPLETED_ON);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTION_STARTED_ON, columnAssignments, DataColumns.ENCRYPTION_STARTED_ON);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTOR_POLICY_NAME, columnAssignments, DataColumns.ENCRYPTOR_MACHINE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.UserPolicyName, columnAssignments, DataColumns.UPDATED_USER_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.UserPolicyLastUpdate, columnAssignments, DataColumns.UPDATED_USER_POLICY_LAST_UPDATE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.MachinePolicyName, columnAssignments, DataColumns.UPDATED_MACHINE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.MachinePolicyLastUpdate, columnAssignments, DataColumns.UPDATED_MACHINE_POLICY_LAST_UPDATE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EffectivePolicyName, columnAssignments, DataColumns.EFECTIVE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EffectivePolicyLastUpdate, columnAssignments, DataColumns.EFECTIVE_POLICY_LAST_UPDATE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionProgress, columnAssignments, DataColumns.ENCRYPTION_PROGRESS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionStatus, columnAssignments, DataColumns.ENCRYPTION_STATUS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionCompletedOn, columnAssignments, DataColumns.ENCRYPTION_COMPLETED_ON);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionStartedOn, columnAssignments, DataColumns.ENCRYPTION_STARTED_ON);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptorPolicyName, columnAssignments, DataColumns.ENCRYPTOR_MACHINE_POLICY_NAME);
 			// This column is named by a literal rather than a DataColumns constant.
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTOR_POLICY_TYPE, columnAssignments, "EncryptorMachinePolicyType");
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTOR_MACHINE_KEY, columnAssignments, DataColumns.ENCRYPTOR_MACHINE_KEY);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTOR_SECRET, columnAssignments, DataColumns.ENCRYPTION_SECRET1);
-			CheckAndAddColumn_(builder, client, ClientInformation.ENCRYPTOR_SECRET_2, columnAssignments, DataColumns.ENCRYPTION_SECRET2);
-			CheckAndAddColumn_(builder, client, ClientInformation.AUTHENTICATION_STATUS, columnAssignments, DataColumns.AUTHENTICATION_STATUS);
-			CheckAndAddColumn_(builder, client, ClientInformation.INSPECTOR_SUBMISSION, columnAssignments, DataColumns.INSPECTOR_LAST_LOG_SUBMISSIN_TIME);
-			CheckAndAddColumn_(builder, client, ClientInformation.INSPECTOR_MACHINE_POLICY_NAME, columnAssignments, DataColumns.INSPECTOR_MACHINE_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.INSPECTOR_EFFECTIVE_POLICY_NAME, columnAssignments, DataColumns.INSPECTOR_EFFECTIVE_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.INSPECTOR_EFFECTIVE_POLICY_TYPE, columnAssignments, DataColumns.INSPECTOR_EFFECTIVE_POLICY_TYPE);
-			CheckAndAddColumn_(builder, client, ClientInformation.DISCOVERY_STATUS, columnAssignments, DataColumns.DISCOVERY_STATUS);
-			CheckAndAddColumn_(builder, client, ClientInformation.DISCOVERY_SCAN_REVISION, columnAssignments, DataColumns.DISCOVERY_SCAN_REVISION);
-			CheckAndAddColumn_(builder, client, ClientInformation.DISCOVERY_DATE_OF_LAST_SCAN, columnAssignments, DataColumns.DISCOVERY_DATE_OF_LAST_SCAN);
-			CheckAndAddColumn_(builder, client, ClientInformation.DISCOVERY_POLICY_NAME, columnAssignments, DataColumns.DISCOVERY_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.SETTINGS_MACHINE_POLICY_NAME, columnAssignments, DataColumns.SETTINGS_MACHINE_POLICY_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.SETTINGS_EFFECTIVE_POLICY_NAME, columnAssignments, DataColumns.SETTINGS_EFFECTIVE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptorPolicyType, columnAssignments, "EncryptorMachinePolicyType");
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionMachineKey, columnAssignments, DataColumns.ENCRYPTOR_MACHINE_KEY);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionSecret1, columnAssignments, DataColumns.ENCRYPTION_SECRET1);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EncryptionSecret2, columnAssignments, DataColumns.ENCRYPTION_SECRET2);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.AuthenticationStatus, columnAssignments, DataColumns.AUTHENTICATION_STATUS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.InspectorSubmmision, columnAssignments, DataColumns.INSPECTOR_LAST_LOG_SUBMISSIN_TIME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.InspectorMachinePolicyName, columnAssignments, DataColumns.INSPECTOR_MACHINE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.InspectorEffectivePolicyName, columnAssignments, DataColumns.INSPECTOR_EFFECTIVE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.InspectorEffectivePolicyType, columnAssignments, DataColumns.INSPECTOR_EFFECTIVE_POLICY_TYPE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.DiscoveryStatus, columnAssignments, DataColumns.DISCOVERY_STATUS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.DiscoveryScanRevision, columnAssignments, DataColumns.DISCOVERY_SCAN_REVISION);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.DiscoveryDateOfLastScan, columnAssignments, DataColumns.DISCOVERY_DATE_OF_LAST_SCAN);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.DiscoveryPolicyName, columnAssignments, DataColumns.DISCOVERY_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SettingsMachinePolicyName, columnAssignments, DataColumns.SETTINGS_MACHINE_POLICY_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SettingsEffectivePolicyName, columnAssignments, DataColumns.SETTINGS_EFFECTIVE_POLICY_NAME);
 			return columnAssignments;
 		}
 
@@ -575,24 +575,24 @@ namespace Caltavex
 		{
 			ArrayList columnAssignments = new ArrayList();
 
-			CheckAndAddColumn_(builder, client, ClientInformation.LAST_ACTIVITY, columnAssignments, DataColumns.LAST_ACTIVITY_TIME);
-			CheckAndAddColumn_(builder, client, ClientInformation.IP_ADDRESSES, columnAssignments, DataColumns.IP_ADDRESSES);
-			CheckAndAddColumn_(builder, client, ClientInformation.SUBMISSION, columnAssignments, DataColumns.LAST_LOG_SUBMISSION_TIME);
-			CheckAndAddColumn_(builder, client, ClientInformation.CLIENT_COMPONENTS, columnAssignments, DataColumns.CLIENT_COMPONENTS);
-			CheckAndAddColumn_(builder, client, ClientInformation.SOFTWARE_VERSION, columnAssignments, DataColumns.SOFTWARE_VERSION);
-			CheckAndAddColumn_(builder, client, ClientInformation.BUILD_NUMBER, columnAssignments, DataColumns.SOFTWARE_BUILD_NUMBER);
-			CheckAndAddColumn_(builder, client, ClientInformation.USER_NAME, columnAssignments, DataColumns.USER_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.CONTENT_INSPECTION_STATUS,columnAssignments, DataColumns.CONTENT_INSPECTION_STATUS);
-			CheckAndAddColumn_(builder, client, ClientInformation.HOST_NAME, columnAssignments, DataColumns.NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.OS_NAME, columnAssignments, DataColumns.OS_NAME);
-			CheckAndAddColumn_(builder, client, ClientInformation.OS_SERVICE_PACK, columnAssignments, DataColumns.OS_SERVICE_PACK);
-			CheckAndAddColumn_(builder, client, ClientInformation.AGENT_TYPE, columnAssignments, DataColumns.HOST_TYPE);
-			CheckAndAddColumn_(builder, client, ClientInformation.LAST_TAMPERING_DATE, columnAssignments, DataColumns.LAST_TAMPERING_DATE);
-			CheckAndAddColumn_(builder, client, ClientInformation.SUSPENSION_START, columnAssignments, DataColumns.SUSPENSION_START);
-			CheckAndAddColumn_(builder, client, ClientInformation.SUSPENSION_RESUMED, columnAssignments, DataColumns.SUSPENSION_RESUMED);
-			CheckAndAddColumn_(builder, client, ClientInformation.SUSPENSION_DURATION, columnAssignments, DataColumns.SUSPENSION_DURATION);
-            CheckAndAddColumn_(builder, client, ClientInformation.UNLICENSED_FEATURES, columnAssignments, DataColumns.UNLICENSED_FEATURES);
-            CheckAndAddColumn_(builder, client, ClientInformation.ENDPOINT_STATUS, columnAssignments, DataColumns.ENDPOINT_STATUS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.LastActivityTime, columnAssignments, DataColumns.LAST_ACTIVITY_TIME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.IPAddresses, columnAssignments, DataColumns.IP_ADDRESSES);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.Submmision, columnAssignments, DataColumns.LAST_LOG_SUBMISSION_TIME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.ClientComponents, columnAssignments, DataColumns.CLIENT_COMPONENTS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SoftwareVersion, columnAssignments, DataColumns.SOFTWARE_VERSION);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.BuildNumber, columnAssignments, DataColumns.SOFTWARE_BUILD_NUMBER);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.UserName, columnAssignments, DataColumns.USER_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.ContentInspectionStatus,columnAssignments, DataColumns.CONTENT_INSPECTION_STATUS);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.HostName, columnAssignments, DataColumns.NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.OSName, columnAssignments, DataColumns.OS_NAME);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.OSServicePack, columnAssignments, DataColumns.OS_SERVICE_PACK);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.AgentType, columnAssignments, DataColumns.HOST_TYPE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.LastTamperingDate, columnAssignments, DataColumns.LAST_TAMPERING_DATE);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SuspensionStarted, columnAssignments, DataColumns.SUSPENSION_START);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SuspensionResumed, columnAssignments, DataColumns.SUSPENSION_RESUMED);
+			CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.SuspensionDuration, columnAssignments, DataColumns.SUSPENSION_DURATION);
+            CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.UnlicensedFeatures, columnAssignments, DataColumns.UNLICENSED_FEATURES);
+            CheckAndAddColumn_(builder, client, ClientInformation.ClientKeys.EndpointStatus, columnAssignments, DataColumns.ENDPOINT_STATUS);
 			return columnAssignments;
 		}
 
@@ -821,7 +821,7 @@ namespace Caltavex
 		{
 		    // Hosts that are not served get a null suspension status instead of 0 or 1.
 		    var endpointStatus = Convert.ToInt32(row["EndpointStatus"]);
-            if (endpointStatus != (int)EndpointStatus.Served)
+            if (endpointStatus != (int)EndpointStatuses.Served)
             {
                 row[DataColumns.SUSPENSION_STATUS] = DBNull.Value;
                 return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Caltavex.Utils.Services;
 using Caltavex.Utils.DB;
+using Caltavex.Utils.Licensing;
 using System.Data;
 using Caltavex.Common;
 using Caltavex.Common.Domain;

@@ -11,16 +11,14 @@ using System.Text.RegularExpressions;
 
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.LDAP;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.DB;
+using Caltavex.Utils.Licensing;
 
 using Caltavex.Common;
 using Caltavex.Common.Domain;
 using Caltavex.Common.Policy;
-using Caltavex.Common.Aging;
 
-using Filter.Filter_Interface;
 
 namespace Caltavex
 {
@@ -385,7 +383,7 @@ namespace Caltavex
         protected override IPredicate GetServedUnservedWhereClause_(IQueryBuilder builder,
             BaseHostInfoSearchOptions options)
         {
-            if (options.SearchOption == SearchOptions.None)
+            if (options.SearchOption == SearchOptions.AllData)
             {
                 // A null predicate means no served or unserved filter at all.
                 // CreateSelectExtendedHostInfo_ shows the null case handled by skipping the AND.
@@ -523,7 +521,7 @@ namespace Caltavex
             }
 
             if (0 != (type & (DirectoryObject.ObjectType.OU |
-                              DirectoryObject.ObjectType.Forest |
+                              DirectoryObject.ObjectType.Domain |
                               DirectoryObject.ObjectType.Group)))
             {
                 result.LevelType =

@@ -10,14 +10,8 @@ using Caltavex.Utils.Services;
 using Caltavex.Utils.Trace;
 
 using Caltavex.Common;
-using Caltavex.Common.Files;
-using Caltavex.Common.FileTypes;
-using Caltavex.Common.IO;
-using Caltavex.Common.License;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.Schematized;
-using Caltavex.PoliciesCommon.ConstantsPolicies;
 
 namespace Caltavex
 {
@@ -471,7 +465,7 @@ namespace Caltavex
 						// existing pairs are not duplicated.
 						if(defUpdated ||  exeExists)
 						{
-							policiesDbManager.Insert(this.AttachExeToApplication_(exePK, appPK, policiesDbManager));
+							policiesDbManager.Insert(AttachExeToApplication_(exePK, appPK, policiesDbManager));
 							
 						}
 

@@ -3,18 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using Caltavex.Common;
-using Caltavex.Common.Outlook.AppConfiguration;
 using Caltavex.Common.Policy;
-using Caltavex.Common.Policy.Base;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.RevisionMetadata;
 using Caltavex.Utils;
 using Caltavex.Utils.Collections;
-using Caltavex.Utils.DataStructures;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.OS;
-using Caltavex.Utils.Serialization;
 using Caltavex.Utils.Services;
 using Caltavex.Utils.Trace;
 using Exception = System.Exception;
@@ -24,6 +18,14 @@ namespace Caltavex
 {
     public partial class DBPolicyDataSource : IPolicyDataSource, IDefinitionDataSource,IApplicationInfoDataSource, IDisposable, IDefinitionToRevisionDS
 	{
+	    /// <summary>Columns of the application tables that the bulk import keys and links rows by.</summary>
+	    private enum TableColumns
+	    {
+		id,
+		applicationid,
+		executableid
+	    }
+
 	    /// <summary>
 	    /// Sets the group of every listed id to targetGroupId, but only for rows whose type is 1.
 	    /// Any failure is traced and rethrown as an operation-aborted error, so callers see a

@@ -8,19 +8,14 @@ using System.IO;
 using Caltavex.Utils;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Utilities;
 using Caltavex.Common;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils.Exceptions.DB;
-using Caltavex.Utils.Entity;
-using Caltavex.Utils.Patterns;
 using Caltavex.Utils.Services;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.Xml;
 using Caltavex.Common.Policy;
 using Caltavex.Utils.Resources;
-using Utils;
-using Caltavex.Utils.Entity.EntityTypes;
 
 namespace Caltavex
 {

@@ -11,10 +11,7 @@ using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Exceptions.DB;
 using Caltavex.Utils.Resources;
 using Caltavex.Utils.Services;
-using Caltavex.Utils.Export;
-using Caltavex.Common.Policy.Inspector.Impl;
 using System.Collections;
-using Caltavex.Common.Policy.Inspector.Impl.PolicyTree;
 using Caltavex.Utils.Xml;
 
 namespace Caltavex
@@ -309,12 +306,12 @@ namespace Caltavex
 
                         // if the parent is a definition => attach the child item to that definition
                         if (Convert.ToInt32(relationsTable.Rows[i][DefinitionRelationsColumns.ParentType.ToString()]) ==
-                            (int) ProcessObjectType.PolicyDefinition)
+                            (int) DefinitionRelationTypes.PolicyDefinition)
                         {
                             // The parent is a definition. The child is identified by its exported
                             // container and ID pair.
                             childEntry = new DefinitionEntry(
-                                relationsTable.Rows[i][DefinitionRelationsColumns.ChildContainerId.ToString()], relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()]);
+                                relationsTable.Rows[i][DefinitionRelationsColumns.ChildContainerId.ToString()], relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()], 0);
 
                             // The cast and the indexer throw if the item was not loaded or is not
                             // a DefItem. Any such failure aborts the whole import.
@@ -348,19 +345,19 @@ namespace Caltavex
                         }
 
                         // otherwise the parent is an item
-                        DefinitionEntry parentEntry = new DefinitionEntry(relationsTable.Rows[i][DefinitionRelationsColumns.ParentContainerId.ToString()], relationsTable.Rows[i][DefinitionRelationsColumns.ParentId.ToString()]);
+                        DefinitionEntry parentEntry = new DefinitionEntry(relationsTable.Rows[i][DefinitionRelationsColumns.ParentContainerId.ToString()], relationsTable.Rows[i][DefinitionRelationsColumns.ParentId.ToString()], 0);
                         // 'as' gives null when the entry is missing or is not a DefItem. The
                         // Children assignment below then throws a NullReferenceException.
                         DefItem parent = copiedDefItemsMap[parentEntry.ToString()] as DefItem;
                         
                         if (Convert.ToInt32(relationsTable.Rows[i][DefinitionRelationsColumns.ChildType.ToString()]) ==
-                            (int)ProcessObjectType.ProcessItem)
+                            (int)DefinitionRelationTypes.DefItem)
                         {
                             // Only item children get the original entry embedded in their private
                             // info, as definition children do above.
                             childEntry = new DefinitionEntry(
                                 relationsTable.Rows[i][DefinitionRelationsColumns.ChildContainerId.ToString()],
-                                relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()]);
+                                relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()], 0);
 
                             DefItem child = (DefItem)copiedDefItemsMap[childEntry.ToString()];
                             // EMBED ORIGINAL ENTRY INTO THE COPIED PRIVATE INFO
@@ -373,7 +370,7 @@ namespace Caltavex
                             // form.
                             childEntry =
                                 new DefinitionEntry(
-                                    relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()], null);
+                                    relationsTable.Rows[i][DefinitionRelationsColumns.ChildId.ToString()], null, 0);
                         }
 
                         // Used as the key in the parent's Children. A second row with the same

@@ -10,12 +10,9 @@ namespace Caltavex
     using System.Globalization;
     using System.Xml;
     using Caltavex.Common;
-    using Caltavex.Common.Inspector;
     using Caltavex.Common.Policy;
-    using Caltavex.Common.Policy.Body;
     using Caltavex.Common.Policy.Inspector;
     using Caltavex.Utils.Config;
-    using Caltavex.Utils.Diagnostics;
     using Caltavex.Utils.Exceptions;
     using Caltavex.Utils.Services;
     using Caltavex.Utils.Trace;
@@ -683,7 +680,7 @@ namespace Caltavex
             }
             else
             {
-                revision = FetchPolicyDefinition_(dbManager, defId).Revision + 1;
+                revision = FetchPolicyDefinition_(dbManager, defId, null).Revision + 1;
                 defIdToRevision.Add(defId, revision);
             }
 
@@ -938,7 +935,7 @@ namespace Caltavex
             ulong id = ValidateId_(definitionId);
             // The revision is read before the item query. It is read separately, not in the same
             // query, so it can differ if the definition changes in between.
-            revision = FetchPolicyDefinition_(dbManager, id).Revision;
+            revision = FetchPolicyDefinition_(dbManager, id, null).Revision;
 
             DB.IQueryBuilder queryBuilder = dbManager.QueryBuilder;
 

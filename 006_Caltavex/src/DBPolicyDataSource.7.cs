@@ -360,10 +360,10 @@ namespace Caltavex
             {
                 if (!relationIdToDeleteStatement.ContainsKey(System.Convert.ToUInt64(relationRow[DefinitionRelationsColumns.Id.ToString()])))
                 {
-                    Caltavex.Common.Policy.Inspector.DefRelationParentType parentType = (Caltavex.Common.Policy.Inspector.DefRelationParentType)System.Convert.ToInt32(relationRow[DefinitionRelationsColumns.ParentType.ToString()]);
+                    DefinitionRelationTypes parentType = (DefinitionRelationTypes)System.Convert.ToInt32(relationRow[DefinitionRelationsColumns.ParentType.ToString()]);
 
-                    // A custom parent always blocks the deletion.
-                    if (parentType == Caltavex.Common.Policy.Inspector.DefRelationParentType.Custom)
+                    // A parent that is neither an item nor a definition always blocks the deletion.
+                    if (parentType == DefinitionRelationTypes.DlpPolicy)
                     {
                         return true;
                     }
@@ -601,7 +601,7 @@ namespace Caltavex
                 foreach (string key in keys) // keys may change
                 {
                     Caltavex.Common.Policy.Inspector.IDefItemNode child = obj.Children[key];
-                    if (child.ObjType == Caltavex.Common.Policy.Inspector.DefItemNodeType.DefItem)
+                    if (child.ObjType == Caltavex.Common.Policy.Inspector.DefObjType.DefItem)
                     {
                         Caltavex.Common.Policy.Inspector.DefItem defItemChild = child as Caltavex.Common.Policy.Inspector.DefItem;
 
@@ -632,9 +632,9 @@ namespace Caltavex
                             foreach (Caltavex.Common.Policy.Inspector.DefItem item in modifications.AddedItems)
                             {
                                 item.LastSaved = GetUniversalTime_();
-                                Caltavex.Common.Policy.Inspector.DefItem newItem = Caltavex.Common.Policy.Inspector.DefItem.CreateDefItem(++itemMaxId, item, defChild, item.BuiltIn);
-                                insertStatements.Add(GetDefItemInsert_(dbManager.QueryBuilder, newItem, defChild.Id, defChild.Revision, DefItemActions.ADD));
-                                handledItems.Add(defChild.Id + "-" + newItem.Id, item);
+                                Caltavex.Common.Policy.Inspector.DefItem addedItem = Caltavex.Common.Policy.Inspector.DefItem.CreateDefItem(++itemMaxId, item, defChild, item.BuiltIn);
+                                insertStatements.Add(GetDefItemInsert_(dbManager.QueryBuilder, addedItem, defChild.Id, defChild.Revision, DefItemActions.ADD));
+                                handledItems.Add(defChild.Id + "-" + addedItem.Id, item);
                             }
                             definitions[defChild.Id] = new System.Collections.Generic.KeyValuePair<Caltavex.Common.Policy.Inspector.PolicyDefinition, ulong>(defChild, ++itemMaxId);
 

@@ -10,8 +10,6 @@ using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.Services;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.FileSystem;
-using Caltavex.Utils.Web.Services;
 
 
 namespace Caltavex
@@ -76,7 +74,7 @@ namespace Caltavex
 				foreach (string key in childrenKeysCopy)
 				{
 					Common.Policy.Inspector.IDefItemNode isItemNode = obj.Children[key];
-					if (isItemNode.ObjType == Common.Policy.Inspector.ObjTypes.DefItem)
+					if (isItemNode.ObjType == Common.Policy.Inspector.DefObjType.DefItem)
 					{
 						// Take care of child
 						obj.Children[key] = PrepareDefItemImportStatements_(isItemNode as Common.Policy.Inspector.DefItem,
@@ -560,7 +558,7 @@ namespace Caltavex
 		/// </summary>
 		private static IDeleteWhere GetDefItemRelationsDelete_(object itemId, object defId, IQueryBuilder builder)
 		{
-			var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.ObjTypes.DefItem);
+			var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.DefObjType.DefItem);
 			var pred2 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentId.ToString(), itemId);
 			var pred3 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentContainerId.ToString(), defId);
 
@@ -586,7 +584,7 @@ namespace Caltavex
 				IInsert insert;
 				foreach (string objEntry in childItems.Keys)
 				{
-					if (childItems[objEntry].ObjType == Common.Policy.Inspector.ObjTypes.DefItem)
+					if (childItems[objEntry].ObjType == Common.Policy.Inspector.DefObjType.DefItem)
 					{
 						var ci = (Common.Policy.Inspector.DefItem)childItems[objEntry];
 
@@ -600,7 +598,7 @@ namespace Caltavex
 								{
 									// *1
 									builder.Value(
-										(int)Common.Policy.Inspector.ObjTypes.DefItem),
+										(int)Common.Policy.Inspector.DefObjType.DefItem),
 									// ParentType
 									builder.Value(parentItem.Id),
 									// ParentId
@@ -637,7 +635,7 @@ namespace Caltavex
 								{
 									// *1
 									builder.Value(
-										(int)Common.Policy.Inspector.ObjTypes.DefItem),
+										(int)Common.Policy.Inspector.DefObjType.DefItem),
 									// ParentType
 									builder.Value(parentItem.Id),
 									// ParentId
@@ -688,7 +686,7 @@ namespace Caltavex
 			IQueryBuilder builder = dbManager.QueryBuilder;
 			try
 			{
-				var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.ObjTypes.DefItem);
+				var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.DefObjType.DefItem);
 				var pred2 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentId.ToString(), parentItem.Id);
 				var pred3 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentContainerId.ToString(), parentItem.Definition.Id);
 
@@ -723,7 +721,7 @@ namespace Caltavex
 			IQueryBuilder builder = dbManager.QueryBuilder;
 			try
 			{
-				var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.ObjTypes.Policy);
+				var pred1 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), (int)Common.Policy.Inspector.DefObjType.PolicyDefinition);
 				var pred2 = PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentId.ToString(), policyId);
 
 				var fullPred = PredicateUtils.CombinePredicates(builder, new List<IPredicate>
@@ -766,7 +764,7 @@ namespace Caltavex
 							{
 								// *1
 								builder.Value(
-									(int)Common.Policy.Inspector.ObjTypes.Policy),
+									(int)Common.Policy.Inspector.DefObjType.PolicyDefinition),
 								// ParentType
 								builder.Value(policyId),
 								// ParentId
@@ -874,7 +872,7 @@ namespace Caltavex
 			// Go over children
 			foreach (Common.Policy.Inspector.IDefItemNode child in item.Children.Values)
 			{
-				if (child.ObjType == Common.Policy.Inspector.ObjTypes.DefItem)
+				if (child.ObjType == Common.Policy.Inspector.DefObjType.DefItem)
 				{
 					DeleteDefItem_(child as Common.Policy.Inspector.DefItem, updateStatements, insertStatements, relationIdToDeleteStatement, lazyDependantsCheck,
 								   defIdToRevision, dbManager);

@@ -5,18 +5,10 @@ using System.Data;
 
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.ClientConstants;
-using Caltavex.ClientConstants.PolicyClient;
-using Caltavex.Common.Policy.SchemaInfo;
-using Caltavex.Common.Policy.Query;
 
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Services;
 using Caltavex.Utils.DB;
-using Caltavex.Common.Policy.Extensions;
-using Caltavex.Common.Policy.Verifiers;
-using Caltavex.PolicyFormatter;
-using Caltavex.WebServices.Policy;
 using System.Xml.Schema;
 using System.Web.Services;
 
@@ -57,7 +49,7 @@ namespace Caltavex
 				ISelect existingItem = builder.Select(
 					this.allDefItemsColumns_, 
 					fromDefItems_, 
-					this.GetDefinitionIdsPred_(builder, definition.Id, new object[]{itemId}, true), 
+					GetDefinitionIdsPred_(builder, definition.Id, new object[]{itemId}, true), 
 					null, null);
 				// Rows[0] assumes the item already has a stored row matching this definition and
 				// id; an empty result throws here and is rewrapped below as a DAL error.
@@ -886,7 +878,7 @@ namespace Caltavex
 					builder.BinaryPred(
 						BinOperators.Eq,
 						builder.ColumnName("Type"),
-						builder.Value((int)AppGroupTypes.Executable)));
+						builder.Value((int)ProgramType.Executable)));
 
 				ISelect select = builder.Select(
 					builder.AllColumns,
@@ -953,7 +945,7 @@ namespace Caltavex
 					builder.BinaryPred(
 						BinOperators.Eq,
 						builder.ColumnName("applicationGroups.Type"),
-						builder.Value((int)AppGroupTypes.Application)));
+						builder.Value((int)ProgramType.Application)));
 
 				ISelect select = builder.Select(
 					new IColumnName[]{

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 
-using Caltavex.Utils.NativeCryptography;
 
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;

@@ -1,7 +1,5 @@
 using Caltavex.Common.Policy.Inspector;
 using System.Collections.Generic;
-using Caltavex.Common.Policy.Content;
-using Caltavex.Common.Policy.InspectorPluginsInterfaces;
 
 namespace Caltavex
 {

@@ -1,9 +1,3 @@
-using Common.Zenroto.Asn;
-using Common.Zenroto.DataAbstractor;
-using Caltavex.Data.CacheLibrary;
-using Caltavex.DataAbstractor.BusinessLogic;
-using Caltavex.DataAbstractor.Keys;
-using Caltavex.DataAbstractor.Structs;
 using Caltavex.Utils.Collections;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils;

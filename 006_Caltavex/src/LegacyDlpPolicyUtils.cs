@@ -3,6 +3,7 @@ using System;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils.Exceptions;
+using ContextParameters = Caltavex.ContextParameters_344;
 
 namespace Caltavex
 {

@@ -7,9 +7,8 @@ using Caltavex.Utils.Crypto;
 using Caltavex.Utils.Config;
 
 using Caltavex.Common.Policy;
-using Caltavex.Common.Policy.OpenSSL;
+using Caltavex.Common;
 using Caltavex.Common.Policy.Publishing;
-using Caltavex.Common.Policy.Memory;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.Domain;
 
@@ -48,7 +47,7 @@ namespace Caltavex
 				// Stored on the policy so the cache key can be built from all policy hashes below.
 				p.SetCustomAttribute("___policyHash___", Convert.ToBase64String(pp.EncodindHash));
 
-				if (p.HasBody(DlpPolicyBodyTypes.Settings))
+				if (p.HasBody(SecurityFeatures.SETTINGS))
 				{
 					// sort out explicit settings policies
 					if (!DlpPolicyUtils.CompareIds(p.Id, ReservedPolicyIds.ReservedIds.GlobalSettingsPolicy))
@@ -56,11 +55,11 @@ namespace Caltavex
 						specificPolicies_.Add(p);
 					}
 				}
-				else if (p.HasBody(DlpPolicyBodyTypes.Encryptor))
+				else if (p.HasBody(SecurityFeatures.ENCRYPTOR))
 				{
 					specificPolicies_.Add(p);
 				}
-				else if (p.HasBody(DlpPolicyBodyTypes.Protector))
+				else if (p.HasBody(SecurityFeatures.PROTECTOR))
 				{
 					protectorPolicies_.Add(p);
 				}
@@ -86,7 +85,7 @@ namespace Caltavex
 			// stealth: add machine caltavex policy in case there's no protector policy
 			if (protectorPolicies_.Count == 0 && forMachine)
 			{
-				uint id = (uint)Common.Policy.ReservedPolicyIds.ReservedIds.MachineProtectorPolicy;
+				uint id = (uint)Common.Policy.ReservedPolicyIds.ReservedIds.DefaultProtectorPolicy;
 				DlpPolicy p = publishChain_.GetPolicyToPublish(id);
 
 				protectorPolicies_.Add(p);

@@ -4,7 +4,6 @@ using System.Xml;
 using Caltavex.Common.Messaging;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Endpoint.Common;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Utils;
 using Caltavex.Utils.DB;
@@ -62,7 +61,7 @@ namespace Caltavex
             // the 'event based policy' and 'blocked devices' feature. Those messages are
             // user message with a 'security action' of 'AskUser' and will present a layout
             // template with a 'Proceed' window
-            if ( layout.LayoutType != MessageLayoutType.EndUser || !layout.Global )
+            if ( layout.LayoutType != MessageCenterLayoutTypes.Inspector || !layout.Global )
             {                
                 return;
             }

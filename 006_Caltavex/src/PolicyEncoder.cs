@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Caltavex.Common.Policy;
 using System.Security.Cryptography;
-using Caltavex.Utils.Encryption;
+using Caltavex.Common;
 using Caltavex.Common.Domain;
 using Caltavex.Common.Policy.Publishing;
 using Caltavex.Common.Policy.Inspector;

@@ -201,7 +201,7 @@ namespace Caltavex
 
 			IDictionary<uint, int> policyIdToDistance = new Dictionary<uint, int>();
 
-			PolicyOptions applyTo = (getMachinePolicy ? PolicyOptions.ApplyToMachineOnly : PolicyOptions.ApplyToUserOnly);
+			PolicyOptions applyTo = (getMachinePolicy ? PolicyOptions.ApplyToMachine : PolicyOptions.ApplyToUser);
 
 
 
@@ -230,7 +230,7 @@ namespace Caltavex
 
 
 			// 1. find the policies associated with the user/computer itself
-			DirectoryObject.ObjectType objType = (getMachinePolicy ? DirectoryObject.ObjectType.COMPUTER : DirectoryObject.ObjectType.USER);
+			DirectoryObject.ObjectType objType = (getMachinePolicy ? DirectoryObject.ObjectType.Computer : DirectoryObject.ObjectType.User);
 			IdToPoliciesCacheValue dirEntryToPolicies = idsToPolicyCache[objectId, (uint)objType];	//key -- to retrieve this policy (user/computer name or token)
 
 			if (dirEntryToPolicies != null)
@@ -245,7 +245,7 @@ namespace Caltavex
 			foreach (uint groupId in groupIds)
 			{
 				// If it has direct associations they will be the second part of the key
-				IdToPoliciesCacheValue groupEntryToPolicies = idsToPolicyCache[groupId, (uint)DirectoryObject.ObjectType.GROUP];	//key -- to retrieve this policy (group name or token)
+				IdToPoliciesCacheValue groupEntryToPolicies = idsToPolicyCache[groupId, (uint)DirectoryObject.ObjectType.Group];	//key -- to retrieve this policy (group name or token)
 
 				if (groupEntryToPolicies != null)
 				{

@@ -7,7 +7,7 @@ using System.IO;
 using System.DirectoryServices;
 using Caltavex.Common.Messaging;
 using Caltavex.Common.Agent.Interfaces;
-using Caltavex.Common.Device.Wifi;
+using LinkType = Caltavex.Common.Device.Wifi.LinkType;
 using Caltavex.Utils.Config;
 using System.Reflection;
 using DlpPolicy = Caltavex.Common.Policy.DlpPolicy;
@@ -333,7 +333,7 @@ namespace Caltavex
             {
                 case (UInt64) Common.Policy.Inspector.ReservedDefinitions.ContextPredicates:
                     return UpgradeContextPredicate(obj);
-                case (UInt64) Common.Policy.Inspector.ReservedDefinitions.ProtectorEndUserMessages:
+                case (UInt64) Common.Policy.Inspector.ReservedDefinitions.EndUserMessagesLayouts:
                     return MessageUpgradeUtils.
                         UpgradeEndUserMessage(obj, dbManager, policyDataSource);
             }
@@ -2026,7 +2026,7 @@ namespace Caltavex
             {
                 foreach (Common.Policy.Inspector.IDefItemNode child in item.Children.Values)
                 {
-                    if (child.ObjType == Common.Policy.Inspector.DefItemTypes.DefItem)
+                    if (child.ObjType == Common.Policy.Inspector.DefObjType.DefItem)
                     {
                         isModified |= UpgradeDefItem_((Common.Policy.Inspector.DefItem)child);
                     }
@@ -3739,12 +3739,12 @@ namespace Caltavex
         private static Common.Policy.SecurityPolicyFormatter ConvertToHdePolicy_(
             LegacyUIPolicyFormatter legacyPolicy)
         {
-            // Internal storage set to Ignore means there is no encryption policy, so null is
+            // Internal storage left unconfigured means there is no encryption policy, so null is
             // returned.
             return
                 legacyPolicy.GetSecurityOfBuiltinStorageDeviceGroup(
                     Common.Policy.BuiltinStorageDeviceGroups.Internal) ==
-                Common.Policy.ProtectorSecurityActions.Ignore
+                Common.Policy.ProtectorSecurityActions.NotConfigured
                     ? null
                     : new Common.Policy.SecurityPolicyFormatter(legacyPolicy.ToString());
         }

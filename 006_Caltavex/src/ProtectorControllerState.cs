@@ -1,6 +1,5 @@
 using System;
 using Caltavex.Common.Policy;
-using Caltavex.Common.DeploymentPackage;
 using Caltavex.Common.InspectorEntities;
 
 namespace Caltavex
@@ -13,7 +12,7 @@ namespace Caltavex
     public class ProtectorControllerState : DefaultContollerState
     {
         long suspensionLeft_;
-        ClientConstants.HardDiskEncryptionStatus encryptionStatus_;
+        Common.Encryptor.HardDiskEncryptionStatus encryptionStatus_;
         int encryptionProgress_;
         bool isTechnicianUser_;
         AuthenticationStatus authenticationStatus_;
@@ -38,7 +37,7 @@ namespace Caltavex
             get { return authenticationStatus_; }
         }
 
-        public ClientConstants.HardDiskEncryptionStatus EncryptionStatus
+        public Common.Encryptor.HardDiskEncryptionStatus EncryptionStatus
         {
             set { encryptionStatus_ = value; }
             get { return encryptionStatus_; }

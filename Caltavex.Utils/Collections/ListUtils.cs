@@ -57,5 +57,27 @@ namespace Caltavex.Utils.Collections
             }
             return false;
         }
+
+        /// <summary>The elements of first that second holds too, in first's order.</summary>
+        public static System.Collections.Generic.IList<T> GetOverlappingElements<T>(System.Collections.Generic.IEnumerable<T> first, System.Collections.Generic.IEnumerable<T> second)
+        {
+            if (first == null)
+            {
+                throw new ArgumentNullException("first");
+            }
+            if (second == null)
+            {
+                throw new ArgumentNullException("second");
+            }
+            System.Collections.Generic.List<T> overlap = new System.Collections.Generic.List<T>();
+            foreach (T element in first)
+            {
+                if (Contains(second, element))
+                {
+                    overlap.Add(element);
+                }
+            }
+            return overlap;
+        }
     }
 }

@@ -39,12 +39,12 @@ namespace Caltavex.Utils.DB
             return builder.BinaryPred(BinOperators.Equals, builder.ColumnName(column), builder.Value(value));
         }
 
-        /// <summary>column IN (values).</summary>
+        /// <summary>column IN (values); the values may be plain or builder values.</summary>
         public static IPredicate CreateInSetPredicate(IQueryBuilder builder, string column, IEnumerable values)
         {
-            List<IValue> set = new List<IValue>();
+            List<IExpression> set = new List<IExpression>();
             foreach (object value in values)
-                set.Add(builder.Value(value));
+                set.Add(value as IExpression ?? builder.Value(value));
             return builder.BinaryPred(BinOperators.In, builder.ColumnName(column), builder.Set(set));
         }
 

@@ -216,7 +216,7 @@ namespace Caltavex.Utils.DB
 
         public IExpression FuncSubDate(IExpression date, uint count, DateTimeUnits units)
         {
-            return new FunctionNode(w => w.Dialect.SubDate(w.Operand(date), count, units));
+            return new FunctionNode(w => w.Dialect.SubDate(w.Operand(date), w.Parameter(count), units));
         }
     }
 }

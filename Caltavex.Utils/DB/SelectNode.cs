@@ -40,7 +40,7 @@ namespace Caltavex.Utils.DB
                 sql += " GROUP BY " + List(groupBy_, writer);
             if (orderBy_ != null && orderBy_.Cast<object>().Any())
                 sql += " ORDER BY " + List(orderBy_, writer);
-            return limit_ > 0 ? writer.Dialect.Limit(sql, limit_) : sql;
+            return limit_ > 0 ? writer.Dialect.Limit(sql, writer.Parameter(limit_)) : sql;
         }
     }
 }

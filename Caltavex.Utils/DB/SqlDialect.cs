@@ -44,8 +44,8 @@ namespace Caltavex.Utils.DB
             return value;
         }
 
-        /// <summary>A select limited to its first limit rows.</summary>
-        public virtual string Limit(string select, int limit)
+        /// <summary>A select limited to its first rows, as many as the parameter named limit says.</summary>
+        public virtual string Limit(string select, string limit)
         {
             return select + " LIMIT " + limit;
         }
@@ -67,7 +67,8 @@ namespace Caltavex.Utils.DB
 
         public abstract string Time(string operand);
 
-        public abstract string SubDate(string date, uint count, DateTimeUnits units);
+        /// <summary>date less count units; count names the parameter that holds the number.</summary>
+        public abstract string SubDate(string date, string count, DateTimeUnits units);
 
         public virtual string TruncateTable(string table)
         {

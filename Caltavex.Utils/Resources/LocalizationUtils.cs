@@ -27,6 +27,44 @@ namespace Caltavex.Utils.Resources
             set { cultureInfo_ = value; }
         }
 
+        private static System.Drawing.Font[] fonts_;
+
+        /// <summary>
+        /// The fonts of the program's language, from the smallest to the largest (the program reads
+        /// them from its localized resources); until they are set, sizes 7, 8, 8.25, 10 and 14 of
+        /// the system's default font family.
+        /// </summary>
+        public static void SetFonts(System.Drawing.Font tiny, System.Drawing.Font small, System.Drawing.Font normal,
+            System.Drawing.Font large, System.Drawing.Font huge)
+        {
+            fonts_ = new System.Drawing.Font[] { tiny, small, normal, large, huge };
+        }
+
+        public static System.Drawing.Font NormalFont
+        {
+            get { return Font_(2); }
+        }
+
+        public static System.Drawing.Font LargeFont
+        {
+            get { return Font_(3); }
+        }
+
+        public static System.Drawing.Font HugeFont
+        {
+            get { return Font_(4); }
+        }
+
+        private static System.Drawing.Font Font_(int index)
+        {
+            if (fonts_ == null)
+            {
+                System.Drawing.FontFamily family = System.Drawing.SystemFonts.DefaultFont.FontFamily;
+                fonts_ = Array.ConvertAll(new float[] { 7F, 8F, 8.25F, 10F, 14F }, size => new System.Drawing.Font(family, size));
+            }
+            return fonts_[index];
+        }
+
         /// <summary>
         /// A resource manager over the embedded resource of that base name (e.g. "Caltavex.Common.Policy.Strings"):
         /// the caller's assembly is searched first, then every assembly loaded.

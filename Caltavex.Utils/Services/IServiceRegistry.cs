@@ -4,5 +4,8 @@ namespace Caltavex.Utils.Services
     public interface IServiceRegistry
     {
         T GetService<T>();
+
+        /// <summary>The service registered under that name.</summary>
+        T GetService<T>(string name);
     }
 }

@@ -68,11 +68,27 @@ namespace Caltavex.Common
 		ERASIntegration = 0x000080000UL,
 
 		/// <summary>
-		/// Highest bit in use; any new feature must take an unused bit, or two features would share
+		/// Any new feature must take an unused bit, or two features would share
 		/// one and both test as present.
 		/// </summary>
 		[VisibleFeatureAttribute(true)]
 		UATP =					0x000100000UL,
+
+		// Agent capabilities that newer agent versions add (DlpPolicyUtils.AdjustFeaturesToAgentCapabilities).
+		[VisibleFeatureAttribute(false)]
+		MiscCommandsSupport =	0x000200000UL,
+		[VisibleFeatureAttribute(false)]
+		TrayIconNotificationBubble = 0x000400000UL,
+		[VisibleFeatureAttribute(false)]
+		KeyboardMonitoring =	0x000800000UL,
+		[VisibleFeatureAttribute(false)]
+		PrinterMonitoring =		0x001000000UL,
+		[VisibleFeatureAttribute(false)]
+		SdeZonePattern =		0x002000000UL,
+		[VisibleFeatureAttribute(false)]
+		DataBackup =			0x004000000UL,
+		[VisibleFeatureAttribute(false)]
+		QuarantineCommand =		0x008000000UL,
 	}
 	#endregion
 }

@@ -37,7 +37,7 @@ namespace Caltavex.Utils.DB.SQLite
             return "TIME(" + operand + ")";
         }
 
-        public override string SubDate(string date, uint count, DateTimeUnits units)
+        public override string SubDate(string date, string count, DateTimeUnits units)
         {
             string unit;
             switch (units)
@@ -47,7 +47,7 @@ namespace Caltavex.Utils.DB.SQLite
                 case DateTimeUnits.Day: unit = "days"; break;
                 default: unit = "months"; break;
             }
-            return "DATETIME(" + date + ", '-" + count + " " + unit + "')";
+            return "DATETIME(" + date + ", '-' || " + count + " || ' " + unit + "')";
         }
 
         public override string TruncateTable(string table)

@@ -7,7 +7,6 @@ using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Permissions;
 using Caltavex.Utils.Xml;
 using System.Security.AccessControl;
 

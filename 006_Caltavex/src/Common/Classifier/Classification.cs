@@ -97,7 +97,7 @@ namespace Caltavex.Common.Classifier
         {
           BasePredicateTrace predTrace = PredicateTraceFactory.ParsePredicate(predicateEle);
           result.predicatesTrace_.Add(predTrace);
-          if (predTrace.PredicateType == PredicateTypes.Token)
+          if (predTrace.PredicateType == Policy.Inspector.PredicateTypes.Tokens)
           {
             TokenPredicateTrace tokenPredicateTrace = (TokenPredicateTrace)predTrace;
             if (searchResultTable != null && searchResultTable.ContainsKey(tokenPredicateTrace.TokenizationRuleDefEntry))

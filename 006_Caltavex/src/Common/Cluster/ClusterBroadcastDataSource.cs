@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using Caltavex.Common.Outlook.AppConfiguration;
 using Caltavex.Utils.Collections;
-using Caltavex.Utils.Events;
-using Caltavex.Utils.Threading;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.DataStructures;
 using Caltavex.Utils.DB;
 
 namespace Caltavex.Common.Cluster

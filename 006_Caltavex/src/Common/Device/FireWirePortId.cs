@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Text.RegularExpressions;
-using Caltavex.Common.Policy.CustomGroup;
+using Member = Caltavex.Common.Policy.CustomGroup.Member;
 
 namespace Caltavex.Common.Device
 {

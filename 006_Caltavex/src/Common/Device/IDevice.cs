@@ -8,6 +8,7 @@ namespace Caltavex.Common.Device
     public enum ComparisonOperator
     {
         Equality = 1,
+        EqualExceptLastField = 2,
         StartsWith = 4
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 
 using Caltavex.Common.Policy;
-using Caltavex.Common.Policy.Appliers;
 using Caltavex.Common;
 
 namespace Caltavex.Common.Device

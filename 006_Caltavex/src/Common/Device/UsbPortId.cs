@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Text.RegularExpressions;
-using Caltavex.Common.Policy.CustomGroup;
+using Member = Caltavex.Common.Policy.CustomGroup.Member;
 
 namespace Caltavex.Common.Device
 {
@@ -202,7 +202,7 @@ namespace Caltavex.Common.Device
 			id = FormatUsbHardwareId(vendorId, productId, false, false);
 			// Storage devices match all but the last field, and other USB devices match by
 			// device-name prefix.
-			compOp = isStorage ? ComparisonOperator.EqualExceptLastField : ComparisonOperator.DeviceNameStartsWith;
+			compOp = isStorage ? ComparisonOperator.EqualExceptLastField : ComparisonOperator.StartsWith;
 			compareWith = IdTypes.HarwareId;
 		}
 

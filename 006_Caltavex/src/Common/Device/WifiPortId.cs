@@ -3,7 +3,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using Caltavex.Common.Policy;
-using Caltavex.Common.Policy.Appliers;
 using Caltavex.Common.Device;
 
 namespace Caltavex.Common.Device
@@ -162,10 +161,10 @@ namespace Caltavex.Common.Device
       // Encryption and authentication names are parsed case-insensitively and stored as their
       // numeric enum value. An unknown name throws.
       if ((encrypt != null) && (encrypt != String.Empty))
-        builder.Append(((int)Enum.Parse(typeof(ClientConstants.WifiEncryptTypes), encrypt, true)).ToString());
+        builder.Append(((int)Enum.Parse(typeof(WifiEncryptTypes), encrypt, true)).ToString());
       builder.Append(Policy.CustomGroup.Member.MULTIVALUE_SEPARATOR);
       if ((authentication != null) && (authentication != String.Empty))
-        builder.Append(((int)Enum.Parse(typeof(ClientConstants.WifiAuthTypes), authentication, true)).ToString());
+        builder.Append(((int)Enum.Parse(typeof(WifiAuthTypes), authentication, true)).ToString());
       
       return builder.ToString();
     }

@@ -3,7 +3,6 @@ using System.DirectoryServices;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.LDAP;
 using System.Security.Principal;
 
 namespace Caltavex.Common.Domain

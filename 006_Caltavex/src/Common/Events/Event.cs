@@ -294,6 +294,76 @@ namespace Caltavex.Common.Events
 			[Licensing(ApplicationFeatures.Protector)]
 			[DispatchedEventID(33004)]
 			ServerDeviceAccessKeyGranted = 0x20000000011L,
+			[Licensing(ApplicationFeatures.Discoverer)]
+			[DispatchedEventID(3016)]
+			ClientDiscoveryIncident = 0xAB9ADDF9,
+			[Licensing(ApplicationFeatures.Discoverer)]
+			[DispatchedEventID(3017)]
+			ClientDiscoveryWriteToEFI = 0xAB9ADDFA,
+			[Licensing(ApplicationFeatures.Discoverer)]
+			[DispatchedEventID(3018)]
+			ClientDiscoveryWriteToEFIError = 0xAB9ADDFB,
+			[Licensing(ApplicationFeatures.Discoverer)]
+			[DispatchedEventID(3019)]
+			ClientFileCopiedToEFI = 0xAB9ADDFC,
+			[Licensing(ApplicationFeatures.Discoverer)]
+			[DispatchedEventID(3020)]
+			ClientFileCopiedToEFIError = 0xAB9ADDFD,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6001)]
+			ClientFileEncrypted = 0x70004001,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6002)]
+			ClientFileDecrypted = 0x70004002,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6003)]
+			ClientFileTranscoded = 0x70004003,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6004)]
+			ClientProcessTerminatedByFileEncryptionRequest = 0x70004004,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6005)]
+			ClientMailMessageEncrypted = 0x70004005,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6006)]
+			ClientMailMessageDecrypted = 0x70004006,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6007)]
+			ClientUserChoseEncryptionForALLEFI = 0x70004007,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6008)]
+			ClientUserChoseEncryptionForPDFPrintout = 0x70004008,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6009)]
+			ClientUserChoseEncryptionForXPSPrintout = 0x70004009,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6010)]
+			ClientUserChoseEncryptionForPDFXPSandEFI = 0x7000400A,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6011)]
+			ClientUserChoseEncryptionForEFIonly = 0x7000400B,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6012)]
+			ClientUserChoseEncryptionForUserTagging = 0x7000400C,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6013)]
+			ClientUserChoseFileEncryption = 0x7000400D,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6014)]
+			ClientDownloadedUnencryptedFile = 0x7000400E,
+			[Licensing(ApplicationFeatures.Encryptor)]
+			[DispatchedEventID(6015)]
+			ClientEncryptionError = 0x7000400F,
+			[DispatchedEventID(5008)]
+			MobileAppDetected = 0x80000007,
+			[DispatchedEventID(5009)]
+			MobileAppProtected = 0x80000008,
+			[DispatchedEventID(5010)]
+			MobileAppUserNotified = 0x80000009,
+			[DispatchedEventID(32033)]
+			ServerDecryptionRequested = 0x20000000012L,
+			[DispatchedEventID(32034)]
+			ServerProtectedIntegrityRequested = 0x20000000013L,
 		};
 
 		[AttributeUsage(AttributeTargets.Field)]

@@ -7,7 +7,6 @@ namespace Caltavex.Common.Events
 	using System.Xml;
 
 	using Caltavex.Common.Domain ;
-	using Caltavex.Common.IO;
 	using Caltavex.Common.Policy;
     using Caltavex.Common.Policy.Inspector;
 	using Caltavex.Common.Queries;
@@ -255,8 +254,7 @@ namespace Caltavex.Common.Events
 					ret = LocalizationUtils.GetString (this.resourceManager_, cultureInfo_, ResourceKeys.DataSource_Unknown);
 					break;
 
-                case DataSource.Types.ClientControlEvents:
-                    // ClientControlEvents is shown with the DataSource_ServerEvents text.
+                case DataSource.Types.ServerEvents:
                     ret = LocalizationUtils.GetString (this.resourceManager_, cultureInfo_, ResourceKeys.DataSource_ServerEvents);
                     break;
 
@@ -264,11 +262,11 @@ namespace Caltavex.Common.Events
 					ret = LocalizationUtils.GetString (this.resourceManager_, cultureInfo_, ResourceKeys.DataSource_AdminEvents);
 					break;
 
-                case DataSource.Types.DataControlEvents:
+                case DataSource.Types.DataEvents:
 					ret = LocalizationUtils.GetString (this.resourceManager_, cultureInfo_, ResourceKeys.DataSource_DataEvents);
 					break;
 
-                case DataSource.Types.DeviceControlEvents:
+                case DataSource.Types.DeviceEvents:
 					ret = LocalizationUtils.GetString (this.resourceManager_, cultureInfo_, ResourceKeys.DataSource_DeviceEvents);
 					break;
 
@@ -501,7 +499,7 @@ namespace Caltavex.Common.Events
             // ClientFileNotVerified to EventId_InvalidFiles.
             switch (id)
             {
-                case Event.Ids.ClientAllowedConnected:
+                case Event.Ids.ClientAllowed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_AllowedConnected);
                     break;
                 case Event.Ids.ClientAllowedEncrypted:
@@ -565,7 +563,7 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ClientUninstalled:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_Uninstalled);
                     break;
-                case Event.Ids.ClientUninstallFailed:
+                case Event.Ids.ClientUninstallFailure:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_UninstallFailed);
                     break;
                 case Event.Ids.ClientStatus:
@@ -574,7 +572,7 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ClientBadAdminPwd:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_WrongPassword);
                     break;
-                case Event.Ids.ChangedHostName:
+                case Event.Ids.ClientHostNameChanged:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_HostNameChanged);
                     break;
                 case Event.Ids.ClientEncryptionInitialized:
@@ -589,7 +587,7 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ClientContentInspectionWarning:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ContentInspectionWarning);
                     break;
-                case Event.Ids.ClientFileCacheFull:
+                case Event.Ids.ClientFileCacheSizeExceeded:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_FileCacheSizeExceeded);
                     break;
                 case Event.Ids.ClientFileCacheResumed:
@@ -655,34 +653,34 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ServerLicensing:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_Licensing);
                     break;
-                case Event.Ids.ServerGeneratedPassword:
+                case Event.Ids.ServerGeneratedSuspendPwd:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_GeneratedPassword);
                     break;
-                case Event.Ids.ServerManualLogsBackup:
+                case Event.Ids.ServerManualLogsBackupPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ManualLogsBackupPerformed);
                     break;
                 case Event.Ids.ServerManualLogsBackupFailed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ManualLogsBackupFailed);
                     break;
-                case Event.Ids.ServerManualConfigurationBackup:
+                case Event.Ids.ServerManualConfigBackupPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ManualConfigBackupPerformed);
                     break;
-                case Event.Ids.ServerManualConfigurationBackupFailed:
+                case Event.Ids.ServerManualConfigBackupFailed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ManualConfigBackupFailed);
                     break;
-                case Event.Ids.ServerScheduledLogsBackup:
+                case Event.Ids.ServerScheduledLogsBackupPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ScheduledLogsBackupPerformed);
                     break;
                 case Event.Ids.ServerScheduledLogsBackupFailed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ScheduledLogsBackupFailed);
                     break;
-                case Event.Ids.ServerScheduledConfigurationBackup:
+                case Event.Ids.ServerScheduledConfigBackupPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ScheduledConfigBackupPerformed);
                     break;
-                case Event.Ids.ServerScheduledConfigurationBackupFailed:
+                case Event.Ids.ServerScheduledConfigBackupFailed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ScheduledConfigBackupFailed);
                     break;
-                case Event.Ids.ServerEmergencyPurging:
+                case Event.Ids.ServerEmergencyPurgingPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_EmergencyPurgingPerformed);
                     break;
                 case Event.Ids.ServerFileShadowsDownloaded:
@@ -721,7 +719,7 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ServerDeleteNotInDomainClientsPerformed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ServerDeleteNotInDomainClientsPerformed);
                     break;
-                case Event.Ids.ServerDomainSyncDone:
+                case Event.Ids.DomainSyncDone:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_DomainSyncDone);
                     break;
                 case Event.Ids.ServerAuthenticationStatusReset:
@@ -766,16 +764,16 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ClientEncryptFileAbort:
 					ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventId_ClientEncryptFileAbort);
 					break;
-                case Event.Ids.ClientDiscoveryStart:
+                case Event.Ids.ClientDiscoveryScanStart:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_ClientDiscoveryStart);
                     break;
-                case Event.Ids.ClientDiscoveryEnd:
+                case Event.Ids.ClientDiscoveryScanEnd:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_ClientDiscoveryEnd);
                     break;
-                case Event.Ids.ClientDiscoveryStopped:
+                case Event.Ids.ClientDiscoveryScanStopped:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_ClientDiscoveryStopped);
                     break;
-                case Event.Ids.ClientDiscoveryData:
+                case Event.Ids.ClientDiscoveryScanData:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_ClientDiscoveryData);
                     break;
                 case Event.Ids.ClientScannedApplication:
@@ -787,25 +785,25 @@ namespace Caltavex.Common.Events
                 case Event.Ids.ClientProtectedApplicationPluginTampered:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_ClientProtectedApplicationPluginTampered);
                     break;
-                case Event.Ids.ClientMobileDeviceAuthenticated:
+                case Event.Ids.MobileDeviceAuthenticated:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceAuthenticated);
                     break;
-                case Event.Ids.ClientMobileDeviceAuthenticationFailed:
+                case Event.Ids.MobileDeviceAuthenticationFailed:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceAuthenticationFailed);
                     break;
-                case Event.Ids.ClientMobileDeviceLocked:
+                case Event.Ids.MobileDeviceLocked:
                     ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceLocked);
                     break;
-                case Event.Ids.ClientMobileDevicePending:
+                case Event.Ids.MobileDevicePending:
 	                ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDevicePending);
                     break;
-                case Event.Ids.ClientMobileDeviceApproved:
+                case Event.Ids.MobileDeviceApproved:
 	                ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceApproved);
                     break;
-                case Event.Ids.ClientMobileDeviceNotAuthenticated:
+                case Event.Ids.MobileDeviceNotAuthentication:
 	                ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceNotAuthenticated);
                     break;
-                case Event.Ids.ClientMobileDeviceDeleted:
+                case Event.Ids.MobileDeviceDeleted:
 	                ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.EventID_MobileDeviceDeleted);
                     break;
             }

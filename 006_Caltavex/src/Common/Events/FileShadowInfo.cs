@@ -1,5 +1,4 @@
 using System;
-using Caltavex.Utils.Diagnostics;
 
 namespace Caltavex.Common.Events
 {

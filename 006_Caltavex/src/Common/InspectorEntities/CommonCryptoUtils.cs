@@ -4,10 +4,8 @@ using System.Text;
 using System.Security.Cryptography;
 
 using Caltavex.Common.Events;
-using Caltavex.Utils.Tracing;
 using Caltavex.Utils.Crypto;
-using Caltavex.Utils.Diagnostics;
-using Caltavex.Utils.CompressionUtils;
+using static Caltavex.Utils.CompressionUtils;
 
 namespace Caltavex.Common.InspectorEntities
 {

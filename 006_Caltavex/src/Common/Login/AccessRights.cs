@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections;
 
 using Caltavex.Utils.Xml;
-using Caltavex.Utils.Diagnostics;
 
 namespace Caltavex.Common.Login
 {

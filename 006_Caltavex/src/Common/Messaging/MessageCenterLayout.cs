@@ -5,8 +5,6 @@ using System.Xml;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Publishing;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.ActiveDirectory;
-using Caltavex.Common.Policy.PolicyServer;
 using System.Xml.Schema;
 using System.Xml.XPath;
 

@@ -1,11 +1,7 @@
 using System.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
-using Caltavex.Utils.Data.SqlClient;
-using Caltavex.Utils.Helpers;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Resources;
-using Caltavex.Utils.DataContracts;
-using Caltavex.Common.Licensing;
 
 namespace Caltavex.Common.Policy
 {

@@ -1,6 +1,5 @@
 using System.Resources;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Helpers;
 using Caltavex.Utils.Resources;
 
 namespace Caltavex.Common.Policy

@@ -1,4 +1,3 @@
-using Caltavex.Utils.Helpers;
 
 namespace Caltavex.Common.Policy
 {
@@ -25,9 +24,18 @@ namespace Caltavex.Common.Policy
 		Ver3_4_7,
 		Ver3_4_8,
 		Ver3_4_9SP2_HF5,
+		// Later agents, which DlpPolicyUtils.AdjustFeaturesToAgentCapabilities tells apart; this
+		// product's agent stays Current.
+		V5,
+		V5_1,
+		V5_2,
+		V5_3,
+		V6_0,
+		V6_0_10,
+		V6_1,
 
 		/// <summary>
-		/// Current aliases the newest member and must move when a version is added.
+		/// Current aliases the version of this product's agent.
 		/// </summary>
 		Current = Ver3_4_9SP2_HF5
     }

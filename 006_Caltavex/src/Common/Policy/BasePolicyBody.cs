@@ -3,10 +3,7 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Xml;
 
-using Caltavex.Common.Crypto;
-using Caltavex.Common.Policy.Def;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.Network;
 
 namespace Caltavex.Common.Policy
 {

@@ -1,7 +1,6 @@
 using System.Resources;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Helpers;
 using Caltavex.Utils.Resources;
 
 namespace Caltavex.Common.Policy

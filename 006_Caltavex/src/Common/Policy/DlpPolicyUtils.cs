@@ -44,7 +44,7 @@ namespace Caltavex.Common.Policy
             var merged = (SettingsPolicyBody)globalBody.Clone();
             foreach (var p in specificPolicies)
             {
-                var specificBody = (SettingsPolicyBody)p.GetBody(ReservedFeatureNames.Settings);
+                var specificBody = (SettingsPolicyBody)p.GetBody(SecurityFeatures.SETTINGS);
 
                 if (specificBody != null)
                 {
@@ -67,7 +67,7 @@ namespace Caltavex.Common.Policy
             SecurityActions res = SecurityActions.NotDefined;
             foreach (var p in policies)
             {
-                var encryptorBody = (EncryptorPolicyBody)p.GetBody(ReservedFeatureNames.Encryptor);
+                var encryptorBody = (EncryptorPolicyBody)p.GetBody(SecurityFeatures.ENCRYPTOR);
                 if (encryptorBody != null)
                 {
                     SecurityPolicyFormatter formatter = new SecurityPolicyFormatter(encryptorBody.ToString());
@@ -103,7 +103,7 @@ namespace Caltavex.Common.Policy
         public static void SetProtectorHdeSecurityAction(SecurityActions hdeSecurityAction,
             DlpPolicy protectorPolicy)
         {
-            var protectBody = (ProtectorPolicyBody)protectorPolicy.GetBody(ReservedFeatureNames.Protector);
+            var protectBody = (ProtectorPolicyBody)protectorPolicy.GetBody(SecurityFeatures.PROTECTOR);
             if (protectBody == null)
             {
                 throw new ArgumentException("input policy is not a protector policy");
@@ -113,7 +113,7 @@ namespace Caltavex.Common.Policy
             // formatter.ToString() rather than edited directly.
             SecurityPolicyFormatter formatter = new SecurityPolicyFormatter(protectBody.GetLegacyBody());
             formatter.SetSecurityOfBuiltinStorageDeviceGroup(BuiltinStorageDeviceGroups.Internal, hdeSecurityAction);
-            protectorPolicy.SetBody(ReservedFeatureNames.Protector,
+            protectorPolicy.SetBody(SecurityFeatures.PROTECTOR,
                 new ProtectorPolicyBody(formatter.ToString()), ProtectorPolicyBody.Version);
         }
 
@@ -218,27 +218,27 @@ namespace Caltavex.Common.Policy
 
             foreach (BasePolicyBody policyBody in policy)
             {
-                if (policyBody.FeatureName == ReservedFeatureNames.Discovery)
+                if (policyBody.FeatureName == SecurityFeatures.DISCOVERY)
                 {
                     res = res | ApplicationFeatures.Discoverer;
                 }
-                else if (policyBody.FeatureName == ReservedFeatureNames.Encryptor)
+                else if (policyBody.FeatureName == SecurityFeatures.ENCRYPTOR)
                 {
                     res = res | ApplicationFeatures.Encryptor;
                 }
-                else if (policyBody.FeatureName == ReservedFeatureNames.Inspector)
+                else if (policyBody.FeatureName == SecurityFeatures.INSPECTOR)
                 {
                     res = res | ApplicationFeatures.InspectorEndpoint;
                 }
-                else if (policyBody.FeatureName == ReservedFeatureNames.Settings)
+                else if (policyBody.FeatureName == SecurityFeatures.SETTINGS)
                 {
                     res = res | ApplicationFeatures.BuiltIn; 
                 }
-                else if(policyBody.FeatureName == ReservedFeatureNames.AgentProtector)
+                else if(policyBody.FeatureName == SecurityFeatures.PROTECTOR_AGENT)
                 {
                     res = res | ApplicationFeatures.BuiltIn; 
                 }
-                else if (policyBody.FeatureName == ReservedFeatureNames.Protector)
+                else if (policyBody.FeatureName == SecurityFeatures.PROTECTOR)
                 {
                     res = res | ApplicationFeatures.Protector;
 
@@ -373,7 +373,7 @@ namespace Caltavex.Common.Policy
                     return ValidatePolicyLicenseProtector_(policy, licensingInfo);
                 case PolicyCategory.Encryptor:
                     return ValidatePolicyLicenseEncryptor_(policy, licensingInfo);
-                case PolicyCategory.Inspector:
+                case PolicyCategory.DataControl:
                     return ValidatePolicyLicenseInspector_(policy, licensingInfo, policyManager);
                 case PolicyCategory.Discovery:
                     return ValidatePolicyLicenseDiscovery_(policy, licensingInfo, policyManager);
@@ -425,37 +425,37 @@ namespace Caltavex.Common.Policy
 
         public static TokenizationRule CreateNewTokenizationRule(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.TokenizationRules);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.TokenizationRules, null);
             return new TokenizationRule(definition);
         }
 
         public static ClassificationRule CreateNewClassificationRule(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ClassificationRules);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ClassificationRules, null);
             return new ClassificationRule(definition);
         }
 
         public static DataSecurityRule CreateNewDataSecurityRule(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.DataSecurityRules);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.DataSecurityRules, null);
             return new DataSecurityRule(definition);
         }
 
         public static TokenPredicate CreateNewTokenPredicate(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.TokenPredicates);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.TokenPredicates, null);
             return new TokenPredicate(definition);
         }
 
         public static ComplexPredicate CreateNewComplexPredicate(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ComplexPredicates);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ComplexPredicates, null);
             return new ComplexPredicate(definition);
         }
 
         public static ContextPredicate CreateNewContextPredicate(IPolicyManager policyManager)
         {
-            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ContextPredicates);
+            var definition = policyManager.GetDefMetadata(ReservedDefinitions.ContextPredicates, null);
             return new ContextPredicate(definition);
         }
 
@@ -536,13 +536,13 @@ namespace Caltavex.Common.Policy
         public static IList<DefItemRef> GetAllPolicySecurityRulesReferences(DlpPolicy policy, IPolicyManager policyManager)
         {
             BasePolicyBody policyBody = null;
-            if (policy.HasBody(ReservedFeatureNames.Inspector))
+            if (policy.HasBody(SecurityFeatures.INSPECTOR))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Inspector);
+                policyBody = policy.GetBody(SecurityFeatures.INSPECTOR);
             }
-            else if (policy.HasBody(ReservedFeatureNames.Discovery))
+            else if (policy.HasBody(SecurityFeatures.DISCOVERY))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Discovery);
+                policyBody = policy.GetBody(SecurityFeatures.DISCOVERY);
             }
 
             if (policyBody == null)
@@ -565,7 +565,7 @@ namespace Caltavex.Common.Policy
             PolicyDefinition definitionNode;
             // Only the first chunk is read, with UInt16.MaxValue (65535) as the chunk size, so at
             // most that many rules are returned.
-            IList<DefItem> securityRules = policyManager.GetAllDefItemsFirstChunk(def.Id, UInt16.MaxValue, out hasMoreChunks, out defRevision, out definitionNode);
+            IList<DefItem> securityRules = policyManager.GetAllDefItemsFirstChunk(def.Id, UInt16.MaxValue, null, out hasMoreChunks, out defRevision, out definitionNode);
 
             var res = new List<DefItemRef>(securityRules.Count);
             foreach (DefItem securityRule in securityRules)
@@ -586,21 +586,21 @@ namespace Caltavex.Common.Policy
         public static IList<DataSecurityRule> GetAllPolicySecurityRules(DlpPolicy policy, IPolicyManager policyManager)
         {
             BasePolicyBody policyBody = null;
-            if (policy.HasBody(ReservedFeatureNames.Inspector))
+            if (policy.HasBody(SecurityFeatures.INSPECTOR))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Inspector);
+                policyBody = policy.GetBody(SecurityFeatures.INSPECTOR);
             }
-            else if (policy.HasBody(ReservedFeatureNames.Discovery))
+            else if (policy.HasBody(SecurityFeatures.DISCOVERY))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Discovery);
+                policyBody = policy.GetBody(SecurityFeatures.DISCOVERY);
             }
-            else if (policy.HasBody(ReservedFeatureNames.Protector))
+            else if (policy.HasBody(SecurityFeatures.PROTECTOR))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Protector);
+                policyBody = policy.GetBody(SecurityFeatures.PROTECTOR);
             }
-            else if (policy.HasBody(ReservedFeatureNames.Mobile))
+            else if (policy.HasBody(SecurityFeatures.MOBILE))
             {
-                policyBody = policy.GetBody(ReservedFeatureNames.Mobile);
+                policyBody = policy.GetBody(SecurityFeatures.MOBILE);
             }
 
             if (policyBody == null)
@@ -625,7 +625,7 @@ namespace Caltavex.Common.Policy
             bool hasMoreChunks;
             uint defRevision;
             PolicyDefinition definitionNode;
-            IList<DefItem> securityRules = policyManager.GetAllDefItemsFirstChunk(def.Id, UInt16.MaxValue, out hasMoreChunks, out defRevision, out definitionNode);
+            IList<DefItem> securityRules = policyManager.GetAllDefItemsFirstChunk(def.Id, UInt16.MaxValue, null, out hasMoreChunks, out defRevision, out definitionNode);
            
             DefItemRef securityReference;
             var res = new List<DataSecurityRule>(securityRules.Count);
@@ -844,7 +844,7 @@ namespace Caltavex.Common.Policy
             ulong count = 1000;
 
             itemNodes = policyManager.GetAllDefItemsFirstChunk(
-                defId, count, out hasMoreChunks, out defRevision, out definitionNode);
+                defId, count, null, out hasMoreChunks, out defRevision, out definitionNode);
             foreach (DefItem itemNode in itemNodes)
             {
                 if (itemNode.Name == itemName)
@@ -854,7 +854,7 @@ namespace Caltavex.Common.Policy
             while (hasMoreChunks)
             {
                 itemNodes = policyManager.GetAllDefItems(
-                    definitionNode, count, indexOfChunkToRetrieve++, defRevision, true, out hasMoreChunks);
+                    definitionNode, count, indexOfChunkToRetrieve++, defRevision, true, null, out hasMoreChunks);
                 foreach (DefItem itemNode in itemNodes)
                 {
                     if (itemNode.Name == itemName)
@@ -872,7 +872,7 @@ namespace Caltavex.Common.Policy
         {
             PolicyDefinition definitionNode;
             return policyManager.GetDefItems(
-                defId, new List<object> { itemId }, false, out definitionNode)[0];
+                defId, new List<object> { itemId }, null, false, out definitionNode)[0];
         }
 
         /// <summary>
@@ -889,7 +889,7 @@ namespace Caltavex.Common.Policy
             ulong count = 1000;
 
             itemNodes = policyManager.GetAllDefItemsFirstChunk(
-                defId, count, out hasMoreChunks, out defRevision, out definitionNode);
+                defId, count, null, out hasMoreChunks, out defRevision, out definitionNode);
             foreach (DefItem itemNode in itemNodes)
             {
                 if (itemNode.Value == value)
@@ -899,7 +899,7 @@ namespace Caltavex.Common.Policy
             while (hasMoreChunks)
             {
                 itemNodes = policyManager.GetAllDefItems(
-                    definitionNode, count, indexOfChunkToRetrieve++, defRevision, true, out hasMoreChunks);
+                    definitionNode, count, indexOfChunkToRetrieve++, defRevision, true, null, out hasMoreChunks);
                 foreach (DefItem itemNode in itemNodes)
                 {
                     if (itemNode.Value == value)
@@ -1245,7 +1245,7 @@ namespace Caltavex.Common.Policy
 
             PolicyDefinition pd = null;
             IList<DefItem> defItems = policyManager.GetDefItems(defItemNode.Entry.DefId,
-                new List<object> { defItemNode.Entry.ItemId }, false, out pd);
+                new List<object> { defItemNode.Entry.ItemId }, null, false, out pd);
 
             if ((defItems == null) || (defItems.Count <= 0))
             {
@@ -1259,12 +1259,12 @@ namespace Caltavex.Common.Policy
         #region Private Methods
         private static void GetFilePortsData_(FilePortsManager handler, DlpPolicy policy)
         {
-            if (!policy.HasBody(ReservedFeatureNames.Protector))
+            if (!policy.HasBody(SecurityFeatures.PROTECTOR))
             {
                 return;
             }
 
-            SecurityPolicyFormatter formatter = new SecurityPolicyFormatter(policy.GetBody(ReservedFeatureNames.Protector).GetLegacyBody());
+            SecurityPolicyFormatter formatter = new SecurityPolicyFormatter(policy.GetBody(SecurityFeatures.PROTECTOR).GetLegacyBody());
 
             // raw ports
             GetRawFilePortsData_(formatter, handler);
@@ -1281,10 +1281,10 @@ namespace Caltavex.Common.Policy
             {
                 FileTypeControlActions fileTypeControl = policyFormatter.GetFileTypeControlActionOfStorageDevicesActivity(group);
 
-                // Each flag is ENABLED when the matching bit is set and 0 otherwise; true marks
+                // Each flag is FTC when the matching bit is set and 0 (Allow) otherwise; true marks
                 // the read entry and false the write entry.
-                handler.AddPortWhitelistToList(((fileTypeControl & FileTypeControlActions.Read) == 0) ? 0 : FileStoragePorts.ENABLED, group, true);
-                handler.AddPortWhitelistToList(((fileTypeControl & FileTypeControlActions.Write) == 0) ? 0 : FileStoragePorts.ENABLED, group, false);
+                handler.AddPortWhitelistToList(((fileTypeControl & FileTypeControlActions.Read) == 0) ? 0 : FileStoragePorts.FTC, group, true);
+                handler.AddPortWhitelistToList(((fileTypeControl & FileTypeControlActions.Write) == 0) ? 0 : FileStoragePorts.FTC, group, false);
             }
         }
 
@@ -1296,8 +1296,8 @@ namespace Caltavex.Common.Policy
             {
                 FileTypeControlActions fileTypeControl = policyFormatter.GetFileTypeControlActionOfStorageDevicesActivity(GetDeviceFromPort_(port));
 
-                handler.AddPortToList(((fileTypeControl & FileTypeControlActions.Read) == 0) ? 0 : FileStoragePorts.ENABLED, port, true);
-                handler.AddPortToList(((fileTypeControl & FileTypeControlActions.Write) == 0) ? 0 : FileStoragePorts.ENABLED, port, false);
+                handler.AddPortToList(((fileTypeControl & FileTypeControlActions.Read) == 0) ? 0 : FileStoragePorts.FTC, port, true);
+                handler.AddPortToList(((fileTypeControl & FileTypeControlActions.Write) == 0) ? 0 : FileStoragePorts.FTC, port, false);
             }
         }
 
@@ -1410,13 +1410,13 @@ namespace Caltavex.Common.Policy
             }
                 
 
-            if (!policy.HasBody(ReservedFeatureNames.Protector))
+            if (!policy.HasBody(SecurityFeatures.PROTECTOR))
             {
                 return true;
             }
 
             SecurityPolicyFormatter formatter = new SecurityPolicyFormatter(
-                policy.GetBody(ReservedFeatureNames.Protector).GetLegacyBody());
+                policy.GetBody(SecurityFeatures.PROTECTOR).GetLegacyBody());
 
             if (!licensingInfo.IsFeatureEnabled(ApplicationFeatures.ProtectorFileShadowing.ToString()))
             {
@@ -1594,13 +1594,13 @@ namespace Caltavex.Common.Policy
             var res = new List<DefItem>(100);
             IList<object> allIds;
             res.AddRange(policyManager.GetAllDefItemsFirstChunk(defId,
-                UInt16.MaxValue, out hasMoreChunks, out defRevision, out definitionNode,
+                UInt16.MaxValue, null, out hasMoreChunks, out defRevision, out definitionNode,
                 out allIds));
             UInt32 indexOfChunkToRetrieve = 1;
             while (hasMoreChunks)
             {
                 res.AddRange(policyManager.GetAllDefItems(
-                    definitionNode, UInt16.MaxValue, indexOfChunkToRetrieve++, defRevision, true, out hasMoreChunks,
+                    definitionNode, UInt16.MaxValue, indexOfChunkToRetrieve++, defRevision, true, null, out hasMoreChunks,
                     out allIds));
             }
             return res;

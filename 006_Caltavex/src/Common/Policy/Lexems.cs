@@ -1,5 +1,4 @@
 using System;
-using Caltavex.ClientConstants;
 
 namespace Caltavex.Common.Policy
 {
@@ -186,6 +185,6 @@ namespace Caltavex.Common.Policy
 		/// existing values.
 		/// </summary>
 		public static readonly string LITERAL_MULTIVALUE_DELIMITER =
-			ClientConstants.ClientConstants.MultivalueDelimiter;
+			ClientConstants.MultivalueDelimiter;
 	}
 }

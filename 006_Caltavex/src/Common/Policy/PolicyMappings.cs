@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Caltavex.Common.Policy.Exceptions;
 using Caltavex.Utils;
 
 namespace Caltavex.Common.Policy

@@ -6,10 +6,8 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Registry;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.Resources;
-using Caltavex.Utils.Winsec;
 
 namespace Caltavex.Common.Policy
 {
@@ -126,15 +124,16 @@ namespace Caltavex.Common.Policy
             deflater.SetInput(policyEncoding);
             deflater.Finish();
                 
-            // A single Deflate call into input length plus 100 bytes. Output is taken only up to
-            // the returned length, so anything that does not fit in one call is lost.
+            // Deflate is called until the stream is finished, each call filling at most input
+            // length plus 100 bytes, so output that does not fit in one call is kept too.
             byte[] buffer = new byte[policyEncoding.Length + 100];
-            int deflatedLength = deflater.Deflate(buffer);
+            MemoryStream result = new MemoryStream();
+            while (!deflater.IsFinished) {
+                int deflatedLength = deflater.Deflate(buffer);
+                result.Write(buffer, 0, deflatedLength);
+            }
                 
-            byte[] result = new byte[deflatedLength];
-            Array.Copy(buffer, 0, result, 0, deflatedLength);
-                
-            return result;
+            return result.ToArray();
         }
         
         public static byte[] InflatePolicy(byte[] compressedEncoding, out int length) {
@@ -143,15 +142,18 @@ namespace Caltavex.Common.Policy
             
             // Starts at 12 times the compressed size and doubles until the stream finishes. The
             // array returned can be larger than the data, so callers must use only the first
-            // length bytes. Truncated input never finishes, and the loop keeps growing the buffer.
+            // length bytes. Input that ends before the stream does is rejected.
             byte[] result = new byte[compressedEncoding.Length * 12];
             int readBytes = 0;
             while (true) {
-                readBytes += inflater.Inflate(result, readBytes, result.Length - readBytes);
+                int inflated = inflater.Inflate(result, readBytes, result.Length - readBytes);
+                readBytes += inflated;
                 if (inflater.IsFinished) {
                     length = readBytes;
                     return result;
                 }
+                if (inflated == 0 && inflater.IsNeedingInput)
+                    throw new ArgumentException("the compressed policy ends before its stream does", "compressedEncoding");
                 byte[] tempResult = result;
                 result = new byte[2 * tempResult.Length];
                 Array.Copy(tempResult, 0, result, 0, tempResult.Length);

@@ -2,10 +2,8 @@ using System;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 
-using Caltavex.Common.Helpers;
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
-using Caltavex.Utils.Events;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Tasks;
 

@@ -13,6 +13,8 @@ namespace Caltavex.Common.Policy
 			GlobalSettingsPolicy = 0x7ffffc17,
 			DefaultProtectorAgentPolicy = 0x7ffffc18,
             DefaultProtectorPolicy = 0x7ffffc19,
+			/// <summary>The applications installed on the machines, a source of every legacy protector encoding.</summary>
+			SystemInstalledApplications = 0x7ffffc1a,
 		}
 
 		/// <summary>

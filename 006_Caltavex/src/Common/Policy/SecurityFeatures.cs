@@ -1,5 +1,4 @@
 using System;
-using Caltavex.FilterDotNet;
 
 namespace Caltavex.Common.Policy
 {

@@ -372,7 +372,8 @@ namespace Caltavex.Common.Policy.Inspector
 	{ 
 		All,
 		AnyOf, 
-		NoneOf 
+		NoneOf,
+		Exist
 	}
 	
 	public enum CompareModes{

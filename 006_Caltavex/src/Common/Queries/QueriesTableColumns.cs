@@ -1,8 +1,6 @@
 using System;
 using Caltavex.Utils.DB;
 using Caltavex.Utils;
-using Caltavex.Utils.Cryptography;
-using FilterDotNet;
 
 namespace Caltavex.Common.Queries
 {

@@ -1,5 +1,4 @@
 using System;
-using Caltavex.Utils.Cryptography;
 
 namespace Caltavex.Common.Secrets
 {

@@ -2,7 +2,6 @@ using System;
 using System.Security;
 using System.Security.Principal;
 using Caltavex.Utils;
-using Caltavex.Utils.Messaging;
 
 namespace Caltavex.Common.Agent.Interfaces
 {

@@ -271,7 +271,7 @@ namespace Caltavex.Common.Events.Inspector
 
                 if (itemData != null)
                 {
-                    if (ctxPredTrace.Operator == ComparisonOperator.Exist)
+                    if (ctxPredTrace.Operator == ConditionalOperators.Exist)
                     {
                         /// See how many items hold that context parameter
                         string[] values = null;

@@ -426,7 +426,7 @@ namespace Caltavex.Common.Events.Inspector
 
             if (_valuesDefRev != null)
             {
-                XmlUtils.SetAttributeValue(ele, "valuesDefId", _valuesDefRev.ToString(), false);
+                XmlUtils.SetAttributeValue(ele, "valuesDefRev", _valuesDefRev.ToString(), false);
             }
 
             // operator is written with the enum name, which Parse reads back with Enum.Parse.
@@ -449,7 +449,7 @@ namespace Caltavex.Common.Events.Inspector
                 pt._valuesDefId = int.Parse(itemStr);
             }
 
-            string revStr = XmlUtils.GetAttributeValue(ele, "valuesDefId", false);
+            string revStr = XmlUtils.GetAttributeValue(ele, "valuesDefRev", false);
             if (revStr != null)
             {
                 pt._valuesDefRev = int.Parse(revStr);
@@ -475,7 +475,7 @@ namespace Caltavex.Common.Events.Inspector
             #region Fields (4) 
 
             public const string VALUESDEFID_ATTR = "valuesDefId";
-            public const string VALUESDEFREV_ATTR = "valuesDefId";
+            public const string VALUESDEFREV_ATTR = "valuesDefRev";
             public const string COMPARISONPARAM_ATTR = "comparisonParameter";
             public const string OPERATOR_ATTR = "operator";
 
@@ -532,7 +532,7 @@ namespace Caltavex.Common.Events.Inspector
         public TokenPredicateTrace(TokenPredicate pred) : base(pred)
         {
             // The tokenization rule is referenced at revision 0, whatever revision the rule has.
-            DefinitionEntry entry = new DefinitionEntry(RegTables.TokenizationRules, pred.TokenRule.Id, 0);
+            DefinitionEntry entry = new DefinitionEntry((int)ReservedDefinitions.TokenizationRules, pred.TokenRule.Id, 0);
 
             _tokenizationRuleDefEntry = entry.ToString();
         }

@@ -3,7 +3,6 @@ using System.Xml;
 using Caltavex.Utils;
 using Caltavex.Utils.Trace;
 using System.Security.Principal;
-using Caltavex.Common.ControlCenterInfra.Misc;
 using Caltavex.Common;
 using System.Collections.Generic;
 using Caltavex.Utils.OS.WinOS;

@@ -3,7 +3,6 @@ using System.Globalization;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using Caltavex.Utils.FS;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Trace;
 

@@ -7,14 +7,6 @@ using Caltavex.Utils.Exceptions;
 namespace Caltavex.Common.Policy.Inspector {
 
   /// <summary>
-  /// Each subclass reports one of these values: Tokens for TokenPredicate, Tags for TagPredicate.
-  /// </summary>
-  public enum PredicateTypes {
-    Tokens,
-    Tags
-  }
-
-  /// <summary>
   /// Abstract class for Predicates that manipulate <see cref="DefItemStorable"/> items.
   /// </summary>
   public abstract class BasePredicate : Caltavex.Common.Policy.Inspector.BaseDefItemStorable {

@@ -104,22 +104,22 @@ namespace Caltavex.Common.Policy.Inspector
                     // in the catch below.
                     switch ((ReservedDefinitions)Enum.Parse(typeof(ReservedDefinitions), childPred.Definition.Id.ToString()))
                     {
-                        case ReservedDefinitions.Pred_TokenChannel:
+                        case ReservedDefinitions.TokenPredicates:
                             {
                                 this.childPreds_.Add(new TokenPredicate(childPred));
                                 break;
                             }
-                        case ReservedDefinitions.Pred_Tag:
+                        case ReservedDefinitions.TagPredicates:
                             {
                                 this.childPreds_.Add(new TagPredicate(childPred));
                                 break;
                             }
-                        case ReservedDefinitions.Pred_Context:
+                        case ReservedDefinitions.ContextPredicates:
                             {
                                 this.childPreds_.Add(new ContextPredicate(childPred));
                                 break;
                             }
-                        case ReservedDefinitions.Pred_Complex:
+                        case ReservedDefinitions.ComplexPredicates:
                             {
                                 // Nested complex predicates load recursively, so the depth of the
                                 // tree sets the recursion depth.

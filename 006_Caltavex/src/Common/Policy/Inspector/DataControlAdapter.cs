@@ -457,9 +457,9 @@ namespace Caltavex.Common.Policy.Inspector
             public void AddApplicationGroup(string groupName, SecurityActions securityAction, EventActions monitoringAction, MonitoringLevels monitoringLevel)
             {
                 DefItem appItem = DlpPolicyUtils.GetItemByName(ReservedDefinitions.ApplicationGroupsRepository, groupName, policyManager_);
-                PolicyDefinition secDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules);
-                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates);
-                PolicyDefinition cmplxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates);
+                PolicyDefinition secDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules, null);
+                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates, null);
+                PolicyDefinition cmplxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates, null);
 
                 DataSecurityRule r = new DataSecurityRule(secDef);
                 ContextPredicate allAppPred = new ContextPredicate(ctxDef);
@@ -499,7 +499,7 @@ namespace Caltavex.Common.Policy.Inspector
                 // changing its Rule changes them all.
                 if (tagPred_ == null)
                 {
-                    PolicyDefinition tagDef = policyManager_.GetDefMetadata(ReservedDefinitions.TagPredicates);
+                    PolicyDefinition tagDef = policyManager_.GetDefMetadata(ReservedDefinitions.TagPredicates, null);
                     tagPred_ = new TagPredicate(tagDef);
                 }
                 tagPred_.Rule = classification;
@@ -649,10 +649,10 @@ namespace Caltavex.Common.Policy.Inspector
             // Create default behaviour rules
             private void CreateDefaultRules_()
             {
-                PolicyDefinition secRuleDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules);
+                PolicyDefinition secRuleDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules, null);
                 PolicyDefinition channelsDef;
-                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates);
-                PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates);
+                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates, null);
+                PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates, null);
 
                 List<Object> channelsIds = new List<Object>();
                 // First add all channels, according to PM this is what wanted as the default policy
@@ -821,7 +821,7 @@ namespace Caltavex.Common.Policy.Inspector
                     MessageCenterLayout layoutData = new MessageCenterLayout(layout);
                     // Only inspector end-user layouts carry channel and security action keys that
                     // can be parsed here.
-                    if ((int)MsgProviderLayouts.InspectorEndUserMessage == (int)layoutData.LayoutType)
+                    if ((int)MessageCenterLayoutTypes.Inspector == (int)layoutData.LayoutType)
                     {
                         Channels messageChannel = (Channels)Enum.Parse(typeof(Channels), layoutData["channel"]);
                         SecurityActions messageAction = (SecurityActions)Enum.Parse(typeof(SecurityActions), layoutData["securityAction"]);
@@ -936,7 +936,7 @@ namespace Caltavex.Common.Policy.Inspector
                     if (tagPred.Rule.Name == classification.Name)
                         return;
                 }
-                PolicyDefinition tagDef = policyManager_.GetDefMetadata(ReservedDefinitions.TagPredicates);
+                PolicyDefinition tagDef = policyManager_.GetDefMetadata(ReservedDefinitions.TagPredicates, null);
                 TagPredicate newTagPred = new TagPredicate(tagDef);
                 newTagPred.Rule = classification;
                 complexPredOfTags_.Children.Add(newTagPred);
@@ -1036,10 +1036,10 @@ namespace Caltavex.Common.Policy.Inspector
             // Create default behaviour rules
             private void CreateDefaultRule_()
             {
-                PolicyDefinition secRuleDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules);
+                PolicyDefinition secRuleDef = policyManager_.GetDefMetadata(ReservedDefinitions.DataSecurityRules, null);
                 PolicyDefinition channelsDef;
-                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates);
-                PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates);
+                PolicyDefinition ctxDef = policyManager_.GetDefMetadata(ReservedDefinitions.ContextPredicates, null);
+                PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates, null);
 
                 List<Object> channelsIds = new List<Object>();
                 // Discoverer uses the discovery channel only
@@ -1195,14 +1195,14 @@ namespace Caltavex.Common.Policy.Inspector
             {
                 if (null == template)
                 {
-                    PolicyDefinition ruleDef = policyManager_.GetDefMetadata(ReservedDefinitions.ClassificationRules);
+                    PolicyDefinition ruleDef = policyManager_.GetDefMetadata(ReservedDefinitions.ClassificationRules, null);
                     classification_ = new ClassificationRule(ruleDef);
                     // A new classification is laid out as AND(inclusion, NOT(exclusion)), both
                     // inner groups AND by default, so content must match the inclusions and must
                     // not match the exclusions.
                     classification_.ClassificationLevel = ClassificationLevels.IncidentClassification;
 
-                    PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates);
+                    PolicyDefinition complexDef = policyManager_.GetDefMetadata(ReservedDefinitions.ComplexPredicates, null);
                     classification_.Predicate = new ComplexPredicate(complexDef);
                     classification_.Predicate.Operator = PredicateOps.AND;
                     ComplexPredicate inclusionPred = new ComplexPredicate(complexDef);
@@ -1509,9 +1509,9 @@ namespace Caltavex.Common.Policy.Inspector
             {
                 if (null == pred_)
                 {
-                    PolicyDefinition tokDef = policyManager_.GetDefMetadata(PredDefinition_);
+                    PolicyDefinition tokDef = policyManager_.GetDefMetadata(PredDefinition_, null);
                     pred_ = new TokenPredicate(tokDef);
-                    PolicyDefinition ruleDef = policyManager_.GetDefMetadata(ReservedDefinitions.TokenizationRules);
+                    PolicyDefinition ruleDef = policyManager_.GetDefMetadata(ReservedDefinitions.TokenizationRules, null);
                     (pred_ as TokenPredicate).TokenRule = new TokenizationRule(ruleDef);
                     tokPred_ = pred_ as TokenPredicate;
                     tokRule_ = (tokPred_).TokenRule;
@@ -1877,7 +1877,7 @@ namespace Caltavex.Common.Policy.Inspector
             {
                 // Without a template a new context predicate is bound to the subclass value
                 // definition, which for file types also sets AnyOf.
-                PolicyDefinition predDef = policyManager_.GetDefMetadata(PredDefinition_);
+                PolicyDefinition predDef = policyManager_.GetDefMetadata(PredDefinition_, null);
                 // create pred and assign a node in definitions_
                 if (null == pred_)
                 {
@@ -1963,7 +1963,7 @@ namespace Caltavex.Common.Policy.Inspector
                 {
                     if (null == policyDef_)
                     {
-                        policyDef_ = policyManager_.GetDefMetadata(ReservedDefinitions.FileTypes);
+                        policyDef_ = policyManager_.GetDefMetadata(ReservedDefinitions.FileTypes, null);
                         (pred_ as ContextPredicate).ParameterValuesDefinition = policyDef_;
                         (pred_ as ContextPredicate).ConditionalOperator = ConditionalOperators.AnyOf;
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using Caltavex.Utils.DefBuilder;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils.Exceptions;
 

@@ -454,7 +454,7 @@ namespace Caltavex.Common.Policy.Inspector
             XmlElement itemNode = itemXml.DocumentElement;
 
             // parse data given on this specific node
-            XmlElement childrenNode = (XmlElement)XmlUtils.GetNode(itemNode, DefItem.Xml.TAG_CHILDREN, false);
+            XmlElement childrenNode = (XmlElement)XmlUtils.GetNode(itemNode, DefinitionRelationParsers.TAG_CHILDREN, false);
             // When there is no children node, childrenStr_ keeps whatever it held before this
             // call.
             if (childrenNode != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Caltavex.Common.Messages;
 
 namespace Caltavex.Common.Policy.Inspector
 {

@@ -4,7 +4,6 @@ namespace Caltavex.Common.Policy.Inspector
 	using System.Web;
 	using System.Xml;
 	using System.Security.Cryptography;
-	using FilterDotNet;
 	using Caltavex.Common.Policy;
 	using Caltavex.Utils;
 

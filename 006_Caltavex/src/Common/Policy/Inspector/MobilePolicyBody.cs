@@ -4,11 +4,8 @@ using System.Xml;
 using System.Security.Cryptography;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
-using Caltavex.Utils.Log;
-using Caltavex.Utils.Serialization;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils.Crypto;
-using Caltavex.Security;
 
 namespace Caltavex.Common.Policy.Inspector
 {

@@ -5,9 +5,6 @@ using System.Xml;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils.Exceptions;
 using System.Threading;
-using Caltavex.Utils.Task;
-using Caltavex.Utils.Manager;
-using Caltavex.Utils.Sync;
 using Caltavex.Utils.Trace;
 
 namespace Caltavex.Common.Policy.Inspector

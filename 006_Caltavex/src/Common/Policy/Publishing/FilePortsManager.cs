@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PolicyFormatterLib;
 
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;

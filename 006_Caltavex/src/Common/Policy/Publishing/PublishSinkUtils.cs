@@ -3,18 +3,12 @@ using Caltavex.Utils.Crypto;
 using Caltavex.Utils.Xml;
 
 using Caltavex.Common;
-using Caltavex.Common.ApplicationShell;
-using Caltavex.Common.Database;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.OpenSSL;
 using Caltavex.Common.Policy.Publishing;
 using Caltavex.Common.Queries;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Framework.Libraries;
-using PF = PolicyFormatter;
-using Caltavex.Common.Policy.Memory;
 
 
 namespace Caltavex.Common.Policy.Publishing
@@ -27,14 +21,14 @@ namespace Caltavex.Common.Policy.Publishing
 		/// </summary>
 		public static SecurityPolicyFormatter GetPolicyBody(DlpPolicy policy)
 		{
-			if (policy.HasBody(DlpPolicyBodyTypes.Protector))
+			if (policy.HasBody(SecurityFeatures.PROTECTOR))
 			{
-				return new SecurityPolicyFormatter(policy.GetBody(DlpPolicyBodyTypes.Protector).GetLegacyBody());
+				return new SecurityPolicyFormatter(policy.GetBody(SecurityFeatures.PROTECTOR).GetLegacyBody());
 			}
 
-			if (policy.HasBody(DlpPolicyBodyTypes.Encryptor))
+			if (policy.HasBody(SecurityFeatures.ENCRYPTOR))
 			{
-				return new SecurityPolicyFormatter(policy.GetBody(DlpPolicyBodyTypes.Encryptor).ToString());
+				return new SecurityPolicyFormatter(policy.GetBody(SecurityFeatures.ENCRYPTOR).ToString());
 			}
 
 			return null;
@@ -52,10 +46,10 @@ namespace Caltavex.Common.Policy.Publishing
 				return false;
 			}
 
-			if (!master.HasBody(DlpPolicyBodyTypes.Protector) &&
-				!master.HasBody(DlpPolicyBodyTypes.Settings) &&
-				!master.HasBody(DlpPolicyBodyTypes.Encryptor) &&
-				!master.HasBody(DlpPolicyBodyTypes.AgentProtector))
+			if (!master.HasBody(SecurityFeatures.PROTECTOR) &&
+				!master.HasBody(SecurityFeatures.SETTINGS) &&
+				!master.HasBody(SecurityFeatures.ENCRYPTOR) &&
+				!master.HasBody(SecurityFeatures.PROTECTOR_AGENT))
 			{
 				return false;
 			}

@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+using Caltavex.Utils.Xml;
+
+namespace Caltavex.Common.Policy
+{
+    /// <summary>
+    /// Reads and edits the legacy protector policy (the uiPolicy element of a protector or encryptor
+    /// body): the security and activity logging of ports, of built-in and custom device, storage and
+    /// Wi-Fi groups, and of built-in file type groups. Its form (version 16):
+    /// <code>
+    /// &lt;uiPolicy version="16"&gt;&lt;security&gt;
+    ///   &lt;portControl&gt;&lt;port name="WiFi" security="Restrict" activityLogging="Log"/&gt;...&lt;uatp .../&gt;&lt;/portControl&gt;
+    ///   &lt;restrictedPorts&gt;
+    ///     &lt;deviceApproval&gt;&lt;detailedPolicy&gt;&lt;deviceTypes&gt;&lt;deviceType name="Unknown" security=".." activityLogging=".."/&gt;...
+    ///     &lt;storageApproval&gt;&lt;detailedPolicy&gt;&lt;storageTypes&gt;&lt;storageType name="Internal" security=".." activityLogging=".." fileTypeControl="Read, Write"/&gt;...
+    ///         &lt;/storageTypes&gt;&lt;customGroups&gt;&lt;customGroup name=".." type=".." security=".." ...&gt;&lt;members/&gt;&lt;/customGroup&gt;...
+    ///     &lt;wifiApproval&gt;&lt;detailedPolicy&gt;&lt;wifiLinks&gt;&lt;wifiLink name="AccessPoint" .../&gt;...&lt;/wifiLinks&gt;&lt;customGroups&gt;...
+    ///   &lt;/restrictedPorts&gt;
+    ///   &lt;fileTypes&gt;&lt;fileType name="MicrosoftOffice" access="Write" security=".." activityLogging=".."/&gt;...&lt;/fileTypes&gt;
+    /// &lt;/security&gt;&lt;/uiPolicy&gt;
+    /// </code>
+    /// A setting that is not in the policy reads as NotDefined; setting it adds it.
+    /// </summary>
+    public class SecurityPolicyFormatter
+    {
+        /// <summary>The version of the uiPolicy form this class reads and writes.</summary>
+        public static readonly int Version = 16;
+
+        private static class Xml
+        {
+            public const string TAG_ROOT = "uiPolicy";
+            public const string ATTR_VERSION = "version";
+            public const string TAG_SECURITY = "security";
+            public const string PATH_PORT_CONTROL = "portControl";
+            public const string TAG_PORT = "port";
+            public const string PATH_DEVICE_APPROVAL = "restrictedPorts/deviceApproval/detailedPolicy";
+            public const string PATH_STORAGE_APPROVAL = "restrictedPorts/storageApproval/detailedPolicy";
+            public const string PATH_WIFI_APPROVAL = "restrictedPorts/wifiApproval/detailedPolicy";
+            public const string TAG_DEVICE_TYPES = "deviceTypes";
+            public const string TAG_DEVICE_TYPE = "deviceType";
+            public const string TAG_STORAGE_TYPES = "storageTypes";
+            public const string TAG_STORAGE_TYPE = "storageType";
+            public const string TAG_WIFI_LINKS = "wifiLinks";
+            public const string TAG_WIFI_LINK = "wifiLink";
+            public const string TAG_CUSTOM_GROUPS = "customGroups";
+            public const string TAG_CUSTOM_GROUP = "customGroup";
+            public const string TAG_FILE_TYPES = "fileTypes";
+            public const string TAG_FILE_TYPE = "fileType";
+            public const string ATTR_NAME = "name";
+            public const string ATTR_ACCESS = "access";
+            public const string ATTR_SECURITY = "security";
+            public const string ATTR_LOGGING = "activityLogging";
+            public const string ATTR_FILE_TYPE_CONTROL = "fileTypeControl";
+        }
+
+        private readonly XmlDocument policy_;
+
+        /// <summary>
+        /// Parses a uiPolicy element; an empty text gives an empty policy of the current version.
+        /// </summary>
+        public SecurityPolicyFormatter(string policyXml)
+        {
+            if (policyXml == null)
+            {
+                throw new ArgumentNullException("policyXml");
+            }
+            if (policyXml.Trim().Length == 0)
+            {
+                policy_ = new XmlDocument();
+                XmlElement root = policy_.CreateElement(Xml.TAG_ROOT);
+                XmlUtils.SetAttributeValue(root, Xml.ATTR_VERSION, Version.ToString());
+                policy_.AppendChild(root);
+                return;
+            }
+            policy_ = XmlUtils.LoadXml(policyXml, false);
+            if (policy_.DocumentElement.Name != Xml.TAG_ROOT)
+            {
+                throw new ArgumentException(string.Format("Not a {0} policy: <{1}>", Xml.TAG_ROOT, policy_.DocumentElement.Name));
+            }
+        }
+
+        /// <summary>The policy as a uiPolicy element.</summary>
+        public override string ToString()
+        {
+            return XmlUtils.ToString(policy_.DocumentElement, false);
+        }
+
+        #region Ports
+
+        public SecurityActions GetSecurityOfPort(Ports port)
+        {
+            return GetSecurity_(FindNamed_(Xml.PATH_PORT_CONTROL, Xml.TAG_PORT, port.ToString()));
+        }
+
+        public EventActions GetLoggingOfPortActivity(Ports port)
+        {
+            return GetLogging_(FindNamed_(Xml.PATH_PORT_CONTROL, Xml.TAG_PORT, port.ToString()));
+        }
+
+        #endregion
+
+        #region Plug and play devices
+
+        /// <summary>Devices of no known class: the built-in device group Unknown.</summary>
+        public void SetSecurityOfUnknownPnpDevices(SecurityActions securityAction)
+        {
+            XmlElement element = GetOrAddNamed_(Xml.PATH_DEVICE_APPROVAL + "/" + Xml.TAG_DEVICE_TYPES, Xml.TAG_DEVICE_TYPE,
+                BuiltinPnpDeviceGroups.Unknown.ToString());
+            XmlUtils.SetAttributeValue(element, Xml.ATTR_SECURITY, securityAction.ToString());
+        }
+
+        #endregion
+
+        #region Storage devices
+
+        public bool IsSecurityOfBuiltinStorageDeviceGroupConfigured(BuiltinStorageDeviceGroups group)
+        {
+            return GetSecurityOfBuiltinStorageDeviceGroup(group) != SecurityActions.NotDefined;
+        }
+
+        public SecurityActions GetSecurityOfBuiltinStorageDeviceGroup(BuiltinStorageDeviceGroups group)
+        {
+            return GetSecurity_(FindStorageType_(group));
+        }
+
+        public void SetSecurityOfBuiltinStorageDeviceGroup(BuiltinStorageDeviceGroups group, SecurityActions securityAction)
+        {
+            XmlElement element = GetOrAddNamed_(Xml.PATH_STORAGE_APPROVAL + "/" + Xml.TAG_STORAGE_TYPES, Xml.TAG_STORAGE_TYPE,
+                group.ToString());
+            XmlUtils.SetAttributeValue(element, Xml.ATTR_SECURITY, securityAction.ToString());
+        }
+
+        public EventActions GetLoggingOfStorageDevicesActivity(BuiltinStorageDeviceGroups group)
+        {
+            return GetLogging_(FindStorageType_(group));
+        }
+
+        /// <summary>The file operations that file type control applies to on the built-in group (None when unset).</summary>
+        public FileTypeControlActions GetFileTypeControlActionOfStorageDevicesActivity(BuiltinStorageDeviceGroups group)
+        {
+            return GetFileTypeControl_(FindStorageType_(group));
+        }
+
+        /// <summary>The file operations that file type control applies to on the custom group (None when unset).</summary>
+        public FileTypeControlActions GetFileTypeControlActionOfStorageDevicesActivity(string customGroupName)
+        {
+            return GetFileTypeControl_(FindCustomGroup_(Xml.PATH_STORAGE_APPROVAL, customGroupName));
+        }
+
+        public string[] GetCustomStorageDeviceGroupNames()
+        {
+            List<string> names = new List<string>();
+            foreach (XmlElement element in CustomGroupElements_(Xml.PATH_STORAGE_APPROVAL))
+            {
+                names.Add(XmlUtils.GetAttributeValue(element, Xml.ATTR_NAME, true));
+            }
+            return names.ToArray();
+        }
+
+        public CustomGroup[] GetAllCustomStorageDeviceGroups()
+        {
+            return GetCustomGroups_(Xml.PATH_STORAGE_APPROVAL);
+        }
+
+        public SecurityActions GetSecurityOfCustomStorageDeviceGroup(string groupName)
+        {
+            return GetSecurity_(FindCustomGroup_(Xml.PATH_STORAGE_APPROVAL, groupName));
+        }
+
+        #endregion
+
+        #region Wi-Fi links
+
+        public SecurityActions GetSecurityOfBuiltinWifiLink(BuiltinWifiLinks link)
+        {
+            return GetSecurity_(FindNamed_(Xml.PATH_WIFI_APPROVAL + "/" + Xml.TAG_WIFI_LINKS, Xml.TAG_WIFI_LINK, link.ToString()));
+        }
+
+        public EventActions GetLoggingOfWifiLinkActivity(BuiltinWifiLinks link)
+        {
+            return GetLogging_(FindNamed_(Xml.PATH_WIFI_APPROVAL + "/" + Xml.TAG_WIFI_LINKS, Xml.TAG_WIFI_LINK, link.ToString()));
+        }
+
+        /// <summary>The logging of a custom Wi-Fi link group.</summary>
+        public EventActions GetLoggingOfWifiLinkActivity(string customGroupName)
+        {
+            return GetLogging_(FindCustomGroup_(Xml.PATH_WIFI_APPROVAL, customGroupName));
+        }
+
+        public CustomGroup[] GetAllCustomWifiLinkGroups()
+        {
+            return GetCustomGroups_(Xml.PATH_WIFI_APPROVAL);
+        }
+
+        public SecurityActions GetSecurityOfCustomWifiLinkGroup(string groupName)
+        {
+            return GetSecurity_(FindCustomGroup_(Xml.PATH_WIFI_APPROVAL, groupName));
+        }
+
+        #endregion
+
+        #region File types
+
+        /// <summary>Whether the file type group has a setting for writing (isWrite) or for reading.</summary>
+        public bool IsBuiltInFileGroupConfigured(RawBuiltinFileTypeGroups fileType, bool isWrite)
+        {
+            return FindFileType_(fileType, isWrite) != null;
+        }
+
+        public SecurityActions GetSecurityOfBuiltInFileTypeGroup(RawBuiltinFileTypeGroups fileType, bool isWrite)
+        {
+            return GetSecurity_(FindFileType_(fileType, isWrite));
+        }
+
+        #endregion
+
+        #region Private
+
+        private XmlElement Security_(bool create)
+        {
+            XmlElement root = policy_.DocumentElement;
+            XmlElement security = XmlUtils.GetChildElement(root, Xml.TAG_SECURITY, false);
+            if (security == null && create)
+            {
+                security = (XmlElement)root.AppendChild(policy_.CreateElement(Xml.TAG_SECURITY));
+            }
+            return security;
+        }
+
+        /// <summary>The element at the path under security; created with its parents when asked for.</summary>
+        private XmlElement Section_(string path, bool create)
+        {
+            XmlElement current = Security_(create);
+            foreach (string tag in path.Split('/'))
+            {
+                if (current == null)
+                {
+                    return null;
+                }
+                XmlElement next = XmlUtils.GetChildElement(current, tag, false);
+                if (next == null && create)
+                {
+                    next = (XmlElement)current.AppendChild(policy_.CreateElement(tag));
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        private XmlElement FindNamed_(string path, string tag, string name)
+        {
+            XmlElement section = Section_(path, false);
+            return section == null ? null : XmlUtils.GetFirstMatchingChildXmlElement(section, tag, Xml.ATTR_NAME, name, false);
+        }
+
+        private XmlElement GetOrAddNamed_(string path, string tag, string name)
+        {
+            XmlElement section = Section_(path, true);
+            XmlElement element = XmlUtils.GetFirstMatchingChildXmlElement(section, tag, Xml.ATTR_NAME, name, false);
+            if (element == null)
+            {
+                element = (XmlElement)section.AppendChild(policy_.CreateElement(tag));
+                XmlUtils.SetAttributeValue(element, Xml.ATTR_NAME, name);
+            }
+            return element;
+        }
+
+        private XmlElement FindStorageType_(BuiltinStorageDeviceGroups group)
+        {
+            return FindNamed_(Xml.PATH_STORAGE_APPROVAL + "/" + Xml.TAG_STORAGE_TYPES, Xml.TAG_STORAGE_TYPE, group.ToString());
+        }
+
+        private XmlElement FindFileType_(RawBuiltinFileTypeGroups fileType, bool isWrite)
+        {
+            XmlElement section = Section_(Xml.TAG_FILE_TYPES, false);
+            return section == null ? null : XmlUtils.GetFirstMatchingChildXmlElement(section, Xml.TAG_FILE_TYPE,
+                Xml.ATTR_NAME, fileType.ToString(), Xml.ATTR_ACCESS, isWrite ? FileTypeControlActions.Write.ToString() : FileTypeControlActions.Read.ToString());
+        }
+
+        private List<XmlElement> CustomGroupElements_(string approvalPath)
+        {
+            List<XmlElement> groups = new List<XmlElement>();
+            XmlElement section = Section_(approvalPath + "/" + Xml.TAG_CUSTOM_GROUPS, false);
+            if (section != null)
+            {
+                foreach (XmlNode node in section.ChildNodes)
+                {
+                    if (node.NodeType == XmlNodeType.Element && node.Name == Xml.TAG_CUSTOM_GROUP)
+                    {
+                        groups.Add((XmlElement)node);
+                    }
+                }
+            }
+            return groups;
+        }
+
+        private XmlElement FindCustomGroup_(string approvalPath, string groupName)
+        {
+            XmlElement section = Section_(approvalPath + "/" + Xml.TAG_CUSTOM_GROUPS, false);
+            return section == null ? null
+                : XmlUtils.GetFirstMatchingChildXmlElement(section, Xml.TAG_CUSTOM_GROUP, Xml.ATTR_NAME, groupName, false);
+        }
+
+        private CustomGroup[] GetCustomGroups_(string approvalPath)
+        {
+            List<CustomGroup> groups = new List<CustomGroup>();
+            foreach (XmlElement element in CustomGroupElements_(approvalPath))
+            {
+                groups.Add(new CustomGroup(element));
+            }
+            return groups.ToArray();
+        }
+
+        private static SecurityActions GetSecurity_(XmlElement element)
+        {
+            string value = element == null ? null : XmlUtils.GetAttributeValue(element, Xml.ATTR_SECURITY, false);
+            return string.IsNullOrEmpty(value) ? SecurityActions.NotDefined
+                : (SecurityActions)Enum.Parse(typeof(SecurityActions), value);
+        }
+
+        private static EventActions GetLogging_(XmlElement element)
+        {
+            string value = element == null ? null : XmlUtils.GetAttributeValue(element, Xml.ATTR_LOGGING, false);
+            return string.IsNullOrEmpty(value) ? EventActions.NotDefined
+                : (EventActions)Enum.Parse(typeof(EventActions), value);
+        }
+
+        private static FileTypeControlActions GetFileTypeControl_(XmlElement element)
+        {
+            string value = element == null ? null : XmlUtils.GetAttributeValue(element, Xml.ATTR_FILE_TYPE_CONTROL, false);
+            return string.IsNullOrEmpty(value) ? FileTypeControlActions.None
+                : (FileTypeControlActions)Enum.Parse(typeof(FileTypeControlActions), value);
+        }
+
+        #endregion
+    }
+}
