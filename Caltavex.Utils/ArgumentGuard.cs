@@ -39,6 +39,15 @@ namespace Caltavex.Utils
             }
         }
 
+        public static void NotNullOrEmpty<T>(System.Collections.Generic.ICollection<T> value, string name)
+        {
+            NotNull(value, name);
+            if (value.Count == 0)
+            {
+                throw new ArgumentException("The collection is empty", name);
+            }
+        }
+
         public static void NotNullOrEmpty(System.Collections.ICollection value, string name)
         {
             NotNull(value, name);

@@ -13,6 +13,36 @@ namespace Caltavex.Utils
             Gzip
         }
 
+        /// <summary>Writes the file gzip-compressed into a new file.</summary>
+        public static void CreateGZip(string sourceFile, string targetFile)
+        {
+            using (FileStream target = File.Create(targetFile))
+            {
+                CreateGZip(sourceFile, target);
+            }
+        }
+
+        /// <summary>Writes the file gzip-compressed into the stream, which stays open.</summary>
+        public static void CreateGZip(string sourceFile, Stream target)
+        {
+            using (FileStream source = File.OpenRead(sourceFile))
+            using (GZipStream gzip = new GZipStream(target, CompressionMode.Compress, true))
+            {
+                source.CopyTo(gzip);
+            }
+        }
+
+        /// <summary>Writes the gzip data held in the bytes from offset, count long, uncompressed into a new file.</summary>
+        public static void ExtractGZip(byte[] data, string targetFile, int offset, int count)
+        {
+            using (MemoryStream source = new MemoryStream(data, offset, count, false))
+            using (GZipStream gzip = new GZipStream(source, CompressionMode.Decompress))
+            using (FileStream target = File.Create(targetFile))
+            {
+                gzip.CopyTo(target);
+            }
+        }
+
         /// <summary>Writes the files of the folder and its subfolders into a new zip archive.</summary>
         public static void CreateZip32(string zipFile, string sourceFolder)
         {

@@ -27,6 +27,26 @@ namespace Caltavex.Utils
             return Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX;
         }
 
+        public static bool IsWindows()
+        {
+            return !IsUnix();
+        }
+
+        /// <summary>Whether the process runs on the Mono runtime.</summary>
+        public static bool IsMonoRuntime()
+        {
+            return Type.GetType("Mono.Runtime") != null;
+        }
+
+        public static OSFamilies GetOSFamily()
+        {
+            OSFamilies family;
+            OSNames name;
+            int servicePack;
+            GetOSInfo(out family, out name, out servicePack);
+            return family;
+        }
+
         public static void GetOSInfo(out OSFamilies family, out OSNames name, out int servicePack)
         {
             OperatingSystem os = Environment.OSVersion;

@@ -32,6 +32,31 @@ namespace Caltavex.Utils
         }
 
         /// <summary>Copies a file over any file at the destination; false when it could not.</summary>
+        /// <summary>Writes the file's content into the repository file.</summary>
+        public static void Copy(string sourcePath, Caltavex.Utils.Files.IFileRepositoryFile target)
+        {
+            using (FileStream source = File.OpenRead(sourcePath))
+            using (FileStream destination = target.GetStream(FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                Copy(source, destination);
+            }
+        }
+
+        /// <summary>Writes the bytes into the repository file.</summary>
+        public static void Copy(byte[] bytes, Caltavex.Utils.Files.IFileRepositoryFile target)
+        {
+            using (FileStream destination = target.GetStream(FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                destination.Write(bytes, 0, bytes.Length);
+            }
+        }
+
+        /// <summary>Copies the rest of the source stream into the target stream.</summary>
+        public static void Copy(Stream source, Stream target)
+        {
+            source.CopyTo(target);
+        }
+
         public static bool CopyFile(string source, string destination)
         {
             try

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Text;
-using System.Threading;
 using Caltavex.Utils.Trace;
 
 namespace Caltavex.Utils
@@ -51,7 +50,7 @@ namespace Caltavex.Utils
                 Launch_(link);
                 return;
             }
-            ThreadPool.QueueUserWorkItem(delegate
+            System.Threading.ThreadPool.QueueUserWorkItem(delegate
             {
                 try
                 {

@@ -273,6 +273,7 @@ namespace Caltavex
 		MissingDependency = 5,
 		ExternalToolError = 6,
 		InternalError = 7,
-		SizeLimitExceeded = 8
+		SizeLimitExceeded = 8,
+		Failure = InternalError
 	}
 }

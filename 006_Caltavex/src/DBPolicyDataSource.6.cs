@@ -550,11 +550,11 @@ namespace Caltavex
 		}
 
 		/// <summary>
-		/// Keeps only policies whose id is at or above ReservedIdsLowerLimit.
+		/// Keeps only policies whose id is below ReservedIdsLowerLimit (the ids new policies take).
 		/// </summary>
 		private static IPredicate GetNonReservedPolicyIdConstraint_(IQueryBuilder builder)
 		{
-			return builder.BinaryPred(BinOperators.GreaterThanOrEquals,
+			return builder.BinaryPred(BinOperators.Less,
 				builder.ColumnName(PoliciesTablesColumns.Id.ToString()),
 				builder.Value(ReservedPolicyIds.ReservedIdsLowerLimit));
 		}

@@ -45,6 +45,14 @@ namespace Caltavex.Utils.Collections
             return merged;
         }
 
+        /// <summary>Exchanges the two values.</summary>
+        public static void Swap<T>(ref T first, ref T second)
+        {
+            T temp = first;
+            first = second;
+            second = temp;
+        }
+
         /// <summary>Whether the list holds an element equal (Object.Equals) to item.</summary>
         public static bool Contains(IEnumerable list, object item)
         {

@@ -18,5 +18,8 @@ namespace Caltavex.Utils.Config
         void AcquireModificationLock();
 
         void ReleaseModificationLock();
+
+        /// <summary>Raised when a writer that changed items releases the modification lock.</summary>
+        event ActionHandler OnConfigurationChange;
     }
 }

@@ -62,5 +62,12 @@ namespace Caltavex.Utils.Config
         {
             throw new NotSupportedException("The configuration is read-only");
         }
+
+        /// <summary>A read-only configuration never changes.</summary>
+        public event ActionHandler OnConfigurationChange
+        {
+            add { }
+            remove { }
+        }
     }
 }

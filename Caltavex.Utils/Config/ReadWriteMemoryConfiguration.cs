@@ -55,6 +55,7 @@ namespace Caltavex.Utils.Config
             {
                 CheckModificationLock_();
                 items_[key] = value;
+                changed_ = true;
             }
         }
 
@@ -97,24 +98,46 @@ namespace Caltavex.Utils.Config
         public void AcquireModificationLock()
         {
             Monitor.Enter(items_);
+            lockDepth_++;
         }
 
         public void ReleaseModificationLock()
         {
+            bool notify = --lockDepth_ == 0 && changed_;
+            if (notify)
+            {
+                changed_ = false;
+            }
             Monitor.Exit(items_);
+            ActionHandler handler = OnConfigurationChange;
+            if (notify && handler != null)
+            {
+                handler();
+            }
         }
+
+        [field: NonSerialized]
+        public event ActionHandler OnConfigurationChange;
+
+        // Written only by the thread that holds the modification lock.
+        [NonSerialized]
+        private bool changed_;
+        [NonSerialized]
+        private int lockDepth_;
 
         /// <summary>Adds the other configuration's items, replacing those of the same name.</summary>
         public void AddAllItems(IConfiguration other)
         {
             CheckModificationLock_();
             CopyItems_(other);
+            changed_ = true;
         }
 
         public void RemoveItem(string key)
         {
             CheckModificationLock_();
             items_.Remove(key);
+            changed_ = true;
         }
 
         private void CopyItems_(IConfiguration other)

@@ -68,6 +68,54 @@ namespace Caltavex.Utils.Crypto
         }
 
         /// <summary>The public part (RSA key XML without the private parameters) of an RSA key given as XML.</summary>
+        /// <summary>Whether the signature is the key's RSA signature of the data's SHA-1 hash.</summary>
+        public static bool IsValidSHA1Signature(RSACryptoServiceProvider rsa, byte[] data, byte[] signature)
+        {
+            if (data == null || signature == null)
+            {
+                return false;
+            }
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                return rsa.VerifyData(data, sha1, signature);
+            }
+        }
+
+        /// <summary>Encrypts the message with the algorithm's key and IV.</summary>
+        public static byte[] EncryptMessage(byte[] message, SymmetricAlgorithm algorithm)
+        {
+            using (ICryptoTransform encryptor = algorithm.CreateEncryptor())
+            {
+                return encryptor.TransformFinalBlock(message, 0, message.Length);
+            }
+        }
+
+        /// <summary>Decrypts what EncryptMessage made with the same key and IV.</summary>
+        public static byte[] DecryptMessage(byte[] encryptedMessage, SymmetricAlgorithm algorithm)
+        {
+            using (ICryptoTransform decryptor = algorithm.CreateDecryptor())
+            {
+                return decryptor.TransformFinalBlock(encryptedMessage, 0, encryptedMessage.Length);
+            }
+        }
+
+        /// <summary>A random password of that many letters and digits, from a cryptographic generator.</summary>
+        public static string GenerateRandomPassword(int length)
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            byte[] random = new byte[length];
+            using (RandomNumberGenerator generator = RandomNumberGenerator.Create())
+            {
+                generator.GetBytes(random);
+            }
+            StringBuilder password = new StringBuilder(length);
+            foreach (byte b in random)
+            {
+                password.Append(chars[b % chars.Length]);
+            }
+            return password.ToString();
+        }
+
         public static string GetPublicRsaKey(string rsaKeyXml)
         {
             if (string.IsNullOrEmpty(rsaKeyXml))

@@ -236,7 +236,7 @@ namespace Caltavex.Utils.DB
                     {
                         IDbDataParameter p = command.CreateParameter();
                         p.ParameterName = parameter.Key;
-                        p.Value = parameter.Value;
+                        provider_.Dialect.SetParameter(p, parameter.Value);
                         command.Parameters.Add(p);
                     }
                     return execute(command);

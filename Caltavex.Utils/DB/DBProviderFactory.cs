@@ -1,4 +1,5 @@
 using System;
+using Caltavex.Utils.DB.PostgreSQL;
 using Caltavex.Utils.DB.SQLite;
 using Caltavex.Utils.Trace;
 
@@ -16,6 +17,8 @@ namespace Caltavex.Utils.DB
             {
                 case DBProviders.SQLLite:
                     return new SQLiteDBProvider(tracer, dbInfo);
+                case DBProviders.PostgreSQL:
+                    return new PostgreSQLDBProvider(tracer, dbInfo);
                 default:
                     throw new NotSupportedException("No database provider for " + dbInfo.DBProvider);
             }

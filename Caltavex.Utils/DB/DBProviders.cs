@@ -13,5 +13,8 @@ namespace Caltavex.Utils.DB
 
         /// <summary>Microsoft SQL Server Compact.</summary>
         SqlCeDB,
+
+        /// <summary>PostgreSQL (the management server's database on this platform).</summary>
+        PostgreSQL,
     }
 }

@@ -6,7 +6,7 @@ namespace Caltavex.Utils.DB
     /// <summary>Hands out connected DBManagers of one database and takes them back.</summary>
     public interface IDBManagerFactory : IDisposable
     {
-        Tracer Tracer { get; }
+        Tracer Tracer { get; set; }
 
         DBManager AcquireConnectedDBManager();
 

@@ -31,7 +31,7 @@ namespace Caltavex.Utils.DB
             if (provider == null)
                 throw new ArgumentNullException("provider");
 
-            string key = provider.DBInfo.DBProvider + "|" + provider.DBInfo.DBName;
+            string key = provider.DBInfo.DBProvider + "|" + provider.DBInfo.Host + ":" + provider.DBInfo.Port + "|" + provider.DBInfo.DBName;
             lock (instances_)
             {
                 PooledDBManagerFactory factory;
@@ -44,7 +44,7 @@ namespace Caltavex.Utils.DB
             }
         }
 
-        public Tracer Tracer { get; private set; }
+        public Tracer Tracer { get; set; }
 
         public DBManager AcquireConnectedDBManager()
         {

@@ -44,6 +44,12 @@ namespace Caltavex.Utils.DB
             return value;
         }
 
+        /// <summary>Gives the command's parameter its value (converted by ParameterValue).</summary>
+        public virtual void SetParameter(IDbDataParameter parameter, object value)
+        {
+            parameter.Value = value;
+        }
+
         /// <summary>A select limited to its first rows, as many as the parameter named limit says.</summary>
         public virtual string Limit(string select, string limit)
         {

@@ -4,5 +4,8 @@ namespace Caltavex.Utils.Licensing
     public interface ILicensingInfo
     {
         bool IsFeatureEnabled(string featureName);
+
+        /// <summary>The names of the features the licence grants.</summary>
+        System.Collections.Generic.IEnumerable<string> GetEnabledFeatures();
     }
 }

@@ -49,6 +49,72 @@ namespace Caltavex
             return products.OfType<T>();
         }
 
+        /// <summary>
+        /// The products of a path: for MsiProduct, the products whose cached package is that path;
+        /// for RegProduct, the products whose install location holds that file.
+        /// </summary>
+        public static IEnumerable<T> GetProduct<T>(Tracer tracer, string path) where T : Product
+        {
+            List<T> found = new List<T>();
+            foreach (T product in ListProducts<T>(tracer, true))
+            {
+                MsiProduct msi = product as MsiProduct;
+                bool matches = msi != null
+                    ? string.Equals(msi.CachedMSI, path, StringComparison.OrdinalIgnoreCase)
+                    : !string.IsNullOrEmpty(product.InstallLocation) &&
+                      path.StartsWith(product.InstallLocation.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase);
+                if (matches)
+                {
+                    found.Add(product);
+                }
+                else if (msi != null)
+                {
+                    msi.Dispose();
+                }
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// Whether the folder belongs to one application rather than being a general location: the
+        /// system folders, the program and common files roots, the profile, desktop and temporary
+        /// folders, and a drive's root are general.
+        /// </summary>
+        public static bool IsPathPrivate(string folder, Tracer tracer)
+        {
+            string full = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/');
+            if (System.IO.Path.GetPathRoot(full).TrimEnd('\\', '/') == full)
+            {
+                return false;
+            }
+            Environment.SpecialFolder[] general =
+            {
+                Environment.SpecialFolder.Windows, Environment.SpecialFolder.System, Environment.SpecialFolder.SystemX86,
+                Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86,
+                Environment.SpecialFolder.CommonProgramFiles, Environment.SpecialFolder.CommonProgramFilesX86,
+                Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolder.UserProfile,
+                Environment.SpecialFolder.DesktopDirectory, Environment.SpecialFolder.CommonDesktopDirectory
+            };
+            List<string> generalFolders = new List<string> { System.IO.Path.GetTempPath().TrimEnd('\\', '/') };
+            foreach (Environment.SpecialFolder special in general)
+            {
+                string path = Environment.GetFolderPath(special);
+                if (!string.IsNullOrEmpty(path))
+                {
+                    generalFolders.Add(path.TrimEnd('\\', '/'));
+                }
+            }
+            foreach (string generalFolder in generalFolders)
+            {
+                if (string.Equals(full, generalFolder, StringComparison.OrdinalIgnoreCase))
+                {
+                    tracer.Debug("{0} is a general location", folder);
+                    return false;
+                }
+            }
+            return true;
+        }
+
         private static void ListRegProducts_(Tracer tracer, RegistryKey root, string path, bool is64Bit, bool userSpecific, List<Product> products)
         {
             using (RegistryKey uninstall = root.OpenSubKey(path, false))
@@ -69,6 +135,7 @@ namespace Caltavex
                             ProductPublisher = entry.GetValue("Publisher") as string,
                             InstallLocation = entry.GetValue("InstallLocation") as string,
                             InstallSource = entry.GetValue("InstallSource") as string,
+                            UninstallLocation = entry.GetValue("UninstallString") as string,
                             Is64Bit = is64Bit,
                             IsUserSpecific = userSpecific
                         });

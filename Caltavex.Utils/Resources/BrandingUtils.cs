@@ -54,6 +54,18 @@ namespace Caltavex.Utils.Resources
             return text;
         }
 
+        /// <summary>
+        /// The machine's data folder of the product, &lt;common application data&gt;\COMPANY_NAME\PRODUCT_NAME;
+        /// on Unix, where the common folder belongs to root, the user's local data folder stands for it.
+        /// </summary>
+        public static string GetApplicationDataFolder()
+        {
+            Environment.SpecialFolder root = EnvironmentUtils.IsWindows()
+                ? Environment.SpecialFolder.CommonApplicationData
+                : Environment.SpecialFolder.LocalApplicationData;
+            return Path.Combine(Path.Combine(Environment.GetFolderPath(root), GetText("COMPANY_NAME")), GetText("PRODUCT_NAME"));
+        }
+
         /// <summary>Replaces each {{KEY}} in the text with the brand's text of that key.</summary>
         public static string BrandText(string text)
         {

@@ -97,6 +97,12 @@ namespace Caltavex.Utils.Resources
             return GetString(resourceManager, CultureInfo, key);
         }
 
+        /// <summary>The string of that key in the program's culture, with the arguments put into its {0}, {1}, ...</summary>
+        public static string GetString(ResourceManager resourceManager, string key, params object[] args)
+        {
+            return string.Format(CultureInfo, GetString(resourceManager, key), args);
+        }
+
         /// <summary>The string of that key in the culture given; a key the resources lack is an error.</summary>
         public static string GetString(ResourceManager resourceManager, CultureInfo cultureInfo, string key)
         {
@@ -139,6 +145,32 @@ namespace Caltavex.Utils.Resources
                 texts.Add(GetString(resourceManager, cultureInfo, type.Name + "_" + name));
             }
             return string.Join(", ", texts.ToArray());
+        }
+
+        /// <summary>The string of an enum value (key "&lt;EnumName&gt;_&lt;Member&gt;"), with the arguments put into its {0}, {1}, ...</summary>
+        public static string GetString<T>(ResourceManager resourceManager, T value, params object[] args) where T : struct
+        {
+            return string.Format(CultureInfo, GetString<T>(resourceManager, value), args);
+        }
+
+        /// <summary>The strings of the calling assembly: its embedded resource "&lt;AssemblyName&gt;.Strings".</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ResourceManager OpenResource()
+        {
+            Assembly caller = Assembly.GetCallingAssembly();
+            return new ResourceManager(caller.GetName().Name + ".Strings", caller);
+        }
+
+        /// <summary>The text of an aborted operation's reason (key "Errors_&lt;Error&gt;_Text"), with the arguments put in.</summary>
+        public static string GetErrorText(ResourceManager resourceManager, Caltavex.Utils.Exceptions.SOperationAbortedException ex, params object[] args)
+        {
+            return GetString(resourceManager, "Errors_" + ex.Error + "_Text", args);
+        }
+
+        /// <summary>The title of an aborted operation's reason (key "Errors_&lt;Error&gt;_Title"), with the arguments put in.</summary>
+        public static string GetErrorTitle(ResourceManager resourceManager, Caltavex.Utils.Exceptions.SOperationAbortedException ex, params object[] args)
+        {
+            return GetString(resourceManager, "Errors_" + ex.Error + "_Title", args);
         }
 
         /// <summary>

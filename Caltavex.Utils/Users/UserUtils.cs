@@ -13,6 +13,19 @@ namespace Caltavex.Utils.Users
         // Domain and local users; the well-known service accounts (S-1-5-18 and so on) are left out.
         private const string USER_SID_PREFIX = "S-1-5-21-";
 
+        /// <summary>The profile of the user with that SID; null when the machine lists none.</summary>
+        public static UserProfile GetUserProfile(string sid)
+        {
+            foreach (UserProfile profile in GetUserProfiles())
+            {
+                if (string.Equals(profile.SID, sid, StringComparison.OrdinalIgnoreCase))
+                {
+                    return profile;
+                }
+            }
+            return null;
+        }
+
         /// <summary>
         /// The profiles listed in the machine's registry. Where the registry lists none (as under
         /// Mono on Unix), the list is empty.

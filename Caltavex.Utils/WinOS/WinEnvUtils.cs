@@ -15,5 +15,24 @@ namespace Caltavex.Utils.WinOS
         {
             return string.IsNullOrEmpty(domain) ? userName : domain + "\\" + userName;
         }
+
+        /// <summary>The account the process runs as, "DOMAIN\user"; null when it cannot be told.</summary>
+        public static string GetCurrentUserFullName()
+        {
+            try
+            {
+                return GetFullUserName(Environment.UserName, Environment.UserDomainName);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The Windows session the process runs in (Mono, which has no sessions, gives 0).</summary>
+        public static uint GetCurrentWindowsSessionId()
+        {
+            return (uint)System.Diagnostics.Process.GetCurrentProcess().SessionId;
+        }
     }
 }

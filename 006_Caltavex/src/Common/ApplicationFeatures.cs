@@ -89,6 +89,8 @@ namespace Caltavex.Common
 		DataBackup =			0x004000000UL,
 		[VisibleFeatureAttribute(false)]
 		QuarantineCommand =		0x008000000UL,
+		/// <summary>The licence of the data protection agent, which takes its policies from the registry.</summary>
+		DataProtection =		0x010000000UL,
 	}
 	#endregion
 }

@@ -364,6 +364,27 @@ namespace Caltavex.Common.Events
 			ServerDecryptionRequested = 0x20000000012L,
 			[DispatchedEventID(32034)]
 			ServerProtectedIntegrityRequested = 0x20000000013L,
+			// The agent service's names of the events above.
+			[DispatchedEventID(1010)]
+			PolicyUpdated = ClientPolicyUpdated,
+			[DispatchedEventID(1012)]
+			EventDispatcherError = ClientInternalError,
+			[DispatchedEventID(1012)]
+			LogError = ClientInternalError,
+			[DispatchedEventID(1009)]
+			EventsTransmissionError = ClientFailedToSendEvents,
+			[DispatchedEventID(1022)]
+			CaltavexDataProtectionErrors = ClientTampering,
+			[DispatchedEventID(1022)]
+			CertificateStoreTampering = ClientTampering,
+			[DispatchedEventID(1022)]
+			CertificateStoreTamperingDetected = ClientTampering,
+			[DispatchedEventID(1020)]
+			DPStatus = ClientStatus,
+			[DispatchedEventID(1017)]
+			InstallationNewUpgrade = ClientInstalled,
+			[DispatchedEventID(1031)]
+			MachineChangedComputerName = ClientHostNameChanged,
 		};
 
 		[AttributeUsage(AttributeTargets.Field)]
@@ -684,7 +705,17 @@ namespace Caltavex.Common.Events
 			Mobile = 0x20000,
 			Data = 0x40000,
 			Application = 0x80000,
-			UserClassification = 0x100000
+			UserClassification = 0x100000,
+			// The agent service's names of the scopes above.
+			EventDispatcher = Internal,
+			SDPD = Internal,
+			Service = Internal,
+			AccessPoint = Internal,
+			LocalAccessPoint = Internal,
+			SingleClientMachine = Internal,
+			PERSISTENT = Internal,
+			SERVER = Internal,
+			GUI = InternalUI
 		};
 
 		//Types
@@ -692,7 +723,8 @@ namespace Caltavex.Common.Events
 		public enum Types : int 
 		{
 			Log = 0x2,
-			Alert = 0x4
+			Alert = 0x4,
+			EventLog = Log
 		};
 
 		public enum AvLogResult : int
@@ -742,7 +774,21 @@ namespace Caltavex.Common.Events
 			InvalidPolicy = 0x8,
 			ContentInspectionMissingFiles = 0x10,
 			ProtectedApplicationPluginTampered = 0x20,
-			DiscoveryFailedToStart = 0x40
+			DiscoveryFailedToStart = 0x40,
+			RemovedDependencies = ContentInspectionMissingFiles
+		}
+
+		/// <summary>
+		/// The parts of the agent's policy an update changed (attribute PolicyBodies of a
+		/// policy update event).
+		/// </summary>
+		[Flags]
+		public enum PolicyBodies
+		{
+			FileProtectionPart = 0x1,
+			EncryptionPart = 0x2,
+			InspectionPart = 0x4,
+			DiscoveryPart = 0x8
 		}
 	
 	

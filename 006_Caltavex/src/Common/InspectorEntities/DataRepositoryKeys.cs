@@ -15,5 +15,8 @@ namespace Caltavex.Common.InspectorEntities
 
         DataInspectorSuspended = 7,
         DataInspectorSuspensionDuration = 8,
+
+        NumberOfScannedFiles = 9,
+        TopCContinuesMaxNumberOfFiles = 10,
     }
 }

@@ -83,7 +83,9 @@ namespace Caltavex.Common.InspectorEntities
 	{
 		Error           = 0,
 		Suspended       = 1,
-		Protected       = 2
+		Protected       = 2,
+		/// <summary>A state client that takes no part in the agent's protection status.</summary>
+		NotActive       = 3
 	}
 
 	/// <summary>
@@ -154,7 +156,9 @@ namespace Caltavex.Common.InspectorEntities
 		SuspendNoPassword       = 5,
 		PasswordExpired         = 6,
 		LicenseExpired          = 7,
-		MaxPasswordAttempts     = 8
+		MaxPasswordAttempts     = 8,
+		SYSTEM_OK               = Success,
+		ERROR_GENERIC           = Error
 	}
 
 	/// <summary>

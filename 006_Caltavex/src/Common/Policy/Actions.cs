@@ -12,6 +12,7 @@ namespace Caltavex.Common.Policy
 	public enum EventActions
 	{
 		NotDefined,
+		Unknown = NotDefined,
 		Ignore,
 		Log,
 		Alert = Log * 2

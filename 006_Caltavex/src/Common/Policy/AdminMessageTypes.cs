@@ -100,6 +100,10 @@ namespace Caltavex.Common.Policy
 		MediaBurnBlocked,
 
         [AdminMessageTypes(Group = AdminMessageGroups.DataEncryptionIntegration)]
-        MissingEncryptionApplication
+        MissingEncryptionApplication,
+
+		// Device messages of the legacy protector (no group).
+		SENT_TO_DEVICE_STOP, RECEIVED_FROM_DEVICE_STOP, SENT_TO_DEVICE_COMPLETE, RECEIVED_FROM_DEVICE_COMPLETE,
+		BLOCK, READ_ONLY, ENCRYPT, NO_ENCRYPTION, ALLOW, ALERT, SAVE_BACKUP_DATA
 	}
 }

@@ -12,7 +12,7 @@ namespace Caltavex.Common.Policy
     /// </summary>
     public enum PolicyPublishTypes
     {
-        DLP, Legacy
+        DLP, Legacy, Broadcast
     }
 
 	/// <summary>

@@ -15,6 +15,9 @@ namespace Caltavex.Common.Policy
             DefaultProtectorPolicy = 0x7ffffc19,
 			/// <summary>The applications installed on the machines, a source of every legacy protector encoding.</summary>
 			SystemInstalledApplications = 0x7ffffc1a,
+			EncryptionAgentSettingsPolicyId = GlobalSettingsPolicy,
+			/// <summary>The empty policy that stands for a deleted one.</summary>
+			DLP_VIRTUAL_POLICY_ID = 0x7ffffc1b,
 		}
 
 		/// <summary>

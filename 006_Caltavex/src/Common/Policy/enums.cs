@@ -327,7 +327,12 @@ namespace Caltavex.Common.Policy
 		V3_4_7 = 0x200000,
 		V3_4_8 = 0x400000,
 		V3_4_9 = V3_4_8,
-		V3_4_9_SP2HF5 = V3_4_8
+		V3_4_9_SP2HF5 = V3_4_8,
+		// The agent service's names of the kinds above.
+		Client = Machine,
+		MachineSharedPolicy = Machine,
+		UserSpecificPolicy = User,
+		Shared = Base
 	}
 
 	/// <summary>

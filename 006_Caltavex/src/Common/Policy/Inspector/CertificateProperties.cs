@@ -32,19 +32,28 @@ namespace Caltavex.Common.Policy.Inspector
 		/// Whether the file carries an Authenticode signature: "Signed" or "NotSigned" (read from the
 		/// file each time).
 		/// </summary>
-		public string SignatureStatus
+		/// <summary>Whether the file is signed; set by CertResolve or from a stored resolution.</summary>
+		public bool SignatureStatus { get; set; }
+
+		/// <summary>
+		/// Reads the file's Authenticode certificate: whom it was issued to and by. A file without
+		/// one is not signed.
+		/// </summary>
+		public void CertResolve(Caltavex.Utils.Trace.Tracer tracer)
 		{
-			get
+			try
 			{
-				try
-				{
+				System.Security.Cryptography.X509Certificates.X509Certificate certificate =
 					System.Security.Cryptography.X509Certificates.X509Certificate.CreateFromSignedFile(fullName_);
-					return "Signed";
-				}
-				catch (System.Exception)
-				{
-					return "NotSigned";
-				}
+				issuedTo_ = certificate.Subject;
+				issuedBy_ = certificate.Issuer;
+				SignatureStatus = true;
+			}
+			catch (System.Exception e)
+			{
+				tracer.Debug("{0} is not signed: {1}", fullName_, e.Message);
+				issuedTo_ = issuedBy_ = string.Empty;
+				SignatureStatus = false;
 			}
 		}
 	}

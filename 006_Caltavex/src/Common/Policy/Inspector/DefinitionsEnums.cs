@@ -172,6 +172,7 @@ namespace Caltavex.Common.Policy.Inspector
         /// </summary>
         [Obsolete("Not used since 3.4.7", true)]
         DataStamps,
+        DownloadFileTypes,
     }
 
     #endregion

@@ -6,6 +6,12 @@ namespace Caltavex.Common.Policy.Inspector
     {
         None,
         Msiexec,
-        HardCoded
+        HardCoded,
+        // The application resolver's kinds: a Windows Installer package, an Add/Remove Programs
+        // entry, and a private (stand-alone) application.
+        Msi = Msiexec,
+        MSI = Msiexec,
+        ARP,
+        Private
     }
 }

@@ -29,5 +29,40 @@ namespace Caltavex.Common.Policy.Inspector
             }
             return Channels.Unrecognized;
         }
+
+        /// <summary>
+        /// The complex child of the rule's predicate (looked for inside a multi-condition child too)
+        /// that is tagged as the whitelist condition and selects the listed values, that is whose
+        /// operator is not NOT; null when the rule has none.
+        /// </summary>
+        public static ComplexPredicate GetBlacklistComplexPredicate(DataSecurityRule rule)
+        {
+            return rule == null ? null : GetBlacklistComplexPredicate_(rule.Predicate);
+        }
+
+        private static ComplexPredicate GetBlacklistComplexPredicate_(ComplexPredicate header)
+        {
+            if (header == null)
+            {
+                return null;
+            }
+            foreach (BasePredicate child in header.Children)
+            {
+                ComplexPredicate complex = child as ComplexPredicate;
+                if (complex == null)
+                {
+                    continue;
+                }
+                if (complex.Tag == PredicateTagValues.MultiCondition.ToString())
+                {
+                    return GetBlacklistComplexPredicate_(complex);
+                }
+                if (complex.Tag == PredicateTagValues.WhitelistCondition.ToString())
+                {
+                    return complex.Operator == PredicateOps.NOT ? null : complex;
+                }
+            }
+            return null;
+        }
     }
 }
