@@ -21,6 +21,15 @@ namespace Caltavex.Utils
             return string.IsNullOrEmpty(domain) || domain == "(none)" ? properties.HostName : properties.HostName + "." + domain;
         }
 
+        /// <summary>
+        /// The computer's name as its directory knows it: the host name alone on a Novell (eDirectory)
+        /// network, else the host name with its DNS domain.
+        /// </summary>
+        public static string GetFullComputerName(bool novell)
+        {
+            return novell ? IPGlobalProperties.GetIPGlobalProperties().HostName : GetFullComputerName();
+        }
+
         /// <summary>Whether the process runs on a Unix system (Linux, macOS) rather than Windows.</summary>
         public static bool IsUnix()
         {

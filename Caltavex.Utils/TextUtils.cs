@@ -52,6 +52,17 @@ namespace Caltavex.Utils
             return new ArrayList(text.Split(new string[] { delimiter }, System.StringSplitOptions.RemoveEmptyEntries));
         }
 
+        /// <summary>
+        /// The parts of the text between the delimiters, in a list made with room for that many
+        /// parts; empty parts are left out when removeEmpty is set.
+        /// </summary>
+        public static ArrayList SplitByDelimiter(string text, string delimiter, int capacity, bool removeEmpty)
+        {
+            ArrayList parts = new ArrayList(capacity);
+            parts.AddRange(text.Split(new string[] { delimiter }, removeEmpty ? System.StringSplitOptions.RemoveEmptyEntries : System.StringSplitOptions.None));
+            return parts;
+        }
+
         /// <summary>The text without the control characters that XML does not allow (below 0x20 other than tab, CR and LF).</summary>
         public static string RemoveControlChars(string text)
         {

@@ -79,6 +79,22 @@ namespace Caltavex.Utils.Config
             }
         }
 
+        /// <summary>
+        /// The text of a value as the items are written, with its type name (null for a string or a
+        /// null value, whose text is then null).
+        /// </summary>
+        public static string ValueToText(object value, out string typeName)
+        {
+            typeName = value == null || value is string ? null : TypeName_(value.GetType());
+            return value == null ? null : ValueToString_(value);
+        }
+
+        /// <summary>The value that ValueToText wrote as that text and type name.</summary>
+        public static object ValueFromText(string text, string typeName)
+        {
+            return text == null || string.IsNullOrEmpty(typeName) ? text : ValueFromString_(text, Type.GetType(typeName, true));
+        }
+
         private static string TypeName_(Type type)
         {
             return type.Assembly == typeof(object).Assembly

@@ -82,7 +82,9 @@ namespace Caltavex.Utils.Files
             string baseName = (name ?? string.Empty) + (suffix ?? string.Empty);
             string storedName = (baseName.Length == 0 ? id : baseName + "_" + id) +
                                 (string.IsNullOrEmpty(extension) ? string.Empty : "." + extension);
-            Run_(db => db.Insert(db.QueryBuilder.InsertFromValues(FILES_TABLE, new[] { "id", "name" }, new object[] { id, storedName })));
+            IQueryBuilder qb = DB.QueryBuilder.Instance;
+            Run_(db => db.Insert(qb.InsertFromValues(FILES_TABLE, new[] { qb.ColumnName("id"), qb.ColumnName("name") },
+                                                     new[] { qb.Value(id), qb.Value(storedName) })));
             File.Create(Path.Combine(folder_, storedName)).Dispose();
             return new DBFSFile(this, id, storedName);
         }
@@ -150,7 +152,8 @@ namespace Caltavex.Utils.Files
             {
                 db.StartTransaction();
                 db.Delete(qb.DeleteWhere(TAGS_TABLE, TagKey_(qb, id, tag)));
-                db.Insert(qb.InsertFromValues(TAGS_TABLE, new[] { "id", "tag", "value" }, new object[] { id, (long)tag, value }));
+                db.Insert(qb.InsertFromValues(TAGS_TABLE, new[] { qb.ColumnName("id"), qb.ColumnName("tag"), qb.ColumnName("value") },
+                                              new[] { qb.Value(id), qb.Value((long)tag), qb.Value(value) }));
                 db.Commit();
             });
         }

@@ -27,6 +27,79 @@ namespace Caltavex.Utils.Resources
             set { cultureInfo_ = value; }
         }
 
+        /// <summary>
+        /// The assembly that holds the program's own localized resources; a program sets it once at its
+        /// start, for the application domain it runs in (sub-domains keep their own).
+        /// </summary>
+        public static Assembly ResourceAssembly { get; set; }
+
+        /// <summary>Called when the program's language changes, so that windows show their texts again.</summary>
+        public delegate void DefaultConfigurationChangeHandler();
+
+        private static event DefaultConfigurationChangeHandler defaultConfigurationChanged_;
+
+        public static void AddDefaultConfigurationChangeHandler(DefaultConfigurationChangeHandler handler)
+        {
+            defaultConfigurationChanged_ += handler;
+        }
+
+        /// <summary>
+        /// Makes the culture the program's language; true when it differs from the one before (the
+        /// handlers added by AddDefaultConfigurationChangeHandler are then called).
+        /// </summary>
+        public static bool SetCulture(CultureInfo culture)
+        {
+            if (culture == null || culture.Equals(CultureInfo))
+            {
+                return false;
+            }
+            CultureInfo = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
+            DefaultConfigurationChangeHandler handler = defaultConfigurationChanged_;
+            if (handler != null)
+            {
+                handler();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The languages the program has texts in, by culture name: English, the language of the
+        /// embedded resources, and each culture folder beside the program that holds satellite
+        /// resources (e.g. bin/fr/*.resources.dll).
+        /// </summary>
+        public static IDictionary<string, CultureInfo> SupportedLanguages
+        {
+            get
+            {
+                SortedDictionary<string, CultureInfo> languages = new SortedDictionary<string, CultureInfo>();
+                languages["en"] = CultureInfo.GetCultureInfo("en");
+                foreach (string dir in Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory))
+                {
+                    if (Directory.GetFiles(dir, "*.resources.dll").Length == 0)
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        CultureInfo culture = CultureInfo.GetCultureInfo(Path.GetFileName(dir));
+                        languages[culture.Name] = culture;
+                    }
+                    catch (CultureNotFoundException)
+                    {
+                    }
+                }
+                return languages;
+            }
+        }
+
+        /// <summary>The culture's name in its own language, capitalized ("Français" for fr).</summary>
+        public static string ExtractCultureDisplayName(CultureInfo culture)
+        {
+            string name = culture.NativeName;
+            return name.Length == 0 ? name : char.ToUpper(name[0], culture) + name.Substring(1);
+        }
+
         private static System.Drawing.Font[] fonts_;
 
         /// <summary>

@@ -115,8 +115,8 @@ namespace Caltavex
 			// empty.
 			switch (node.Role)
 			{
-				case ClusterNodeRole.ManagementNode: control = new ManagementNodeInfo(); break;
-				case ClusterNodeRole.MobileNode: control = new MobileNodeInfo(); break;
+				case ClusterNodeRole.Management: control = new ManagementNodeInfo(); break;
+				case ClusterNodeRole.Mobile: control = new MobileNodeInfo(); break;
 			}
 
 			if (control == null)

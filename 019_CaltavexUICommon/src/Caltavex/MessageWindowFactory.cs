@@ -48,7 +48,7 @@ namespace Caltavex
 		//---------------------------------------------------------------------
 		public MessageWindowFactory( ResourceManager resourceManager, IAdditionalDataViewer additionalDataViewer )
 		{
-			VisibilityLevel = SettingsPolicyProperties.TrayIconVisibility.Normal;
+			VisibilityLevel = SettingsPolicyProperties.TrayIconVisibility.Full;
 			if (resourceManager == null)
 			{
 				throw new ArgumentNullException("resourceManager");
@@ -244,11 +244,11 @@ namespace Caltavex
 		//---------------------------------------------------------------------
 		private void CreateNewWindow_( WindowTemplate template, IList<UserMessage> messages, bool allowMerge )
 		{
-			// In fixed visibility only fixed windows are shown; balloon, big and popup messages
+			// In stealth visibility only fixed windows are shown; delayed, remove and popup messages
 			// are dropped but still marked handled so callers waiting on them return.
-			if ((this.VisibilityLevel == SettingsPolicyProperties.TrayIconVisibility.Fixed)
-					&& ((template.WindowType == WindowTemplate.MessageWindowType.Balloon)
-							|| (template.WindowType == WindowTemplate.MessageWindowType.Big)
+			if ((this.VisibilityLevel == SettingsPolicyProperties.TrayIconVisibility.Stealth)
+					&& ((template.WindowType == WindowTemplate.MessageWindowType.DelayedPopup)
+							|| (template.WindowType == WindowTemplate.MessageWindowType.RemoveDelayedPopup)
 							|| (template.WindowType == WindowTemplate.MessageWindowType.Popup))
 				)
 			{    //Agent is in fixed mode , popup messages are not wanted!
@@ -303,11 +303,11 @@ namespace Caltavex
 						wind = new FixedMessageWindow( true, new SplitMessagesDelegate( this.SplitMessages_ ),
 							resourceManager_, param.Template, additionalDataViewer_ );
 						break;
-					case WindowTemplate.MessageWindowType.Big:
+					case WindowTemplate.MessageWindowType.RemoveDelayedPopup:
 						wind = new RemoveDelayedPopupMessageWindow( true, new SplitMessagesDelegate( this.SplitMessages_ ),
 							resourceManager_, param.Template, additionalDataViewer_ );
 						break;
-					case WindowTemplate.MessageWindowType.Balloon:
+					case WindowTemplate.MessageWindowType.DelayedPopup:
 					case WindowTemplate.MessageWindowType.Popup:
 						wind = this.popupWindowManager_.NewWindow( false, param.Template.WindowType, new SplitMessagesDelegate( this.SplitMessages_ ),
 							resourceManager_, param.Template, additionalDataViewer_ );

@@ -1,4 +1,4 @@
-using Caltavex.Common.Login.AccessRights;
+using Rights = Caltavex.Common.Login.AccessRights.Rights;
 
 namespace Caltavex.UI.Common.Features
 {

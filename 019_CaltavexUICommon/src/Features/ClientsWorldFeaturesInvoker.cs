@@ -3,9 +3,8 @@ using Caltavex.Common.Cluster;
 namespace Caltavex.UI.Common.Features
 {
     /// <summary>
-    /// Each command runs a named feature on "clients" and needs a given access right. Most need
-    /// View, the two key grants need Edit, and GetSuspendPassword and SynchronizeVirtualOU need
-    /// RunReports.
+    /// Each command runs a named feature on "clients" and needs a given access right. The two key
+    /// grants need Write; all the others need Read.
     /// </summary>
     public class ClientsWorldFeaturesInvoker : BaseFeaturesInvoker
     {
@@ -31,64 +30,64 @@ namespace Caltavex.UI.Common.Features
 
         public void ExportClients()
         {
-            ExecuteFeature(Features.ExportClients, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.ExportClients, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void RefreshClientWorld()
         {
-            ExecuteFeature(Features.RefreshClientWorld, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.RefreshClientWorld, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void GrantDataRecoveryKey()
         {
-            ExecuteFeature(Features.GrantDataRecoveryKey, "clients", Caltavex.Common.Login.AccessRights.Rights.Edit);
+            ExecuteFeature(Features.GrantDataRecoveryKey, "clients", Caltavex.Common.Login.AccessRights.Rights.Write);
         }
 
         public void GrantOneTimeAccessKey()
         {
-            ExecuteFeature(Features.GrantOneTimeAccessKey, "clients", Caltavex.Common.Login.AccessRights.Rights.Edit);
+            ExecuteFeature(Features.GrantOneTimeAccessKey, "clients", Caltavex.Common.Login.AccessRights.Rights.Write);
         }
 
         public void ActivateClientWorld()
         {
-            ExecuteFeature(Features.ActivateClientWorld, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.ActivateClientWorld, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void GetSuspendPassword()
         {
-            ExecuteFeature(Features.GetSuspendPassword, "clients", Caltavex.Common.Login.AccessRights.Rights.RunReports);
+            ExecuteFeature(Features.GetSuspendPassword, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void CollectLogs()
         {
-            ExecuteFeature(Features.CollectLogs, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.CollectLogs, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void UpdatePolicy()
         {
-            ExecuteFeature(Features.UpdatePolicy, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.UpdatePolicy, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void AuditDevices()
         {
-            ExecuteFeature(Features.AuditDevices, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.AuditDevices, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void ShowClientTasks()
         {
-            ExecuteFeature(Features.ShowClientTasks, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            ExecuteFeature(Features.ShowClientTasks, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public void SynchronizeVirtualOU()
         {
-            ExecuteFeature(Features.SynchronizeVirtualOU, "clients", Caltavex.Common.Login.AccessRights.Rights.RunReports);
+            ExecuteFeature(Features.SynchronizeVirtualOU, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
 
         public ClusterNode[] GetAllClusterNodes()
         {
             // The cast throws InvalidCastException if the feature result is not a ClusterNode
             // array. A null result passes through as null.
-            return (ClusterNode[])ExecuteFeature(Features.GetAllClusterNodes, "clients", Caltavex.Common.Login.AccessRights.Rights.View);
+            return (ClusterNode[])ExecuteFeature(Features.GetAllClusterNodes, "clients", Caltavex.Common.Login.AccessRights.Rights.Read);
         }
     }
 }

@@ -29,44 +29,44 @@ namespace Caltavex.UI.Common.Features
 
 		public void ActivateLogsWorld(  )
 		{
-			// Every log feature here is gated on the "logs" area with the Enabled right. The check
+			// Every log feature here is gated on the "logs" area with the Read right. The check
 			// and the dispatch both happen inside ExecuteFeature.
-			ExecuteFeature( Features.ActivateLogsWorld, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature( Features.ActivateLogsWorld, "logs", AccessRights.Rights.Read );
 		}
 
 		public void NewAllClientEventsQuery(  )
 		{
-			ExecuteFeature( Features.NewAllClientEventsQuery, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature( Features.NewAllClientEventsQuery, "logs", AccessRights.Rights.Read );
 		}
 
 		public void NewDataEventsQuery(  )
 		{
-			ExecuteFeature( Features.NewDataEventsQuery, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature( Features.NewDataEventsQuery, "logs", AccessRights.Rights.Read );
 		}
 
 		public void NewDeviceEventsQuery(  )
 		{
-			ExecuteFeature( Features.NewDeviceEventsQuery, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature( Features.NewDeviceEventsQuery, "logs", AccessRights.Rights.Read );
 		}
 		
 		public void NewHdeEventsQuery()
 		{
-			ExecuteFeature(Features.NewHdeEventsQuery, "logs", AccessRights.Rights.Enabled);
+			ExecuteFeature(Features.NewHdeEventsQuery, "logs", AccessRights.Rights.Read);
 		}
 
         public void NewMediaEncriptionQuery()
         {
-            ExecuteFeature(Features.NewMediaEncriptionQuery, "logs", AccessRights.Rights.Enabled);
+            ExecuteFeature(Features.NewMediaEncriptionQuery, "logs", AccessRights.Rights.Read);
         }
         
         public void NewAdminEventsQuery(  )
 		{
-			ExecuteFeature(Features.NewAdminEventsQuery, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature(Features.NewAdminEventsQuery, "logs", AccessRights.Rights.Read );
 		}
 
 		public void NewServerEventsQuery(  )
 		{
-			ExecuteFeature(Features.NewServerEventsQuery, "logs", AccessRights.Rights.Enabled );
+			ExecuteFeature(Features.NewServerEventsQuery, "logs", AccessRights.Rights.Read );
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace Caltavex.UI.Common.Features
 		/// </summary>
 		public void OpenEventQuery( Caltavex.Common.Queries.DataSource.Types type, Caltavex.Common.Queries.Query query )
 		{
-			ExecuteFeature(Features.OpenEventQuery, "logs", AccessRights.Rights.Enabled, 
+			ExecuteFeature(Features.OpenEventQuery, "logs", AccessRights.Rights.Read, 
 				type, 
 				query );
 		}
@@ -86,7 +86,7 @@ namespace Caltavex.UI.Common.Features
 		public void OpenEventQueryWithTree( Caltavex.Common.Queries.DataSource.Types type, Caltavex.Common.Queries.Query query,
             object exTreeState)
         {
-			ExecuteFeature(Features.OpenEventQueryWithTree, "logs", AccessRights.Rights.Enabled, 
+			ExecuteFeature(Features.OpenEventQueryWithTree, "logs", AccessRights.Rights.Read, 
 				type, 
 				query , 
 				exTreeState );
@@ -98,12 +98,12 @@ namespace Caltavex.UI.Common.Features
 		/// </summary>
 		public SortedList GetRecentlyViewedQueries(  )
 		{
-			return (SortedList)ExecuteFeature( Features.GetRecentlyViewedQueries, "logs", AccessRights.Rights.Enabled );
+			return (SortedList)ExecuteFeature( Features.GetRecentlyViewedQueries, "logs", AccessRights.Rights.Read );
 		}
 
         public void OpenEventQueryWithQueryData(QueryData queryData)
         {
-            ExecuteFeature(Features.OpenEventQueryWithQueryData, "logs", AccessRights.Rights.Enabled, queryData);
+            ExecuteFeature(Features.OpenEventQueryWithQueryData, "logs", AccessRights.Rights.Read, queryData);
         }
     }
 }

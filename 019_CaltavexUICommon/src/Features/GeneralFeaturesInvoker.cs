@@ -1,6 +1,6 @@
 using System;
 using Caltavex.Common.Mail;
-using Caltavex.Common.Login.AccessRights;
+using Rights = Caltavex.Common.Login.AccessRights.Rights;
 
 namespace Caltavex.UI.Common.Features
 {

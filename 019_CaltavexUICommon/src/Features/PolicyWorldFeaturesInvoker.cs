@@ -6,7 +6,7 @@ using Caltavex.Common.Policy.Inspector;
 namespace Caltavex.UI.Common.Features
 {
 	/// <summary>
-	/// Each method starts one policy-area feature by its registered name, guarded by ViewModule on
+	/// Each method starts one policy-area feature by its registered name, guarded by Read on
 	/// the "policies" permission; ExecuteFeature's check and dispatch live in the base class.
 	/// </summary>
 	public class PolicyWorldFeaturesInvoker : BaseFeaturesInvoker
@@ -48,29 +48,29 @@ namespace Caltavex.UI.Common.Features
 
 		public void ActivatePolicyWorld()
 		{
-			// Every method passes the same "policies" permission and ViewModule right, so a user
+			// Every method passes the same "policies" permission and Read right, so a user
 			// allowed to view the module may also create, open or update policies through here.
-			this.ExecuteFeature(Features.ActivatePolicyWorld, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.ActivatePolicyWorld, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewProtectorPolicy()
 		{
-			this.ExecuteFeature(Features.NewProtectorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewProtectorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewEncryptorPolicy()
 		{
-			this.ExecuteFeature(Features.NewEncryptorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewEncryptorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewInspectorPolicy()
 		{
-			this.ExecuteFeature(Features.NewInspectorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewInspectorPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewMobilePolicy()
 		{
-			this.ExecuteFeature(Features.NewMobilePolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewMobilePolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
         /// <summary>
@@ -78,22 +78,22 @@ namespace Caltavex.UI.Common.Features
         /// </summary>
         public void UpdateClassificationSensitivity(Dictionary<string, string> sensitivityNames)
         {
-            this.ExecuteFeature(Features.UpdateClassificationSensitivity, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule, sensitivityNames);
+            this.ExecuteFeature(Features.UpdateClassificationSensitivity, "policies", Caltavex.Common.Login.AccessRights.Rights.Read, sensitivityNames);
         }
 
 		public void NewMediaEncryptionPolicy()
 		{
-			this.ExecuteFeature(Features.NewMediaEncryptionPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewMediaEncryptionPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewClassification()
 		{
-			this.ExecuteFeature(Features.NewClassification, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewClassification, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		public void NewDiscoveryPolicy()
 		{
-			this.ExecuteFeature(Features.NewDiscoveryPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.ViewModule);
+			this.ExecuteFeature(Features.NewDiscoveryPolicy, "policies", Caltavex.Common.Login.AccessRights.Rights.Read);
 		}
 
 		/// <summary>
@@ -102,12 +102,12 @@ namespace Caltavex.UI.Common.Features
 		/// </summary>
 		public void OpenDlpPolicy(PolicyCategory category, object policy)
 		{
-			this.ExecuteFeature(Features.OpenDlpPolicy, "policies", AccessRights.Rights.ViewModule, category, policy);
+			this.ExecuteFeature(Features.OpenDlpPolicy, "policies", AccessRights.Rights.Read, category, policy);
 		}
 
 		public void OpenDlpPanel(PolicyCategory category)
 		{
-			this.ExecuteFeature(Features.OpenDlpPanel, "policies", AccessRights.Rights.ViewModule, category);
+			this.ExecuteFeature(Features.OpenDlpPanel, "policies", AccessRights.Rights.Read, category);
 		}
         /// <summary>
         /// Order here is predicate type, then definition id, then item id; the feature reads them
@@ -115,22 +115,22 @@ namespace Caltavex.UI.Common.Features
         /// </summary>
         public void OpenClassificationRule(PredicateTypes predicateType, object defId, object itemId)
         {
-            this.ExecuteFeature(Features.OpenClassificationRule, "policies", AccessRights.Rights.ViewModule, predicateType, defId, itemId);
+            this.ExecuteFeature(Features.OpenClassificationRule, "policies", AccessRights.Rights.Read, predicateType, defId, itemId);
         }
 
         public void OpenClassification(object defId, object itemId)
         {
-            this.ExecuteFeature(Features.OpenClassification, "policies", AccessRights.Rights.ViewModule, defId, itemId);
+            this.ExecuteFeature(Features.OpenClassification, "policies", AccessRights.Rights.Read, defId, itemId);
         }
 
 		public void OpenPolicyByDataSecurityRule(object defId, object itemId)
 		{
-			this.ExecuteFeature(Features.OpenPolicyByDataSecurityRule, "policies", AccessRights.Rights.ViewModule, defId, itemId);
+			this.ExecuteFeature(Features.OpenPolicyByDataSecurityRule, "policies", AccessRights.Rights.Read, defId, itemId);
 		}
 
 		public void OpenPolicyByName(string policyName)
 		{
-			this.ExecuteFeature(Features.OpenPolicyByName, "policies", AccessRights.Rights.ViewModule, policyName);
+			this.ExecuteFeature(Features.OpenPolicyByName, "policies", AccessRights.Rights.Read, policyName);
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace Caltavex.UI.Common.Features
 		{
 			// Returns null when access is denied and the base class reports the denial through a
 			// handler rather than throwing.
-			return (SortedList)this.ExecuteFeature(Features.GetRecentPolicies, "policies", AccessRights.Rights.ViewModule);
+			return (SortedList)this.ExecuteFeature(Features.GetRecentPolicies, "policies", AccessRights.Rights.Read);
 		}
 	}
 }

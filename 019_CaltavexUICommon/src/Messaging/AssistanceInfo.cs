@@ -85,7 +85,7 @@ namespace  Caltavex.UI.Common.Messaging
             AssistanceInfo info = new AssistanceInfo(expalnationText, email, phone, url);
             // The width attribute is required here; Convert.ToInt32 throws if it is not a whole
             // number, so a parsed value replaces the default of 400.
-            info.width_ = System.Convert.ToInt32(xEle.Attributes[Caltavex.UI.Common.Templates.WindowTemplate.Xml.width].Value);
+            info.width_ = System.Convert.ToInt32(xEle.Attributes[Caltavex.WindowTemplate.Xml.width].Value);
             info.PhoneLabel = phoneLabel;
             info.EmailLabel = emailLabel;
             info.UrlLabel = urlLabel;
@@ -126,10 +126,10 @@ namespace  Caltavex.UI.Common.Messaging
             XmlDocument xDom = new XmlDocument();
             // The root is written as a generic template input element tagged with the
             // assistance-info control type and id, not as the ROOT_TAG name.
-            XmlElement xEle = xDom.CreateElement(Caltavex.UI.Common.Templates.WindowTemplate.Xml.Input);
-            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.UI.Common.Templates.WindowTemplate.Xml.type, Caltavex.UI.Common.Templates.TemplateControlTypes.AssistanceInfo.ToString(), false);
-            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.UI.Common.Templates.WindowTemplate.Xml.ctlId, Caltavex.Common.Agent.Interfaces.MessageContextItems.AssistanceInfoControlId, false);
-            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.UI.Common.Templates.WindowTemplate.Xml.width, width_.ToString(), false);
+            XmlElement xEle = xDom.CreateElement(Caltavex.WindowTemplate.Xml.Input);
+            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.WindowTemplate.Xml.type, Caltavex.UI.Common.Messaging.TemplateControlTypes.AssistanceInfo.ToString(), false);
+            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.WindowTemplate.Xml.ctlId, Caltavex.Common.Agent.Interfaces.MessageContextItems.AssistanceInfoControlId, false);
+            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.WindowTemplate.Xml.width, width_.ToString(), false);
             
             Caltavex.Utils.Xml.XmlUtils.AddChildElement(xEle, xDom, AssistanceInfo.Xml.EXPLANATION_TEXT_TAG, explanationText_);
             // Children are written in phone, e-mail, URL order; Parse reads them by name, so the
@@ -147,8 +147,8 @@ namespace  Caltavex.UI.Common.Messaging
         private XmlElement CreateAssistanceElement_(XmlDocument xDoc, string tag, string label, string value)
         {
             XmlElement xEle = xDoc.CreateElement(tag);
-            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.UI.Common.Templates.WindowTemplate.Xml.Label, label, false);
-            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.UI.Common.Templates.WindowTemplate.Xml.value, value, false);
+            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.WindowTemplate.Xml.Label, label, false);
+            Caltavex.Utils.Xml.XmlUtils.SetAttributeValue(xEle, Caltavex.WindowTemplate.Xml.value, value, false);
             
             return xEle;
         }

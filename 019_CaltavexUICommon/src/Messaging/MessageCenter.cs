@@ -144,7 +144,7 @@ namespace Caltavex.UI.Common.Messaging
 			{
 				// A cancelled operation is rethrown without being logged as an error. Any other
 				// abort is logged, then rethrown.
-				if (aborted.Error != ErrorCode.OperationCanceled)
+				if (aborted.Error != Errors.ERROR_USER_INTERRUPT)
 				{
 					tracer_.Error(aborted,"Failed handling message");
 				}

@@ -97,21 +97,21 @@ namespace Caltavex.UI.Common.Messaging
                 case WindowTemplate.IconTypes.ReadOnly:
                     image = large ? readOnlyLargeIcon_ : readOnlySmallIcon_;
                     break;
-                case WindowTemplate.IconTypes.ScanAv:
+                case WindowTemplate.IconTypes.AntiVirus:
                     image = large ? scanAVLargeIcon_ : scanAVSmallIcon_;
                     break;
-                case WindowTemplate.IconTypes.FileClassification:
+                case WindowTemplate.IconTypes.Classify:
                     image = large ? classifyLargeIcon_ : classifySmallIcon_;
                     break;
                 // The hide and show file message icons come in one size only, so the large flag is
                 // ignored for them.
-                case WindowTemplate.IconTypes.HideFileMessage:
+                case WindowTemplate.IconTypes.HideFileMessages:
                     image = HideFileMessagelIcon_;
                     break;
-                case WindowTemplate.IconTypes.ShowFileMessage:
+                case WindowTemplate.IconTypes.ShowFileMessages:
                     image = ShowFileMessagesIcon_;
                     break;
-                case WindowTemplate.IconTypes.UATPChallenge:
+                case WindowTemplate.IconTypes.UATP:
                     image = large ? uatpLargeIcon_ : uatpSmallIcon_;
                     break;
             }

@@ -8,7 +8,7 @@ using System.Resources;
 using System.Text;
 using System.Windows.Forms;
 
-using MessageCenter;
+using Strings = Caltavex.UI.Common.Messaging.MessageCenter.Strings;
 
 using Qios.DevSuite.Components;
 

@@ -188,8 +188,8 @@ namespace Caltavex.UI.Common.Messaging
 		{
 			InitializeComponent();
 			txtSubject_.TextBoxArea.Text = template.Subject;
-			// Shows the end-user variant of the body.
-			txtBody_.TextBoxArea.Text = template.GetBody(MobileBodyType.Enduser);
+			// Shows the plain-text body.
+			txtBody_.TextBoxArea.Text = template.GetBody(MobileBodyType.PlainText);
 			Localize_(resourceManager);
 			smallLogo_ = Image.FromStream(new MemoryStream(BrandingUtils.GetImage(MessageCenterConstants.SMALL_LOGO))).Clone() as Image;
 			largeLogo_ = Image.FromStream(new MemoryStream(BrandingUtils.GetImage(MessageCenterConstants.LARGE_LOGO))).Clone() as Image;

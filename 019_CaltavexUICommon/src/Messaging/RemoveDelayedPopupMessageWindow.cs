@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Resources;
 using Caltavex.Utils.Trace;
 
-using MessageType = Caltavex.UI.Common.Messaging.WindowTemplate.LayoutType;
+using MessageType = Caltavex.WindowTemplate.LayoutType;
 
 namespace Caltavex.UI.Common.Messaging
 {

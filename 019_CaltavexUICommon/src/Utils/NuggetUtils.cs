@@ -5,7 +5,6 @@ using Xceed.Grid;
 using Qios.DevSuite.Components;
 using Xceed.UI;
 using Xceed.SmartUI;
-using Xceed.Utils.Collections;
 
 namespace Caltavex.UI.Common.Utils
 {

@@ -69,8 +69,17 @@ namespace Xceed.Editors
         }
     }
 
-    public class WinTextBox : UserControl
+    public class WinTextBox : UserControl, System.ComponentModel.ISupportInitialize
     {
+        /// <summary>Designer code brackets its settings with these; nothing waits for the end.</summary>
+        void System.ComponentModel.ISupportInitialize.BeginInit()
+        {
+        }
+
+        void System.ComponentModel.ISupportInitialize.EndInit()
+        {
+        }
+
         private readonly TextBoxArea textBoxArea_;
         private WinButton dropDownButton_;
         private EnhancedBorderStyle borderStyle_ = EnhancedBorderStyle.Fixed3D;

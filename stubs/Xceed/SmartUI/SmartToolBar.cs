@@ -82,8 +82,17 @@ namespace Xceed.SmartUI.Controls.ToolBar
         }
     }
 
-    public class SmartToolBar : UserControl
+    public class SmartToolBar : UserControl, System.ComponentModel.ISupportInitialize
     {
+        /// <summary>Designer code brackets its settings with these; nothing waits for the end.</summary>
+        void System.ComponentModel.ISupportInitialize.BeginInit()
+        {
+        }
+
+        void System.ComponentModel.ISupportInitialize.EndInit()
+        {
+        }
+
         private readonly ToolStrip strip_ = new ToolStrip { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden };
 
         public SmartToolBar(IContainer container)

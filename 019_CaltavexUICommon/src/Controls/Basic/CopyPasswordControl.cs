@@ -61,7 +61,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 		public CopyPasswordControl()
 		{	
 			InitializeComponent();
-			this.mailLauncher_ = new MailLauncher(Trace.TracerFactory.GetDefaultTracer(), true);
+			this.mailLauncher_ = new MailLauncher(Caltavex.Utils.Trace.TracerFactory.GetDefaultTracer(), true);
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Caltavex.Utils.Resources;
 using Caltavex.UI.Common.Controls.Layout;
-using Syncfusion.Drawing;
 using Syncfusion.Windows.Forms;
 
 using Xceed.UI;

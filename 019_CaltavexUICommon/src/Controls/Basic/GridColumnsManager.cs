@@ -6,7 +6,6 @@ using System.IO;
 
 using Xceed.Grid;
 using Xceed.Grid.Collections;
-using Xceed.Utils.Collections;
 
 using Caltavex.Utils.AppStore;
 

@@ -21,11 +21,6 @@ using Caltavex.Utils.DependencyInjection;
 namespace Caltavex.UI.Common.Controls.Basic
 {
 	/// <summary>
-	/// Required delegate for opening the select object form. The arguments are the same as for the base ObjectSelector form
-	/// </summary>
-	public delegate void OpenSelectObjectFormDelegate(OpenSelectObjectFormArgs args);
-	
-	/// <summary>
 	/// Summary description for ObjectAssociationsGrid.
 	/// </summary>
 	public class ObjectAssociationsGrid : UserControl
@@ -225,7 +220,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 
 			// Default types offered by the picker: everything the New tool filters on except
 			// Domain.
-			AvailableFilters = DirectoryObject.ObjectType.OU | DirectoryObject.ObjectType.Computer | DirectoryObject.ObjectType.User | DirectoryObject.ObjectType.Group | DirectoryObject.ObjectType.Contact | DirectoryObject.ObjectType.OUByDomain;
+			AvailableFilters = DirectoryObject.ObjectType.OU | DirectoryObject.ObjectType.Computer | DirectoryObject.ObjectType.User | DirectoryObject.ObjectType.Group;
 		}
 		#endregion
 				
@@ -351,7 +346,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 		/// <summary>
 		/// Defines the types of directory objects that the user will be able to associate
 		/// in this form.
-		/// Default value: OU | Computer | User | Group | Contact | OUByDomain
+		/// Default value: OU | Computer | User | Group
 		/// </summary>
 		public DirectoryObject.ObjectType AvailableFilters
 		{
@@ -828,12 +823,12 @@ namespace Caltavex.UI.Common.Controls.Basic
 
 		private static bool _IsApplyToMachine(PolicyOptions options)
 		{
-			return ((options != PolicyOptions.Disabled) && ((options & PolicyOptions.ApplyToMachine) != 0));
+			return ((options != PolicyOptions.None) && ((options & PolicyOptions.ApplyToMachine) != 0));
 		}
 
 		private static bool _IsApplyToUser(PolicyOptions options)
 		{
-			return ((options != PolicyOptions.Disabled) && ((options & PolicyOptions.ApplyToUser) != 0));
+			return ((options != PolicyOptions.None) && ((options & PolicyOptions.ApplyToUser) != 0));
 		}
 
 		private void _SelectObjectFormClosedHandler(DirectoryObject [] objs)
@@ -850,7 +845,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 			_HideInstructionRow();
 
 			//insert relevant filters
-			DirectoryObject.ObjectType filters = DirectoryObject.ObjectType.Domain | DirectoryObject.ObjectType.OU | DirectoryObject.ObjectType.Computer | DirectoryObject.ObjectType.User | DirectoryObject.ObjectType.Group | DirectoryObject.ObjectType.Contact | DirectoryObject.ObjectType.OUByDomain;
+			DirectoryObject.ObjectType filters = DirectoryObject.ObjectType.Domain | DirectoryObject.ObjectType.OU | DirectoryObject.ObjectType.Computer | DirectoryObject.ObjectType.User | DirectoryObject.ObjectType.Group;
 			// Both the closed delegate and the apply delegate end in _ApplyClickedHandler, so
 			// objects arrive through either path and are de-duplicated the same way.
 			OpenSelectObjectFormArgs SelectObjectArgs = new OpenSelectObjectFormArgs(true, true, filters, new SelectObjectFormClosedDelegate(_SelectObjectFormClosedHandler), new ApplyClickedDelegate(_ApplyClickedHandler));

@@ -1,4 +1,4 @@
-using Caltavex.Common.Domain.DirectoryObject;
+using Caltavex.Common.Domain;
 
 namespace Caltavex.UI.Common.Controls.Basic
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
-using Caltavex.UI.Common.Controls.Explorer;
 using Caltavex.UI.Common.Controls.Layout;
 using Caltavex.UI.Common.Utils;
 using Caltavex.Utils.Crypto;
@@ -86,7 +85,7 @@ namespace Caltavex.UI.Common.Controls.Basic
             // Hashes the current raw text on every read, so it changes whenever the box does.
             get
             {
-                return BasicCryptoUtils.GetPasswordHash64(this._passwordTextBox.TextBoxArea.Text);
+                return BasicCryptoUtils.ComputeHash64(this._passwordTextBox.TextBoxArea.Text);
             }
         }
 

@@ -5,12 +5,9 @@ using System.Resources;
 using System.Reflection;
 using System.Windows.Forms;
 using Caltavex.Utils.Resources;
-using Caltavex.Utils.Misc;
-using Caltavex.Utils.Internal;
 using Caltavex.Common.Policy;
 using Caltavex.UI.Common.Controls.Layout;
 using Caltavex.UI.Common.Utils;
-using Caltavex.UI.Common.Controls.Messaging;
 
 
 namespace Caltavex.UI.Common.Controls.Basic
@@ -58,7 +55,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 
             // This must follow InitializeComponent, which creates the radio buttons this setter
             // checks.
-            ApplyTo = PolicyOptions.UsersAndComputers;
+            ApplyTo = PolicyOptions.ApplyToMachineAndUser;
             helpButton_.HelpTopic = HelpTopics.CommonControls.PolicyOptions;
 
             // Set icon
@@ -115,13 +112,13 @@ namespace Caltavex.UI.Common.Controls.Basic
             {
                 // First check which option is enabled
                 if (usersAndComputerOption_.Checked == true)
-                    return PolicyOptions.UsersAndComputers;
+                    return PolicyOptions.ApplyToMachineAndUser;
 
                 if (computersOption_.Checked == true)
-                    return PolicyOptions.Computers;
+                    return PolicyOptions.ApplyToMachine;
 
                 else if (usersOptions_.Checked == true)
-                    return PolicyOptions.Users;
+                    return PolicyOptions.ApplyToUser;
 
                 else
                     return 0;
@@ -132,19 +129,19 @@ namespace Caltavex.UI.Common.Controls.Basic
             {
                 // The exact match is tested first, so this value never reaches the single-bit
                 // tests below.
-                if (value == PolicyOptions.UsersAndComputers)
+                if (value == PolicyOptions.ApplyToMachineAndUser)
                 {
                     usersAndComputerOption_.Checked = true;
                     computersOption_.Checked = false;
                     usersOptions_.Checked = false;
                 }
-                else if ((value & PolicyOptions.Computers) != 0)
+                else if ((value & PolicyOptions.ApplyToMachine) != 0)
                 {
                     usersAndComputerOption_.Checked = false;
                     computersOption_.Checked = true;
                     usersOptions_.Checked = false;
                 }
-                else if ((value & PolicyOptions.Users) != 0)
+                else if ((value & PolicyOptions.ApplyToUser) != 0)
                 {
                     usersAndComputerOption_.Checked = true;
                     computersOption_.Checked = false;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 
 using Xceed.Grid;
-using Xceed.Grid.Editors;
 using Caltavex.UI.Common;
 using Xceed.Editors;
 

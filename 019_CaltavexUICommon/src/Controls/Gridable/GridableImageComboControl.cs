@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Xceed.Grid;
 using Xceed.UI;
-using Utils;
 
 namespace Caltavex.UI.Common.Controls.Gridable
 {

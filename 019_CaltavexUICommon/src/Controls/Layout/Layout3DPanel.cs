@@ -2,10 +2,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Caltavex.UI.Common.Controls.BasicControls;
-using Caltavex.UI.Common.Helpers;
-using Caltavex.UI.Common.Models;
-using Caltavex.UI.Common.Styles3D;
 
 using Syncfusion.Windows.Forms.Tools;
 

@@ -24,11 +24,12 @@ namespace Caltavex.UI.Common.Controls.Layout
             get
             {
                 // The regular font is returned only while the flag is raised during OnMouseEnter.
-                // At every other time the getter reports the underlined font.
+                // At every other time the getter reports the underlined font, or the base font
+                // while the base constructor (AutoSize) measures the text before it exists.
                 if (_onMouseEnter)
                     return _regularFont;
                 else
-                    return _underlinedFont;
+                    return _underlinedFont ?? base.Font;
             }
             set
             {
