@@ -4,9 +4,6 @@ using System.Diagnostics;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.Policy;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.WindowsAPIWrappers;
-using Caltavex.Utils.WindowsAPIWrappers.Impersonation;
-using Caltavex.Utils.WindowsAPIWrappers.Win32.User32;
 
 namespace Caltavex
 {
@@ -67,7 +64,7 @@ namespace Caltavex
             // Message types not listed here get only the base scope and type fields.
             switch (messageType)
             {
-                case AdminMessageTypes.SUSPEND:
+                case AdminMessageTypes.SuspendProtection:
                     // The first parameter must be boxed as a long; any other boxed type makes this
                     // unboxing cast throw.
                     msgContext[MessageContextItems.Duration] = (long)messageParameters[0];

@@ -1,5 +1,4 @@
 using Caltavex.Utils.Config;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

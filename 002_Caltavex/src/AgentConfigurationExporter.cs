@@ -41,7 +41,7 @@ namespace Caltavex {
 
             // Each feature is exported on its own, so a policy can be written once per feature it
             // is returned for.
-            List<string> features = SecurityFeatures.GetAllNames();
+            IEnumerable<string> features = SecurityFeatures.GetAllNames();
 
             foreach (string feature in features) {
                 IEnumerable<DlpPolicy> policies = GetPolicies_(feature);

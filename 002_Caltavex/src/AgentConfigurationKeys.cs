@@ -27,7 +27,7 @@ namespace Caltavex {
         /// Not a const because it is derived at runtime from the enum member name, so it follows
         /// any rename of that member.
         /// </summary>
-        public static readonly string DirectoryProvider = SettingsPolicyProperties.DirectoryProvider.ToString();
+        public static readonly string DirectoryProvider = SettingsPolicyProperties.DirectoryProvider.DirectoryProvider.ToString();
         public const string EncryptorPolicyRevisions = "EncryptorPolicyRevisions";
         public const string PublishedServerConfiguration = "PublishedServerConfiguration";
         public const string PolicyDistributionProvider = "PolicyDistributionProvider";

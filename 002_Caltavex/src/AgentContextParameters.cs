@@ -1,11 +1,6 @@
-using Caltavex.Utils.Common;
-using Caltavex.Utils.Encryption;
-using Caltavex.Utils.Logging;
 using Caltavex.Utils.Config;
-using Caltavex.Sphinx.Wrapper;
 
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

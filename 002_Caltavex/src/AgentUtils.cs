@@ -7,7 +7,6 @@ using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.Events;
 using Caltavex.Utils;
-using Caltavex.Utils.Logging;
 
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Crypto;
@@ -15,7 +14,6 @@ using Caltavex.Utils.Trace;
 using Caltavex.Common.Agent;
 using Caltavex.Utils.Resources;
 using Caltavex.Common.Agent.Interfaces;
-using Caltavex.Utils.Internationalization;
 using Caltavex.Utils.WinOS;
 using packetVersion_ = System.UInt32;
 using macVersion_ = System.UInt64;
@@ -306,7 +304,7 @@ namespace Caltavex
 
             var directoryProvider = Convert.ToString(config[AgentConfigurationKeys.DirectoryProvider]);
             // Compares against the enum name exactly, so the configured value must match its case.
-            return DirectoryProviders.Novell.ToString() == directoryProvider;
+            return DirectoryProviders.eDirectory.ToString() == directoryProvider;
         }
 
         /// <summary>

@@ -185,7 +185,7 @@ namespace Caltavex {
             }
             // Indexes entry 0, so this relies on the earlier fill having added at least one
             // installer entry.
-            return isFirstTime && appProps.InstallerPropArray[0].InstType == InstallerType.Private;
+            return isFirstTime && ((InstallerProperties)appProps.InstallerPropArray[0]).InstType == InstallerType.Private;
         }
 
         private void WaitForCacheReady_() {

@@ -41,6 +41,11 @@ namespace Caltavex {
         public const string Reporting = "1.0.195.0";
 
         /// <summary>
+        /// The agent's version (the version its install event reports).
+        /// </summary>
+        public const string APPLICATION_VERSION = "3.4.10111.0";
+
+        /// <summary>
         /// Shared by both overloads so splitting and rejoining always use the same separator.
         /// </summary>
         private const char _VersionPartsSeparator = '.';

@@ -1,6 +1,5 @@
 using System;
 
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -1,4 +1,3 @@
-using Caltavex.Utils.Debug;
 namespace Caltavex {
     /// <summary>
     /// Reports whether an asynchronous send of events succeeded.

@@ -12,7 +12,6 @@ using System.Text;
 using Caltavex.Utils.Collections;
 using System.Security.Cryptography;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Common.Policy.Inspector.Types.FileInspection;
 using packetVersion_ = System.UInt32;
 using macVersion_ = System.UInt64;
 using xferSizeVersion_ = System.UInt32;

@@ -1,6 +1,5 @@
 using System;
 using Caltavex.Common.Cluster;
-using Caltavex.Common.Domain.ClusterNodeStatus;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Scheduler;
 using Caltavex.Utils.Trace;

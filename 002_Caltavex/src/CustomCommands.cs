@@ -130,7 +130,7 @@ namespace Caltavex
                 serviceConfig_.AcquireModificationLock();
                 // If the assignment throws, ReleaseModificationLock is skipped and the lock stays
                 // held.
-                serviceConfig_[Common.Policy.SettingsPolicyProperties.Policy.SERVER.ToString()] = serverURL;
+                serviceConfig_[Common.Policy.SettingsPolicyProperties.Policy.PolicyWebServiceURL.ToString()] = serverURL;
                 serviceConfig_.ReleaseModificationLock();
                 // The override is deleted only after the new server has been stored, so a failed
                 // update leaves it for the next try.

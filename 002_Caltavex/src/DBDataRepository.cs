@@ -128,12 +128,12 @@ namespace Caltavex {
                         // Define the where predicate to check that the key doesn't already exist
                         // "WHERE key = :key";
                         IPredicate wherePredicate =
-                            PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.key.ToString(), key);
+                            PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.Key.ToString(), key);
 
                         // Create a count query: spQuery =
                         // SELECT COUNT(key) FROM datastorage WHERE key = :key
                         ISelect spQuery = qb.Select(
-                                new IExpression[] { qb.FuncCount(qb.ColumnName(DataRepositoryConsts.DataTableColumns.key.ToString())) },
+                                new IExpression[] { qb.FuncCount(qb.ColumnName(DataRepositoryConsts.DataTableColumns.Key.ToString())) },
                                 fromDataStorage_, wherePredicate, null, null);
 
                         // COUNT may come back as int or long depending on the provider;
@@ -166,7 +166,7 @@ namespace Caltavex {
                                 // WHERE key = :key
                                 IUpdateFromValues sqlQuery = qb.UpdateFromValues(
                                                         "datastorage",
-                                                        new IColumnAssignment[] { qb.ColumnAssignment(DataRepositoryConsts.DataTableColumns.value.ToString(), qb.Value(data)) },
+                                                        new IColumnAssignment[] { qb.ColumnAssignment(DataRepositoryConsts.DataTableColumns.Data.ToString(), qb.Value(data)) },
                                                         wherePredicate);
 
                                 dbManager.Update(sqlQuery);
@@ -227,7 +227,7 @@ namespace Caltavex {
                     IQueryBuilder qb = dbManager.QueryBuilder;
 
                     IPredicate wherePredicate =
-                            PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.key.ToString(), key);
+                            PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.Key.ToString(), key);
 
                     // Create a get query: 
                     // SELECT * 
@@ -258,7 +258,7 @@ namespace Caltavex {
                             // instead of picking one row.
                             if (dt.Rows.Count == 1) {
                                 // One matching row - key exists
-                                retVal = Convert.ToString(dt.Rows[0][DataRepositoryConsts.DataTableColumns.value.ToString()]);
+                                retVal = Convert.ToString(dt.Rows[0][DataRepositoryConsts.DataTableColumns.Data.ToString()]);
                             }
                             else {
                                 // Something's wrong within the data source
@@ -300,7 +300,7 @@ namespace Caltavex {
                     // Define the where predicate matching the key
                     // "WHERE key = :key";
                     IPredicate wherePredicate =
-                        PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.key.ToString(), key);
+                        PredicateUtils.CreateEqualsPredicate(qb, DataRepositoryConsts.DataTableColumns.Key.ToString(), key);
 
                     // Create a delete query
                     // DELETE FROM datastorage WHERE key = :key;
@@ -415,8 +415,8 @@ namespace Caltavex {
 
                 // This column order is shared by every insert and select; key comes before value.
                 dataStorageColumns_ = new IColumnName[]{
-                        qb.ColumnName(DataRepositoryConsts.DataTableColumns.key.ToString()), 
-                        qb.ColumnName(DataRepositoryConsts.DataTableColumns.value.ToString())
+                        qb.ColumnName(DataRepositoryConsts.DataTableColumns.Key.ToString()), 
+                        qb.ColumnName(DataRepositoryConsts.DataTableColumns.Data.ToString())
                 };
 
                 fromDataStorage_ = new IFromClause[] {qb.FromClause("datastorage")};
@@ -496,8 +496,8 @@ namespace Caltavex {
                 // the rows inserted so far in place.
                 foreach (DataRow row in fromTable.Rows) {
                     IInsert sqlQuery = qb.InsertFromValues("datastorage", dataStorageColumns_, new IValue[] {
-                        qb.Value(Convert.ToString(row[DataRepositoryConsts.DataTableColumns.key.ToString()])), 
-                        qb.Value(Convert.ToString(row[DataRepositoryConsts.DataTableColumns.value.ToString()]))
+                        qb.Value(Convert.ToString(row[DataRepositoryConsts.DataTableColumns.Key.ToString()])), 
+                        qb.Value(Convert.ToString(row[DataRepositoryConsts.DataTableColumns.Data.ToString()]))
                         }
                     );
 

@@ -300,6 +300,12 @@ namespace Caltavex
 			_Init();
 		}
 
+		/// <summary>The data repository the policy DB keeps its keys and state in.</summary>
+		public IDataRepository DataStorage
+		{
+			get { return dataStorage_; }
+		}
+
 		#region IReadPolicyRepository Members
 
 		public event EventHandler<PolicyRequestHandler.PolicyUpdatedEventArgs> PolicyUpdated;
@@ -530,7 +536,7 @@ namespace Caltavex
 						inlist.Add(builder.Value(_ValidateId(id)));
 					}
 					where = builder.BinaryPred(
-						BinOperators.In, builder.ColumnName(AllTablesColumns.ID.ToString()), builder.Set(inlist));
+						BinOperators.In, builder.ColumnName(AllTablesColumns.Id.ToString()), builder.Set(inlist));
 				}
 				result.AddRange(_GetAllDefs(whichStorage, where, dbManager));
 
@@ -620,9 +626,9 @@ namespace Caltavex
 								foreach (DataRow row in table.Rows)
 								{
 									DefItem item = DefItem.CreateDefItem(
-										Convert.ToInt32(row[AllTablesColumns.ID.ToString()]),
-										Convert.ToString(row[AllTablesColumns.VALUE.ToString()]), def, false);
-									string childrenStr = Convert.ToString(row[AllTablesColumns.CHILDREN.ToString()]);
+										Convert.ToInt32(row[AllTablesColumns.Id.ToString()]),
+										Convert.ToString(row[AllTablesColumns.Info.ToString()]), def, false);
+									string childrenStr = Convert.ToString(row[AllTablesColumns.Children.ToString()]);
 									item = _AttachItemChildren(item, childrenStr, dbManager, fromStorage);
 									result.Add(item);
 								}
@@ -794,7 +800,7 @@ namespace Caltavex
 
 				foreach (DataRow row in dataTable.Rows)
 				{
-					result.Add(Convert.ToInt32(row[AllTablesColumns.ID.ToString()]));
+					result.Add(Convert.ToInt32(row[AllTablesColumns.Id.ToString()]));
 				}
 
 				tracer_.Debug("CheckValueExistsInDictionary completed");
@@ -1077,19 +1083,19 @@ namespace Caltavex
 				dbManager = dbMgrFactory_.AcquireConnectedDBManager();
 				IQueryBuilder builder = dbManager.QueryBuilder;
 
-				idColumn_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()) };
-				idRevMetadataColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.REVISION.ToString()), builder.ColumnName(AllTablesColumns.METADATA.ToString()) };
+				idColumn_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()) };
+				idRevMetadataColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.Revision.ToString()), builder.ColumnName(AllTablesColumns.Metadata.ToString()) };
 
 				fromDefinitionsMachine_ = new IFromClause[] { builder.FromClause(policyDefinitionsTableNameMachine_) };
 				fromDefItemsMachine_ = new IFromClause[] { builder.FromClause(definitionItemsTableNameMachine_) };
 				fromPoliciesMachine_ = new IFromClause[] { builder.FromClause(policiesTableNameMachine_) };
 
-				allDefinitionsColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.REVISION.ToString()), builder.ColumnName(AllTablesColumns.METADATA.ToString()), builder.ColumnName(AllTablesColumns.NAME.ToString()), builder.ColumnName(AllTablesColumns.FEATURES.ToString()) };
-				allDefItemsColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.DEF_ID_IN_DEFINITIONS.ToString()), builder.ColumnName(AllTablesColumns.KEY.ToString()), builder.ColumnName(AllTablesColumns.VALUE.ToString()), builder.ColumnName(AllTablesColumns.CHILDREN.ToString()) };
+				allDefinitionsColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.Revision.ToString()), builder.ColumnName(AllTablesColumns.Metadata.ToString()), builder.ColumnName(AllTablesColumns.Name.ToString()), builder.ColumnName(AllTablesColumns.Feature.ToString()) };
+				allDefItemsColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.DefId.ToString()), builder.ColumnName(AllTablesColumns.Value.ToString()), builder.ColumnName(AllTablesColumns.Info.ToString()), builder.ColumnName(AllTablesColumns.Children.ToString()) };
 
-				idMetadataBodyColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.METADATA.ToString()), builder.ColumnName(AllTablesColumns.BODIES.ToString()) };
-				idMetadataColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.METADATA.ToString()), builder.ColumnName(AllTablesColumns.FEATURES.ToString()) };
-				allPoliciesColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.ID.ToString()), builder.ColumnName(AllTablesColumns.METADATA.ToString()), builder.ColumnName(AllTablesColumns.BODIES.ToString()), builder.ColumnName(AllTablesColumns.FEATURES.ToString()) };
+				idMetadataBodyColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.Metadata.ToString()), builder.ColumnName(AllTablesColumns.Body.ToString()) };
+				idMetadataColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.Metadata.ToString()), builder.ColumnName(AllTablesColumns.Feature.ToString()) };
+				allPoliciesColumns_ = new IColumnName[] { builder.ColumnName(AllTablesColumns.Id.ToString()), builder.ColumnName(AllTablesColumns.Metadata.ToString()), builder.ColumnName(AllTablesColumns.Body.ToString()), builder.ColumnName(AllTablesColumns.Feature.ToString()) };
 			}
 			finally
 			{
@@ -1268,7 +1274,7 @@ namespace Caltavex
 			IPredicate pred = _GetDefinitionIdsPred(builder, def.Id, null);
 			// The items are ordered by id so that repeated reads of a definition return them in a
 			// stable order.
-			IList orderBy = new IOrderBy[] {builder.OrderBy(builder.ColumnName(AllTablesColumns.ID.ToString()), SortTypes.ASC)};
+			IList orderBy = new IOrderBy[] {builder.OrderBy(builder.ColumnName(AllTablesColumns.Id.ToString()), SortTypes.ASC)};
 			IFromClause[] whichStorage = fromDefItemsMachine_;
 			ISelect sel = builder.Select(allDefItemsColumns_, whichStorage, pred, orderBy, null);
 
@@ -1277,10 +1283,10 @@ namespace Caltavex
 
 			foreach (DataRow row in table.Rows)
 			{
-				DefItem item = DefItem.CreateDefItem(row[AllTablesColumns.ID.ToString()],
-				                                     Convert.ToString(row[AllTablesColumns.VALUE.ToString()]), def,
+				DefItem item = DefItem.CreateDefItem(row[AllTablesColumns.Id.ToString()],
+				                                     Convert.ToString(row[AllTablesColumns.Info.ToString()]), def,
 				                                     false);
-				string childrenStr = Convert.ToString(row[AllTablesColumns.CHILDREN.ToString()]);
+				string childrenStr = Convert.ToString(row[AllTablesColumns.Children.ToString()]);
 				result.Add(_AttachItemChildren(item, childrenStr, dbManager, StorageType.Shared));
 			}
 
@@ -1295,7 +1301,7 @@ namespace Caltavex
 			}
 
 			// ReSharper disable PossibleNullReferenceException
-			IPredicate pred = PredicateUtils.CreateEqualsPredicate(builder, AllTablesColumns.DEF_ID_IN_DEFINITIONS.ToString(), defId);
+			IPredicate pred = PredicateUtils.CreateEqualsPredicate(builder, AllTablesColumns.DefId.ToString(), defId);
 
 			if (itemIds != null)
 			{
@@ -1305,7 +1311,7 @@ namespace Caltavex
 					inlist.Add(builder.Value(id));
 				}
 				IPredicate itemIdPred = builder.BinaryPred(BinOperators.In,
-				                                           builder.ColumnName(AllTablesColumns.ID.ToString()),
+				                                           builder.ColumnName(AllTablesColumns.Id.ToString()),
 				                                           builder.Set(inlist));
 				pred = builder.BinaryPred(BinOperators.AND, pred, itemIdPred);
 			}
@@ -1325,7 +1331,7 @@ namespace Caltavex
 		{
 			// Only EXISTS accepts an empty value. Example: STARTS_WITH "ab" becomes KEY LIKE
 			// 'ab%'.
-			if (value.Length == 0 && compareMod != Common.Policy.Inspector.CompareModes.EXISTS)
+			if (value.Length == 0 && compareMod != Common.Policy.Inspector.CompareModes.Equals)
 			{
 				throw new SOperationAbortedException(Errors.BadParameter,
 					"value must not be empty for this compare mode");
@@ -1335,7 +1341,7 @@ namespace Caltavex
 			double numericValue = -1;
 			// NUMERIC parses the value with the current culture and matches keys strictly greater
 			// than it. Example: "10" matches 10.5 but not 10.
-			if (compareMod == Common.Policy.Inspector.CompareModes.NUMERIC &&
+			if (compareMod == Common.Policy.Inspector.CompareModes.LargerThan &&
 				!double.TryParse(value, out numericValue))
 			{
 				throw new SOperationAbortedException(Errors.BadParameter,
@@ -1345,24 +1351,24 @@ namespace Caltavex
 			IPredicate result;
 			switch (compareMod)
 			{
-				case Common.Policy.Inspector.CompareModes.STARTS_WITH:
-					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.KEY.ToString()),
+				case Common.Policy.Inspector.CompareModes.StartsWith:
+					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.Value.ToString()),
 					                            builder.Value(string.Format(CultureInfo.InvariantCulture, "{0}%", value)));
 					break;
-				case Common.Policy.Inspector.CompareModes.ENDS_WITH:
-					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.KEY.ToString()),
+				case Common.Policy.Inspector.CompareModes.EndsWith:
+					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.Value.ToString()),
 					                            builder.Value(string.Format(CultureInfo.InvariantCulture, "%{0}", value)));
 					break;
-				case Common.Policy.Inspector.CompareModes.CONTAINS:
-					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.KEY.ToString()),
+				case Common.Policy.Inspector.CompareModes.Contains:
+					result = builder.BinaryPred(BinOperators.Like, builder.ColumnName(AllTablesColumns.Value.ToString()),
 					                            builder.Value(string.Format(CultureInfo.InvariantCulture, "%{0}%", value)));
 					break;
-				case Common.Policy.Inspector.CompareModes.EXISTS:
-					result = builder.BinaryPred(BinOperators.Eq, builder.ColumnName(AllTablesColumns.KEY.ToString()),
+				case Common.Policy.Inspector.CompareModes.Equals:
+					result = builder.BinaryPred(BinOperators.Eq, builder.ColumnName(AllTablesColumns.Value.ToString()),
 					                            builder.Value(value));
 					break;
-				case Common.Policy.Inspector.CompareModes.NUMERIC:
-					result = builder.BinaryPred(BinOperators.Gt, builder.ColumnName(AllTablesColumns.KEY.ToString()),
+				case Common.Policy.Inspector.CompareModes.LargerThan:
+					result = builder.BinaryPred(BinOperators.Gt, builder.ColumnName(AllTablesColumns.Value.ToString()),
 					                            builder.Value(numericValue));
 					break;
 				default:
@@ -1385,7 +1391,7 @@ namespace Caltavex
 				throw new ArgumentNullException(@"defId");
 			}
 			return builder.BinaryPred(BinOperators.Eq,
-						  builder.ColumnName(AllTablesColumns.DEF_ID_IN_DEFINITIONS.ToString()),
+						  builder.ColumnName(AllTablesColumns.DefId.ToString()),
 						  builder.Value(defId));
 		}
 
@@ -1397,12 +1403,12 @@ namespace Caltavex
 		/// <returns></returns>
 		private static IPredicate _GetIdPredicate(IQueryBuilder builder, object id)
 		{
-			return PredicateUtils.CreateEqualsPredicate(builder, AllTablesColumns.ID.ToString(), id);
+			return PredicateUtils.CreateEqualsPredicate(builder, AllTablesColumns.Id.ToString(), id);
 		}
 
 		private static IPredicate _GetWhereFeature(String feature, IQueryBuilder builder)
 		{
-			return PredicateUtils.CreateLikePredicate(builder, AllTablesColumns.FEATURES.ToString(), feature);
+			return PredicateUtils.CreateLikePredicate(builder, AllTablesColumns.Feature.ToString(), feature);
 		}
 
 		private List<DlpPolicy> _GetAllPolicies(bool loadBody, IFromClause[] from, IPredicate where, DBManager dbManager)
@@ -1419,16 +1425,16 @@ namespace Caltavex
 				{
 					try
 					{
-						DlpPolicy policy = DlpPolicy.CreatePolicy(Convert.ToString(row[AllTablesColumns.METADATA.ToString()]),
-						                                          Convert.ToUInt64(row[AllTablesColumns.ID.ToString()]), false);
+						DlpPolicy policy = DlpPolicy.CreatePolicy(Convert.ToString(row[AllTablesColumns.Metadata.ToString()]),
+						                                          Convert.ToUInt64(row[AllTablesColumns.Id.ToString()]), false);
 
 						if (loadBody)
 						{
-							policy.BodiesString = Convert.ToString(row[AllTablesColumns.BODIES.ToString()]);
+							policy.BodiesString = Convert.ToString(row[AllTablesColumns.Body.ToString()]);
 						}
 						else
 						{
-							string features = Convert.ToString(row[AllTablesColumns.FEATURES.ToString()]);
+							string features = Convert.ToString(row[AllTablesColumns.Feature.ToString()]);
 							// Without bodies loaded, a placeholder ParameterizedPolicyBody is set
 							// for each listed feature. This marks which features a policy covers
 							// without reading the stored bodies. Empty parts, for example from a
@@ -1450,7 +1456,7 @@ namespace Caltavex
 					{
 						// A row that cannot be parsed is logged and left out. The rest of the
 						// policies are still returned.
-						tracer_.Error(e, "Failed to read policy {0}", row[AllTablesColumns.ID.ToString()]);
+						tracer_.Error(e, "Failed to read policy {0}", row[AllTablesColumns.Id.ToString()]);
 					}
 				}
 				return result;
@@ -1750,9 +1756,9 @@ namespace Caltavex
 				}
 
 			    DataRow row = table.Rows[0];
-				result = DefItem.CreateDefItem(row[AllTablesColumns.ID.ToString()],
-				                               Convert.ToString(row[AllTablesColumns.VALUE.ToString()]), definition, false);
-				childrenStr = Convert.ToString(row[AllTablesColumns.CHILDREN.ToString()]);
+				result = DefItem.CreateDefItem(row[AllTablesColumns.Id.ToString()],
+				                               Convert.ToString(row[AllTablesColumns.Info.ToString()]), definition, false);
+				childrenStr = Convert.ToString(row[AllTablesColumns.Children.ToString()]);
 			}
 
 			return _AttachItemChildren(result, childrenStr, dbManager, storageType);
@@ -1820,7 +1826,7 @@ namespace Caltavex
 					throw new SOperationAbortedException(Errors.StorageError);
 				}
 
-				return PolicyDefinition.CreateDefinition(Convert.ToString(table.Rows[0][AllTablesColumns.METADATA.ToString()]), Convert.ToInt32(table.Rows[0][AllTablesColumns.ID.ToString()]), false);
+				return PolicyDefinition.CreateDefinition(Convert.ToString(table.Rows[0][AllTablesColumns.Metadata.ToString()]), Convert.ToInt32(table.Rows[0][AllTablesColumns.Id.ToString()]), false);
 			}
 			catch (SOperationAbortedException)
 			{
@@ -1853,7 +1859,7 @@ namespace Caltavex
 				var result = new List<PolicyDefinition>(table.Rows.Count);
 				foreach (DataRow row in table.Rows)
 				{
-					result.Add(PolicyDefinition.CreateDefinition(Convert.ToString(row[AllTablesColumns.METADATA.ToString()]), Convert.ToInt32(row[AllTablesColumns.ID.ToString()]), false));
+					result.Add(PolicyDefinition.CreateDefinition(Convert.ToString(row[AllTablesColumns.Metadata.ToString()]), Convert.ToInt32(row[AllTablesColumns.Id.ToString()]), false));
 				}
 
 				return result;

@@ -9,7 +9,7 @@ using Caltavex.Utils.DataTunnel;
 using Caltavex.Common.Policy;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Xml;
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Common.Events;
 
 namespace Caltavex
@@ -38,7 +38,7 @@ namespace Caltavex
             clientManager_ = clientManager;
             // The size threshold comes from the Logging policy setting. A value of zero or less
             // disables splitting.
-            dictionarySizeThresholdBytes_ = (long)serviceConfig[SettingsPolicyProperties.Logging.ToString()];
+            dictionarySizeThresholdBytes_ = (long)serviceConfig[SettingsPolicyProperties.Logging.SubmitEventsToWebService.ToString()];
             clientToken_ = clientToken;
             clientId_ = (string)serviceConfig["AgentId"];
 
@@ -139,7 +139,7 @@ namespace Caltavex
                     try
                     {
                         TraceTransmitIDictionary_(entry.Value);
-                        clientSession = clientManager_.TransferData(entry.Value, entry.Key, serviceConfig_[SettingsPolicyProperties.DataTunnel.ToString()] as string, ClientSessionPriority.NORMAL, new TimeSpan(0L));
+                        clientSession = clientManager_.TransferData(entry.Value, entry.Key, serviceConfig_[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()] as string, ClientSessionPriority.NORMAL, new TimeSpan(0L));
                         // Results arrive asynchronously through these handlers, and each handler
                         // closes the session when it finishes.
                         clientSession.OnTransfered += clientSession_OnCompleted;
@@ -177,12 +177,12 @@ namespace Caltavex
         private bool CheckUrls_()
         {
 
-            if (!serviceConfig_.HasItem(SettingsPolicyProperties.DataTunnel.ToString()))
+            if (!serviceConfig_.HasItem(SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()))
             {
                 return false;
             }
 
-            var eventUrl = serviceConfig_[SettingsPolicyProperties.DataTunnel.ToString()] as String;
+            var eventUrl = serviceConfig_[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()] as String;
             // The literal "Not_Applicable" in the DataTunnel setting disables sending, the same as
             // a missing or empty URL.
             if (string.IsNullOrEmpty(eventUrl) || string.Compare(eventUrl, "Not_Applicable") == 0)
@@ -218,7 +218,7 @@ namespace Caltavex
 
                 try
                 {
-                    clientSession = clientManager_.TransferData(entry.Value, entry.Key, serviceConfig_[SettingsPolicyProperties.DataTunnel.ToString()] as string, ClientSessionPriority.HIGH, new TimeSpan(0L));
+                    clientSession = clientManager_.TransferData(entry.Value, entry.Key, serviceConfig_[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()] as string, ClientSessionPriority.HIGH, new TimeSpan(0L));
                     clientSession.OnTransfered += clientSession_OnCompleted;
                     clientSession.OnError += clientSession_OnError;                    
                 }
@@ -311,7 +311,7 @@ namespace Caltavex
 
                 foreach (KeyValuePair<string, object> entry in session.RequestData)
                 {
-                    if (transmissionType == TransimittedDataTypes.Shadow)
+                    if (transmissionType == TransimittedDataTypes.Shadows)
                     {
                         if (entry.Value.GetType() == typeof(RawBytes))
                         {
@@ -413,7 +413,7 @@ namespace Caltavex
                     }
 
 
-                    if (transmissionType == TransimittedDataTypes.Shadow)
+                    if (transmissionType == TransimittedDataTypes.Shadows)
                     {
                         var shadow = (RawBytes) (session.RequestData[fileName]);
 
@@ -624,7 +624,7 @@ namespace Caltavex
 
             return new Dictionary<string, object>
                 {
-                    { DataTunnelTransmitterKeys.TransmissionType, TransimittedDataTypes.EventSessions },
+                    { DataTunnelTransmitterKeys.TransmissionType, TransimittedDataTypes.Events },
                     { DataTunnelTransmitterKeys.ClientIdParam, clientId_ },
                     { DataTunnelTransmitterKeys.ClientTokenParam, clientToken_ },
                     { DataTunnelTransmitterKeys.AgentVersionParam, 14}
@@ -635,7 +635,7 @@ namespace Caltavex
         {
             return new Dictionary<string, object>
                 {
-                    { DataTunnelTransmitterKeys.TransmissionType, TransimittedDataTypes.Shadow },
+                    { DataTunnelTransmitterKeys.TransmissionType, TransimittedDataTypes.Shadows },
                     { DataTunnelTransmitterKeys.ClientIdParam, clientId_ },
                     { DataTunnelTransmitterKeys.ClientTokenParam, clientToken_ }
                 };

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Caltavex.Common;
-using Caltavex.Common.Broadcast;
 using Caltavex.Common.Domain;
-using Caltavex.Common.Messages;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.Policy.Publishing;

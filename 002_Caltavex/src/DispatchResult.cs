@@ -1,4 +1,3 @@
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

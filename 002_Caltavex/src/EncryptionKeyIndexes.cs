@@ -1,4 +1,3 @@
-using Caltavex.Utils.Cryptanalysis;
 
 using Caltavex.Common.InspectorEntities;
 

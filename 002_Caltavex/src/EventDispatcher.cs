@@ -11,21 +11,18 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using Caltavex.Common;
 using Caltavex.Common.Events;
-using Caltavex.Common.Exceptions;
 using Caltavex.Common.Policy;
+using Caltavex.Common.Agent.Interfaces;
+using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
-using Caltavex.Utils.Cloning;
 using Caltavex.Utils.Collections;
 using Caltavex.Utils.Config;
-using Caltavex.Utils.CRC;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Exchange;
 using Caltavex.Utils.Files;
 using Caltavex.Utils.Trace;
 using IO=System.IO;
-using ClientConstants=Caltavex.Common.ClientConstants;
 
 namespace Caltavex
 {
@@ -379,9 +376,9 @@ namespace Caltavex
 
                 shouldNotifyTimingThread |= UpdateLoggingRestrictions_();
 
-                if (serviceConfig_.HasItem(SettingsPolicyProperties.Logging.RetransmissionSessionTimeout.ToString()))
+                if (serviceConfig_.HasItem(SettingsPolicyProperties.Logging.RetransmissionIntervalMinutes.ToString()))
                 {
-                    this.retransmissionInterval_ = new TimeSpan(Convert.ToInt64(this.serviceConfig_[SettingsPolicyProperties.Logging.RetransmissionSessionTimeout.ToString()]));
+                    this.retransmissionInterval_ = new TimeSpan(Convert.ToInt64(this.serviceConfig_[SettingsPolicyProperties.Logging.RetransmissionIntervalMinutes.ToString()]));
                 }
 
                 if (serviceConfig_.HasItem(ClientConstants.UserName))
@@ -408,14 +405,14 @@ namespace Caltavex
             TimeSpan oldEventsSendInterval = this.eventsSendInterval_;
 
             bool usePolicyServer =
-                Convert.ToBoolean(this.serviceConfig_[SettingsPolicyProperties.Logging.UsePolicyServer.ToString()]);
+                Convert.ToBoolean(this.serviceConfig_[SettingsPolicyProperties.Logging.SendLogsImmediately.ToString()]);
 
             // With the policy server, the interval is fixed at 5 seconds. Otherwise the configured
             // value is read in ticks.
             TimeSpan newEventsSendInterval = new TimeSpan(0, 0, 5);
             if (!usePolicyServer)
             {
-                long newValue = Convert.ToInt64(this.serviceConfig_[SettingsPolicyProperties.Logging.Interval.ToString()]);
+                long newValue = Convert.ToInt64(this.serviceConfig_[SettingsPolicyProperties.Logging.LogInterval.ToString()]);
                 newEventsSendInterval = new TimeSpan(newValue);
             }
 
@@ -1383,7 +1380,7 @@ namespace Caltavex
 			ISecurityLayer secLayer = SecurityLayerFactory.GetInstance();
 
 			tracer_.Info("_FillDispatcherInfoFromPolicy - Calling OpenKey in Secure Storage for EventsPublicKey");
-			int keyId = secLayer.OpenKey(EncryptionKeyIndexes.EventsPublicKey, Common.ClientConstants.SSLEncryptionAlgorithms.AESRandom);
+			int keyId = secLayer.OpenKey(EncryptionKeyIndexes.EventsPublicKey, ClientConstants.SSLEncryptionAlgorithms.AESRandom);
 			tracer_.Info("_FillDispatcherInfoFromPolicy - Called OpenKey in Secure Storage successfully");
 
 			return new EventSessionEncryptor(keyId, tracer_.Clone("EventSessionEncryptor"));
@@ -1398,7 +1395,7 @@ namespace Caltavex
 				new string[] 
                 { 
                     DBFSFileRepository.MutableConfigKeys.NumberOfShadowCopies.ToString(),
-                    Caltavex.Common.Policy.SettingsPolicyProperties.ContentInspection.FileShadowingFileEncoding.ToString(),
+                    Caltavex.Common.Policy.SettingsPolicyProperties.FileShadowing.FileShadowingFileEncoding.ToString(),
                 });
 
             Caltavex.Common.Policy.SettingsPolicyProperties.FileShadowingFileEncoding fileShadowingFileEncoding =
@@ -1433,7 +1430,7 @@ namespace Caltavex
 				new string[] 
                 { 
                     DBFSFileRepository.MutableConfigKeys.NumberOfShadowCopies.ToString(),
-                    SettingsPolicyProperties.ContentInspection.FileShadowingFileEncoding.ToString(),
+                    SettingsPolicyProperties.FileShadowing.FileShadowingFileEncoding.ToString(),
                 });
 
 			return CreateFileRepository_(tracer,
@@ -1455,7 +1452,7 @@ namespace Caltavex
 
             IConnectionPoolFactory dbManagerFactoryObj = DIUtils.GetComponent<IConnectionPoolFactory>();
             IDBManagerFactory dbManager =
-                dbManagerFactoryObj.GetDBManagerFactory(new DBInfo(string.Empty, metadataFilePath, DBProviders.SqlCeDB));
+                dbManagerFactoryObj.GetDBManagerFactory(new DBInfo(string.Empty, metadataFilePath, DBProviders.SQLLite));
 
             dbManager.Tracer = tracer;
             if (generateMetadata)

@@ -7,7 +7,7 @@ using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Files;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.XmlUtils;
+using Caltavex.Utils.Xml;
 
 namespace Caltavex
 {

@@ -1,4 +1,4 @@
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Utils.Trace;
 
 namespace Caltavex

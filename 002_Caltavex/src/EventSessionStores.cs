@@ -1,4 +1,3 @@
-using Caltavex.Utils.Encryption;
 
 namespace Caltavex {
     /// <summary>

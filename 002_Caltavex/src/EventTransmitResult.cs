@@ -6,6 +6,7 @@ namespace Caltavex {
     /// </summary>
     public enum EventTransmitResult {
         Success,
+        Succeeded = Success,
         RetryLater,
         Failed
     }

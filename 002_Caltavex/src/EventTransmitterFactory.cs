@@ -30,8 +30,8 @@ namespace Caltavex
         public static IEventTransmitter GetEventTransmitter(IConfiguration serviceConfig, Tracer tracer)
         {
             // Both flags are cast straight to bool, so a missing or non-bool setting throws here.
-            bool submitEventsToWebService = (bool)serviceConfig[SettingsPolicyProperties.Logging.ToString()];
-            bool submitEventsToSharedFolder = (bool)serviceConfig[SettingsPolicyProperties.SharedFolderLogs.ToString()];
+            bool submitEventsToWebService = (bool)serviceConfig[SettingsPolicyProperties.Logging.SubmitEventsToWebService.ToString()];
+            bool submitEventsToSharedFolder = (bool)serviceConfig[SettingsPolicyProperties.Logging.SubmitEventsToSharedFolder.ToString()];
             tracer.Info("submitEventsToWebService is {0} submitEventsToSharedFolder is {1}",
                 submitEventsToWebService.ToString(), submitEventsToSharedFolder.ToString());
 
@@ -82,10 +82,10 @@ namespace Caltavex
         private static IEventTransmitter CreateFileSystemTransmitter_(IConfiguration serviceConfig, Tracer tracer)
         {
             tracer.Info("Generate File System Transmitter");
-            string sharedFolderPath = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.SharedFolderPath.ToString());
-            string sharedFolderDomainName = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.SharedFolderDomainName.ToString());
-            string sharedFolderUser = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.SharedFolderUser.ToString());
-            string sharedFolderPass = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.SharedFolderPass.ToString());
+            string sharedFolderPath = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.Logging.SharedFolderPath.ToString());
+            string sharedFolderDomainName = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.Logging.SharedFolderUserDomain.ToString());
+            string sharedFolderUser = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.Logging.SharedFolderUserName.ToString());
+            string sharedFolderPass = GetStringFromConfig_(serviceConfig, SettingsPolicyProperties.Logging.SharedFolderUserPw.ToString());
 
             // Credentials are passed only when domain and password are both set; if either is
             // empty, the transmitter is created without credentials and the user name is ignored.

@@ -1,8 +1,5 @@
-using Caltavex.Utils.MutexUtils;
-using Mutex = Caltavex.Utils.MutexUtils.NamedMutex;
 
-using Caltavex.Utils.Debug;
-using Caltavex.ClientConstants;
+using static ClientConstants;
 
 namespace Caltavex {
     /// <summary>

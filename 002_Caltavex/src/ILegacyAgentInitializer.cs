@@ -1,9 +1,6 @@
-using Caltavex.ExceptionHandling;
 
 using Caltavex.Utils.Config;
-using Caltavex.Utils.Cryptanalysis;
 using Caltavex.Utils.Files;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -1,4 +1,3 @@
-using Caltavex.Utils.Agent.Interfaces;
 namespace Caltavex {
     /// <summary>
     /// Raises UserChanged between Start and Stop.

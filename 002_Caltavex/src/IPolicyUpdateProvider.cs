@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
-using Caltavex.Utils.Agent.Interfaces;
 
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;

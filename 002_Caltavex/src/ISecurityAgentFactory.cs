@@ -1,9 +1,5 @@
-using Caltavex.ExceptionHandling; using Caltavex.Utils.IPC;  using NamedPipeServerStream = Caltavex.ExceptionHandling.SafeNamedPipeServerStream; using NamedPipeClientStream = Caltavex.ExceptionHandling.SafeNamedPipeClientStream;  using PipeStream = Caltavex.ExceptionHandling.SafePipeStream; using Caltavex.Utils.SecurityUtils; using SspiClientSecurityContext = Caltavex.ExceptionHandling.SafeSspiClientSecurityContext;
-using Caltavex.Utils.ExceptionHandling;
 
-using Caltavex.Utils.Threading;  using AbortableThread = Caltavex.Utils.Threading.AbortableBackgroundThread;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

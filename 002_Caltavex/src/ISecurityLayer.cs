@@ -1,9 +1,6 @@
-using Caltavex.ClientConstants;
-using Caltavex.ExceptionHandling;
-using Caltavex.Utils.Cryptanalysis;
+using static ClientConstants;
 
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -1,4 +1,3 @@
-using Caltavex.Utils.X509;
 
 using Caltavex.Common.Cluster;
 

@@ -1,8 +1,7 @@
-using Caltavex.Utils.Logging;
 
 using Caltavex.Common.Cluster;
+using Caltavex.Common.InspectorEntities;
 
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -1,4 +1,3 @@
-using Caltavex.Utils.Debug;
 using Caltavex.Utils.WinOS;
 
 namespace Caltavex {

@@ -1,18 +1,11 @@
 using System;
 using System.Runtime.Remoting;
-using Caltavex.Common.Agent.Events;
 using Caltavex.Common.Agent.Interfaces;
-using Caltavex.Common.ConfigurationServices;
-using Caltavex.Common.Constants;
-using Caltavex.Common.DataProtection;
 using Caltavex.Common.Events;
 using Caltavex.Common.Policy;
-using Caltavex.Common.SecurityAgent;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.Win32;
-using Caltavex.Utils.Win32.NativeWrappers;
 
 namespace Caltavex
 {

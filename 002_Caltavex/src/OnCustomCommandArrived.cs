@@ -1,5 +1,4 @@
-using Caltavex.ClientConstants;
-using Caltavex.Utils.Debug;
+using static ClientConstants;
 
 namespace Caltavex {
     /// <summary>

@@ -3,6 +3,7 @@ namespace Caltavex {
     /// Enum value of a performance counter.
     /// </summary>
     public enum PerformanceCounters {
-        PriorityQueueSize = 0
+        PriorityQueueSize = 0,
+        LazyInspectionJobs = 1
     }
 }

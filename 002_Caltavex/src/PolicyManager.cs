@@ -4,11 +4,9 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
-using Caltavex.Common.Agent.Events;
 using Caltavex.Common.Events;
 using Caltavex.Common.Policy;
 using Caltavex.Utils;
-using Caltavex.Utils.Compressions;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Crypto;
 using Caltavex.Utils.DataTunnel;
@@ -204,7 +202,7 @@ namespace Caltavex
             // leaves none behind.
             WebRequest.DefaultWebProxy.Credentials = null;
             
-            var item = SettingsPolicyProperties.Connection.ProxyConfiguration.ToString();
+            var item = SettingsPolicyProperties.Connection.ClientProxyConfiguration.ToString();
             
             if (!config.HasItem(item)) 
                 return;
@@ -270,7 +268,7 @@ namespace Caltavex
 		{
 			// A retry switches the timer to the retry interval. When no retry is wanted, the timer
 			// is marked normal without a change of period.
-			SetTimerInterval_(SettingsPolicyProperties.Policy.RetryInterval.ToString(), !retryUpdate);
+			SetTimerInterval_(SettingsPolicyProperties.Policy.PolicyRefreshRetryInterval.ToString(), !retryUpdate);
 		}
 
 		private void UpdateCompleted_(PolicyUpdaterSessionContext sessionContext, ICollection<string> updatedBodies)
@@ -292,7 +290,7 @@ namespace Caltavex
 			SendPolicyUpdatedEvent_(updatedBodies);
 			// Restores the normal refresh period after a retry period. This value is not clamped
 			// the way it is in ApplyConfiguration_.
-			SetTimerInterval_(SettingsPolicyProperties.Policy.RefreshInterval.ToString(), true);
+			SetTimerInterval_(SettingsPolicyProperties.Policy.PolicyRefreshInterval.ToString(), true);
 		}
 
 		private void timer_CallBack_(object obj)
@@ -303,9 +301,9 @@ namespace Caltavex
 		
 		private void ApplyConfiguration_()
 		{
-			if (config_.HasItem(SettingsPolicyProperties.Policy.RefreshInterval.ToString()))
+			if (config_.HasItem(SettingsPolicyProperties.Policy.PolicyRefreshInterval.ToString()))
 			{
-				var newTime = new TimeSpan((long)config_[SettingsPolicyProperties.Policy.RefreshInterval.ToString()]);
+				var newTime = new TimeSpan((long)config_[SettingsPolicyProperties.Policy.PolicyRefreshInterval.ToString()]);
 
 				// Clamps the interval to the range of 5 minutes up to MAX_TIME_SPAN.
 				if (TimeSpan.Compare(MINIMUM_TIME_SPAN, newTime) > 0)

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Caltavex.Common.Auth;
 using Caltavex.Utils.Collections;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.DataTunnel;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Trace;
-using Caltavex.Common.Registry;
-using Caltavex.Utils.DLP;
 
 namespace Caltavex
 {
@@ -181,7 +178,7 @@ namespace Caltavex
 
 		readonly Tracer tracer_;
 		readonly IConfiguration config_;
-		global::PolicyWebServiceClient wsClient_;
+		com.almezo.wp.veltabex.PolicyWebServiceClient wsClient_;
 		readonly IDataRepository dataRepository_;
 		readonly DataTunnelClientManager clientManager_;
 		readonly IReadWritePolicyRepository policyDataSource_;
@@ -229,7 +226,7 @@ namespace Caltavex
 			if (wsClient_ == null)
 			{
 				 tracer_.Info("Initializing PolicyWebServiceClient");
-				 wsClient_ = new global::PolicyWebServiceClient();
+				 wsClient_ = new com.almezo.wp.veltabex.PolicyWebServiceClient();
 			}
 			
 			PolicyUpdaterSessionContext sessionContext = new PolicyUpdaterSessionContext(userName, userSID, userAuthToken, purgeStoredData);

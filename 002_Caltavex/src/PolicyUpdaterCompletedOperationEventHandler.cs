@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

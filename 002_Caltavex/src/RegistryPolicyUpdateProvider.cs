@@ -6,11 +6,10 @@ using System.Collections.Generic;
 using System.Resources;
 
 using Microsoft.Win32;
+using Caltavex.Common;
 using Caltavex.Common.Agent;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.UI;
-using Caltavex.Common.Policy.InSpectorResourceRepository;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Crypto;
 using Caltavex.Utils.Exceptions;

@@ -7,8 +7,6 @@ using Caltavex.Utils;
 using Caltavex.Utils.Crypto;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DB.SQLite;
-using Caltavex.Utils.DLP;
-using Caltavex.Utils.EventLog;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Trace;
 
@@ -23,7 +21,9 @@ namespace Caltavex
 		DataStorage,
 		AgentConfig,
 		Applications,
-		AutoWhitelists
+		AutoWhitelists,
+		AgentConfiguration = AgentConfig,
+		SecureStorage = DataStorage
 	}
 
 	#endregion
@@ -110,7 +110,7 @@ namespace Caltavex
 				SQLiteDBProvider.SetDBPassword(Path.Combine(keyLocation_, AgentDBNames.PolicyDB), null, this.GenerateInitialDBPassword_());
 
 				this.tracer_.Info("Running CreatePolicyDataSourceDB");
-				repository = this.CreatePolicyDataSourceDB_();
+				repository = this.CreatePolicyDataSourceDB_().DataStorage;
 			}
 
 			return repository;

@@ -355,7 +355,7 @@ namespace Caltavex
          
         public bool PerformOta(string challenge, string response)
         {
-            return legacyHelper_.PerformOTA(challenge, response) == SimonErrors.SimonSuccess;
+            return legacyHelper_.PerformOTA(challenge, response) == SimonErrors.Success;
         }
         
         public AgentState GetConfiguration(uint userSessionId)
@@ -371,7 +371,7 @@ namespace Caltavex
         public void UpdatePolicy(uint userSessionId)
         {
             tracer_.Info("SecurityAgent.UpdatePolicy(sessionID={0})", userSessionId);
-            adminMessageManager_.DisplayAdminMessage(AdminMessageTypes.PolicyChangedMessage);
+            adminMessageManager_.DisplayAdminMessage(AdminMessageTypes.UpdatePolicy);
             if (userSessionId != uint.MaxValue)
             {
                 lock (lock_)
@@ -390,7 +390,7 @@ namespace Caltavex
         public void ForceUpdatePolicy()
         {
             tracer_.Info("SecurityAgent.ForceUpdatePolicy()");
-            adminMessageManager_.DisplayAdminMessage(AdminMessageTypes.PolicyChangedMessage);
+            adminMessageManager_.DisplayAdminMessage(AdminMessageTypes.UpdatePolicy);
             PolicyManager_.BeginUpdatePolicy(true);
         }
 
@@ -404,7 +404,7 @@ namespace Caltavex
                                                      bool administratorSuspend,
                                                      out long duration)
         {
-            SecurityAgentErrors retVal = legacyHelper_.SuspendProtection(password, administratorSuspend, out duration);
+            SecurityAgentErrors retVal = (SecurityAgentErrors)legacyHelper_.SuspendProtection(password, administratorSuspend, out duration);
 
             if (retVal != SecurityAgentErrors.SYSTEM_OK)
             {
@@ -431,7 +431,7 @@ namespace Caltavex
         /// </summary>
         public SecurityAgentErrors ResumeProtection(uint userSessionId)
         {
-            SecurityAgentErrors retVal = legacyHelper_.ResumeProtection();
+            SecurityAgentErrors retVal = (SecurityAgentErrors)legacyHelper_.ResumeProtection();
 
             if (retVal != SecurityAgentErrors.SYSTEM_OK)
             {
@@ -465,12 +465,12 @@ namespace Caltavex
         
         public SecurityAgentErrors ValidateAdministrativeRights(uint userSessionId, string password)
         {
-            return legacyHelper_.VerifyAdminPassword(password);
+            return (SecurityAgentErrors)legacyHelper_.VerifyAdminPassword(password);
         }
 
         public SecurityAgentErrors ResetKeyboards(uint userSessionId, string password)
         {
-            return legacyHelper_.ResetKeyboards(password);
+            return (SecurityAgentErrors)legacyHelper_.ResetKeyboards(password);
         }
 
         public bool OpenEncryptedVolume(string volumePath, string password, uint sessionId, uint threadId, out long errorCode)
@@ -546,12 +546,12 @@ namespace Caltavex
                 var status = (Common.InspectorEntities.ProtectionStatus) config[Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.ProtectionStatus.ToString()];
                 if (status == Common.InspectorEntities.ProtectionStatus.Suspended)
                 {
-                    if (config.HasItem(Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspendDuration.ToString()) &&
-                        (config[Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspendDuration.ToString()] != null))
+                    if (config.HasItem(Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspensionLeft.ToString()) &&
+                        (config[Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspensionLeft.ToString()] != null))
                     {
                         // The stored duration is unboxed as a long, so a value stored under any
                         // other numeric type throws here.
-                        stateManager_.SuspendAgent((long) config[Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspendDuration.ToString()]);
+                        stateManager_.SuspendAgent((long) config[Caltavex.Common.InspectorEntities.SecurityAgentConfigKeys.SuspensionLeft.ToString()]);
                     }
                 }
             }
@@ -659,7 +659,7 @@ namespace Caltavex
                 GetLayoutIdsForFeature_(storageType, principal, eumIds, featureName);
             }
 
-            IList<DefItem> defItems = policyRepository_.GetDefItems(storageType, principal, ReservedDefinitions.End_User_Templates, eumIds);
+            IList<DefItem> defItems = policyRepository_.GetDefItems(storageType, principal, ReservedDefinitions.EndUserMessagesLayouts, eumIds);
             if (defItems == null)
                 return;
             foreach (DefItem defItem in defItems)
@@ -709,7 +709,7 @@ namespace Caltavex
             {
                 // The definition id is converted with Convert.ToUInt64, so an id that cannot be
                 // converted throws and ends the template build.
-                if ((ulong) ReservedDefinitions.End_User_Templates == Convert.ToUInt64(def.Id))
+                if ((ulong) ReservedDefinitions.EndUserMessagesLayouts == Convert.ToUInt64(def.Id))
                 {
                     foreach (DefItem defItem in def.ModificationsDescriptor.AddedItems)
                     {

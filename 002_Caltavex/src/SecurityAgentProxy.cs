@@ -6,7 +6,6 @@ using Caltavex.Common.Agent;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils.Collections;
-using Caltavex.Utils.ServicesControls;
 
 namespace Caltavex
 {

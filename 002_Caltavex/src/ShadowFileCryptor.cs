@@ -4,10 +4,9 @@ using System.Security.Cryptography;
 using System.Text;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils;
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils.Files;
-using Caltavex.Utils.Compression;
 
 
 namespace Caltavex

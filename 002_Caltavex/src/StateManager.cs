@@ -52,7 +52,7 @@ namespace Caltavex
             // duration instead of adding a second automatic resume.
             RefreshTimer_(duration);
             state_.SuspensionDuration = duration;
-            EumHander_.DisplayAdminMessage(AdminMessageTypes.AgentSuspended, duration);
+            EumHander_.DisplayAdminMessage(AdminMessageTypes.SuspendProtection, duration);
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Caltavex
                 suspensionTimer_.Dispose();
                 suspensionTimer_ = null;
             }
-            EumHander_.DisplayAdminMessage(AdminMessageTypes.AgentResumed);
+            EumHander_.DisplayAdminMessage(AdminMessageTypes.ResumeProtection);
         }
 
         /// <summary>
@@ -161,9 +161,9 @@ namespace Caltavex
             // is, the result is null. Example: policy 10:00 and event 10:05 give 10:05.
             state_.LastHandshakeWithServer = lastPolicyUpdate == null && lastEventDispatched != null ? lastEventDispatched : (lastPolicyUpdate != null && lastEventDispatched == null ? lastPolicyUpdate : (lastPolicyUpdate != null && lastEventDispatched != null ? (lastPolicyUpdate > lastEventDispatched ? lastPolicyUpdate : lastEventDispatched) : null));
             state_.LastPolicyUpdate = lastPolicyUpdate;
-            string hostName = (string)serviceConfig_[SettingsPolicyProperties.DataTunnel.ToString()];
+            string hostName = (string)serviceConfig_[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()];
             state_.ServerHostNames = hostName;
-            state_.Visibility = (ClientConstants.TrayIconVisibility)serviceConfig_[SettingsPolicyProperties.TrayIcon.ToString()];
+            state_.Visibility = (SettingsPolicyProperties.TrayIconVisibility)serviceConfig_[SettingsPolicyProperties.TrayIcon.TrayIconVisibility.ToString()];
             if (serviceConfig_.HasItem("PolicyDistributionProvider"))
             {
                 state_.PolicyDistributionProvider = (string)serviceConfig_["PolicyDistributionProvider"];

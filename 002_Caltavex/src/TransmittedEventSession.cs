@@ -1,5 +1,4 @@
 using System.IO;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -1,5 +1,4 @@
 using Caltavex.Utils;
-using Caltavex.Utils.Debug;
 
 namespace Caltavex {
     /// <summary>

@@ -6,9 +6,8 @@ using System.Text;
 using System.Reflection;
 using System.Runtime.Serialization;
 
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Utils.Crypto;
-using Caltavex.Utils.Utility;
 using Caltavex.Common.Agent;
 
 using BinaryFormatter = System.Runtime.Serialization.Formatters.Binary.BinaryFormatter;

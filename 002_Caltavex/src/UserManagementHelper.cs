@@ -108,7 +108,7 @@ namespace Caltavex
         {
             lock (syncObject_)
             {
-                if (type == LogonTypes.EventTypes.LogonEvent)
+                if (type == LogonTypes.EventTypes.Logon)
                 {
                     // Any event other than LogonEvent is handled as a logoff.
                     currentUser_ = userData.User;

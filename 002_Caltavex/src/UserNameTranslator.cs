@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using Caltavex.Common.Domain.DirectoryObject;
 using Caltavex.Common.Policy;
+using static Caltavex.Common.Domain.DirectoryObject;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DependencyInjection;
@@ -95,8 +95,8 @@ namespace Caltavex
         /// </summary>
         private void ConfigurationChanged_()
         {
-            maximalSize_ = Convert.ToUInt32(serviceConfig_[SettingsPolicyProperties.CacheSizes.MaximalSize.ToString()]);
-            optimalSize_ = Convert.ToUInt32(serviceConfig_[SettingsPolicyProperties.CacheSizes.OptimalSize.ToString()]);
+            maximalSize_ = Convert.ToUInt32(serviceConfig_[SettingsPolicyProperties.CacheSizes.UserNameTranslatorMaxCacheSize.ToString()]);
+            optimalSize_ = Convert.ToUInt32(serviceConfig_[SettingsPolicyProperties.CacheSizes.UserNameTranslatorOptimalCacheSize.ToString()]);
         }
 
         private void AddToCache_(string name, string translatedName)

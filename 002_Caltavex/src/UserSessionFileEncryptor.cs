@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.DependencyInjection;
-using Caltavex.Utils.ReflectionUtils;
+using static Caltavex.Utils.ReflectionUtils;
 using Caltavex.Utils.Remoting;
 using Caltavex.Utils.Trace;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Caltavex.Utils.Crypto;
-using Caltavex.Utils.Crypto.DPAPi;
 
 namespace Caltavex
 {

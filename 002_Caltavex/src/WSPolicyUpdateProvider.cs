@@ -2,13 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Caltavex.Common;
+using com.almezo.wp.veltabex;
 using Caltavex.Common.Policy;
 using Caltavex.Utils;
-using Caltavex.Utils.Cluster;
 using Caltavex.Utils.Config;
+using Caltavex.Utils.Cluster;
 using Caltavex.Utils.DataTunnel;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.Throttle;
 using System.Xml;
 using System.Threading;
 
@@ -51,7 +51,7 @@ namespace Caltavex
 			features_ = features;
 			sessionMapper_ = new DataTunnelSessionMapper(clientManager);
 			defintionHandlerDelegate_ = defintionHandlerDelegate;
-			dataTunnelUrls_ = Convert.ToString(config_[SettingsPolicyProperties.DataTunnel.ToString()]);
+			dataTunnelUrls_ = Convert.ToString(config_[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()]);
 			wsClient_.Timeout = Convert.ToInt32(config_["PolicyUpdaterTimeOut"]);
 		}
 
@@ -61,7 +61,7 @@ namespace Caltavex
 
 		protected override ProviderReturnValues GetPolicies_()
 		{
-			IServerAddressManager servers = new ClusteredServerAddressManager(config_[SettingsPolicyProperties.Policy.ToString()] as string);
+			IServerAddressManager servers = new ClusteredServerAddressManager(config_[SettingsPolicyProperties.Policy.PolicyWebServiceURL.ToString()] as string);
 			ProviderReturnValues providerRetVal;
 
 			do

@@ -356,7 +356,7 @@ namespace Caltavex
             {
                 appIds = repository_.CheckValueExistsInDictionary(
                     ReservedDefinitions.KnownApplications, appInfo.Properties.ExeProp.ExecutableHash,
-                    CompareModes.InclusiveCaseInsensitive);
+                    CompareModes.Equals);
 
             }
             catch (SOperationAbortedException sex)
@@ -383,7 +383,7 @@ namespace Caltavex
                 if (appIds != null && appIds.Count > 0)
                 {
                     tracer_.Info("SetApplicationData_:checking exe list");
-                    IList<DefItem> appDefs = repository_.GetDefItems(StorageType.Data, null,
+                    IList<DefItem> appDefs = repository_.GetDefItems(StorageType.Shared, null,
                         ReservedDefinitions.KnownApplications, appIds);
                     UpdateAppInfoFromDefItems_(appInfo, appDefs, userName);
                 }
@@ -403,7 +403,7 @@ namespace Caltavex
                         // Only the first installer entry that passes this test is used, because of
                         // the break below. The Edge-related file descriptions pass whatever the
                         // installer type is.
-                        if (installProps.InstType == InstallerType.Msi || installProps.InstType == InstallerType.Dsos
+                        if (installProps.InstType == InstallerType.Msiexec || installProps.InstType == InstallerType.HardCoded
                             || appInfo.Properties.ExeProp.FileDescription == "Microsoft Edge" 
                             || appInfo.Properties.ExeProp.FileDescription == "Microsoft Edge Content Process" 
                             || appInfo.Properties.ExeProp.FileDescription == "Runtime Broker"
@@ -480,7 +480,7 @@ namespace Caltavex
                         appInfo.Properties.ExeProp.FileDescription,
                         appInfo.Properties.CertificProp.IssuedBy,
                         appInfo.Properties.CertificProp.IssuedTo),
-                    CompareModes.InclusiveCaseInsensitive);
+                    CompareModes.Equals);
             }
             // These checks run whether or not the certificate lookup above ran. They add an
             // installer entry named after the file description, so the installer loop in
@@ -665,14 +665,14 @@ namespace Caltavex
 
             IList<object> fileHashes = repository_.CheckValueExistsInDictionary(
                 ReservedDefinitions.KnownApplications, productSuffixes[0],
-                CompareModes.ExactCaseInsensitive);
+                CompareModes.Equals);
 
             if (fileHashes.Count == 0)
             {
                 return items;
             }
 
-            IList<DefItem> defItems = repository_.GetDefItems(StorageType.Data, null,
+            IList<DefItem> defItems = repository_.GetDefItems(StorageType.Shared, null,
                 ReservedDefinitions.KnownApplications, fileHashes);
 
             foreach (DefItem defItem in defItems)
@@ -696,12 +696,12 @@ namespace Caltavex
             // The single | for printers evaluates both channel checks. Monitoring is on if either
             // the local or the network printing channel needs it.
             monitorApps_ = data_.ChannelRequiresMonitoring(Channels.ApplicationGroup);
-            monitorPrinters_ = data_.ChannelRequiresMonitoring(Channels.PrintingLocal) |
-                               data_.ChannelRequiresMonitoring(Channels.PrintingNetworking);
-            monitorWeb_ = data_.ChannelRequiresMonitoring(Channels.WebUpload);
+            monitorPrinters_ = data_.ChannelRequiresMonitoring(Channels.LocalPrinter) |
+                               data_.ChannelRequiresMonitoring(Channels.NetworkPrinter);
+            monitorWeb_ = data_.ChannelRequiresMonitoring(Channels.Web);
             monitorWPD_ = data_.ChannelRequiresMonitoring(Channels.WPD);
-            monitorNetworkShare_ = data_.ChannelRequiresMonitoring(Channels.NetworkServices);
-            monitorFTP_ = data_.ChannelRequiresMonitoring(Channels.FtpUpload);
+            monitorNetworkShare_ = data_.ChannelRequiresMonitoring(Channels.NetworkShare);
+            monitorFTP_ = data_.ChannelRequiresMonitoring(Channels.FTP);
             resolveNewApps_ = AgentUtils.IsResolveNewApplicationsSet();
 
             // The resolver is initialised only when application monitoring is on.
@@ -732,7 +732,7 @@ namespace Caltavex
 
         private void SendNewAppEvent_(ApplicationProperties appProps, InstallerProperties installerProps)
         {
-            Event e = new Event(Event.Ids.ApplicationResolverNewAppFound, Event.Scopes.Server);
+            Event e = new Event(Event.Ids.ClientScannedApplication, Event.Scopes.Application);
 
             e[Event.Attributes.ApplicationResolverFieldExeName] = appProps.ExeProp.FullName;
             e[Event.Attributes.ApplicationResolverFieldExeSize] = appProps.ExeProp.Size.ToString();
@@ -774,12 +774,12 @@ namespace Caltavex
 
         private void SendHitEvent_(ApplicationProperties appProps, InstallerProperties installerProps)
         {
-            Event e = new Event(Event.Ids.ApplicationResolverAppHitFound, Event.Scopes.Server);
+            Event e = new Event(Event.Ids.ClientApplicationHits, Event.Scopes.Application);
             e[Event.Attributes.ApplicationResolverFieldExeHash] = appProps.ExeProp.ExecutableHash;
             e[Event.Attributes.ApplicationResolverFieldInstallType] = ((int)installerProps.InstType).ToString();
             // MSI installs are identified by product code. Other types are identified by product
             // name.
-            if (installerProps.InstType == InstallerType.Msi)
+            if (installerProps.InstType == InstallerType.Msiexec)
             {
                 e[Event.Attributes.ApplicationResolverFieldAppProductCode] = installerProps.ProductCode;
             }
@@ -802,9 +802,9 @@ namespace Caltavex
             // The lookup order is the executable hash, then the first installer entry's type and
             // product name, then the lowercase file name, then the channel default. The first
             // answer other than None wins.
-            InspectionDecision dec = appControlConfig_.GetChannelInspectionDecision(InstallerType.Unknown,
+            InspectionDecision dec = appControlConfig_.GetChannelInspectionDecision(InstallerType.None,
                 properties.ExeProp.ExecutableHash, channel);
-            if (dec == InspectionDecision.None)
+            if (dec == InspectionDecision.NotConfigured)
             {
                 foreach (InstallerProperties installProps in properties.InstallerPropArray)
                 {
@@ -815,14 +815,14 @@ namespace Caltavex
                 }
             }
 
-            if (dec == InspectionDecision.None)
+            if (dec == InspectionDecision.NotConfigured)
             {
                 // try finding by file name (required for policy with backward compatibility)
-                dec = appControlConfig_.GetChannelInspectionDecision(InstallerType.Unknown, 
+                dec = appControlConfig_.GetChannelInspectionDecision(InstallerType.None, 
                         Path.GetFileName(properties.FullName).ToLower(), channel);
             }
 
-            if (dec == InspectionDecision.None)
+            if (dec == InspectionDecision.NotConfigured)
             {
                 dec = appControlConfig_.GetDefaultChannelInspectionDecision(channel);
             }
@@ -830,7 +830,7 @@ namespace Caltavex
             tracer_.Info("IsChannelMonitored_ in.decision={0}", dec);
             // Only an explicit Declined turns a channel off. None from the default also leaves it
             // monitored.
-            return (dec != InspectionDecision.Declined);
+            return (dec != InspectionDecision.DontInspect);
         }
 
         private List<XmlNode> GetAppConfigFilePermissions_(ApplicationInfo appInfo)
@@ -853,7 +853,7 @@ namespace Caltavex
             }
 
             AddAppFilePermissionsToList_(filePermissions, userSid, directoryName,
-                InstallerType.Unknown, appInfo.Properties.ExeProp.ExecutableHash);
+                InstallerType.None, appInfo.Properties.ExeProp.ExecutableHash);
 
             // As in IsChannelMonitored_, only the first installer entry is used.
             foreach (InstallerProperties installProps in appInfo.Properties.InstallerPropArray)
@@ -865,7 +865,7 @@ namespace Caltavex
 
             // app name set policies
             AddAppFilePermissionsToList_(filePermissions, userSid, directoryName,
-                    InstallerType.Unknown, Path.GetFileName(appInfo.Properties.FullName).ToLower());
+                    InstallerType.None, Path.GetFileName(appInfo.Properties.FullName).ToLower());
            
 
             // add default permissions set for user group
@@ -919,15 +919,15 @@ namespace Caltavex
                 try
                 {
                     IList<object> groups = repository_.CheckValueExistsInDictionary(
-                        ReservedDefinitions.KnownApplicationGroups,
+                        ReservedDefinitions.ApplicationGroupsRepository,
                         groupId.ToString(),
-                        CompareModes.InclusiveCaseInsensitive);
+                        CompareModes.Equals);
 
                     bool groupFound = false;
                     if ((groups != null) && (groups.Count > 0))
                     {
-                        IList<DefItem> defItemList = repository_.GetDefItems(StorageType.Data, null,
-                            ReservedDefinitions.KnownApplicationGroups, groups);
+                        IList<DefItem> defItemList = repository_.GetDefItems(StorageType.Shared, null,
+                            ReservedDefinitions.ApplicationGroupsRepository, groups);
                         if ((defItemList != null) && (defItemList.Count > 0))
                         {
                             foreach (DefItem defItem in defItemList)
@@ -956,7 +956,7 @@ namespace Caltavex
                 {
                     // Only the first installer entry is looked at. An Unknown type adds no
                     // InstallerName.
-                    if (installerProps.InstType == InstallerType.Unknown)
+                    if (installerProps.InstType == InstallerType.None)
                     {
                         break;
                     }
@@ -971,63 +971,63 @@ namespace Caltavex
         {
             if (monitorApps_ && appInfo.IsMonitored)
             {
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FileRead))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FileSystemRead))
                 {
-                    message.AddChannel(ApplicationControlChannels.FileRead);
+                    message.AddChannel(ApplicationControlChannels.FileSystemRead);
                 }
 
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FileWrite))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.Paste))
                 {
-                    message.AddChannel(ApplicationControlChannels.FileWrite);
+                    message.AddChannel(ApplicationControlChannels.Paste);
                 }
             }
 
-            if (monitorPrinters_ && IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.Printing))
+            if (monitorPrinters_ && IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.Print))
             {
-                message.AddChannel(ApplicationControlChannels.Printing);
+                message.AddChannel(ApplicationControlChannels.Print);
             }
 
-            if (monitorWeb_ && IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.HttpUpload))
+            if (monitorWeb_ && IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.Http))
             {
-                message.AddChannel(ApplicationControlChannels.HttpUpload);
+                message.AddChannel(ApplicationControlChannels.Http);
             }
 
             if (monitorWPD_)
             {
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.WpdRead))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.WPDPaste))
                 {
-                    message.AddChannel(ApplicationControlChannels.WpdRead);
+                    message.AddChannel(ApplicationControlChannels.WPDPaste);
                 }
 
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.WpdWrite))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.WPDDragAndDrop))
                 {
-                    message.AddChannel(ApplicationControlChannels.WpdWrite);
+                    message.AddChannel(ApplicationControlChannels.WPDDragAndDrop);
                 }
             }
 
             if (monitorNetworkShare_)
             {
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.SmbWrite))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.NetworkShareDragAndDrop))
                 {
-                    message.AddChannel(ApplicationControlChannels.SmbWrite);
+                    message.AddChannel(ApplicationControlChannels.NetworkShareDragAndDrop);
                 }
 
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.SmbRead))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.NetworkSharePaste))
                 {
-                    message.AddChannel(ApplicationControlChannels.SmbRead);
+                    message.AddChannel(ApplicationControlChannels.NetworkSharePaste);
                 }
             }
 
             if (monitorFTP_)
             {
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FtpRead))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FTPPaste))
                 {
-                    message.AddChannel(ApplicationControlChannels.FtpRead);
+                    message.AddChannel(ApplicationControlChannels.FTPPaste);
                 }
 
-                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FtpWrite))
+                if (IsChannelMonitored_(appInfo.Properties, ApplicationControlChannels.FTPDragAndDrop))
                 {
-                    message.AddChannel(ApplicationControlChannels.FtpWrite);
+                    message.AddChannel(ApplicationControlChannels.FTPDragAndDrop);
                 }
             }
         }
@@ -1131,7 +1131,7 @@ namespace Caltavex
             ApplicationManagerCacheCleanUpTask applicationManagerCacheCleanUpTask = new ApplicationManagerCacheCleanUpTask(this);
             // The scheduled-tasks setting must hold valid XML. Otherwise LoadXml throws, and the
             // constructor fails.
-            string scheduleNode = (string)serviceConfig_[SettingsPolicyProperties.ScheduledTasks.ToString()];
+            string scheduleNode = (string)serviceConfig_[SettingsPolicyProperties.ScheduledTasks.ApplicationManagerCacheCleanUpTaskSchedule.ToString()];
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(scheduleNode);

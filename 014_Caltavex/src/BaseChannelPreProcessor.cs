@@ -44,7 +44,7 @@ namespace Caltavex
         protected Channels GetChannel_(Context initialContext)
         {
             // A missing or unrecognised "Channel" value gives Unknown rather than throwing.
-            Channels channel = Channels.Unknown;
+            Channels channel = Channels.Unrecognized;
             if (initialContext.Contains("Channel"))
             {
                 string channelText = initialContext.GetSingleValue("Channel");

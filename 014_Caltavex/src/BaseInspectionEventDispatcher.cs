@@ -31,8 +31,8 @@ namespace Caltavex
         public void SendEvent(AgentIncidentInfo incident)
         {
             // No event is dispatched when the decision has no event action.
-            if ((incident.SecurityDecision.Events == EventActions.NoEvent) ||
-                (incident.SecurityDecision.Events == EventActions.None))
+            if ((incident.SecurityDecision.Events == EventActions.Ignore) ||
+                (incident.SecurityDecision.Events == EventActions.NotDefined))
                 return;
 
             // Only the first incident entry's context is read, so Incident must contain at least
@@ -125,36 +125,43 @@ namespace Caltavex
         {
             switch (action)
             {
-                case SecurityActions.Pass:
-                    return Event.Ids.Inspection_Allow;
+                case SecurityActions.Allow:
+                case SecurityActions.AllowAndShadow:
+                    return Event.Ids.ClientAllowed;
 
                 case SecurityActions.Block:
-                    return Event.Ids.Inspection_Block;
+                    return Event.Ids.ClientBlocked;
 
-                case SecurityActions.Audit:
-                    return Event.Ids.Inspection_Audit;
+                case SecurityActions.ReadOnly:
+                    return Event.Ids.ClientReadOnly;
 
-                case SecurityActions.EncryptCentrally:
-                    return Event.Ids.Inspection_EncryptCentrally;
+                case SecurityActions.Restrict:
+                    return Event.Ids.ClientRestricted;
 
-                case SecurityActions.EncryptLocally:
-                    return Event.Ids.Inspection_EncryptLocally;
+                case SecurityActions.Encrypt:
+                    return Event.Ids.ClientAllowedEncrypted;
 
-                case SecurityActions.EncryptAESEncrypt:
-                    return Event.Ids.Inspection_EncryptWithAESEncrypt;
+                case SecurityActions.AskUserProceed:
+                    return Event.Ids.ClientAskUserProceed;
 
-                case SecurityActions.EncryptAESCaltavex:
-                    return Event.Ids.Inspection_EncryptWithCaltavexAES;
+                case SecurityActions.AskUserAbort:
+                    return Event.Ids.ClientAskUserAbort;
 
-                case SecurityActions.EncryptAEScbc:
-                    return Event.Ids.Inspection_EncryptWithCryptoAPI;
+                case SecurityActions.ClassifyProceed:
+                    return Event.Ids.ClientClassifyProceed;
 
-                case SecurityActions.EncryptSEnterprise:
-                    return Event.Ids.Inspection_EncryptWithCaltavexEnterprise;
-                
+                case SecurityActions.ClassifyAbort:
+                    return Event.Ids.ClientClassifyAbort;
+
+                case SecurityActions.EncryptFileProceed:
+                    return Event.Ids.ClientEncryptFileProceed;
+
+                case SecurityActions.EncryptFileAbort:
+                    return Event.Ids.ClientEncryptFileAbort;
+
                 default:
                     // Actions without a mapping are reported as Block events.
-                    return Event.Ids.Inspection_Block;
+                    return Event.Ids.ClientBlocked;
             }
         }
 

@@ -97,13 +97,13 @@ namespace Caltavex
             if( !string.IsNullOrEmpty( principal ) )
             {
                 tracer_.Debug( "Getting inspection data for principal: {0}", principal );
-                data = GetInspectionData( StorageType.USER, principal, securityFeature );
+                data = GetInspectionData( StorageType.Specific, principal, securityFeature );
             }
             
             if( data == null || !data.IsPolicyExist() )
             {
                 tracer_.Debug( "Defaulting to machine inspection data" );
-                data = GetInspectionData( StorageType.MACHINE, null, securityFeature );
+                data = GetInspectionData( StorageType.Shared, null, securityFeature );
             }
 
             return data;

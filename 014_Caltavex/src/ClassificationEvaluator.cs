@@ -8,7 +8,6 @@ namespace Caltavex
     using Caltavex.Common.Classifier;
     using Caltavex.Common.Events.Inspector;
     using Caltavex.Common.InspectorEntities;
-    using Caltavex.Common.Tokenizer.DefinedPatternTypes;
     using Caltavex.Utils;
     using Caltavex.Utils.TextExtraction;
     using Caltavex.Utils.Trace;
@@ -125,7 +124,7 @@ namespace Caltavex
         {
             switch (pred.Type)
             {
-                case PredicateTypes.Token:
+                case PredicateTypes.Tokens:
                     // Text and context are gathered lazily, so a rule that never reaches a token
                     // or context predicate causes no extraction.
                     GetInfo_();
@@ -186,15 +185,15 @@ namespace Caltavex
 
             switch (tokenPredicate.TokenRule.SearchType)
             {
-                case TokenizationRule.SearchTypes.Keyword:
+                case TokenizationRule.SearchTypes.Keywords:
                     unifiedSearch = new SpKeyword();
-                    goto case TokenizationRule.SearchTypes.NumericKeyword;
+                    goto case TokenizationRule.SearchTypes.NumericPattern;
 
                 case TokenizationRule.SearchTypes.Pattern:
                     unifiedSearch = new SpPattern();
-                    goto case TokenizationRule.SearchTypes.NumericKeyword;
+                    goto case TokenizationRule.SearchTypes.NumericPattern;
 
-                case TokenizationRule.SearchTypes.NumericKeyword:
+                case TokenizationRule.SearchTypes.NumericPattern:
                     tracer_.Info("Searching text(Numeric Pattern)");
                     IDictionary<TokenPredicate, IList<ClassificationObjects>> predToClassifications;
                     // One search runs the patterns of every classification's predicates of this
@@ -207,7 +206,7 @@ namespace Caltavex
                                                                                             SearchType,
                                                                                         out predToClassifications));
                     return ProcessSearchResults_(tokenPredicate, matchedItems, predToClassifications);
-                case TokenizationRule.SearchTypes.Fingerprint:
+                case TokenizationRule.SearchTypes.Fingerprints:
                     SpFingerprints fingerprints = new SpFingerprints();
                     // Fingerprint and adjacent-keyword searches run for this predicate alone.
                     // Their results are credited only to the current classification.
@@ -525,7 +524,7 @@ namespace Caltavex
                  ClassificationTrail = new Classification();
                  ClassificationTrail.ClassificationRuleDefEntry = classification.ToDefItem(false).Entry.ToString();
                  ClassificationTrail.Name = classification.Name;
-                 ClassificationTrail.Action = Classification.TagAction.Set;
+                 ClassificationTrail.Action = Classification.TagAction.Add;
                  ClassificationTrail.Tags = new string[]{classification.Tag};
                  // -1 marks that no classified object has been assigned yet.
                  ClassificationTrail.ClassifiedObjectId = -1;

@@ -219,13 +219,13 @@ namespace Caltavex
 
             switch (pred.Type)
             {
-                case PredicateTypes.TokenPredicate:
-                case PredicateTypes.ContextPredicate:
+                case PredicateTypes.Tokens:
+                case PredicateTypes.Context:
                     // Leaf predicates are evaluated by the caller's callback; its result is cached
                     // before it is returned.
                     return (predIdtoResult_[predId] = callback_(pred)).Value;
 
-                case PredicateTypes.ComplexPredicate:
+                case PredicateTypes.Complex:
                     return (predIdtoResult_[predId] = EvaluateComplexPredicate_((ComplexPredicate)(object)pred)).Value;
 
                 default: // shouldn't get here
@@ -240,15 +240,15 @@ namespace Caltavex
             int cost;
             switch (pred.Type)
             {
-                case PredicateTypes.TokenPredicate:
+                case PredicateTypes.Tokens:
                     cost = CalcTokenPredicateCost_((TokenPredicate)(object)pred);
                     break;
 
-                case PredicateTypes.ContextPredicate:
+                case PredicateTypes.Context:
                     cost = (int)Costs.ContextPredicateCost;
                     break;
 
-                case PredicateTypes.ComplexPredicate:
+                case PredicateTypes.Complex:
                     cost = CalcComplexPredicateCost_((ComplexPredicate)(object)pred);
                     break;
 
@@ -293,7 +293,7 @@ namespace Caltavex
                     cost = Costs.PatternRuleCost;
                     break;
 
-                case TokenizationRule.SearchTypes.Fingerprint:
+                case TokenizationRule.SearchTypes.Fingerprints:
                     cost = Costs.FingerprintsRuleCost;
                     break;
 

@@ -90,7 +90,7 @@ namespace Caltavex
 
         public IInspectionStatus Inspect(IInspectionJob iij)
         {
-            // Runs on the caller's thread. The returned status may still be InProgress if work was
+            // Runs on the caller's thread. The returned status may still be SecurityActionReady if work was
             // sent to the idle queue.
             NewJob_(iij);
             return iij.Status;
@@ -108,7 +108,7 @@ namespace Caltavex
             pathsToClean.Add(AgentUtils.GetQuarantinePath());
             var fileSystemCleanUpTask = new FileSystemCleanUpTask(tracer_, archiveRetentionPeriod, pathsToClean);
 
-            var scheduleString = (string)serviceConfig_[SettingsPolicyProperties.ScheduledTasks.Schedule.ToString()];
+            var scheduleString = (string)serviceConfig_[SettingsPolicyProperties.ScheduledTasks.FoldersCleanUpTaskSchedule.ToString()];
             var scheduleDoc = new XmlDocument();
             // LoadXml throws on a missing or malformed schedule, which makes construction fail.
             scheduleDoc.LoadXml(scheduleString);
@@ -138,9 +138,9 @@ namespace Caltavex
 
                 string [] applicationGroups = incidentInfo.ApplicationGroups;
 
-                if (textExtractionSecurityAction != SecurityActions.NoAction)
+                if (textExtractionSecurityAction != SecurityActions.NotDefined)
                 {
-                    inspectionJob.Status.SetJobStatus(JobStatus.InProgress, textExtractionSecurityAction);
+                    inspectionJob.Status.SetJobStatus(JobStatus.SecurityActionReady, textExtractionSecurityAction);
                     incidentInfo.SecurityDecision.Action = textExtractionSecurityAction;
                     TraceInfo_(incidentInfo, "NewJob:Security action decided in preparsing = {0}", textExtractionSecurityAction);
 
@@ -150,7 +150,7 @@ namespace Caltavex
                     if (incidentInfo.SecurityDecision.Events == EventActions.Ignore)
                     {
                         TraceInfo_(incidentInfo, "NewJob:Event action decided in preparsing = Ignore. Inspection is complete.");
-                        inspectionJob.Status.SetJobStatus(JobStatus.Completed, incidentInfo.SecurityDecision);
+                        inspectionJob.Status.SetJobStatus(JobStatus.InspectionCompleted, incidentInfo.SecurityDecision);
                     }
                     else
                     {
@@ -168,7 +168,7 @@ namespace Caltavex
                 if (suspended_ || inspectionData.IsAllAllowed() || inspectionData.IsChannelAllowed(incidentInfo.Channel, applicationGroups))
                 {
                     TraceInfo_(incidentInfo, "Channel is allowed - skipping right to lazy classification");
-                    inspectionJob.Status.SetJobStatus(JobStatus.InProgress, SecurityActions.Allow);
+                    inspectionJob.Status.SetJobStatus(JobStatus.SecurityActionReady, SecurityActions.Allow);
                     incidentInfo.SecurityDecision.Action = SecurityActions.Allow;
                     TraceInfo_(incidentInfo, "Security action = {0}", SecurityActions.Allow.ToString());
                     SendToLazyInspection_(incidentInfo, inspectionJob);
@@ -209,12 +209,12 @@ namespace Caltavex
                 TraceInfo_(incidentInfo, "NewJob_:Security action = {0}", incidentInfo.SecurityDecision.Action);
 
                 // default to Allow is no security action was decided
-                if (incidentInfo.SecurityDecision.Action == SecurityActions.NoAction)
+                if (incidentInfo.SecurityDecision.Action == SecurityActions.NotDefined)
                 {
                     incidentInfo.SecurityDecision.Action = SecurityActions.Allow;
                 }
 
-                inspectionJob.Status.SetJobStatus(JobStatus.InProgress, incidentInfo.SecurityDecision);
+                inspectionJob.Status.SetJobStatus(JobStatus.SecurityActionReady, incidentInfo.SecurityDecision);
 
                 // Runs after the final action is known, because quarantine copying depends on that
                 // action.
@@ -247,14 +247,14 @@ namespace Caltavex
                 {
                     TraceInfo_(incidentInfo, "Avoiding Idle classification as the security decision is complete because no classification applies");
                     PostInspectionIncidentTreatment_(incidentInfo, inspectionJob.InspectionEventDispatcher, inspectionData);
-                    inspectionJob.Status.SetJobStatus(JobStatus.Completed, incidentInfo.SecurityDecision);
+                    inspectionJob.Status.SetJobStatus(JobStatus.InspectionCompleted, incidentInfo.SecurityDecision);
                     TraceInfo_(incidentInfo, "Inspection is completed");
                 }
             }
             catch (Exception ex)
             {
                 TraceError_(incidentInfo, ex, "Error while inspecting");
-                inspectionJob.Status.SetJobStatus(JobStatus.Failed, ex);
+                inspectionJob.Status.SetJobStatus(JobStatus.ExceptionOccured, ex);
             }
             finally
             {
@@ -400,12 +400,8 @@ namespace Caltavex
         private static bool SendMessage_(AgentIncidentInfo incidentInfo, Context context, IInspectionMessageHandler messageHandler)
         {
             // These actions don't show an incident message, so reporting goes ahead.
-            if (incidentInfo.SecurityDecision.Action == SecurityActions.Remove ||
-                incidentInfo.SecurityDecision.Action == SecurityActions.Open ||
-                incidentInfo.SecurityDecision.Action == SecurityActions.EnforceReadOnly ||
-                incidentInfo.SecurityDecision.Action == SecurityActions.Quarantine ||
-                 incidentInfo.SecurityDecision.Action == SecurityActions.UntrustDrive ||
-                 incidentInfo.SecurityDecision.Action == SecurityActions.EnforceReadWrite)
+            if (incidentInfo.SecurityDecision.Action == SecurityActions.ReadOnly ||
+                 incidentInfo.SecurityDecision.Action == SecurityActions.Restrict)
             {
                 return true;
             }
@@ -448,7 +444,7 @@ namespace Caltavex
             incidentInfo.DisposeOnExit = false;
             PerformanceCountersFactory.Instance.Increment(PerformanceCounters.LazyInspectionJobs);
             // Work queued here runs LazyInspection_ at idle priority, after NewJob_ has already
-            // set an interim InProgress status.
+            // set an interim SecurityActionReady status.
             inspectionQueue_.AddToQueue(
                 new WaitCallback(LazyInspection_),
                 SchedulerPriority.Idle,
@@ -473,29 +469,29 @@ namespace Caltavex
 
         private SecurityActions PreParsingTreatment_(AgentIncidentInfo incidentInfo, IInspectionMessageHandler messageHandler)
         {
-            SecurityActions securityAction = SecurityActions.NoAction;
+            SecurityActions securityAction = SecurityActions.NotDefined;
             Context context = incidentInfo.Incident[0].Context;
 
             TraceInfo_(incidentInfo, "PreParsingTreatment:incidentInfo.Channel:={0}", incidentInfo.Channel);
 
             switch (incidentInfo.Channel)
             {
-                case Channels.Application:
+                case Channels.ApplicationGroup:
                     applicationManager_.UpdateApplicationContext(context, incidentInfo.Incident);
                     break;
-                case Channels.Print:
-                case Channels.PrintScreen:
+                case Channels.LocalPrinter:
+                case Channels.NetworkPrinter:
                     // A "Spooling" value of "0" marks a non-spooling network printer. The
-                    // configured action applies only when it is not NoAction.
+                    // configured action applies only when it is not NotDefined.
                     if (context.Contains("Spooling") && (context["Spooling"][0] == "0") &&
-                        (nonSpoolingNetworkPrinterSecurityAction_ != SecurityActions.NoAction))
+                        (nonSpoolingNetworkPrinterSecurityAction_ != SecurityActions.NotDefined))
                     {
                         TraceInfo_(incidentInfo, "Non spooled printer found. Decision: {0}", nonSpoolingNetworkPrinterSecurityAction_.ToString());
                         securityAction = nonSpoolingNetworkPrinterSecurityAction_;
                         // These decision fields are set before returning, so NewJob_ keeps them
                         // when it sends the job to idle classification.
-                        incidentInfo.SecurityDecision.Events = EventActions.ReportToConsole;
-                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.LogEnabled;
+                        incidentInfo.SecurityDecision.Events = EventActions.Log;
+                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.IncidentOnly;
                         incidentInfo.SecurityDecision.Action = nonSpoolingNetworkPrinterSecurityAction_;
                         incidentInfo.SecurityDecision.Message = null;
                         messageHandler.DisplayMessage(context, incidentInfo, string.Empty, InspectionMessageType.NonSpooledPrinters);
@@ -521,7 +517,7 @@ namespace Caltavex
                         // classification and no event.
                         securityAction = SecurityActions.Allow;
                         incidentInfo.SecurityDecision.Events = EventActions.Ignore;
-                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.LogDisabled;
+                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.NotDefined;
                         incidentInfo.SecurityDecision.Message = null;
                     }
                     break;
@@ -540,8 +536,8 @@ namespace Caltavex
             // Text is extracted only for incidents that will be reported at the log-and-message
             // level, and only on channels that don't require tokenization.
             if (incidentInfo.SecurityDecision.Events != EventActions.Ignore &&
-                incidentInfo.SecurityDecision.Events != EventActions.NoAction &&
-                incidentInfo.SecurityDecision.MonLevel == MonitoringLevels.LogAndMessageEnabled && 
+                incidentInfo.SecurityDecision.Events != EventActions.NotDefined &&
+                incidentInfo.SecurityDecision.MonLevel == MonitoringLevels.TextOnly && 
                 !inspectionData.ChannelRequiresTokenization(incidentInfo.Channel, incidentInfo.ApplicationGroups))
             {
                 try
@@ -575,18 +571,18 @@ namespace Caltavex
         {
             // File System - especially in copy operations - is too performance heavy so we don't fully wait
             // for classification. Only if reaching the limit - we stop inspecting and set monlevel = 1
-            if (incidentInfo.Channel == Channels.FileSystem)
+            if (incidentInfo.Channel == Channels.ExternalStorage)
             {
                 // Applies only when the file system incident would be logged or reported. After
-                // the limit is reached it is downgraded to LogEnabled with ReportToConsole.
-                if (incidentInfo.SecurityDecision.Events != EventActions.NoAction ||
-                    incidentInfo.SecurityDecision.MonLevel != MonitoringLevels.LogDisabled)
+                // the limit is reached it is downgraded to IncidentOnly with Log.
+                if (incidentInfo.SecurityDecision.Events != EventActions.NotDefined ||
+                    incidentInfo.SecurityDecision.MonLevel != MonitoringLevels.NotDefined)
                 {
                     // Check no. of files on currently copied/backed-up - to see if we need to change monLevel
                     if (checkAndUpdateNumberOfScannedFiles_())
                     {
-                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.LogEnabled;
-                        incidentInfo.SecurityDecision.Events = EventActions.ReportToConsole;
+                        incidentInfo.SecurityDecision.MonLevel = MonitoringLevels.IncidentOnly;
+                        incidentInfo.SecurityDecision.Events = EventActions.Log;
                     }
                 }
             }
@@ -609,10 +605,9 @@ namespace Caltavex
             // Only these actions lead to a quarantine copy. For every other action the mail is
             // left alone.
             if ((incidentInfo.SecurityDecision.Action != SecurityActions.Encrypt) &&
-                (incidentInfo.SecurityDecision.Action != SecurityActions.Remove) &&
-                (incidentInfo.SecurityDecision.Action != SecurityActions.EnforceReadOnly) &&
-                (incidentInfo.SecurityDecision.Action != SecurityActions.EnforceReadWrite) &&
-                (incidentInfo.SecurityDecision.Action != SecurityActions.ForceEncryption))
+                (incidentInfo.SecurityDecision.Action != SecurityActions.ReadOnly) &&
+                (incidentInfo.SecurityDecision.Action != SecurityActions.Restrict) &&
+                (incidentInfo.SecurityDecision.Action != SecurityActions.EncryptFileProceed))
             {
                 return;
             }
@@ -730,7 +725,7 @@ namespace Caltavex
 
                     // Application groups are used only for the Application channel. An empty array
                     // is turned into null, the same as a missing value.
-                    if (channel == Channels.Application && context.Contains("ApplicationGroupId"))
+                    if (channel == Channels.ApplicationGroup && context.Contains("ApplicationGroupId"))
                     {
                         applicationGroups = context["ApplicationGroupId"];
                         if (applicationGroups == null ||  applicationGroups.Length == 0)
@@ -747,7 +742,7 @@ namespace Caltavex
                 if (!DoMergedRulesHaveEventAction_(incidentInfo))
                 {
                     TraceInfo_(incidentInfo, "All merged rules don't require sending events - skipping event processing.");
-                    status.SetJobStatus(JobStatus.Completed, incidentInfo.SecurityDecision);
+                    status.SetJobStatus(JobStatus.InspectionCompleted, incidentInfo.SecurityDecision);
                     TraceInfo_(incidentInfo, "Inspection is completed");
                     return;
                 }
@@ -763,10 +758,10 @@ namespace Caltavex
                 {
                     if (incidentInfo.Evaluator.EvaluateClassification(currentClassification))
                     {
-                        // Outside Quarantine, the level comes from each matching classification
-                        // and the most sensitive one is kept. Under Quarantine it is taken once
+                        // Unless the user classified the data, the level comes from each matching classification
+                        // and the most sensitive one is kept. After ClassifyProceed it is taken once
                         // from the matched rule metadata.
-                        if (incidentInfo.SecurityDecision.Action != SecurityActions.Quarantine)
+                        if (incidentInfo.SecurityDecision.Action != SecurityActions.ClassifyProceed)
                         {
                             if (!string.IsNullOrEmpty(currentClassification.SensitivityLevel))
                             {
@@ -800,13 +795,13 @@ namespace Caltavex
                 // that level decides whether text is extracted.
                 PostSecurityCompletion_(incidentInfo);
                 PostInspectionIncidentTreatment_(incidentInfo, inspectionJob.InspectionEventDispatcher, inspectionData);
-                status.SetJobStatus(JobStatus.Completed, incidentInfo.SecurityDecision);
+                status.SetJobStatus(JobStatus.InspectionCompleted, incidentInfo.SecurityDecision);
                 TraceInfo_(incidentInfo, "Inspection is completed");
             }
             catch (Exception e)
             {
                 TraceError_(incidentInfo, e, "Error while inspecting");
-                status.SetJobStatus(JobStatus.Failed, e);
+                status.SetJobStatus(JobStatus.ExceptionOccured, e);
             }
             finally
             {
@@ -816,11 +811,11 @@ namespace Caltavex
 
         private static bool DoMergedRulesHaveEventAction_(AgentIncidentInfo incidentInfo)
         {
-            // Returns true as soon as one rule has an action other than Ignore or NoAction. An
+            // Returns true as soon as one rule has an action other than Ignore or NotDefined. An
             // empty rule set gives false.
             foreach (AgentDataSecurityRule rule in incidentInfo.ClassificationToMergedRule.Values)
             {
-                if (rule.EventAction != EventActions.Ignore && rule.EventAction != EventActions.NoAction)
+                if (rule.EventAction != EventActions.Ignore && rule.EventAction != EventActions.NotDefined)
                 {
                     return true;
                 }
@@ -958,17 +953,17 @@ namespace Caltavex
             {
                 // Configured in KB and stored in bytes, so 500 becomes 512000.
                 maxTextSizeToExtractInBytes_ =
-                    int.Parse(Convert.ToString(serviceConfig_[SettingsPolicyProperties.ContentInspection.MaximalExtractionSize.ToString()])) * 1024;
+                    int.Parse(Convert.ToString(serviceConfig_[SettingsPolicyProperties.ContentInspection.MaxTextSizeToInspectInKB.ToString()])) * 1024;
 
                 // Uses the configured KB value when present, otherwise the 110 KB default.
                 minSizeForInspectionNotificationInBytes_ =
-                    serviceConfig_.HasItem(SettingsPolicyProperties.ContentInspection.MinimumDataSizeForUserNotification.ToString()) ?
-                    Convert.ToInt64(serviceConfig_[SettingsPolicyProperties.ContentInspection.MinimumDataSizeForUserNotification.ToString()]) * 1024 :
+                    serviceConfig_.HasItem(SettingsPolicyProperties.ContentInspection.MinSizeForInspectionNotificationInKB.ToString()) ?
+                    Convert.ToInt64(serviceConfig_[SettingsPolicyProperties.ContentInspection.MinSizeForInspectionNotificationInKB.ToString()]) * 1024 :
                     DEFAULT_MIN_INSPECTION_NOTIFICATION_SIZE * 1024;
 
-                nonSpoolingNetworkPrinterSecurityAction_ = (SecurityActions)Enum.Parse(typeof(SecurityActions), serviceConfig_[SettingsPolicyProperties.NetworkPrinters.Decision.ToString()].ToString());
-                sensitivityLevelsConfig_ = new SensitivityLevelsConfig(serviceConfig_[SettingsPolicyProperties.ContentInspection.SensitivityLevels.ToString()].ToString());
-                cloudStorageWhitelistRegex_ = new Regex((string)serviceConfig_[SettingsPolicyProperties.ContentInspection.CloudStorageChannelWhitelist.ToString()], RegexOptions.IgnoreCase);
+                nonSpoolingNetworkPrinterSecurityAction_ = (SecurityActions)Enum.Parse(typeof(SecurityActions), serviceConfig_[SettingsPolicyProperties.NetworkPrinters.NonSpoolingSecurityDecision.ToString()].ToString());
+                sensitivityLevelsConfig_ = new SensitivityLevelsConfig(serviceConfig_[SettingsPolicyProperties.ContentInspection.SensitivityLevelsConfig.ToString()].ToString());
+                cloudStorageWhitelistRegex_ = new Regex((string)serviceConfig_[SettingsPolicyProperties.ContentInspection.CloudStorageWhitelistRegex.ToString()], RegexOptions.IgnoreCase);
             }
             catch (Exception ex)
             {

@@ -5,7 +5,6 @@ using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Utils.Properties;
 
 namespace Caltavex
 {

@@ -1,7 +1,7 @@
 using Caltavex.Utils.TextExtraction;
 using Caltavex.Common.Policy.Inspector;
 
-namespace Caltavex
+namespace Caltavex.Common.InspectionEngine.InspectionJobs
 {
     /// <summary>
     /// Accepts every message without showing anything and always reports it as handled.

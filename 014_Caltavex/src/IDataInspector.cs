@@ -32,6 +32,6 @@ namespace Caltavex
         /// </summary>
         /// <param name="iij">ij - inspection job</param>
         /// <returns>IInspectionStatus of the completed inspection</returns>
-        IInspectionStatus Inspect(Common.DataInspector.IInspectionJob iij);
+        IInspectionStatus Inspect(IInspectionJob iij);
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Caltavex.Common.Policy.Inspector;
+using Caltavex.Utils;
 
 
 namespace Caltavex

@@ -254,18 +254,9 @@ namespace Caltavex
                     tracer.Info("ParseDataItem_: base64:bag.Bytes.FileSize={0}", bag.Bytes.Size.ToString());
                     break;
                 case DataEncodings.filePath:
-                    // For these channels the path is opened with the two extra RawBytes flags;
+                    // For an unrecognized channel the path is opened with the two extra RawBytes flags;
                     // every other channel uses the default constructor.
-                    if (channel == Channels.ExternalContainer ||
-                        channel == Channels.USBCDDVD ||
-                        channel == Channels.Network ||
-                        channel == Channels.PrintScreen ||
-                        channel == Channels.PostProcess ||
-                        channel == Channels.VolumeShadowCopy ||
-                        channel == Channels.Unknown ||
-                        channel == Channels.PreProcess ||
-                        channel == Channels.IntegratedWindowsAuthentication ||
-                        channel == Channels.Update)
+                    if (channel == Channels.Unrecognized)
                     {
                         bag.Bytes = new RawBytes(dataStr, repos, false, true);
                     }
@@ -273,7 +264,7 @@ namespace Caltavex
                     {
                         bag.Bytes = new RawBytes(dataStr, repos);
                     }
-                    context.AddInfo("DataFormat", FileFormats.RawData.ToString(), true);
+                    context.AddInfo("DataFormat", FileFormats.Unknown_Fmt.ToString(), true);
                     // get file size
                     long size = 0;
                     // The length on disk is preferred; when the file is empty or there is no path,

@@ -7,8 +7,6 @@ using Caltavex.Utils.Xml;
 using Caltavex.Common.DataInspector;
 using Caltavex.Common.Policy.Inspector;
 using System.Collections.Generic;
-using Caltavex.CommonServices.WindowsServices;
-using Caltavex.Common.Policy.ActionConfigurations;
 
 namespace Caltavex
 {
@@ -31,7 +29,7 @@ namespace Caltavex
         public SchedulerPriority Priority
         {
             // Always high, while InspectionJob's Priority can be set.
-            get { return SchedulerPriority.high; }
+            get { return SchedulerPriority.Highest; }
         }
 
         public IInspectionStatus Status
@@ -79,6 +77,10 @@ namespace Caltavex
         }
     }
 
+}
+
+namespace Caltavex.Common.InspectionEngine.InspectionJobs
+{
     /// <summary>
     /// Builds an incident from the plugin payload in YMData, plus the user name and SID given at
     /// construction.

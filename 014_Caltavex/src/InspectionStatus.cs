@@ -81,7 +81,7 @@ namespace Caltavex
         {
             exception_ = null;
             lock_ = new object();
-            jobStatus_ = JobStatus.Working;
+            jobStatus_ = JobStatus.Idle;
             jobStatusEvent_ = new AutoResetEvent(false);
             securityDecision_ = new SecurityDecision();
             isSecurityActionReady_ = false;
@@ -122,7 +122,7 @@ namespace Caltavex
         {
             lock (lock_)
             {
-                jobStatus_ = JobStatus.Terminated;
+                jobStatus_ = JobStatus.InspectionTerminated;
             }
 
             // Signal only after the status is written, so a woken waiter reads Terminated.
@@ -146,9 +146,9 @@ namespace Caltavex
                 jobStatus_ = newJobStatus;
             }
 
-            // The exception is stored and completion is raised only for Error. Other statuses only
+            // The exception is stored and completion is raised only for ExceptionOccured. Other statuses only
             // update the value and signal.
-            if (newJobStatus == JobStatus.Error)
+            if (newJobStatus == JobStatus.ExceptionOccured)
             {
                 exception_ = e;
 
@@ -177,9 +177,9 @@ namespace Caltavex
                 jobStatus_ = newJobStatus;
             }
 
-            // The decision is kept only for HandleSecurityAction. Once set, IsSecurityActionReady
+            // The decision is kept only for SecurityActionReady. Once set, IsSecurityActionReady
             // stays true through later status changes.
-            if (newJobStatus == JobStatus.HandleSecurityAction)
+            if (newJobStatus == JobStatus.SecurityActionReady)
             {
                 securityDecision_ = decision;
                 isSecurityActionReady_ = true;

@@ -295,12 +295,12 @@ namespace Caltavex
         {
             switch(data.State)
             {
-                case RawBytes.RawState.kVMemory:
+                case RawBytes.RawState.Bytes:
                     { // Open from memory.
                         // Only file-backed input is supported; in-memory data throws here.
                         throw new NotImplementedException("Memory RawBytes is not implemented yet");
                     }
-                case RawBytes.RawState.kFile:
+                case RawBytes.RawState.File:
                     { // Open from file.
                         KVFile kvFile = null;
                         KVOpenFileArg openArg = new KVOpenFileArg();

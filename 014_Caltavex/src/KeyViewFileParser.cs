@@ -6,8 +6,6 @@ using Lorrono.API.Filter;
 using Lorrono.API;
 using Caltavex.Utils;
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Common.Tracing;
-using Caltavex.Common.Configuration;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.Wrappers;
 
@@ -568,7 +566,7 @@ namespace Caltavex
 
                 // Workaround the keyview bug while filtering PDF files that contain Hebrew Unicode chars (they are returned incorrectly when PDFLogicalOrder==1).
                 // Reset the Filter in PDFLogicalOrder=2. We do it only if the extracted text contains such Hebrew words.
-                if (currentFile_.FileFormat == FileFormats.PDF 
+                if (currentFile_.FileFormat == FileFormats.PDF_Fmt 
                     && TextUtils.ContainsWordsInUnicodeRange(textFilePath, UNICODE_HEBREW_FIRST_CHAR, UNICODE_HEBREW_LAST_CHAR, HEBREW_MIN_WORD_LENGTH))
                 {
                     // Filters again into the same path, replacing the first output.
@@ -631,11 +629,10 @@ namespace Caltavex
                 keyviewEncoding = KeyViewFilterUtils.GetEncodingByCodePage(codepage);
                 encoding = Encoding.GetEncoding(codepage);
             }
-            else if ((currentFile_.FileFormat == FileFormats.TXT) ||
-                (currentFile_.FileFormat == FileFormats.HTML) ||
-                (currentFile_.FileFormat == FileFormats.XML) ||
-                (currentFile_.FileFormat == FileFormats.INI) ||
-                (currentFile_.FileFormat == FileFormats.POWERPOINT_XML))
+            else if ((currentFile_.FileFormat == FileFormats.ASCII_Text_Fmt) ||
+                (currentFile_.FileFormat == FileFormats.HTML_Fmt) ||
+                (currentFile_.FileFormat == FileFormats.XML_Fmt) ||
+                (currentFile_.FileFormat == FileFormats.MS_PPT_2007_Fmt))
             {
                 encoding = Encoding.UTF8;
                 keyviewEncoding = KeyViewEncodings.KVCS_UNKNOWN;

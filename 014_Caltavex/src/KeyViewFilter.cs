@@ -248,7 +248,7 @@ public class KeyViewFilter : IDisposable
 
         // A successful call alone is not enough. Files whose class is AutoDetFail or Unknown are
         // reported as not parseable.
-        if (success && docInfo.eClass != ENdocClass.AutoDetFail && docInfo.eClass != ENdocClass.Unknown)
+        if (success && docInfo.eClass != ENdocClass.AutoDetFail && docInfo.eClass != ENdocClass.AutoDetNoFormat)
         {
             return true;
         }
@@ -265,7 +265,7 @@ public class KeyViewFilter : IDisposable
     {
         KVErrorCode err = kvFilterInterface_.fpCanFilterFile(context_, data.FilePath);
 
-        if (err == KVErrorCode.Success)
+        if (err == KVErrorCode.KVERR_Success)
         {
             return true;
         }
@@ -412,7 +412,7 @@ public class KeyViewFilter : IDisposable
         {
             case RawBytes.RawState.File:
                 { break; }
-            case RawBytes.RawState.Memory:
+            case RawBytes.RawState.Bytes:
                 { throw new NotImplementedException("Memory RawBytes is not implemented yet"); }
             default:
                 { throw new Exception("Unsupported RawBytes state: " + data.State); }

@@ -6,7 +6,6 @@ using System.Text;
 using Lorrono.API.Filter;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Core;
 using Caltavex.Utils;
 using Caltavex.Utils.Trace;
 
@@ -172,7 +171,7 @@ namespace Caltavex
                 {
                     return ExtractionResult.UnknownFormat;
                 }
-                currentFileFormat = docInfo.Value.eFormat;
+                currentFileFormat = (FileFormats)docInfo.Value.eFormat;
                 currentFile_.FileFormat = currentFileFormat;
                 newCtx.AddInfo("DataFormat", currentFileFormat.ToString(), true);
 
@@ -369,7 +368,7 @@ namespace Caltavex
 
                 // Old Word files containing Hebrew words of at least three letters are extracted
                 // again with right-to-left direction, overwriting the first output.
-                if (currentFile_.FileFormat == FileFormats.FMT_MICROSOFT_WORD_6_0_7_0_95 &&
+                if (currentFile_.FileFormat == FileFormats.MS_Word_95_Fmt &&
                     TextUtils.ContainsWordsInUnicodeRange(tempFileName, UNICODE_HEBREW_FIRST_CHAR, UNICODE_HEBREW_LAST_CHAR, HEBREW_MIN_WORD_LENGTH))
                 {
                     filter_.SetPDFDirection(LPDF_DIRECTION.LPDF_RTL);
@@ -417,11 +416,11 @@ namespace Caltavex
                 int codePage = Convert.ToInt32(currentFile_.Context.GetSingleValue("CodePage"));
                 encoding = Encoding.GetEncoding(codePage);
             }
-            else if (currentFile_.FileFormat == FileFormats.FMT_MICROSOFT_WORD_6_0_7_0_200 || 
-                     currentFile_.FileFormat == FileFormats.FMT_GIF || 
-                     currentFile_.FileFormat == FileFormats.FMT_JPEG_JFIF || 
-                     currentFile_.FileFormat == FileFormats.FMT_TIFF || 
-                     currentFile_.FileFormat == FileFormats.FMT_POWERPOINT_97_XP_2003)
+            else if (currentFile_.FileFormat == FileFormats.MS_Word_2000_Fmt || 
+                     currentFile_.FileFormat == FileFormats.GIF_87a_Fmt || currentFile_.FileFormat == FileFormats.GIF_89a_Fmt || 
+                     currentFile_.FileFormat == FileFormats.JPEG_File_Interchange_Fmt || 
+                     currentFile_.FileFormat == FileFormats.TIFF_Fmt || 
+                     currentFile_.FileFormat == FileFormats.PowerPoint_97_Fmt)
             {
                 encoding = null;
             }

@@ -11,7 +11,7 @@ namespace Caltavex
 		/// </summary>
 		public static void ThrowOnError(KVErrorCode error, string messageFormat, params object[] args)
 		{
-			if (error != KVErrorCode.KVERR_SUCCESS)
+			if (error != KVErrorCode.KVERR_Success)
 			{
                 string message = string.Format(messageFormat, args);
                 message = string.Format("{0}. Error {1}", message, error);

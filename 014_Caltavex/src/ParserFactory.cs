@@ -9,7 +9,6 @@ using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Xml;
 using Caltavex.Utils;
-using Caltavex.CommonServices.BL.Indexer;
 
 namespace Caltavex
 {

@@ -42,7 +42,7 @@ namespace Caltavex
 
 		public bool IsChannelAllowed (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			if (channel == Caltavex.Common.Policy.Inspector.Channels.Applications) {
+			if (channel == Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup) {
 				return IsAllApplicationGroupsAllowed_ (secondaryId);
 			}
 			// This indexer throws KeyNotFoundException only for a value outside the Channels enum,
@@ -57,9 +57,9 @@ namespace Caltavex
 
 		public bool ChannelRequiresMonitoring (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			// With a null secondaryId, Applications falls through to the aggregate channel flags
+			// With a null secondaryId, ApplicationGroup falls through to the aggregate channel flags
 			// rather than returning false as the other queries do.
-			if (channel == Caltavex.Common.Policy.Inspector.Channels.Applications && secondaryId != null) {
+			if (channel == Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup && secondaryId != null) {
 				tracer_.Info ("ChannelRequiresMonitoring:calling  CheckApplicationGroupsForRestrication_ with secondaryId cannot print");
 				return CheckApplicationGroupsForRestrication_ (secondaryId, ChannelRestrictions.Monitored);
 			}
@@ -70,7 +70,7 @@ namespace Caltavex
 
 		public bool ChannelRequiresFilePropertiesExtraction (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			if (channel == Caltavex.Common.Policy.Inspector.Channels.Applications) {
+			if (channel == Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup) {
 				return CheckApplicationGroupsForRestrication_ (secondaryId, ChannelRestrictions.FilePropertiesMonitored);
 			}
 			return (channelRestrictions_[channel] & ChannelRestrictions.FilePropertiesMonitored) == ChannelRestrictions.FilePropertiesMonitored;
@@ -78,7 +78,7 @@ namespace Caltavex
 
 		public bool ChannelRequiresEndUserMessages (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			if (channel == Caltavex.Common.Policy.Inspector.Channels.Applications) {
+			if (channel == Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup) {
 				return CheckApplicationGroupsForRestrication_ (secondaryId, ChannelRestrictions.EndUserMessageExists);
 			}
 			return (channelRestrictions_[channel] & ChannelRestrictions.EndUserMessageExists) == ChannelRestrictions.EndUserMessageExists;
@@ -86,7 +86,7 @@ namespace Caltavex
 
 		public bool ChannelRequiresTokenization (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			if (channel == Caltavex.Common.Policy.Inspector.Channels.Applications) {
+			if (channel == Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup) {
 				return CheckApplicationGroupsForRestrication_ (secondaryId, ChannelRestrictions.TokenizationRequired);
 			}
 			return (channelRestrictions_[channel] & ChannelRestrictions.TokenizationRequired) == ChannelRestrictions.TokenizationRequired;
@@ -94,7 +94,7 @@ namespace Caltavex
 
 		public System.Collections.Generic.IDictionary<Caltavex.Common.Policy.Inspector.ClassificationRule, System.Collections.Generic.IList<Caltavex.AgentDataSecurityRule>> GetAllDataSecurityRulesForChannel (Caltavex.Common.Policy.Inspector.Channels channel, object secondaryId)
 		{
-			if (channel != Caltavex.Common.Policy.Inspector.Channels.Applications) {
+			if (channel != Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup) {
 				return rulesPerChannelAndClassification_[channel];
 			}
 			return GetAllDataSecurityRulesForApplicationGroups_ (secondaryId);
@@ -103,8 +103,8 @@ namespace Caltavex
 		private static Caltavex.Common.Policy.Inspector.ClassificationRule InitDummyAllDataClassification_ ()
 		{
 			Caltavex.Common.Policy.Inspector.PolicyDefinition definition = Caltavex.Common.Policy.Inspector.PolicyDefinition.CreateOfflineDefinition (false);
-			definition.Name = Caltavex.Common.Policy.Inspector.ReservedDefinitions.Predicates.ToString ();
-			definition = Caltavex.Common.Policy.Inspector.PolicyDefinition.CreateDefinition (definition, (long)Caltavex.Common.Policy.Inspector.ReservedDefinitions.Predicates, 1u);
+			definition.Name = Caltavex.Common.Policy.Inspector.ReservedDefinitions.ComplexPredicates.ToString ();
+			definition = Caltavex.Common.Policy.Inspector.PolicyDefinition.CreateDefinition (definition, (long)Caltavex.Common.Policy.Inspector.ReservedDefinitions.ComplexPredicates, 1u);
 			Caltavex.Common.Policy.Inspector.ComplexPredicate rootPredicate = new Caltavex.Common.Policy.Inspector.ComplexPredicate (definition);
 			rootPredicate = new Caltavex.Common.Policy.Inspector.ComplexPredicate (Caltavex.Common.Policy.Inspector.DefItem.CreateDefItem (0, rootPredicate.ToDefItem (), definition, false));
 			Caltavex.Common.Policy.Inspector.ComplexPredicate childPredicate = new Caltavex.Common.Policy.Inspector.ComplexPredicate (definition);
@@ -113,7 +113,7 @@ namespace Caltavex
 			// built once and shared by every instance.
 			childPredicate = new Caltavex.Common.Policy.Inspector.ComplexPredicate (Caltavex.Common.Policy.Inspector.DefItem.CreateDefItem (2147483646, childPredicate.ToDefItem (), definition, false));
 			rootPredicate.Children.Add (childPredicate);
-			rootPredicate.Operator = Caltavex.Common.Policy.Inspector.PredicateOps.Or;
+			rootPredicate.Operator = Caltavex.Common.Policy.Inspector.PredicateOps.OR;
 			definition.ModificationsDescriptor = null;
 			definition = Caltavex.Common.Policy.Inspector.PolicyDefinition.CreateDefinition (definition, (long)Caltavex.Common.Policy.Inspector.ReservedDefinitions.ClassificationRules, 1u);
 			definition.Name = Caltavex.Common.Policy.Inspector.ReservedDefinitions.ClassificationRules.ToString ();
@@ -162,7 +162,7 @@ namespace Caltavex
 			object[] groupIds = new object[rulesPerAppGroupAndClassification_.Count];
 			rulesPerAppGroupAndClassification_.Keys.CopyTo (groupIds, 0);
 			foreach (object groupId in groupIds) {
-				rulesPerAppGroupAndClassification_[groupId] = SortRules_ (Caltavex.Common.Policy.Inspector.Channels.Applications, rulesPerAppGroupAndClassification_[groupId]);
+				rulesPerAppGroupAndClassification_[groupId] = SortRules_ (Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup, rulesPerAppGroupAndClassification_[groupId]);
 			}
 		}
 
@@ -258,7 +258,7 @@ namespace Caltavex
 			foreach (Caltavex.Common.Policy.Inspector.PolicyDefinition definition in body.InlineDefinitions) {
 				// Only the first SecurityRules inline definition is used. Its added item ids are
 				// fetched in one batch.
-				if (System.Convert.ToUInt64 (definition.Id) == (ulong)Caltavex.Common.Policy.Inspector.ReservedDefinitions.SecurityRules) {
+				if (System.Convert.ToUInt64 (definition.Id) == (ulong)Caltavex.Common.Policy.Inspector.ReservedDefinitions.DataSecurityRules) {
 					foreach (Caltavex.Common.Policy.Inspector.DefItem item in definition.ModificationsDescriptor.AddedItems) {
 						ruleIds.Add (item.Id);
 					}
@@ -269,7 +269,7 @@ namespace Caltavex
 				tracer_.Warning ("Policy {0} has inline definitions - but no rules!", new object[] { policy.Name });
 				return;
 			}
-			System.Collections.Generic.IList<Caltavex.Common.Policy.Inspector.DefItem> items = repository_.GetDefItems (storage_, principal_, Caltavex.Common.Policy.Inspector.ReservedDefinitions.SecurityRules, ruleIds);
+			System.Collections.Generic.IList<Caltavex.Common.Policy.Inspector.DefItem> items = repository_.GetDefItems (storage_, principal_, Caltavex.Common.Policy.Inspector.ReservedDefinitions.DataSecurityRules, ruleIds);
 			foreach (Caltavex.Common.Policy.Inspector.DefItem item in items) {
 				rules.Add (new Caltavex.AgentDataSecurityRule (item));
 			}
@@ -331,9 +331,9 @@ namespace Caltavex
 			if (!appGroupRestrictions_.TryGetValue (relevantGroupId, out groupRestrictions)) {
 				groupRestrictions = ChannelRestrictions.Allowed;
 			}
-			// Each application rule also folds into the aggregate Applications channel entry, so
+			// Each application rule also folds into the aggregate ApplicationGroup channel entry, so
 			// channel-level queries reflect the union of all groups.
-			ChannelRestrictions channelRestrictions = channelRestrictions_[Caltavex.Common.Policy.Inspector.Channels.Applications];
+			ChannelRestrictions channelRestrictions = channelRestrictions_[Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup];
 			if (!ruleAllow) {
 				// The Allowed bit can only be cleared, never set again. One disallowing rule makes
 				// the group, or the channel, permanently disallowed for this instance.
@@ -357,7 +357,7 @@ namespace Caltavex
 				channelRestrictions |= ChannelRestrictions.EndUserMessageExists;
 			}
 			appGroupRestrictions_[relevantGroupId] = groupRestrictions;
-			channelRestrictions_[Caltavex.Common.Policy.Inspector.Channels.Applications] = channelRestrictions;
+			channelRestrictions_[Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup] = channelRestrictions;
 		}
 
 		private void ProcessChannelRule_ (Caltavex.AgentDataSecurityRule dRule, System.Collections.Generic.IEnumerable<Caltavex.Common.Policy.Inspector.ClassificationRule> classifications, Caltavex.Common.Policy.Inspector.Channels relevantChannel, bool checksFileProperties, bool ruleAllow, bool tokenizationRequired)
@@ -397,11 +397,11 @@ namespace Caltavex
 			tokenizationRequired = false;
 			classifications = new System.Collections.Generic.List<Caltavex.Common.Policy.Inspector.ClassificationRule> ();
 			relevantGroupId = null;
-			// The default is Applications. A rule with no channel predicate and no group id
-			// therefore lands in the Applications channel table, not in any group table.
-			relevantChannel = Caltavex.Common.Policy.Inspector.Channels.Applications;
+			// The default is ApplicationGroup. A rule with no channel predicate and no group id
+			// therefore lands in the ApplicationGroup channel table, not in any group table.
+			relevantChannel = Caltavex.Common.Policy.Inspector.Channels.ApplicationGroup;
 			foreach (Caltavex.Common.Policy.Inspector.BasePredicate predicate in complexPredicate.Children) {
-				if (predicate.Type == Caltavex.Common.Policy.Inspector.PredicateTypes.Tag) {
+				if (predicate.Type == Caltavex.Common.Policy.Inspector.PredicateTypes.Tags) {
 					Caltavex.Common.Policy.Inspector.ClassificationRule classification = ((Caltavex.Common.Policy.Inspector.TagPredicate)predicate).Rule;
 					classifications.Add (classification);
 					classificationFound = true;
@@ -430,7 +430,7 @@ namespace Caltavex
 					foreach (Caltavex.Common.Policy.Inspector.BasePredicate child in innerPredicate.Children) {
 						// Only a leading run of Tag children is collected. The first non-Tag child
 						// stops the scan of this inner predicate.
-						if (child.Type != Caltavex.Common.Policy.Inspector.PredicateTypes.Tag) {
+						if (child.Type != Caltavex.Common.Policy.Inspector.PredicateTypes.Tags) {
 							break;
 						}
 						Caltavex.Common.Policy.Inspector.ClassificationRule classification = ((Caltavex.Common.Policy.Inspector.TagPredicate)child).Rule;
@@ -448,13 +448,13 @@ namespace Caltavex
 		{
 			foreach (Caltavex.Common.Policy.Inspector.BasePredicate predicate in classificationRulePred.Children) {
 				switch (predicate.Type) {
-				case Caltavex.Common.Policy.Inspector.PredicateTypes.Token:
+				case Caltavex.Common.Policy.Inspector.PredicateTypes.Tokens:
 					tokenizationRequired = true;
 					// Registering the token predicate here lets GetDictionary later resolve
 					// dictionaries by id and token rule id through TokenDictionaryFetcher.
 					Caltavex.TokenDictionaryFetcher.AddFromTokenPredicate ((Caltavex.Common.Policy.Inspector.TokenPredicate)predicate);
 					break;
-				case Caltavex.Common.Policy.Inspector.PredicateTypes.Tag:
+				case Caltavex.Common.Policy.Inspector.PredicateTypes.Tags:
 					Caltavex.Common.Policy.Inspector.TagPredicate tagPredicate = (Caltavex.Common.Policy.Inspector.TagPredicate)predicate;
 					GetClassificationInformationRequired_ (tagPredicate.Rule.Predicate, ref filePropertiesRequired, ref tokenizationRequired);
 					break;
@@ -479,9 +479,8 @@ namespace Caltavex
 		{
 			System.Collections.Generic.Dictionary<Caltavex.Common.Policy.Inspector.ClassificationRule, System.Collections.Generic.IList<Caltavex.AgentDataSecurityRule>> sorted = new System.Collections.Generic.Dictionary<Caltavex.Common.Policy.Inspector.ClassificationRule, System.Collections.Generic.IList<Caltavex.AgentDataSecurityRule>> (dict.Count, new ClassificationComparer ());
 			foreach (Caltavex.Common.Policy.Inspector.ClassificationRule classification in dict.Keys) {
-				// The Protector channel is ordered only by action. Every other channel, including
-				// Applications, is ordered by policy distance, priority and whitelist status.
-				sorted.Add (classification, channel == Caltavex.Common.Policy.Inspector.Channels.Protector ? SortProtectorRules_ (dict[classification]) : SortInspectorRules_ (dict[classification]));
+				// The protector's rules are ordered only by action. The other features' rules, on every channel, is ordered by policy distance, priority and whitelist status.
+				sorted.Add (classification, securityFeature_ == "$$$protector" ? SortProtectorRules_ (dict[classification]) : SortInspectorRules_ (dict[classification]));
 			}
 			return sorted;
 		}
@@ -650,7 +649,7 @@ namespace Caltavex
 
 		private static bool CheckRuleAllowed_ (Caltavex.Common.Policy.Inspector.DataSecurityRule rule)
 		{
-			if (rule.Action == Caltavex.Common.Policy.SecurityActions.Allow || rule.Action == Caltavex.Common.Policy.SecurityActions.None) {
+			if (rule.Action == Caltavex.Common.Policy.SecurityActions.Allow || rule.Action == Caltavex.Common.Policy.SecurityActions.NotDefined) {
 				// A rule counts as allowed only when its action is Allow or None, it does not
 				// apply a data label, and it shows no end-user message.
 				if (!CheckRuleContainsDataLabel_ (rule)) {
@@ -662,17 +661,17 @@ namespace Caltavex
 
 		private static bool CheckRuleContainsDataLabel_ (Caltavex.Common.Policy.Inspector.DataSecurityRule rule)
 		{
-			return rule.DataLabel.HasValue && rule.DataLabel.Value == Caltavex.Common.Policy.DataLabeling.Apply;
+			return rule.DataLabel.HasValue && rule.DataLabel.Value == Caltavex.Common.Policy.DataLabeling.DataLabel;
 		}
 
 		private static bool CheckRuleRequiresMonitoring_ (Caltavex.AgentDataSecurityRule rule)
 		{
-			if (rule.Action == Caltavex.Common.Policy.SecurityActions.Ask || rule.Action == Caltavex.Common.Policy.SecurityActions.Monitor || rule.Action == Caltavex.Common.Policy.SecurityActions.Block || rule.Action == Caltavex.Common.Policy.SecurityActions.Encrypt || rule.Action == Caltavex.Common.Policy.SecurityActions.Justify || rule.EventAction == Caltavex.Common.Policy.EventActions.Alert || rule.EventAction == Caltavex.Common.Policy.EventActions.Log) {
+			if (rule.Action == Caltavex.Common.Policy.SecurityActions.AskUser || rule.Action == Caltavex.Common.Policy.SecurityActions.AllowAndShadow || rule.Action == Caltavex.Common.Policy.SecurityActions.Block || rule.Action == Caltavex.Common.Policy.SecurityActions.Encrypt || rule.Action == Caltavex.Common.Policy.SecurityActions.Classify || rule.EventAction == Caltavex.Common.Policy.EventActions.Alert || rule.EventAction == Caltavex.Common.Policy.EventActions.Log) {
 				return true;
 			}
 			// An Allow or None rule that carries any message, even one that is not shown, still
 			// forces monitoring.
-			return (rule.Action == Caltavex.Common.Policy.SecurityActions.Allow || rule.Action == Caltavex.Common.Policy.SecurityActions.None) && rule.Message != null;
+			return (rule.Action == Caltavex.Common.Policy.SecurityActions.Allow || rule.Action == Caltavex.Common.Policy.SecurityActions.NotDefined) && rule.Message != null;
 		}
 
 		/// <summary>

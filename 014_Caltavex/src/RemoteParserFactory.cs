@@ -77,6 +77,34 @@ namespace Caltavex
 			}
 		}
 
+		// The extractor hands out its parsers by name only (RemoteParser asks by name); choosing a
+		// parser by context or data is the agent's ParserFactory's work.
+
+		public IDataParser GetParser(Context dataCtx, RawBytes data)
+		{
+			throw new NotSupportedException("The remote parser factory gives parsers by name only");
+		}
+
+		public IDataParser GetParser(Context dataCtx, RawBytes data, string parserToIgnore)
+		{
+			throw new NotSupportedException("The remote parser factory gives parsers by name only");
+		}
+
+		public IDataParser GetParserByCtx(Context dataCtx, string parserToIgnore)
+		{
+			throw new NotSupportedException("The remote parser factory gives parsers by name only");
+		}
+
+		public IDataParser GetParserByData(RawBytes data, string parserToIgnore, Context ctx)
+		{
+			throw new NotSupportedException("The remote parser factory gives parsers by name only");
+		}
+
+		public IDataParser GetParserAndStartParse(Context dataCtx, Context.IDGenerator idGenerator, RawBytes data, string parserToIgnore)
+		{
+			throw new NotSupportedException("The remote parser factory gives parsers by name only");
+		}
+
 		#endregion
 
 		#region private methods

@@ -12,9 +12,9 @@ namespace Caltavex
         public FileFormats Detect(RawBytes data, Context context)
         {
             if (!ScramblsUtils.IsScrambls(data.ToStream()))
-                return FileFormats.None;
+                return FileFormats.Unknown_Fmt;
 
-            return FileFormats.Scrambls;
+            return FileFormats.Scrambls_Fmt;
         }
     }
 }

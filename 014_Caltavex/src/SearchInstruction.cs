@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Caltavex.Common.Policy.Inspector;
 using System.Security.Cryptography;
 using Caltavex.Utils;
-using Caltavex.Common.Tracing;
 
 namespace Caltavex
 {

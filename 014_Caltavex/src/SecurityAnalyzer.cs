@@ -38,9 +38,9 @@ namespace Caltavex
             foreach (SecurityActions action in incidentInfo.SecurityActionToClassification.Keys)
             {
                 // The short-cut is taken only when no end-user message is needed on this channel
-                // and no label applies. An Allow or Ignore action then ends the whole evaluation
+                // and no label applies. An Allow or NotDefined action then ends the whole evaluation
                 // right away.
-                if ((action == SecurityActions.Allow || action == SecurityActions.Ignore) &&
+                if ((action == SecurityActions.Allow || action == SecurityActions.NotDefined) &&
                     (false == inspectionData.ChannelRequiresEndUserMessages(channel, applicationGroups)) &&
                     false == hasDataLabel)
                 {
@@ -56,9 +56,9 @@ namespace Caltavex
                 incidentInfo.SecurityActionToClassification[action].CopyTo(classifications, 0);
                 foreach (ClassificationRule classification in classifications)
                 {
-                    // Once a ClassifyData message is pending, hidden classifications under other
+                    // Once a Classify message is pending, hidden classifications under other
                     // actions are skipped entirely. They are neither re-evaluated nor removed.
-                    if (winningRuleHasEndUserMessage && action != SecurityActions.ClassifyData && classification.UserVisible == false)
+                    if (winningRuleHasEndUserMessage && action != SecurityActions.Classify && classification.UserVisible == false)
                     {
                         continue;
                     }
@@ -66,7 +66,7 @@ namespace Caltavex
                     // Re-evaluate the classification based on new tags found
                     bool wasClassificationEvaluated = incidentInfo.Evaluator.EvaluateClassification(classification);
 
-                    if (classification.UserVisible || action == SecurityActions.ClassifyData)
+                    if (classification.UserVisible || action == SecurityActions.Classify)
                     {
                         ClassificationRule.Metadata classificationMetadata = new ClassificationRule.Metadata(classification);
                         classificationMetadata.Evaluated = true;
@@ -112,11 +112,11 @@ namespace Caltavex
                         {
                             TreatActionEncrypt_(incidentInfo.SecurityDecision, channel, context);
                         }
-                        else if (action == SecurityActions.ClassifyData)
+                        else if (action == SecurityActions.Classify)
                         {
                             // We gathered all the relevant incidents and now need to display them to the user
                             winningRuleHasEndUserMessage = true;
-                            // ClassifyData does not return here; later classifications are still
+                            // Classify does not return here; later classifications are still
                             // evaluated so their metadata is gathered for the single message shown
                             // after the loop.
                             continue;
@@ -171,7 +171,7 @@ namespace Caltavex
             if (job.DataEncryptor == null)
             {
                 TRACER.Error("Security decision is Encrypt File, but a data encryptor was not specified! Aborting.");
-                incidentInfo.SecurityDecision = new SecurityDecision(winningRule, SecurityActions.HardBlock);
+                incidentInfo.SecurityDecision = new SecurityDecision(winningRule, SecurityActions.Block);
                 return;
             }
 
@@ -207,13 +207,13 @@ namespace Caltavex
                 {
                     TRACER.Error("MissingDependency, calling to show missing dependency message - aborting");
                     IEndUserMessageHandler iEndUserMessageHandler = DIUtils.GetComponent<IEndUserMessageHandler>();
-                    iEndUserMessageHandler.SendAdminMessage(AdminMessageTypes.InspectionDependency, null);
+                    iEndUserMessageHandler.SendAdminMessage(AdminMessageTypes.MissingEncryptionApplication, null);
                 }
                 else
                 {
                     TRACER.Error("One or more files could not be encrypted - aborting");
                 }
-                incidentInfo.SecurityDecision = new SecurityDecision(winningRule, SecurityActions.HardBlock);
+                incidentInfo.SecurityDecision = new SecurityDecision(winningRule, SecurityActions.Block);
             }
         }
 
@@ -224,7 +224,7 @@ namespace Caltavex
         /// <param name="classification"></param>
         private static void UpdateSecurityDecisionWithIds_(AgentIncidentInfo incidentInfo, ClassificationRule classification)
         {
-            Classifier.Classification classificationResult = incidentInfo.Evaluator.GetClassificationTrail(classification);
+            Common.Classifier.Classification classificationResult = incidentInfo.Evaluator.GetClassificationTrail(classification);
 
             foreach (SearchResult searchResult in classificationResult.SearchResult)
             {
@@ -261,16 +261,16 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// True when any rule asks for labeling. In BasicTemplate mode the answer depends on
+        /// True when any rule asks for labeling. In Basic mode the answer depends on
         /// whether the template is defined, and only the first such rule is checked.
         /// </summary>
         private static bool HasDataLabel_(SensitivityLevelsConfig sensitivityLevelsConfig, AgentIncidentInfo incidentInfo)
         {
             foreach (AgentDataSecurityRule rule in incidentInfo.ClassificationToMergedRule.Values)
             {
-                if (DataLabeling.Apply == rule.DataLabel)
+                if (DataLabeling.DataLabel == rule.DataLabel)
                 {
-                    if (sensitivityLevelsConfig.GetMode() == SensitivityLevelsConfig.Modes.BasicTemplate)
+                    if (sensitivityLevelsConfig.GetMode() == SensitivityLevelsConfig.Modes.Basic)
                     {
                         return sensitivityLevelsConfig.BasicTemplate.IsDefined();
                     }
@@ -306,18 +306,14 @@ namespace Caltavex
 
         /// <summary>
         /// Returns the matched names joined by ", ". For the names A and B, "A, B, " is trimmed to
-        /// "A, B". KillProcess yields an empty string and no levels.
+        /// "A, B". After ClassifyProceed the names come from the classifications the user saw.
         /// </summary>
         private static string GetClassificationsAndSensitivityMatched_(SensitivityLevelsConfig sensitivityLevelsConfig, AgentIncidentInfo incidentInfo, out List<SensitivityLevel> sensitivityLevelList)
         {
             sensitivityLevelList = new List<SensitivityLevel>();
             StringBuilder classificationNames = new StringBuilder();
 
-            if (incidentInfo.SecurityDecision.Action == SecurityActions.KillProcess)
-            {
-                return string.Empty;
-            }
-            else if (incidentInfo.SecurityDecision.Action == SecurityActions.ProcessIncidentOnly)
+            if (incidentInfo.SecurityDecision.Action == SecurityActions.ClassifyProceed)
             {
                 foreach (ClassificationRule.Metadata classification in incidentInfo.MatchedClassificationRulesMetadata)
                 {
@@ -363,11 +359,11 @@ namespace Caltavex
         /// </summary>
         private static bool IsProceedAction_(SecurityActions securityActions)
         {
-            return securityActions == SecurityActions.ClassifyData ||
+            return securityActions == SecurityActions.Classify ||
                     securityActions == SecurityActions.Block ||
                     securityActions == SecurityActions.EncryptFileProceed ||
                     securityActions == SecurityActions.Allow ||
-                    securityActions == SecurityActions.Ignore;
+                    securityActions == SecurityActions.NotDefined;
         }
 
         /// <summary>
@@ -411,21 +407,19 @@ namespace Caltavex
             switch (action)
             {
                 case SecurityActions.Allow:
-                case SecurityActions.Block:
-                case SecurityActions.ProcessIncidentOnly:
+                case SecurityActions.AllowAndShadow:
                     return InspectionReturnValues.Allow;
                 case SecurityActions.EncryptFileProceed:
-                    // For WebUpload the caller is told to encrypt; on other channels the operation
+                    // For Web the caller is told to encrypt; on other channels the operation
                     // goes on and encryption happens later.
-                    return (channel != Channels.WebUpload) ? /* continue with the operation,
+                    return (channel != Channels.Web) ? /* continue with the operation,
                                                                upper layer knows to call to encrypt later on */
                                InspectionReturnValues.Allow :
                                InspectionReturnValues.Encrypt;
-                case SecurityActions.Kill:
-                case SecurityActions.Quarantine:
-                case SecurityActions.KillProcess:
+                case SecurityActions.Restrict:
+                case SecurityActions.ReadOnly:
                 case SecurityActions.Encrypt:
-                case SecurityActions.HardBlock:
+                case SecurityActions.Block:
                     return InspectionReturnValues.Block;
                 default:
                     return InspectionReturnValues.InspectionError;
@@ -433,12 +427,12 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// Only on the Outlook attachment channel, an Encrypt action becomes Allow with an empty
+        /// Only on the email channel, an Encrypt action becomes Allow with an empty
         /// message when the context reports a first value of "1" for DestinationStorageEncrypted.
         /// </summary>
         private static void TreatActionEncrypt_(SecurityDecision securityDecisionResult, Channels currentChannel, Context channelContex)
         {
-            if (currentChannel != Channels.EmailOutlookAttach)
+            if (currentChannel != Channels.Email)
             {
                 return;
             }

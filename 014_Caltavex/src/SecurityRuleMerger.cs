@@ -27,13 +27,23 @@ namespace Caltavex
         private static readonly SecurityActions[] ORDERED_ACTIONS =
             new SecurityActions[]
             {
-                SecurityActions.CLASSIFY,
-                SecurityActions.ENCRYPT,
-                SecurityActions.BLOCK,
-                SecurityActions.CRYPTO_BLOCK,
-                SecurityActions.REMOVABLE_ONLYLISTED_TP_BLOCK,
-                SecurityActions.WARN,
-                SecurityActions.NONE
+                SecurityActions.Classify,
+                SecurityActions.ClassifyProceed,
+                SecurityActions.ClassifyAbort,
+                SecurityActions.Block,
+                SecurityActions.Restrict,
+                SecurityActions.EncryptFile,
+                SecurityActions.EncryptFileProceed,
+                SecurityActions.EncryptFileAbort,
+                SecurityActions.Encrypt,
+                SecurityActions.AskUser,
+                SecurityActions.AskUserProceed,
+                SecurityActions.AskUserAbort,
+                SecurityActions.ReadOnly,
+                SecurityActions.AllowAndShadow,
+                SecurityActions.Inspect,
+                SecurityActions.Allow,
+                SecurityActions.NotDefined
             };
 
         public static void ProcessRules(IDictionary<ClassificationRule, IList<AgentDataSecurityRule>> classificationToRules, AgentIncidentInfo incidentInfo, Context context, IReadOnlyPolicyRepository dataSource)
@@ -180,7 +190,7 @@ namespace Caltavex
                 currentTrace = PredicateTraceFactory.GetPredicateTrace(child);
                 trace.EffectivePredicates.Add(currentTrace);
 
-                if (child.Type == PredicateTypes.COMPLEX)
+                if (child.Type == PredicateTypes.Complex)
                 {
                     appPredicateFound = false;
                     foreach (BasePredicate app in ((ComplexPredicate)child).Children)
@@ -188,7 +198,8 @@ namespace Caltavex
                         appTrace = PredicateTraceFactory.GetPredicateTrace(app);
                         appTrace.EvaluationResult = true;
                         trace.EffectivePredicates.Add(appTrace);
-                        if (app.Type == PredicateTypes.APPLICATION)
+                        if (app.Type == PredicateTypes.Context && ((ContextPredicate)app).ParameterValuesDefinition != null &&
+                            DlpPolicyUtils.CompareIds(((ContextPredicate)app).ParameterValuesDefinition.Id, ReservedDefinitions.ApplicationGroupsRepository))
                         {
                             appPredicateFound = true;
                         }
@@ -231,7 +242,7 @@ namespace Caltavex
                 currentTrace = PredicateTraceFactory.GetPredicateTrace(child);
                 trace.EffectivePredicates.Add(currentTrace);
 
-                if (child.Type == PredicateTypes.CONTEXT)
+                if (child.Type == PredicateTypes.Context)
                 {
                     res = EvaluateBasicContextPredicate_(child as ContextPredicate, currentTrace, context, dataSource);
                         
@@ -239,7 +250,7 @@ namespace Caltavex
                     
 
                 }
-                else if (child.Type == PredicateTypes.COMPLEX)
+                else if (child.Type == PredicateTypes.Complex)
                 {
                     res = EvaluateComplexPredicate_(child as ComplexPredicate, trace, context, dataSource);
                 }
@@ -279,28 +290,28 @@ namespace Caltavex
             // earlier one had no action. Either way, a repository rule object may end up modified.
             AgentDataSecurityRule mergedRule = merged;
 
-            if (merged.Action == SecurityActions.NONE && rule.Action != SecurityActions.NONE)
+            if (merged.Action == SecurityActions.NotDefined && rule.Action != SecurityActions.NotDefined)
                 mergedRule = rule;
 
-            // Each property keeps the first value that is not the default (Auto, OFF, NONE).
-            mergedRule.EventAction = merged.EventAction != EventActions.Auto ? merged.EventAction : rule.EventAction;            
-            mergedRule.MonitoringLevel = merged.MonitoringLevel != MonitoringLevels.OFF ? merged.MonitoringLevel : rule.MonitoringLevel;
-            mergedRule.DataLabel = merged.DataLabel != DataLabeling.NONE ? merged.DataLabel : rule.DataLabel;
+            // Each property keeps the first value that is not the default (NotDefined).
+            mergedRule.EventAction = merged.EventAction != EventActions.NotDefined ? merged.EventAction : rule.EventAction;            
+            mergedRule.MonitoringLevel = merged.MonitoringLevel != MonitoringLevels.NotDefined ? merged.MonitoringLevel : rule.MonitoringLevel;
+            mergedRule.DataLabel = merged.DataLabel != DataLabeling.NotDefined ? merged.DataLabel : rule.DataLabel;
 
             return mergedRule;
         }
 
         /// <summary>
-        /// A merged rule is complete once it has an action, an event action other than Auto, and a
-        /// monitoring level other than OFF. The data label is not checked.
+        /// A merged rule is complete once it has an action, an event action and a monitoring level
+        /// that are defined. The data label is not checked.
         /// </summary>
         private static bool IsRuleFullyConfigured_(AgentDataSecurityRule rule)
         {
-            if (rule.Action == SecurityActions.NONE)
+            if (rule.Action == SecurityActions.NotDefined)
                 return false;
 
-            return ((rule.EventAction != EventActions.Auto) &&
-                    (rule.MonitoringLevel != MonitoringLevels.OFF));
+            return ((rule.EventAction != EventActions.NotDefined) &&
+                    (rule.MonitoringLevel != MonitoringLevels.NotDefined));
         }
     }
 }

@@ -50,14 +50,14 @@ namespace Caltavex
         {
             var shadowedItemList = new List<RawBytes>();
 
-            if (incident.SecurityDecision.MonLevel == MonitoringLevels.SHADOW)
+            if (incident.SecurityDecision.MonLevel == MonitoringLevels.Shadow)
             {
                 // Starting at parent id 0 walks the tree from its top-level items. Folders
                 // contribute their children, not themselves.
                 CollectShadowedContents_(incident.Incident, 0, shadowedItemList);
                 return SaveShadowDataToRepository_(shadowedItemList);
             }
-            if (incident.SecurityDecision.MonLevel == MonitoringLevels.SHADOW_TEXT)
+            if (incident.SecurityDecision.MonLevel == MonitoringLevels.TextOnly)
             {
                 foreach (ItemData item in incident.Incident)
                 {
@@ -113,7 +113,7 @@ namespace Caltavex
             foreach (RawBytes data in dataList)
             {
                 // Items in any state other than DISK or MEMORY are silently skipped.
-                if (data.State == RawBytes.RawState.DISK)
+                if (data.State == RawBytes.RawState.File)
                 {
                     try
                     {
@@ -142,7 +142,7 @@ namespace Caltavex
                         shadowError = true;
                     }
                 }
-                else if (data.State == RawBytes.RawState.MEMORY) // in-memory shadow
+                else if (data.State == RawBytes.RawState.Bytes) // in-memory shadow
                 {
                     try
                     {
@@ -198,14 +198,14 @@ namespace Caltavex
 
         private void SendRepositoryFullEvent_(OverflowException ex)
         {
-            Event eventToDispatch = new Event(Event.Ids.REPOSITORY_FULL_SHADOWS_STOPPED, Event.Scopes.AGENT | Event.Scopes.GUI);
+            Event eventToDispatch = new Event(Event.Ids.ClientDiskSizeExceeded, Event.Scopes.FileShadowing);
             eventToDispatch[Event.Attributes.Details] = ex.Message;
             eventDispatcher_.Dispatch(eventToDispatch);
         }
 
         private void SendShadowErrorEvent_(string message)
         {
-            Event eventToDispatch = new Event(Event.Ids.SHADOW_ERROR, Event.Scopes.AGENT | Event.Scopes.GUI);
+            Event eventToDispatch = new Event(Event.Ids.ClientDataShadowError, Event.Scopes.FileShadowing);
             eventToDispatch[Event.Attributes.Details] = message;
             eventDispatcher_.Dispatch(eventToDispatch);
         }

@@ -3,7 +3,6 @@ using System.Text;
 using Caltavex.Utils.TextExtraction;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.SearchProvidersCommon;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Events.Inspector;
 

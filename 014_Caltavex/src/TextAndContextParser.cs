@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Caltavex.Common;
-using Caltavex.Common.ApplicationsDataCollector;
 using Caltavex.Common.DataInspector;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils;
-using Caltavex.Utils.SystemInfo;
 using Caltavex.Utils.Trace;
 
 
@@ -240,7 +238,7 @@ namespace Caltavex
 
 
                             if (extractResult != ExtractionResult.ReachedEnd &&
-                                extractResult != ExtractionResult.Success)
+                                extractResult != ExtractionResult.Succeeded)
                             {
                                 failedCtr++;
                                 tracer.Info("ExtractIncidentData:failed:,numberoffails={0}",
@@ -280,7 +278,7 @@ namespace Caltavex
                             }
                             else
                             {
-                                if (extractResult == ExtractionResult.Success)
+                                if (extractResult == ExtractionResult.Succeeded)
                                 {
                                     successCtr++;
                                     if (filterText)
@@ -316,7 +314,7 @@ namespace Caltavex
                                 }
                                 if (extractResult == ExtractionResult.UnknownFormat)
                                 {
-                                    currItemData.Context.AddInfo("DataFormat", FileFormats.Text.ToString(), true);
+                                    currItemData.Context.AddInfo("DataFormat", FileFormats.ASCII_Text_Fmt.ToString(), true);
                                 }
                                 if (currDataIterator.CurrentInfo.Context != null)
                                 {

@@ -262,6 +262,22 @@ namespace Caltavex.Utils.Resources
             });
         }
 
+        /// <summary>
+        /// Sets the program's culture from its localization file (a file name is taken from the
+        /// program's folder): a configuration whose "Culture" item names it (e.g. "en-US"); without
+        /// that item the thread's culture stays.
+        /// </summary>
+        public static void InitLocalizationFromConfigFile(string configFile, Caltavex.Utils.Trace.Tracer tracer)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, configFile);
+            XmlDocument document = new XmlDocument();
+            document.Load(path);
+            System.Collections.Hashtable items = new System.Collections.Hashtable();
+            Caltavex.Utils.Config.ConfigurationUtils.FillItemsFromXml(items, document.DocumentElement);
+            CultureInfo = items["Culture"] == null ? null : new CultureInfo((string)items["Culture"]);
+            tracer.Info("Localization read from {0}: culture {1}", path, CultureInfo.Name);
+        }
+
         /// <summary>Reads an XML file whose text the localizer (when given) localizes before it is parsed.</summary>
         public static XmlDocument ReadLocalizedFile(string filePath, ILocalizer localizer)
         {

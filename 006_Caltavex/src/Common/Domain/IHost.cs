@@ -34,7 +34,11 @@ namespace Caltavex.Common.Domain
         /// <summary>
         /// Indicates a Laptop Connector (UAG) client type
         /// </summary>
-        UAG = 0x10
+        UAG = 0x10,
+        /// <summary>
+        /// Indicates the gateway (DataTunnel) that sends events and reads policies for its clients
+        /// </summary>
+        DataTunnel = 0x20
     }
 
     /// <summary>

@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS "datastorage" ("Key" TEXT PRIMARY KEY NOT NULL, "Data" TEXT);
