@@ -7,6 +7,16 @@ namespace Caltavex.Utils
     /// <summary>Helpers for starting processes.</summary>
     public static class ExecUtils
     {
+        /// <summary>Starts the command through the shell with the arguments, without waiting for it.</summary>
+        public static void ExecuteShellCommand(string command, string arguments)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo(command, arguments);
+            startInfo.UseShellExecute = true;
+            using (Process.Start(startInfo))
+            {
+            }
+        }
+
         /// <summary>
         /// Prepares a start info whose FileName is a .NET assembly (.exe) to start it on this runtime:
         /// on Windows the assembly starts by itself; under Mono the Mono runtime that runs this process

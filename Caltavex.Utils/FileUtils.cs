@@ -198,6 +198,24 @@ namespace Caltavex.Utils
             File.Move(source, destination);
         }
 
+        /// <summary>
+        /// The 8.3 form of an existing path (kernel32's GetShortPathName); the path itself where the
+        /// system has no short names (Unix) or the call fails.
+        /// </summary>
+        public static string GetShortPathName(string path)
+        {
+            if (!EnvironmentUtils.IsWindows())
+            {
+                return path;
+            }
+            System.Text.StringBuilder shortPath = new System.Text.StringBuilder(260);
+            uint length = GetShortPathNameW_(path, shortPath, (uint)shortPath.Capacity);
+            return length == 0 || length > shortPath.Capacity ? path : shortPath.ToString();
+        }
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetShortPathNameW", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern uint GetShortPathNameW_(string longPath, System.Text.StringBuilder shortPath, uint bufferLength);
+
         private static void CopyOne_(string source, string destination, bool overwrite)
         {
             if (overwrite || !File.Exists(destination))

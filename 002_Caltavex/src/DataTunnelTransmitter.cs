@@ -38,7 +38,7 @@ namespace Caltavex
             clientManager_ = clientManager;
             // The size threshold comes from the Logging policy setting. A value of zero or less
             // disables splitting.
-            dictionarySizeThresholdBytes_ = (long)serviceConfig[SettingsPolicyProperties.Logging.SubmitEventsToWebService.ToString()];
+            dictionarySizeThresholdBytes_ = (long)serviceConfig[SettingsPolicyProperties.Logging.TransmittedDictionarySize.ToString()];
             clientToken_ = clientToken;
             clientId_ = (string)serviceConfig["AgentId"];
 

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml;
 using System.IO;
 
-using ClientConstants;
+using static ClientConstants;
 
 using Caltavex.Common.Domain;
 using Caltavex.Common.Policy;
@@ -95,8 +95,8 @@ namespace Caltavex
                 agentConfig_["SessionCleanupTimeoutInMinutes"] = dbConfigServer_["DataTunnelSessionTimeoutMinutes"];
                 agentConfig_["UseBITS"] = dbConfigServer_["UseBITS"];
                 agentConfig_[SettingsPolicyProperties.ContentInspection.MaxTextSizeToInspectInKB.ToString()] = dbConfigServer_["ContentInspectionMaxTextSizeToInspectInKB"];
-                agentConfig_[SettingsPolicyProperties.NetworkPrinters.NonSpoolingNetworkPrinterSecurityAction.ToString()] = dbConfigServer_["NonSpoolingNetworkPrinterSecurityAction"];
-                agentConfig_[SettingsPolicyProperties.DirectoryProvider.ProviderType.ToString()] = DirectoryProviderConfig.GetDirectoryProviderType((string)(dbConfigServer_["directoryProviderConfig"])).ToString();
+                agentConfig_[SettingsPolicyProperties.NetworkPrinters.NonSpoolingSecurityDecision.ToString()] = dbConfigServer_["NonSpoolingNetworkPrinterSecurityAction"];
+                agentConfig_[SettingsPolicyProperties.DirectoryProvider.DirectoryProvider.ToString()] = DirectoryProviderConfig.GetDirectoryProviderType((string)(dbConfigServer_["directoryProviderConfig"])).ToString();
                 agentConfig_["eventDispatcherRsaConfig"] = dbConfigServer_["eventsRsaConfig"];
                 agentConfig_["licensingInstallation"] = dbConfigServer_["licensingInstallation"];
                 agentConfig_["licensingLicenseKey"] = dbConfigServer_["licensingLicenseKey"];

@@ -9,17 +9,18 @@ using Caltavex.Utils;
 using System.Security.Cryptography.X509Certificates;
 
 
-using ClientConstants;
+using static ClientConstants;
+using AgentWorkMode = Caltavex.Common.Agent.AgentWorkMode;
 
 using Caltavex.Common.Agent;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.Domain;
 using Caltavex.Common.Events;
-using Caltavex.Common.OperationResult;
 using Caltavex.Common.Policy;
 
 using Caltavex.Policy;
 
+using Caltavex.Utils.Config;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.Licensing;
@@ -102,7 +103,7 @@ namespace Caltavex
             
             // External mode loads the server config and then checks the version, so an
             // incompatible database stops startup with an exception.
-            if(workMode == AgentWorkMode.External)
+            if(workMode == AgentWorkMode.Gateway)
             {
                 RegisterDirectServerDBDataSources_(serviceConfig, tracer);
                 ServerConfigurationHelper.ValidateDBVersion();                
@@ -131,7 +132,7 @@ namespace Caltavex
 
             DIUtils.GetComponent<ISecurityAgentFactory>();
 
-            if (workMode == AgentWorkMode.External)
+            if (workMode == AgentWorkMode.Gateway)
             {
                 DIUtils.GetComponent<IEndUserMessageHandler>();
                 tracer.Info("External mode is enabled.");
@@ -150,7 +151,7 @@ namespace Caltavex
 
                 //  Has installation event already been sent for current version
                 IDataRepository dataRepository = DIUtils.GetComponent<IDataRepository>();
-                string previousVersion = dataRepository.GetData("InstallationEventClientVersion");
+                string previousVersion = dataRepository.GetData("InstallationEventClientVersion", false);
                 // A null value on a fresh install also differs, so the first run always sends the
                 // event; the version is stored only after dispatch.
                 if (previousVersion != CurrentClientVersion)
@@ -159,19 +160,19 @@ namespace Caltavex
                     Event installationEvent = new Event(Event.Ids.InstallationNewUpgrade, Event.Scopes.SingleClientMachine);
                     installationEvent[Event.Attributes.Details] = CurrentClientVersion;
                     DIUtils.GetComponent<IEventsDispatcher>().Dispatch(installationEvent);
-                    dataRepository.StoreData("InstallationEventClientVersion", CurrentClientVersion);
+                    dataRepository.StoreData("InstallationEventClientVersion", CurrentClientVersion, true);
                 }
 
                 //  Rename event
 
-                string prevEncryptionStatus = dataRepository.GetData("prevEncryptionStatus");
+                string prevEncryptionStatus = dataRepository.GetData("prevEncryptionStatus", false);
                 
                 // Machine was encrypted in pre boot mode
                 bool IsMachineEncFromBoot = prevEncryptionStatus != null && prevEncryptionStatus == ((int)BootEncryptionStatus.InitialPreBootEncryption).ToString();
 
                 if (IsMachineEncFromBoot == false)
                 {
-                    String storedComputerName = dataRepository.GetData("ComputerName");
+                    String storedComputerName = dataRepository.GetData("ComputerName", false);
                     // Null is normalised to "" so a first run compares as empty, stores the name,
                     // and sends no rename event.
                     storedComputerName = (storedComputerName == null) ? "" : storedComputerName;
@@ -191,10 +192,10 @@ namespace Caltavex
                         
                                 IEventsDispatcher eventDispatcher = DIUtils.GetComponent<IEventsDispatcher>();
                         
-                                eventDispatcher.Dispatch(machineChangedComputerNameEvent, null, EventActions.AuditSent);
+                                eventDispatcher.Dispatch(machineChangedComputerNameEvent, null, EventActions.Log);
 		                    }
 	                    }
-                        dataRepository.StoreData("ComputerName", currentComputerName);
+                        dataRepository.StoreData("ComputerName", currentComputerName, true);
                     }
 
                 }
@@ -281,7 +282,7 @@ namespace Caltavex
 
             // Only embedded mode keeps keys in secure storage; FillServiceConfig_ later reads
             // "policyEncryptionKey" from the repository in that mode.
-            if (workMode == AgentWorkMode.Embedded)
+            if (workMode == AgentWorkMode.DLP)
             {
                 mgr.SetKeysInSecureStorage(dataRepository);
             }
@@ -320,7 +321,7 @@ namespace Caltavex
 
             config["AgentType"] = AgentUtils.GetAgentType();
 
-            if(workMode == AgentWorkMode.Embedded)
+            if(workMode == AgentWorkMode.DLP)
             {
                 config["DlpPolicyAuthKey"] = dataRepository.GetData("policyEncryptionKey", true);
                 // Two minutes expressed in milliseconds: 2 * 60000 = 120000.
@@ -343,7 +344,7 @@ namespace Caltavex
             
 
             config["AgentId"] = computerName;
-            config["AgentVersion"] = (AgentVersion)(Int32)AgentVersion.CurrentVersion;
+            config["AgentVersion"] = (AgentVersion)(Int32)AgentVersion.Current;
             config["AgentVersionMajorMinor"] = agentBuildVersion;
             config["AgentVersionBuild"] = buildNumber;
             config["ComputerName"] = computerName;
@@ -370,7 +371,7 @@ namespace Caltavex
             eventHeaderParams[Event.Attributes.HeaderClientVersion] = serviceConfig["AgentVersionMajorMinor"];
             eventHeaderParams[Event.Attributes.HeaderClientBuildNumber] = serviceConfig["AgentVersionBuild"];
 
-            if (workMode == AgentWorkMode.Embedded)
+            if (workMode == AgentWorkMode.DLP)
             {                
                 eventHeaderParams[Event.Attributes.HeaderAgentType] = ((int)(AgentTypes)(serviceConfig["AgentType"])).ToString();
                 eventHeaderParams[Event.Attributes.HeaderOSName] = (int)serviceConfig["OSName"];
@@ -416,7 +417,7 @@ namespace Caltavex
                         
             string eventRsaConfig = (string)(config["eventDispatcherRsaConfig"]);
             ISecurityLayer securityLayer = SecurityLayerFactory.GetInstance();
-            securityLayer.SetKey(eventRsaConfig, SSLKeyTypes.X509Original, EncryptionKeyIndexes.MachinePolicySigningKey);
+            securityLayer.SetKey(eventRsaConfig, SSLKeyTypes.X509Original, EncryptionKeyIndexes.EventsPublicKey);
             
             DIUtils.AddDependencyInstance<IDBManagerFactory>("ServerDBManagerFactory", ServerConfigurationHelper.DBManagerFactory);
 
@@ -425,7 +426,7 @@ namespace Caltavex
             broadcastService.EnableExternal();
             
             String agentName = Convert.ToString(config["ComputerName"]);
-            IReadOnlyPolicyRepository dlpPolicySource = new DirectDBPolicyReader(ServerConfigurationHelper.DBManagerFactory, broadcastService, AgentVersion.CurrentVersion, 
+            IReadOnlyPolicyRepository dlpPolicySource = new DirectDBPolicyReader(ServerConfigurationHelper.DBManagerFactory, broadcastService, AgentVersion.Current, 
                                                                                    AgentTypes.DataTunnel, agentName, tracer);
             DIUtils.AddDependencyInstance<IReadOnlyPolicyRepository>(typeof(IReadOnlyPolicyRepository).Name, dlpPolicySource);
 
@@ -490,6 +491,7 @@ namespace Caltavex
             }
 
             PerformanceCountersFactory.Instance.Init(xmlPerformceCounterContent, new PerformanceCounterParser(), tracer);
+            DIUtils.AddDependencyInstance<PerformanceCountersFactory>(DIConsts.PerformanceCountersFactory, PerformanceCountersFactory.Instance);
         }
         #endregion
     }

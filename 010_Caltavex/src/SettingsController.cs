@@ -27,7 +27,7 @@ namespace Caltavex {
         public SettingsController() {
             tracer_ = Caltavex.Utils.Trace.TracerFactory.GetTracer(typeof (SettingsController));
             // Reports every protection as on regardless of the policies applied.
-            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.AllOn);
+            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.Protected);
             policyRepository_ = DIUtils.GetComponent<IReadOnlyPolicyRepository>();
             policyRepository_.PolicyUpdated += PolicyUpdated_;
             serviceConfig_ = DIUtils.GetComponent<IConfiguration>("ServiceConfig");
@@ -91,7 +91,7 @@ namespace Caltavex {
 
                 // process group and user policies
                 SettingsPolicyBody settings = ProcessPolicies_(globalPolicy, settingPolicies, tracer);
-                return settings[SettingsPolicyProperties.DataTunnel.ToString()] as string;
+                return settings[SettingsPolicyProperties.DataTunnel.ServerHostNames.ToString()] as string;
             }
             catch (Exception e)
             {
@@ -181,7 +181,7 @@ namespace Caltavex {
             state_.EffectivePolicies = AgentUtils.GetEffectivePolicyList(
                 policies,
                 "$$$settings",
-                groupUserPolicies.Count > 0 ? PolicyTypes.UserPolicy : PolicyTypes.GlobalPolicy);
+                groupUserPolicies.Count > 0 ? PolicyTypes.User : PolicyTypes.Machine);
         }
 
         private static DlpPolicy RemoveGlobalPolicy_(ICollection<DlpPolicy> policies) {

@@ -111,10 +111,10 @@ namespace Caltavex
             {
                 switch (message.Type)
                 {
-                    case MessageType.REQUEST:
+                    case MessageType.Request:
                         ProcessRequest_(client, message);
                         break;
-                    case MessageType.RESPONSE:
+                    case MessageType.Response:
                         // Clients may only send requests; a response is logged as an error and
                         // gets no reply, and other types are ignored silently.
                         throw new Exception("Unexpected response message from: " + client);
@@ -284,7 +284,7 @@ namespace Caltavex
                 return;
             }
 
-            using (MessageHandle response = new MessageHandle(MessageType.RESPONSE))
+            using (MessageHandle response = new MessageHandle(MessageType.Response))
             {
                 if (typeof(int) == outputType)
                 {
@@ -315,7 +315,7 @@ namespace Caltavex
         {
             tracer_.Error("Failed with: {0}", e.ToString());
 
-            using (MessageHandle message = new MessageHandle(MessageType.ERROR))
+            using (MessageHandle message = new MessageHandle(MessageType.Error))
             {
                 message.Message.SetString(KEY_ERROR, e.Message);
 

@@ -4,17 +4,27 @@ using System.Threading;
 
 namespace Caltavex.Utils.DataTunnel
 {
-    /// <summary>A transfer session of the DataTunnel client; the manager moves it through its states.</summary>
+    /// <summary>
+    /// A transfer session of the DataTunnel client; the manager moves it through its states. A
+    /// handler added after the session ended is told at once, so a caller that subscribes after
+    /// TransferData returned misses no result.
+    /// </summary>
     public class DataTunnelClientSession : IDataTunnelClientSession
     {
         private readonly ManualResetEvent ended_ = new ManualResetEvent(false);
+        private readonly object sync_ = new object();
         private readonly DataTunnelClientManager manager_;
+        private DataTunnelSessionHandler onTransfered_;
+        private DataTunnelSessionHandler onError_;
 
-        internal DataTunnelClientSession(DataTunnelClientManager manager, string sessionUid, IDictionary<string, object> requestData)
+        internal DataTunnelClientSession(DataTunnelClientManager manager, string sessionUid, IDictionary<string, object> requestData,
+                                         string urls, ClientSessionPriority priority)
         {
             manager_ = manager;
             SessionUID = sessionUid;
             RequestData = requestData;
+            Urls = urls;
+            Priority = priority;
             SessionState = ClientSessionState.Pending;
             SessionError = SessionErrors.NONE;
         }
@@ -29,9 +39,61 @@ namespace Caltavex.Utils.DataTunnel
 
         public IDictionary<string, object> ResponseData { get; private set; }
 
-        public event DataTunnelSessionHandler OnTransfered;
+        /// <summary>The server URLs, tried in order.</summary>
+        internal string Urls { get; private set; }
 
-        public event DataTunnelSessionHandler OnError;
+        internal ClientSessionPriority Priority { get; private set; }
+
+        /// <summary>The session is not sent before this time.</summary>
+        internal DateTime NotBefore { get; set; }
+
+        public event DataTunnelSessionHandler OnTransfered
+        {
+            add
+            {
+                bool ended;
+                lock (sync_)
+                {
+                    onTransfered_ += value;
+                    ended = SessionState == ClientSessionState.Completed;
+                }
+                if (ended)
+                {
+                    value(this);
+                }
+            }
+            remove
+            {
+                lock (sync_)
+                {
+                    onTransfered_ -= value;
+                }
+            }
+        }
+
+        public event DataTunnelSessionHandler OnError
+        {
+            add
+            {
+                bool ended;
+                lock (sync_)
+                {
+                    onError_ += value;
+                    ended = SessionState == ClientSessionState.Error;
+                }
+                if (ended)
+                {
+                    value(this);
+                }
+            }
+            remove
+            {
+                lock (sync_)
+                {
+                    onError_ -= value;
+                }
+            }
+        }
 
         public ClientSessionState WaitForCompletion(TimeSpan timeout)
         {
@@ -41,17 +103,42 @@ namespace Caltavex.Utils.DataTunnel
 
         public void Close()
         {
-            SessionState = ClientSessionState.Closed;
+            lock (sync_)
+            {
+                SessionState = ClientSessionState.Closed;
+            }
             ended_.Set();
             manager_.Forget(this);
         }
 
+        /// <summary>Marks the session as being sent; false once it was closed.</summary>
+        internal bool Start()
+        {
+            lock (sync_)
+            {
+                if (SessionState == ClientSessionState.Closed)
+                {
+                    return false;
+                }
+                SessionState = ClientSessionState.Transferring;
+                return true;
+            }
+        }
+
         internal void Complete(IDictionary<string, object> responseData)
         {
-            ResponseData = responseData;
-            SessionState = ClientSessionState.Completed;
+            DataTunnelSessionHandler handler;
+            lock (sync_)
+            {
+                if (SessionState == ClientSessionState.Closed)
+                {
+                    return;
+                }
+                ResponseData = responseData;
+                SessionState = ClientSessionState.Completed;
+                handler = onTransfered_;
+            }
             ended_.Set();
-            DataTunnelSessionHandler handler = OnTransfered;
             if (handler != null)
             {
                 handler(this);
@@ -60,10 +147,18 @@ namespace Caltavex.Utils.DataTunnel
 
         internal void Fail(SessionErrors error)
         {
-            SessionError = error;
-            SessionState = ClientSessionState.Error;
+            DataTunnelSessionHandler handler;
+            lock (sync_)
+            {
+                if (SessionState == ClientSessionState.Closed)
+                {
+                    return;
+                }
+                SessionError = error;
+                SessionState = ClientSessionState.Error;
+                handler = onError_;
+            }
             ended_.Set();
-            DataTunnelSessionHandler handler = OnError;
             if (handler != null)
             {
                 handler(this);

@@ -9,6 +9,22 @@ namespace Caltavex.Utils.WinOS
     /// </summary>
     public static class Win32PrincipalUtils
     {
+        /// <summary>
+        /// The SID of the user the process runs as. Mono on Unix has no Windows SIDs: there the
+        /// user's uid is given in the SID form Unix users take among Windows machines, S-1-22-1-uid.
+        /// </summary>
+        public static string GetCurrentUserSid()
+        {
+            if (EnvironmentUtils.IsWindows())
+            {
+                return WindowsIdentity.GetCurrent().User.Value;
+            }
+            return "S-1-22-1-" + getuid();
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern uint getuid();
+
         /// <summary>"DOMAIN\name" of the user or group with that SID.</summary>
         public static string GetUserOrGroupNameFromSid(string sid)
         {

@@ -162,4 +162,266 @@ public static class ClientConstants
 		Infrastructure = 1,
 		Adhoc = 2
 	}
+
+	#region Agent policy (the protector engine's policy, written by TranslationSink)
+
+	/// <summary>
+	/// The engine's drivers; each has one security configuration in the agent policy
+	/// (targetDriverId): devices, storage, and network links.
+	/// </summary>
+	public enum TargetDrivers
+	{
+		Diego = 5,
+		Sidney = 6,
+		Sofy = 8
+	}
+
+	/// <summary>A port's or a rule's action in the agent policy; the encryption kinds combine with Allow.</summary>
+	[System.Flags]
+	public enum SecurityActions
+	{
+		None = 0x0,
+		Allow = 0x1,
+		Block = 0x2,
+		ReadOnly = 0x4,
+		Restrict = 0x8,
+		BlockWhitelist = 0x10,
+		InspectAndNotify = 0x20,
+		EncryptWildOut = 0x100,
+		EncryptVirtualVolume = 0x200,
+		StrongEncryptionKey = 0x400
+	}
+
+	/// <summary>Flags of a port definition in the agent policy.</summary>
+	[System.Flags]
+	public enum PortFlags
+	{
+		ForceHardwareEncryption = 0x1,
+		AmbFilterEnableScan = 0x2,
+		AmbAppsControl = 0x4,
+		BlockWiredLan = 0x8,
+		UATP = 0x10,
+		AcctlProcessWhitelistEnabled = 0x20,
+		StrongEncryptionKey = 0x40
+	}
+
+	/// <summary>
+	/// The kind of a device id in a device category. DeviceId, ClassGuid and FullDeviceId take the
+	/// numbers of Caltavex.Common.Device.IdTypes, which TranslationSink casts to these.
+	/// </summary>
+	public enum DeviceIdClasses
+	{
+		DeviceId = 0,
+		ClassGuid = 1,
+		FullDeviceId = 2,
+		WiFiTargetMacAddressMix = 5,
+		ParentDeviceId = 16,
+		ParentClassGuid = 17,
+		ParentFullDeviceId = 18,
+		ExecutableFilePath = 37,
+		DpkFingerprint = 64,
+		DeviceIdWithInstances = 96
+	}
+
+	/// <summary>How a device id's value is compared; the first three are Caltavex.Common.Device.ComparisonOperator's.</summary>
+	public enum Operators
+	{
+		EqualString = 1,
+		EqualExceptLastField = 2,
+		StartsWith = 4,
+		EqualExe = EqualString,
+		EqualCustomString = 16,
+		EqualByte = 32
+	}
+
+	public static class Types
+	{
+		/// <summary>The type of a device id's value.</summary>
+		public enum FileIdType
+		{
+			String = 5
+		}
+
+		/// <summary>The type of a security rule's parameter.</summary>
+		public enum SecurityRuleParamType
+		{
+			String = 5
+		}
+	}
+
+	/// <summary>Which devices of a category a rule applies to.</summary>
+	public enum ApplyOperators
+	{
+		AnyDeviceInGroup = 0
+	}
+
+	/// <summary>Whether a category takes the logged-on user into account.</summary>
+	public enum InherentUse
+	{
+		UserNotUsed = 0
+	}
+
+	/// <summary>The kinds of a port's security rules; a category rule names its category in its first parameter.</summary>
+	public enum RuleTypes
+	{
+		Optout = 1
+	}
+
+	public enum PortRules
+	{
+		Category = RuleTypes.Optout
+	}
+
+	public static class SecurityRuleConsts
+	{
+		public const int CATEGORY_NAME_PARAM_INDEX = 0;
+	}
+
+	/// <summary>The direction of a built-in file type control port: 1 reads, 0 writes (the formatter's isRead).</summary>
+	public enum AccessTypes
+	{
+		Write = 0,
+		Read = 1
+	}
+
+	/// <summary>A port index that names no port.</summary>
+	public const int DEFAULT_PORT_ID = -1;
+
+	/// <summary>The content inspection vendor that stands for file shadowing.</summary>
+	public const string FileShadowingVendorName = "FileShadowing";
+
+	/// <summary>How the engine applies hard disk encryption to the internal disk.</summary>
+	public enum StorageHDEncryptionModes
+	{
+		None = 0,
+		Propagation = 1,
+		NoPropogation = 2,
+		Uninstall = 3
+	}
+
+	/// <summary>Who raised a tray icon notification, and on what.</summary>
+	[System.Flags]
+	public enum TrayIconSources
+	{
+		Media = 0x1,
+		File = 0x2
+	}
+
+	public enum TrayIconTriggers
+	{
+		Block = 1
+	}
+
+	/// <summary>Property ids of the agent policy's securitySettings.</summary>
+	public enum SecurityConfigurationProperties
+	{
+		OTP_WEB_SERVICE_URL = 0,
+		OTP_WEB_SERVICE_INIT_OTP_URL = 1,
+		OTP_WEB_SERVICE_CERT = 2
+	}
+
+	/// <summary>Property ids of the agent policy's policyServerSettings.</summary>
+	public enum PolicyServerProperties
+	{
+		SIDNEY_POLICY_SERVER_WEB_SERVICE_URL = 0,
+		SIDNEY_POLICY_SERVER_WEB_SERVICE_GET_MACHINE_POLICY_URL = 1,
+		SIDNEY_POLICY_SERVER_WEB_SERVICE_GET_USER_POLICY_URL = 2,
+		SIDNEY_POLICY_SERVER_WEB_SERVICE_CERT = 3
+	}
+
+	/// <summary>Property ids of the agent policy's logSettings.</summary>
+	public enum LoggingConfigurationProperties
+	{
+		LoggingServiceURL = 0,
+		LoggingSSLCert = 1,
+		LogSubmitURL = 2,
+		AlertSubmitURL = 3,
+		LoggingInterval = 4,
+		LoggingTarget = 5,
+		FolderURL = 6,
+		FolderUserName = 7,
+		FolderUserPassword = 8,
+		LogDisabledFrom = 9,
+		LogDisabledTo = 10,
+		MaxDelayForLogs = 11,
+		AlertDisabledFrom = 12,
+		AlertDisabledTo = 13,
+		MaxDelayForAlerts = 14,
+		AuthenticateProxy = 15,
+		ProxyUserName = 16,
+		ProxyUserPassword = 17
+	}
+
+	/// <summary>Where the engine sends its logs.</summary>
+	[System.Flags]
+	public enum LoggingTarget
+	{
+		None = 0,
+		Folder = 1,
+		WebService = 2
+	}
+
+	public enum LoggingInterval
+	{
+		Immediate = 0
+	}
+
+	/// <summary>Property ids of the agent policy's authenticationWSSettings.</summary>
+	public const int AuthenticationWebServiceUrl = 0;
+	public const int AuthenticationWebServiceCert = 1;
+	public const int AuthenticationWebServiceRegisterMachineUrl = 2;
+	public const int AuthenticationWebServiceRegisterUserUrl = 3;
+	public const int AuthenticationWebServiceUpdateMachineIDUrl = 4;
+	public const int AuthenticationWebServiceProxyUseCredentials = 5;
+	public const int AuthenticationWebServiceProxyUserName = 6;
+	public const int AuthenticationWebServiceProxyPassword = 7;
+
+	/// <summary>Property ids of the agent policy's secretWSSettings.</summary>
+	public const int SecretWebServiceUrl = 0;
+	public const int SecretWebServiceCert = 1;
+	public const int SecretWebServiceGetMachineSecretsUrl = 2;
+	public const int SecretWebServiceGetUserSecretsUrl = 3;
+	public const int SecretWebServiceInsertMachineSecretsUrl = 4;
+	public const int SecretWebServiceInsertUserSecretsUrl = 5;
+	public const int SecretWebServiceRemoveAllMachineSecretsUrl = 6;
+	public const int SecretWebServiceRemoveAllUserSecretsUrl = 7;
+	public const int SecretWebServiceRemoveMachineSecretsUrl = 8;
+	public const int SecretWebServiceRemoveUserSecretsUrl = 9;
+	public const int SecretWebServiceProxyUseCredentials = 10;
+	public const int SecretWebServiceProxyUserName = 11;
+	public const int SecretWebServiceProxyPassword = 12;
+
+	#endregion
+
+	/// <summary>
+	/// The event on which the tray application of a session waits to show its Options window.
+	/// </summary>
+	public const string DlpTrayIconAppShowDialogEventName = "DlpTrayIconAppShowDialogEvent";
+
+	/// <summary>
+	/// Lengths of time in milliseconds, as the agent reports durations.
+	/// </summary>
+	public const long OneMinuteInMilliseconds = 60 * 1000;
+	public const long OneHourInMilliseconds = 60 * OneMinuteInMilliseconds;
+	public const long OneDayInMilliseconds = 24 * OneHourInMilliseconds;
+
+	/// <summary>
+	/// The tray icon visibility (the settings policy's TrayIconVisibility) under which the tray icon
+	/// always shows.
+	/// </summary>
+	public enum IconVisibilityLevels
+	{
+		ShowNotificationAlways = (int)Caltavex.Common.Policy.SettingsPolicyProperties.TrayIconVisibility.Full
+	}
+
+	/// <summary>
+	/// The icon of a message's policy action (its SimonMessageIcon item).
+	/// </summary>
+	public enum SimbaIconTypes
+	{
+		ReadOnly,
+		Allow,
+		Block,
+		BlockMtp
+	}
 }

@@ -22,6 +22,16 @@ namespace Caltavex.Common
 		public const string ContentInspectionCookiePrefix = "Cookie:";
 		public const string ContentInspectionUrlPrefix = "Url:";
 
+		/// <summary>
+		/// What the agent does with a client event, in the agent policy. The numbers are those of
+		/// Caltavex.Common.Policy.EventActions, which TranslationSink casts to these.
+		/// </summary>
+		public enum EventActions
+		{
+			Ignore = 1,
+			Log = 2
+		}
+
 		public static class EventAttributes
 		{
 			public const string HeaderClientId = "HCI";

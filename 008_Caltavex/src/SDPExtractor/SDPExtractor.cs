@@ -208,7 +208,7 @@ namespace SDPExtractor
     #region Fields
 
     private readonly Tracer tracer_ = null;
-    private IParserFactory factory_ = null;
+    private RemoteParserFactory factory_ = null;
     private Process parentProcess_ = null;
     IRemoteParsersManager remoteManager_ = null;
     IDataParserHelper remoteHelper_ = null;

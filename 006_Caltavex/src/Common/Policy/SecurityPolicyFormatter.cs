@@ -29,6 +29,29 @@ namespace Caltavex.Common.Policy
         /// <summary>The version of the uiPolicy form this class reads and writes.</summary>
         public static readonly int Version = 16;
 
+        /// <summary>
+        /// The security properties of a policy, each a property element of the securityProperties
+        /// section: &lt;property name="EnableProcessFiltering" type="Boolean"&gt;True&lt;/property&gt;.
+        /// </summary>
+        public enum SecurityProperties
+        {
+            InternalHardDiskEncryptionEnabled,
+            DOKEncryptionType,
+            EnableEncryptDevices,
+            EnableCreateEncryptedVolumes,
+            AllowNonEncryptedReadOnly,
+            BlockUnsupportedBurning,
+            EnableProcessFiltering,
+            EnableCloudStorageInspection
+        }
+
+        /// <summary>How storage devices are encrypted (the DOKEncryptionType property).</summary>
+        public enum EncryptionTypes
+        {
+            WildOutEncryption,
+            VirtualVolumeEncryption
+        }
+
         private static class Xml
         {
             public const string TAG_ROOT = "uiPolicy";

@@ -5,7 +5,6 @@ using PolicyFormatterLib;
 
 using Caltavex.Utils;
 using Caltavex.Utils.Exceptions;
-using Caltavex.Common.Policy.Feature;
 
 
 namespace Caltavex.Common.Policy.Publishing

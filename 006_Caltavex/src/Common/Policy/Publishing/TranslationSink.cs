@@ -10,6 +10,7 @@ using System.IO;
 using System.Reflection;
 
 using PolicyFormatterLib;
+using StorageHDEncryptionModes = ClientConstants.StorageHDEncryptionModes;
 
 using Caltavex.Common.Device;
 using Caltavex.Common.Policy.Inspector;
@@ -227,7 +228,7 @@ namespace Caltavex.Common.Policy.Publishing
                     if (config.HasItem(TranslationSink.ConfigItems.GenericFilePortsHandler))
                     {
                         FilePortsManager filePortsManager = (FilePortsManager)config[TranslationSink.ConfigItems.GenericFilePortsHandler];
-                        this.DowngradeWithFormatter_(policy, agentPolicyFormatter, settingsPolicy, filePortsManager);
+                        DowngradeWithFormatter_(policy, agentPolicyFormatter, settingsPolicy, filePortsManager);
                     }
                 }
 
@@ -3741,7 +3742,7 @@ namespace Caltavex.Common.Policy.Publishing
             string tranaslatedValue = "0";
             switch (value)
             {
-                case SettingsPolicyProperties.TrayIconVisibility.NoText:
+                case SettingsPolicyProperties.TrayIconVisibility.Stealth:
                     break;
                 case SettingsPolicyProperties.TrayIconVisibility.Partial:
                     tranaslatedValue = "1210085389"; // Bubbles 
