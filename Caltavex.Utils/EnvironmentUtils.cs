@@ -13,6 +13,22 @@ namespace Caltavex.Utils
             return Environment.ExpandEnvironmentVariables(text);
         }
 
+        /// <summary>Turns the value of an environment variable into the text that replaces %NAME%.</summary>
+        public delegate string EnvVariableAdjuster(string value);
+
+        /// <summary>
+        /// Replaces each %NAME% of a known environment variable with its value passed through the
+        /// adjuster (for example Regex.Escape); unknown names stay as written.
+        /// </summary>
+        public static string ExpandEnvironmentStrings(string text, EnvVariableAdjuster adjuster)
+        {
+            return Regex.Replace(text, "%([^%]+)%", match =>
+            {
+                string value = Environment.GetEnvironmentVariable(match.Groups[1].Value);
+                return value == null ? match.Value : adjuster(value);
+            });
+        }
+
         /// <summary>The host name with its DNS domain, when the machine has one.</summary>
         public static string GetFullComputerName()
         {
@@ -39,6 +55,12 @@ namespace Caltavex.Utils
         public static bool IsWindows()
         {
             return !IsUnix();
+        }
+
+        /// <summary>Whether the process runs on Windows Vista (NT 6.0) or a later Windows.</summary>
+        public static bool IsWindowsVistaOrLater()
+        {
+            return IsWindows() && Environment.OSVersion.Version.Major >= 6;
         }
 
         /// <summary>Whether the process runs on the Mono runtime.</summary>

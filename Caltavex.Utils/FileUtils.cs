@@ -198,6 +198,42 @@ namespace Caltavex.Utils
             File.Move(source, destination);
         }
 
+        /// <summary>An existing folder that is no link (reparse point), so a walk does not loop.</summary>
+        public static bool IsRegularDirectory(string path)
+        {
+            return Directory.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReparsePoint) == 0;
+        }
+
+        /// <summary>An existing file that is no folder, link (reparse point) or device.</summary>
+        public static bool IsRegularFile(string path)
+        {
+            return File.Exists(path) &&
+                   (File.GetAttributes(path) & (FileAttributes.Directory | FileAttributes.ReparsePoint | FileAttributes.Device)) == 0;
+        }
+
+        /// <summary>
+        /// Copies a UTF-16 text stream to another, leaving out the end-of-file character (U+001A)
+        /// that printing to a file puts last.
+        /// </summary>
+        public static void WriteUnicodeStreamWithOutEOF(Stream input, Stream output)
+        {
+            MemoryStream buffer = new MemoryStream();
+            Copy(input, buffer);
+            byte[] bytes = buffer.ToArray();
+            int length = bytes.Length;
+            if (length >= 2 && bytes[length - 2] == 0x1A && bytes[length - 1] == 0)
+            {
+                length -= 2;
+            }
+            output.Write(bytes, 0, length);
+        }
+
+        /// <summary>Copies a file over the destination where moving onto it is refused.</summary>
+        public static void BackupCopy(string source, string destination)
+        {
+            File.Copy(source, destination, true);
+        }
+
         /// <summary>
         /// The 8.3 form of an existing path (kernel32's GetShortPathName); the path itself where the
         /// system has no short names (Unix) or the call fails.

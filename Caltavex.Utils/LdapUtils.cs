@@ -109,6 +109,31 @@ namespace Caltavex.Utils
             return result.ToString();
         }
 
+        /// <summary>
+        /// The bytes of a binary attribute value as System.DirectoryServices hands it: a byte array
+        /// as it is. Under Mono every value comes as text, decoded from its bytes as UTF-8, which
+        /// gives the bytes back unless the text holds U+FFFD, the mark of bytes that were no UTF-8
+        /// and are lost.
+        /// </summary>
+        public static byte[] GetBytes(object value)
+        {
+            string text = value as string;
+            if (text == null)
+                return value as byte[];
+            if (text.IndexOf('\uFFFD') >= 0)
+                throw new FormatException("The binary value was read as text, and bytes of it are lost");
+            return Encoding.UTF8.GetBytes(text);
+        }
+
+        /// <summary>
+        /// Whether an exception is the directory's own error: ADSI's COMException on Windows, and
+        /// under Mono the exceptions of the LDAP library its System.DirectoryServices runs on.
+        /// </summary>
+        public static bool IsDirectoryError(Exception ex)
+        {
+            return ex is System.Runtime.InteropServices.COMException || ex.GetType().Namespace == "Novell.Directory.Ldap";
+        }
+
         private static List<string> SplitDn_(string dn)
         {
             ArgumentGuard.NotNull(dn);

@@ -351,3 +351,11 @@ CREATE TABLE clusterbroadcast (
     message text,
     argument text
 );
+
+-- The server's configuration items (Caltavex.Utils.Config.ReadWriteDBConfiguration, read by the gateway's
+-- ServerConfigurationHelper): a value's text and type name; the secret items' text is encrypted.
+CREATE TABLE serverconfig (
+    name text PRIMARY KEY,
+    value text,
+    type text
+);

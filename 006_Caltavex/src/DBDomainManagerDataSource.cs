@@ -3418,9 +3418,9 @@ namespace Caltavex
                 obj.Description = Convert.ToString(row["Description"]);
             }
 
-            if ((DirectoryObject.ObjectType.Container & type) != 0)
+            if ((DirectoryObject.ObjectType.Container & type) != 0 && type != DirectoryObject.ObjectType.Group)
             {
-                // Only container types carry LevelType and IsVirtual; a null LevelType maps to 0.
+                // Only containers (not groups) carry LevelType and IsVirtual; a null LevelType maps to 0.
                 obj.LevelType = (LevelType)(row.IsNull("LevelType") ? 0 : Convert.ToInt32((row["LevelType"])));
                 obj.IsVirtualOU = !row.IsNull("IsVirtual") && Convert.ToBoolean(row["IsVirtual"]);
             }

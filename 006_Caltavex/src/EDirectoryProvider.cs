@@ -91,7 +91,7 @@ namespace Caltavex
 						root.RefreshCache(); // this will ensure that we successfully connect before moving forward
 					}
 				}
-				catch (COMException ex)
+				catch (Exception ex) when (Caltavex.Utils.LdapUtils.IsDirectoryError(ex))
 				{
 					tracer_.Error(ex, "Could not connect to eDirectory server");
 					throw new Caltavex.Utils.Exceptions.SOperationAbortedException(ex,
@@ -366,7 +366,7 @@ namespace Caltavex
 				return null;
 			// Each byte becomes "\" plus two uppercase hex digits, so bytes 0x0A,0xFF give
 			// "\0A\FF". The format follows the LDAP escaped-binary style.
-			return ConvertSidToString_(result.Properties["GUID"][0] as byte[]);
+			return ConvertSidToString_(Caltavex.Utils.LdapUtils.GetBytes(result.Properties["GUID"][0]));
 		}
 
 		private static byte[] GetByteArrayProperty_(SearchResult result, string propertyName)
@@ -375,7 +375,7 @@ namespace Caltavex
 			// which throws, and Search_ drops that entry.
 			if (!result.Properties.Contains(propertyName))
 				return null;
-			return result.Properties[propertyName][0] as byte[];
+			return Caltavex.Utils.LdapUtils.GetBytes(result.Properties[propertyName][0]);
 		}
 
 		private static string ConvertSidToString_(byte[] bytes)

@@ -118,7 +118,9 @@ public static class ClientConstants
 		TOGGLEUSB_PMode = 202,
 		TOGGLEUSB_Pnop = 203,
 		TOGGLEUSB_NOTO = 204,
-		TOGGLEUSB_FAKE = 205
+		TOGGLEUSB_FAKE = 205,
+		// The discovery settings changed: the discovery scan starts again.
+		DiscoverySettingsUpdate = 206
 	}
 
 	/// <summary>
@@ -299,12 +301,14 @@ public static class ClientConstants
 		Uninstall = 3
 	}
 
-	/// <summary>Who raised a tray icon notification, and on what.</summary>
-	[System.Flags]
+	/// <summary>
+	/// Who raised a tray icon notification, and on what: the numbers of
+	/// Caltavex.Common.Policy.TrayIconSources and TrayIconTriggers, which TranslationSink casts to these.
+	/// </summary>
 	public enum TrayIconSources
 	{
-		Media = 0x1,
-		File = 0x2
+		File = 32,
+		Media = 1024
 	}
 
 	public enum TrayIconTriggers
@@ -392,6 +396,168 @@ public static class ClientConstants
 	public const int SecretWebServiceProxyPassword = 12;
 
 	#endregion
+
+	#region Simon engine messages (SimonMessage and the message classes of 004)
+
+	/// <summary>The root of a message the engine and the agent exchange: &lt;SimonMessage messageType=".."&gt;payload&lt;/SimonMessage&gt;.</summary>
+	public static class SimonMessageXml
+	{
+		public const string ROOT_TAG = "SimonMessage";
+		public const string MESSAGE_TYPE_ATTR = "messageType";
+		public const string ERROR_MESSAGE_TAG = "error";
+		public const string ERROR_TYPE_ATTR = "type";
+	}
+
+	/// <summary>The messageType of each engine message.</summary>
+	public static class SimonMessageTypes
+	{
+		public const string Notification = "NotificationIndication";
+		public const string DeviceEncryptOptions = "DeviceEncryptOptionsIndication";
+		public const string Scad = "ScadIndication";
+		public const string Encryption = "EncryptionIndication";
+		public const string AntiVirus = "AntiVirusIndication";
+		public const string UserNameChanged = "UserNameChangedIndication";
+	}
+	/// <summary>Payload names of the message: A notification (tray bubble, device arrival) the engine sends.</summary>
+	public static class NotificationMessageXml
+	{
+		public const string BubbleIcon = "bubbleIcon";
+		public const string BubbleText = "bubbleText";
+		public const string BubbleTitle = "bubbleTitle";
+		public const string DeviceDescription = "deviceDescription";
+		public const string DeviceFriendlyName = "deviceFriendlyName";
+		public const string DeviceInterface = "deviceInterface";
+		public const string DeviceType = "deviceType";
+		public const string DiscSize = "discSize";
+		public const string DiskNumber = "diskNumber";
+		public const string DriveLetter = "driveLetter";
+		public const string ElementState = "elementState";
+		public const string EncryptionMethod = "encryptionMethod";
+		public const string HardwareID = "hardwareID";
+		public const string IconType = "iconType";
+		public const string InstanceID = "instanceID";
+		public const string InternalDeviceType = "internalDeviceType";
+		public const string LogType = "logType";
+		public const string PortName = "portName";
+		public const string SessionId = "sessionId";
+		public const string SymbolicLink = "symbolicLink";
+		public const string Tag = "notification";
+		public const string Tip = "tip";
+		public const string VolumePath = "volumePath";
+	}
+
+	/// <summary>Payload names of the message: The options of the encrypt-device dialog, and the user's answer.</summary>
+	public static class DeviceEncryptOptionsMessageXml
+	{
+		public const string AccessUtilitySize = "accessUtilitySize";
+		public const string AllowSelectBurning = "allowSelectBurning";
+		public const string AllowSelectVolumeSize = "allowSelectVolumeSize";
+		public const string Backup = "backup";
+		public const string Caption = "caption";
+		public const string CreateCdVv = "createCdVv";
+		public const string DiskNumber = "diskNumber";
+		public const string DiskSize = "diskSize";
+		public const string DriveLetter = "driveLetter";
+		public const string EncryptTag = "encryptTag";
+		public const string Encrypted = "encrypted";
+		public const string EncryptionPassword = "encryptionPassword";
+		public const string EncryptionType = "encryptionType";
+		public const string EnterPasswordTag = "enterPasswordTag";
+		public const string FileSystem = "fileSystem";
+		public const string ForcePassword = "forcePassword";
+		public const string GeneralTag = "generalTag";
+		public const string HideEncryption = "hideEncryption";
+		public const string ReadOnly = "readOnly";
+		public const string RemoveEncryptTag = "removeEncryptTag";
+		public const string SessionId = "sessionId";
+		public const string SetPasswordMessage = "setPasswordMessage";
+		public const string SetPasswordTag = "setPasswordTag";
+		public const string SetPasswordTitle = "setPasswordTitle";
+		public const string State = "state";
+		public const string Tip = "tip";
+	}
+
+	/// <summary>Payload names of the message: Creating or opening an encrypted container (SCAD).</summary>
+	public static class ScadMessageXml
+	{
+		public const string Drive = "drive";
+		public const string FolderName = "folderName";
+		public const string Handle = "handle";
+		public const string ImageSize = "imageSize";
+		public const string Password = "password";
+		public const string ProgressError = "progressError";
+		public const string ProgressStatus = "progressStatus";
+		public const string SessionId = "sessionId";
+		public const string Status = "status";
+		public const string Tag = "scad";
+		public const string ThreadId = "threadId";
+		public const string Type = "type";
+		public const string VolumeLabel = "volumeLabel";
+	}
+
+	/// <summary>Payload names of the message: A storage device to scan, and the user's answer.</summary>
+	public static class AntivirusMessageXml
+	{
+		public const string DriveLetter = "driveLetter";
+		public const string Tag = "antiVirus";
+		public const string UserResponse = "userResponse";
+	}
+
+	/// <summary>Payload names of the message: The user name the engine runs for.</summary>
+	public static class UserNameChangedXml
+	{
+		public const string Tag = "userNameChanged";
+		public const string UserName = "userName";
+	}
+
+	/// <summary>Payload names of the message: Media encryption and formatting progress.</summary>
+	public static class SimonEncryptionMessageXml
+	{
+		public const string DeviceType = "deviceType";
+		public const string DiskNumber = "diskNumber";
+		public const string DriveLetter = "driveLetter";
+		public const string EncryptionMethod = "encryptionMethod";
+		public const string EncryptionPath = "encryptionPath";
+		public const string FormatProgressCommand = "formatProgressCommand";
+		public const string FormatProgressPercent = "formatProgressPercent";
+		public const string FormatStatus = "formatStatus";
+		public const string InterfaceClassGuid = "interfaceClassGuid";
+		public const string LogicalDriveLetter = "logicalDriveLetter";
+		public const string OriginalRequest = "originalRequest";
+		public const string PhysicalDriveLetter = "physicalDriveLetter";
+		public const string SecretPid = "secretPid";
+		public const string Tag = "encryption";
+		public const string Type = "type";
+	}
+
+	/// <summary>
+	/// Numbers the engine's messages carry; the message classes convert them with Enum.ToObject.
+	/// </summary>
+	public enum SimonErrorCodes { }
+	public enum DokEncryptionMethods { }
+	public enum InternalDeviceTypes { }
+	public enum SimonDeviceEncryptOptionStates { }
+	public enum EncryptionActionTypes { }
+	public enum EncryptionMethods { }
+	public enum ScadActionTypes { }
+	public enum MediaEncryptionErrorCodes { }
+	public enum VirtualVolumeEncryptionError { }
+	public enum VirtualVolumeEncryptionStatuses { }
+
+	#endregion
+
+	/// <summary>
+	/// The hard disk encryption status the protector engine reports (SimonController's HDEncryptionStatus
+	/// info item): Min to 5 are the states of Caltavex.Common.Encryptor.HardDiskEncryptionStatus, Max
+	/// means the disk has no encryption to authenticate to, and OffAuthenticationRequired that the
+	/// user must set a new password.
+	/// </summary>
+	public enum HardDiskEncryptionStatus
+	{
+		eHardDiskEncryptionStatusMin = 0,
+		eHardDiskEncryptionStatusOffAuthenticationRequired = 6,
+		eHardDiskEncryptionStatusMax = 7
+	}
 
 	/// <summary>
 	/// The event on which the tray application of a session waits to show its Options window.

@@ -25,14 +25,14 @@ namespace Caltavex.Utils.OS.WinOS
 
         protected override bool IsStateValid_()
         {
-            string value = ReadValue(path_, section_, key_);
+            string value = ReadValue_(path_, section_, key_);
             return value != null && regex_.IsMatch(value);
         }
 
         /// <summary>
         /// The value of key in [section], or null when the file, the section or the key is missing.
         /// </summary>
-        public static string ReadValue(string path, string section, string key)
+        private static string ReadValue_(string path, string section, string key)
         {
             if (!File.Exists(path))
             {

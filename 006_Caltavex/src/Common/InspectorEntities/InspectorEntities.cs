@@ -53,6 +53,7 @@ namespace Caltavex.Common.InspectorEntities
 		Location,
 		Attachement,
 		ThreadTopic,
+		RunningApplication,
 	}
 
 	/// <summary>

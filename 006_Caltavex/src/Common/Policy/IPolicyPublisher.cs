@@ -12,7 +12,9 @@ namespace Caltavex.Common.Policy
     /// </summary>
     public enum PolicyPublishTypes
     {
-        DLP, Legacy, Broadcast
+        DLP, Legacy, Broadcast,
+        /// <summary>An agent's publishing of its policies to its own protection engine.</summary>
+        Agent
     }
 
 	/// <summary>
