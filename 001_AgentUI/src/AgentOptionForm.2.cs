@@ -5,19 +5,16 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using Caltavex.Common.Agent.Interfaces;
-using Caltavex.Common.AgentUI;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.UI.Common.Controls.Layout;
 using Caltavex.UI.Common.Utils;
 using Caltavex.Utils.Platform.Features;
 using Caltavex.Utils.Resources;
 using Caltavex.Utils.Services;
-using Agent.Common.ExternalLinksService;
 using Caltavex;
 using Syncfusion.Windows.Forms.Tools;
 using System.Linq;
 using Caltavex.Utils;
-using Caltavex.UI.Commom.Utils;
 
 namespace Agent.UI
 {
@@ -157,7 +154,7 @@ namespace Agent.UI
 
         /// <summary>
         /// The password goes to the feature unchanged. The caller reads the returned error code,
-        /// and NoError means the rights were accepted.
+        /// and Success means the rights were accepted.
         /// </summary>
         private static SecurityAgentErrors ValidateAdminPassword_(string password)
         {            
@@ -166,14 +163,14 @@ namespace Agent.UI
         }
 
         /// <summary>
-        /// Returns true only when the feature reports NoError. On failure, the error is shown to
+        /// Returns true only when the feature reports Success. On failure, the error is shown to
         /// the user and nothing is queued.
         /// </summary>
         private bool Suspend_(string password, bool admin)
         {
             SecurityAgentResponse response = (SecurityAgentResponse)FeatureManager.GetFeature("SuspendProtection")
                                                                                  .Execute(password, admin);
-            bool suspend = response.Error == SecurityAgentErrors.NoError;
+            bool suspend = response.Error == SecurityAgentErrors.Success;
             if(suspend)
             {
                 // No need in the agent state - the state has been switched
@@ -200,7 +197,7 @@ namespace Agent.UI
         {
             var ret = (SecurityAgentErrors) FeatureManager.GetFeature("ResumeProtection")
                                                          .Execute();
-            if(ret == SecurityAgentErrors.NoError)
+            if(ret == SecurityAgentErrors.Success)
             {
                 // State has been changed - no need to override it
                 agentState_ =
@@ -222,7 +219,7 @@ namespace Agent.UI
             var ret = (SecurityAgentErrors)FeatureManager.GetFeature("ResetKeyboards")
                                                         .Execute(password);
 
-            if(ret != SecurityAgentErrors.NoError)
+            if(ret != SecurityAgentErrors.Success)
             {
                 ShowSecurityAgentErrorMessageBox_(ret);
             }

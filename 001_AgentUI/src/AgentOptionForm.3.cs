@@ -14,7 +14,6 @@ namespace Agent.UI
     using Caltavex.Utils.Platform;
     using Caltavex.Utils.Platform.Features;
     using Caltavex.Utils.Collections;
-    using Caltavex.Utils.Localization;
     using Caltavex.Utils.Resources;
     using Caltavex.Utils.Trace;
 
@@ -137,35 +136,35 @@ namespace Agent.UI
 
             switch (error)
             {
-                case SecurityAgentErrors.FAILURE:
+                case SecurityAgentErrors.Error:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_error"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.NOT_SUPPORTED:
+                case SecurityAgentErrors.NotSupported:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_notSupported"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.INVALID_PARAMETER:
+                case SecurityAgentErrors.InvalidParameter:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_invalidParameter"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.WRONG_PASSWORD:
+                case SecurityAgentErrors.WrongPassword:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_wrongPassword"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.SUSPEND_NO_PASSWORD:
+                case SecurityAgentErrors.SuspendNoPassword:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_suspendNoPassword"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.PASSWORD_EXPIRED:
+                case SecurityAgentErrors.PasswordExpired:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_passwordExpired"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.LICENSE_EXPIRED:
+                case SecurityAgentErrors.LicenseExpired:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_licenseExpired"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 
-                case SecurityAgentErrors.MAX_PASSWORD_ATTEMPTS:
+                case SecurityAgentErrors.MaxPasswordAttempts:
                     MessageBox.Show(this, LocalizationUtils.GetString(resourceManager_, "AgentOptionForm_securityAgentError_maxPasswordAttempts"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 

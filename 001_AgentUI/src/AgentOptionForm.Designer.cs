@@ -8,7 +8,6 @@ using Syncfusion.Windows.Forms.Tools; // For XP task boxe
 using Caltavex.UI.Common.Controls.Layout; // For Xp button
 using System.Resources;
 
-using LANGUAGES = Agent.Common.Languages.AgentLanguage.LANGUAGES;
 
 namespace Agent.UI
 {

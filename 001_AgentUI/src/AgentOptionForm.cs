@@ -332,9 +332,9 @@ namespace Agent.UI
 
         private void adminSuspendBtn_Click_(object sender, EventArgs e)
         {
-            // The same button toggles between states. Under Normal protection it suspends with the
+            // The same button toggles between states. Under Protected status it suspends with the
             // stored admin password; in any other state it resumes.
-            if (agentState_.ProtectionStatus == ProtectionStatus.Normal)
+            if (agentState_.ProtectionStatus == ProtectionStatus.Protected)
             {
                 this.Suspend_(adminPassword_, true);
             }
@@ -353,7 +353,7 @@ namespace Agent.UI
         {
             // In the user path, suspending needs a one-time code from OtpForm, while resuming
             // needs no code.
-            if (agentState_.ProtectionStatus == ProtectionStatus.Normal)
+            if (agentState_.ProtectionStatus == ProtectionStatus.Protected)
             {
                 using (var frm = new OtpForm(Text, resourceManager_, agentState_.ComputerName))
                 {
@@ -474,10 +474,10 @@ namespace Agent.UI
 
         private void adminBtn_Click_(object sender, EventArgs e)
         {
-            SecurityAgentErrors result = this.ValidateAdminPassword_(pwdTxtbox_.Text);
+            SecurityAgentErrors result = ValidateAdminPassword_(pwdTxtbox_.Text);
             // Admin mode and the stored password are kept only after the password validates. Later
             // suspend, resume and keyboard reset reuse adminPassword_ without asking again.
-            if (result == SecurityAgentErrors.ERROR_SUCCESS)
+            if (result == SecurityAgentErrors.Success)
             {
                 isAdminMode_ = true;
                 this.tracer_.Info("Admin Password validated");
@@ -608,7 +608,7 @@ namespace Agent.UI
                 HardDiskEncryptionStatus ideStatus = encControllerState.EncryptionStatus;
                 // Set the visibility of the encryption tab depending if we have the relevant values
                 // in the policy
-                encryptionTaskBarBox_.Visible = encryptorPolicyExists_ || ideStatus != HardDiskEncryptionStatus.Null;
+                encryptionTaskBarBox_.Visible = encryptorPolicyExists_ || ideStatus != HardDiskEncryptionStatus.NotEncrypted;
 
                 if (encryptionTaskBarBox_.Visible)
                 {
@@ -627,7 +627,7 @@ namespace Agent.UI
 
         private void SetEncryptionStatus_(HardDiskEncryptionStatus hdeStatus, int hdeProgress)
         {
-            // Statuses with no case, such as Null, leave the previous text and image unchanged.
+            // Statuses with no case leave the previous text and image unchanged.
             // Only the Encrypting and Decrypting texts include the progress value.
             switch (hdeStatus)
             {
@@ -670,14 +670,14 @@ namespace Agent.UI
             var checkInBtnEnabled = false;
             var authenticationEnabled = true;
 
-            // The checks go in priority order. Locked wins even when encryption status is Null,
-            // and Null greys the text out. Check-in is enabled only when the state is
-            // NotAuthenticated and a status is present.
-            if (authenticationStatus == AuthenticationStatus.Locked)
+            // The checks go in priority order. LockedDown wins even when the disk is NotEncrypted,
+            // and NotEncrypted greys the text out. Check-in is enabled only when the state is
+            // NotAuthenticated and the disk is not NotEncrypted.
+            if (authenticationStatus == AuthenticationStatus.LockedDown)
             {
                 authTextResourceKey = "AgentOptionForm_lblAuthenticationStatusDescBlocked";
             }
-            else if (hdeStatus == HardDiskEncryptionStatus.Null)
+            else if (hdeStatus == HardDiskEncryptionStatus.NotEncrypted)
             {
                 authTextResourceKey = "AgentOptionForm_lblAuthenticationStatusDescNotApplicable";
                 authenticationEnabled = false;
@@ -698,7 +698,7 @@ namespace Agent.UI
             lblAuthenticationStatusDesc_.Text = authText;
             lblAuthenticationStatusDesc_.Enabled = authenticationEnabled;
 
-            // For any state other than NotAuthenticated with a status present, the check-in button
+            // For any state other than NotAuthenticated on an encrypted disk, the check-in button
             // is disabled.
             btnCheckInNow_.Enabled = checkInBtnEnabled;
         }

@@ -280,13 +280,13 @@ namespace Agent.UI
         btnOk_.Enabled = false;
         responseSummary_.Status = ChallengeStatus.Invalid;
       }
-      else if (responseBlock1_.ChallengeStatus == ChallengeStatus.Checked ||
-        responseBlock2_.ChallengeStatus == ChallengeStatus.Checked ||
-        responseBlock3_.ChallengeStatus == ChallengeStatus.Checked ||
-        responseBlock4_.ChallengeStatus == ChallengeStatus.Checked)
+      else if (responseBlock1_.ChallengeStatus == ChallengeStatus.Partial ||
+        responseBlock2_.ChallengeStatus == ChallengeStatus.Partial ||
+        responseBlock3_.ChallengeStatus == ChallengeStatus.Partial ||
+        responseBlock4_.ChallengeStatus == ChallengeStatus.Partial)
       {
         btnOk_.Enabled = false;
-        responseSummary_.Status = ChallengeStatus.Checked;
+        responseSummary_.Status = ChallengeStatus.Partial;
       }
       else
       {
@@ -297,8 +297,8 @@ namespace Agent.UI
 
     private static bool ValidationCallback(string block)
     {
-      // Only an OK result counts as valid. Every other ChallengeValidationResult fails the block.
-      return SecretUtils.ValidateBlock(block) == ChallengeValidationResult.OK;
+      // Only a Success result counts as valid. Every other ChallengeValidationResult fails the block.
+      return SecretUtils.ValidateBlock(block) == ChallengeValidationResult.Success;
     }
 
     private void TxtResponseBackRequested(object sender, EventArgs e)

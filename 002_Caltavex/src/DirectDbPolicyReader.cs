@@ -91,9 +91,9 @@ namespace Caltavex {
       this.tracer_.Debug("GetPolicies called for storage: {0}, with principal: {1} and security feature: {2}", fromStorage.ToString(), principal, securityFeature);
 
       // Only Shared storage asks for machine policies. Static storage still asks for user
-      // policies, but under this machine's name as principal.
+      // policies, but under this machine's name as principal, as does a call that names none.
       bool machinePolicies = (StorageType.Shared == fromStorage);
-      if (StorageType.Static == fromStorage) {
+      if (StorageType.Static == fromStorage || principal == null) {
         principal = this.machineName_;
       }
 

@@ -1,12 +1,12 @@
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Utils.Xml;
 
 using System;
 using System.Xml;
 using System.Text;
 
-using SimonMessageXml = ClientConstants.SimonMessageXml.SimonMessageXml;
-using AVMessageXml = ClientConstants.SimonMessageXml.AntivirusMessageXml;
+using SimonMessageXml = ClientConstants.SimonMessageXml;
+using AVMessageXml = ClientConstants.AntivirusMessageXml;
 
 namespace Caltavex
 {

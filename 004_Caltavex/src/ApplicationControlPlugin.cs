@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.DataInspector;
-using Caltavex.Common.PluginManager;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Trace;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Caltavex.Common;
 using Caltavex.Common.DataInspector;
-using Caltavex.Common.InspectorEntities.TreeView;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils;
 
@@ -24,7 +23,7 @@ namespace Caltavex
         protected override bool ShouldProcess_(Channels channel, Context initialContext,
             IList<DataItemBag> initialItemsList)
         {
-            return channel == Channels.Process;
+            return channel == Channels.ApplicationGroup;
         }
 
         protected override ItemData InternalProcess_(Context initialContext, Context.IDGenerator idGenerator,

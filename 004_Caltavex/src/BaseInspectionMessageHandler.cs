@@ -54,7 +54,7 @@ namespace Caltavex
         /// <returns>true if the decision not changed by the client</returns>
         public bool DisplayMessage(Caltavex.Common.Policy.Inspector.Context context, AgentIncidentInfo incident, string message, InspectionMessageType messageType)
         {
-            if (messageType == InspectionMessageType.InspectionMessage)
+            if (messageType == InspectionMessageType.IncidentOccurred)
             {
                 return DisplayInspectionMessage_(context, incident, message);
             }
@@ -83,7 +83,7 @@ namespace Caltavex
 
             MessageContext msgCtx = new MessageContext();
             msgCtx[MessageContextItems.AdminMessageType] = messageType.ToString();
-            msgCtx[MessageContextItems.Scope] = Caltavex.Common.Events.Event.Scopes.SensitivityCategorization.ToString();
+            msgCtx[MessageContextItems.Scope] = Caltavex.Common.Events.Event.Scopes.Data.ToString();
 
             // Scope and admin type are filled in before this check, but the context is dropped
             // unless the subclass allows this message type.
@@ -140,7 +140,7 @@ namespace Caltavex
             else
             {
                 // allow this to continue regardless of message - it doesn't necessarily need to be displayed
-                if ((decision.Action == SecurityActions.PromptAllowed) || (decision.Action == SecurityActions.PromptCancelled) || (decision.Action == SecurityActions.Allow))
+                if ((decision.Action == SecurityActions.AskUserProceed) || (decision.Action == SecurityActions.AskUserAbort) || (decision.Action == SecurityActions.Allow))
                 {
                     tracer_.Info("Incident arrived for security action {0} with no message, continuing.", decision.Action);
                     return true;
@@ -150,7 +150,7 @@ namespace Caltavex
                     tracer_.Info("No message should be displayed for EncryptFile - continuing.");
                     // Encryption goes ahead without asking, because there is no message to confirm
                     // it with.
-                    decision.Action = SecurityActions.EncryptFileConfirmed;
+                    decision.Action = SecurityActions.EncryptFileProceed;
                     return true;
                 }
                 // Any other action with no message is blocked, so a missing message never leaves

@@ -76,7 +76,7 @@ namespace Caltavex
                 tracer_.Info("Installing plugin for application {0}", Application);
                 string config;
                 InstallResults result = Install_(out config);
-                if (result == InstallResults.Success)
+                if (result == InstallResults.Installed)
                 {
                     SavePluginInstallConfig_(config);
                 }

@@ -18,7 +18,7 @@ namespace Caltavex
         private readonly CloudStorageDataEncryptor dataEncryptor_;
 
         public CloudStorageChannelPreProcessor(IDataEncryptor dataEncryptor)
-            : base(SchedulerPriority.HIGHEST)
+            : base(SchedulerPriority.Highest)
         {
             // A missing encryptor or one of another type becomes null here and is rejected by the
             // guard.

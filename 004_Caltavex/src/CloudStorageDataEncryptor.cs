@@ -59,7 +59,7 @@ namespace Caltavex
 
             // Encryption errors are passed back as they are, and nothing is copied to the
             // destination.
-            if (result != FileEncryptorErrorCodes.NoError)
+            if (result != FileEncryptorErrorCodes.Success)
             {
                 return result;
             }
@@ -86,10 +86,10 @@ namespace Caltavex
             catch (Exception e)
             {
                 TRACER.Error(e, "Could not copy the encrypted file to the destination");
-                return FileEncryptorErrorCodes.GeneralError;
+                return FileEncryptorErrorCodes.InternalError;
             }
 
-            return FileEncryptorErrorCodes.NoError;
+            return FileEncryptorErrorCodes.Success;
         }
 
         #endregion

@@ -1,14 +1,8 @@
-using Caltavex.Simon;
 using Caltavex.Utils.Collections;
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Common.Policy.Agent;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Analyzers.OriginalsStorage;
-using Caltavex.Common.FileTypeIdentifier;
 using Caltavex.Common.DataInspector;
 using Caltavex.Common.InspectionEngine.InspectionJobs;
-using Caltavex.Common.Utils;
-using Caltavex.Common.ServiceAgent.ControllerEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
 
@@ -48,61 +42,61 @@ namespace Caltavex
         {
             // 60 * 60 * 24 = 86400, meaning one day if the unit is seconds.
             duration = 60L * 60 * 24;
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors ResumeProtection()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors VerifyAdminPassword(string password)
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors ResetKeyboards(string adminPassword)
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
         #endregion
 
         #region Methods - PortAndDeviceController
         public SimonErrors SendLogs()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors RefreshPolicy()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors ReadPolicy()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors InitOtp()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors GetCIStatus()
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors PerformOTA(string challenge, string response)
         {
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
 
         public SimonErrors GetInfo(out IConfiguration info)
         {
             // Reports success but gives a null configuration, so callers must cope with null.
             info = null;
-            return SimonErrors.ERROR_SUCCESS;
+            return SimonErrors.Success;
         }
         #endregion
 

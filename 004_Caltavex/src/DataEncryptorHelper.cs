@@ -28,7 +28,7 @@ namespace Caltavex
             {
                 ICollection<string> encrypted;
                 FileEncryptorErrorCodes ret = fileEncryptor.EncryptFiles(pathsAndOriginalNames, out encrypted);
-                if (ret != FileEncryptorErrorCodes.FEE_NoError)
+                if (ret != FileEncryptorErrorCodes.Success)
                 {
                     TRACER.Error("One or more files could not be encrypted: {0}", ret.ToString());
                     return ret;
@@ -41,14 +41,14 @@ namespace Caltavex
                     encryptedFiles.Add(path, Path.GetFileName(path));
                 }
 
-                return FileEncryptorErrorCodes.FEE_NoError;
+                return FileEncryptorErrorCodes.Success;
             }
             catch (Exception ex)
             {
                 TRACER.Error(ex, "Error while encrypting incident data");
             }
 
-            return FileEncryptorErrorCodes.FEE_UnknownError;
+            return FileEncryptorErrorCodes.InternalError;
         }
 
         public static FileEncryptorErrorCodes Encrypt(
@@ -65,20 +65,20 @@ namespace Caltavex
             try
             {
                 FileEncryptorErrorCodes ret = fileEncryptor.EncryptFile(path, originalName, out encryptedFilePath);
-                if (ret != FileEncryptorErrorCodes.FEE_NoError)
+                if (ret != FileEncryptorErrorCodes.Success)
                 {
                     TRACER.Error("The file could not be encrypted: {0}", ret.ToString());
                     return ret;
                 }
                 encryptedFileName = Path.GetFileName(encryptedFilePath);
-                return FileEncryptorErrorCodes.FEE_NoError;
+                return FileEncryptorErrorCodes.Success;
             }
             catch (Exception e)
             {
                 TRACER.Error(e, "Error while encrypting incident data");
             }
 
-            return FileEncryptorErrorCodes.FEE_UnknownError;
+            return FileEncryptorErrorCodes.InternalError;
         }
     }
 }

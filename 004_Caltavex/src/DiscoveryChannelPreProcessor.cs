@@ -3,7 +3,6 @@ using Caltavex.Common.Policy.Inspector;
 using System;
 using Caltavex.Utils;
 using Caltavex.Utils.Trace;
-using Caltavex.Common.Agent.Inspector;
 using Caltavex.Common.DataInspector;
 
 namespace Caltavex
@@ -14,7 +13,7 @@ namespace Caltavex
 	public class DiscoveryChannelPreProcessor : BaseChannelPreProcessor
 	{
 		public DiscoveryChannelPreProcessor()
-			: base(SchedulerPriority.Low)
+			: base(SchedulerPriority.Lowest)
 		{
 		}
 

@@ -3,23 +3,17 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
-using MessageProtocolLib;
 using Caltavex.Common.Cluster;
 using Caltavex.Common.Events;
-using Caltavex.Common.FileData;
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Common.InspectorEntities.Discovery;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Policy.Settings;
-using Caltavex.SimonLib.DOK;
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.DependencyInjection;
-using Caltavex.Utils.File;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.Xml;
-using ClientConstants;
+using static ClientConstants;
 
 using IRawBytesRepository = Caltavex.Utils.IRawBytesRepository;
 
@@ -80,7 +74,7 @@ namespace Caltavex
 
 			policyRepository_ = DIUtils.GetComponent<IReadOnlyPolicyRepository>();
 			policyRepository_.PolicyUpdated += PolicyUpdated_;
-            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.Success);
+            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.Protected);
         }
 
 		#region IAgentController implementation
@@ -93,7 +87,7 @@ namespace Caltavex
         
         public string Name
 		{
-			get { throw new System.NotSupportedException(); }
+			get { return GetType().Name; }
 		}
 
 		public string SecurityFeature
@@ -185,7 +179,7 @@ namespace Caltavex
 				IList<DlpPolicy> effectivePolicies = policyRepository_.GetPolicies(StorageType.User, null, SecurityFeatureIds.Discovery);
 				// The state's effective policy list is refreshed before the count checks, so it is
 				// updated even when null is returned.
-				state_.EffectivePolicies = AgentUtils.GetEffectivePolicyList(effectivePolicies, SecurityFeatureIds.Discovery, PolicyTypes.DISCOVERY);
+				state_.EffectivePolicies = AgentUtils.GetEffectivePolicyList(effectivePolicies, SecurityFeatureIds.Discovery, PolicyTypes.User);
 				
 				if (effectivePolicies.Count == 0)
 				{
@@ -239,9 +233,9 @@ namespace Caltavex
 			else
 			{
 				DiscoveryPolicySettings policySettings = GetSettings_(policy);
-				string scannedPolicyId = dataStorage_.GetData(DataRepositoryKeys.PolicyId.ToString(), false);
+				string scannedPolicyId = dataStorage_.GetData(DataRepositoryKeys.DiscoveryPolicyId.ToString(), false);
 				string storedPolicyRescanRevision =
-				    dataStorage_.GetData(DataRepositoryKeys.PolicyRescanRevision.ToString(), false);
+				    dataStorage_.GetData(DataRepositoryKeys.DiscoveryRescanRevision.ToString(), false);
 				
                 // Any missing stored value counts as a change. For example, stored id A with
                 // rescan revision 3 against policy A with revision 4 forces a full rescan.
@@ -282,7 +276,7 @@ namespace Caltavex
 			if (policy != null)
 				StoreScanDetails_(policy);
 
-			SendLog_(Event.Ids.DiscoveryStart);
+			SendLog_(Event.Ids.ClientDiscoveryScanStart);
 
 			// Progress is reset before the thread starts so the new scan begins from zero files.
 			ResetScanProgress_();
@@ -296,7 +290,7 @@ namespace Caltavex
 			if (scanState == ScanState.Scanning)
 			{
 				StopScanThread_();
-				SendLog_(Event.Ids.DiscoveryStop);
+				SendLog_(Event.Ids.ClientDiscoveryScanStopped);
 			}
 		}
 
@@ -346,7 +340,7 @@ namespace Caltavex
 		{
 			try
 			{
-				SchedulerUtils.SetCurrentThreadPriority(SchedulerPriority.Low, SchedulerIOPriority.Low);
+				SchedulerUtils.SetCurrentThreadPriority(SchedulerPriority.Lowest, SchedulerIOPriority.Low);
 			}
 			catch (Exception exc)
 			{
@@ -362,7 +356,7 @@ namespace Caltavex
 				// that is changing the stored details.
 				lock (policyProcessingLock_)
 				{
-					SendLog_(Event.Ids.DiscoveryStopLimit);
+					SendLog_(Event.Ids.ClientDiscoveryScanEnd);
 					StoreScanState_(ScanState.Complete);
 				}
 			}
@@ -390,29 +384,29 @@ namespace Caltavex
 		{
 			DiscoveryPolicySettings settings = GetSettings_(policy);
 
-			dataStorage_.StoreData(DataRepositoryKeys.PolicyName.ToString(), policy.Name, true);
-			dataStorage_.StoreData(DataRepositoryKeys.PolicyId.ToString(), policy.Id.ToString(), true);
-			dataStorage_.StoreData(DataRepositoryKeys.PolicyRevision.ToString(), policy.Revision.ToString(), true);
-			dataStorage_.StoreData(DataRepositoryKeys.PolicyRescanRevision.ToString(), settings.RescanRevision.ToString(), true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryPolicyName.ToString(), policy.Name, true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryPolicyId.ToString(), policy.Id.ToString(), true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryPolicyRevision.ToString(), policy.Revision.ToString(), true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryRescanRevision.ToString(), settings.RescanRevision.ToString(), true);
 			// A value of -1 means logs are not limited.
-			dataStorage_.StoreData(DataRepositoryKeys.LogsLimit.ToString(), settings.IsToLimitLogs ? settings.LogLimit.ToString() : "-1", true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryMaxNumberOfFilesToScan.ToString(), settings.IsToLimitLogs ? settings.LogLimit.ToString() : "-1", true);
 		}
 
         void DeleteScanDetails_()
         {
-            dataStorage_.DeleteData(DataRepositoryKeys.PolicyName.ToString());
-            dataStorage_.DeleteData(DataRepositoryKeys.PolicyId.ToString());
-            dataStorage_.DeleteData(DataRepositoryKeys.PolicyRevision.ToString());
-            dataStorage_.DeleteData(DataRepositoryKeys.PolicyRescanRevision.ToString());
-            dataStorage_.DeleteData(DataRepositoryKeys.LogsLimit.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryPolicyName.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryPolicyId.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryPolicyRevision.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryRescanRevision.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryMaxNumberOfFilesToScan.ToString());
             // The scanned-file counter is removed as well, so a later policy starts with no
             // progress stored.
-            dataStorage_.DeleteData(DataRepositoryKeys.FileScanned.ToString());
+            dataStorage_.DeleteData(DataRepositoryKeys.DiscoveryScannedFiles.ToString());
         }
 
 		ScanState GetScanState_()
 		{
-			string scanStateStr = dataStorage_.GetData(DataRepositoryKeys.ScanState.ToString(), false);
+			string scanStateStr = dataStorage_.GetData(DataRepositoryKeys.DiscoveryScanState.ToString(), false);
 			// An unknown stored name makes Enum.Parse throw.
 			ScanState scanState = scanStateStr == null? ScanState.NoPolicy: (ScanState)Enum.Parse(typeof(ScanState), scanStateStr);
 			tracer_.Info("got scanState: " + scanState);
@@ -421,13 +415,13 @@ namespace Caltavex
 
 		void StoreScanState_(ScanState scanState)
 		{
-			dataStorage_.StoreData(DataRepositoryKeys.ScanState.ToString(), scanState.ToString(), true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryScanState.ToString(), scanState.ToString(), true);
 		}
 
 		void ResetScanProgress_()
 		{
 			AgentUtils.SetCurrentDiscoveryFileScanned(string.Empty);
-			dataStorage_.StoreData(DataRepositoryKeys.FileScanned.ToString(), 0.ToString(), true);
+			dataStorage_.StoreData(DataRepositoryKeys.DiscoveryScannedFiles.ToString(), 0.ToString(), true);
 		}
 
 		#endregion
@@ -469,13 +463,13 @@ namespace Caltavex
 		/// </summary>
 		void SendLog_(Event.Ids id)
 		{
-			Event evt = new Event(id, Event.Scopes.Discovery);
+			Event evt = new Event(id, Event.Scopes.Data);
 			
-			evt[Event.Attributes.PolicyName] = dataStorage_.GetData(DataRepositoryKeys.PolicyName.ToString(), false);
-			evt[Event.Attributes.PolicyId] = dataStorage_.GetData(DataRepositoryKeys.PolicyId.ToString(), false);
-			evt[Event.Attributes.PolicyRevision] = dataStorage_.GetData(DataRepositoryKeys.PolicyRevision.ToString(), false);
+			evt[Event.Attributes.PolicyName] = dataStorage_.GetData(DataRepositoryKeys.DiscoveryPolicyName.ToString(), false);
+			evt[Event.Attributes.PolicyId] = dataStorage_.GetData(DataRepositoryKeys.DiscoveryPolicyId.ToString(), false);
+			evt[Event.Attributes.PolicyRevision] = dataStorage_.GetData(DataRepositoryKeys.DiscoveryPolicyRevision.ToString(), false);
 			// The rescan revision is sent in the Details attribute.
-			evt[Event.Attributes.Details] = dataStorage_.GetData(DataRepositoryKeys.PolicyRescanRevision.ToString(), false);
+			evt[Event.Attributes.Details] = dataStorage_.GetData(DataRepositoryKeys.DiscoveryRescanRevision.ToString(), false);
 
 			eventDispatcher_.Dispatch(evt);
 		}

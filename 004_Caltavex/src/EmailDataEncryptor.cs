@@ -41,7 +41,7 @@ namespace Caltavex
             if (PathsAndOriginalNames.Count == 0)
             {
                 TRACER.Info("There are no files to encrypt - skipping");
-                return FileEncryptorErrorCodes.FEE_NoError;
+                return FileEncryptorErrorCodes.Success;
             }
 
             Dictionary<string, string> encryptedFiles;
@@ -52,7 +52,7 @@ namespace Caltavex
 
             // On failure no modification is queued, so the message keeps its attachments
             // unchanged.
-            if (ret != FileEncryptorErrorCodes.FEE_NoError)
+            if (ret != FileEncryptorErrorCodes.Success)
             {
                 return ret;
             }
@@ -62,7 +62,7 @@ namespace Caltavex
                 new EmailAttachmentsModificationRequest(encryptedFiles)
             );
 
-            return FileEncryptorErrorCodes.FEE_NoError;
+            return FileEncryptorErrorCodes.Success;
         }
 
         #endregion

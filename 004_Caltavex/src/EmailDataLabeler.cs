@@ -32,14 +32,14 @@ namespace Caltavex
         /// </summary>
         public ICollection<IDataModificationRequest> Label(SensitivityLevelsConfig labelingConfig, DataLabelTemplate template, AgentIncidentInfo incidentInfo)
         {
-            if (incidentInfo.Channel != Channels.MSOutlook)
+            if (incidentInfo.Channel != Channels.Email)
             {
                 return null;
             }
 
             List<IDataModificationRequest> request = new List<IDataModificationRequest>();
 
-            DataLabel subjectDataLabel = template[DataLabel.Types.SubjectText];
+            DataLabel subjectDataLabel = template[DataLabel.Types.EmailSubject];
             if (subjectDataLabel.Enabled && !subjectDataLabel.IsEmpty())
             {
                 string fullSubject = incidentInfo.Incident[0].Context.GetSingleValue("EmailSubject");
@@ -53,8 +53,8 @@ namespace Caltavex
                 request.Add(LabelEmailSubject_(normalizedSubject, fullSubject, labelingConfig, subjectDataLabel));
             }
 
-            DataLabel messageBodyHeader = template[DataLabel.Types.MessageBodyHeader];
-            DataLabel messageBodyFooter = template[DataLabel.Types.MessageBodyFooter];
+            DataLabel messageBodyHeader = template[DataLabel.Types.EmailHeader];
+            DataLabel messageBodyFooter = template[DataLabel.Types.EmailFooter];
 
             // The body file is only touched when at least one of header or footer is both enabled
             // and non-empty.
@@ -86,7 +86,7 @@ namespace Caltavex
         /// </summary>
         public void Clean(AgentIncidentInfo incidentInfo)
         {
-            if (incidentInfo.Channel != Channels.MSOutlook)
+            if (incidentInfo.Channel != Channels.Email)
             {
                 return;
             }
@@ -107,7 +107,7 @@ namespace Caltavex
         /// </summary>
         private static string GetBodyFilePath_(Context context, out DataLabel.Formats bodyFormat)
         {
-            bodyFormat = DataLabel.Formats.Plain;
+            bodyFormat = DataLabel.Formats.PlainText;
             string bodyFilePath = context.GetSingleValue("EmailBody");
             if (string.IsNullOrEmpty(bodyFilePath))
             {
@@ -117,7 +117,7 @@ namespace Caltavex
             switch (Path.GetExtension(bodyFilePath).ToLower())
             {
                 case ".rtf":
-                    bodyFormat = DataLabel.Formats.RTF;
+                    bodyFormat = DataLabel.Formats.RichText;
                     break;
 
                 case ".html":
@@ -125,7 +125,7 @@ namespace Caltavex
                     break;
 
                 default:
-                    bodyFormat = DataLabel.Formats.Plain;
+                    bodyFormat = DataLabel.Formats.PlainText;
                     break;
             }
 
@@ -174,7 +174,7 @@ namespace Caltavex
                 mainSubject = mainSubject.Remove(openingAsciiIndex, closingAsciiIndex - openingAsciiIndex + 1);
             }
 
-            string subjectLabelPrefix = subjectLabel.GetFormat(DataLabel.Formats.Plain);
+            string subjectLabelPrefix = subjectLabel.GetFormat(DataLabel.Formats.PlainText);
 
             return new EmailSubjectModificationRequest(string.Format(@"{0}{1}{2}{3} {4}", subjectPrefix, config.OpeningAscii, subjectLabelPrefix, config.ClosingAscii, mainSubject));
         }
@@ -227,7 +227,7 @@ namespace Caltavex
                 TRACER.Info("Labeling {0} email body using {1}", bodyFormat.ToString(), tempFilePath);
                 switch (bodyFormat)
                 {
-                    case DataLabel.Formats.RTF:
+                    case DataLabel.Formats.RichText:
                         LabelRTFEmailBody_(header, footer, bodyFilePath, tempFilePath);
                         break;
 

@@ -2,7 +2,7 @@ using System;
 using Caltavex.Utils.Xml;
 using System.Text;
 using System.Xml;
-using ClientConstants;
+using static ClientConstants;
 
 namespace Caltavex
 {

@@ -15,14 +15,14 @@ namespace Caltavex
     public class ExternalStorageChannelPreProcessor : BaseChannelPreProcessor
     {
         public ExternalStorageChannelPreProcessor()
-            : base(SchedulerPriority.HIGHEST)
+            : base(SchedulerPriority.Highest)
         {
         }
 
         protected override bool ShouldProcess_(Channels channel, Context initialContext,
             IList<DataItemBag> initialItemsList)
         {
-            return channel == Channels.UsbExternalStorage;
+            return channel == Channels.ExternalStorage;
         }
 
         protected override ItemData InternalProcess_(Context initialContext, Context.IDGenerator idGenerator,

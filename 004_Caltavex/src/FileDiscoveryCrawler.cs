@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 
 using Caltavex.Utils.Trace;
-using Caltavex.Common.Utils;
 using Caltavex.Common.Events;
 using Caltavex.Utils;
 
@@ -70,7 +69,7 @@ namespace Caltavex
             // order matching the string order of their paths.
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
-                bool goodDrive = true;
+                bool goodDrive = EnvironmentUtils.IsWindows();
                 //only parse Windows local drives
                 if (goodDrive && EnvironmentUtils.IsWindows())
                 {
@@ -95,6 +94,40 @@ namespace Caltavex
                     tracer_.Info("Skipping drive " + drive.Name);
                 }
             }
+
+            // Elsewhere every mount is a drive (/proc, /sys, network file systems), so the scan
+            // keeps to the folders that the configuration's path rules name.
+            if (!EnvironmentUtils.IsWindows())
+            {
+                foreach (string folder in GetConfiguredFolders_())
+                {
+                    tracer_.Info("Starting to scan folder " + folder);
+                    ScanFolder_(folder);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The existing folders named by the path rules of the categories that inspect, in string
+        /// order, leaving out folders inside another one of them.
+        /// </summary>
+        private List<string> GetConfiguredFolders_()
+        {
+            List<string> folders = new List<string>();
+            foreach (CrawlerInspectionCategory category in config_.Categories)
+            {
+                foreach (MatchRule rule in category.Rules)
+                {
+                    string folder = Environment.ExpandEnvironmentVariables(rule.Value).TrimEnd(Path.DirectorySeparatorChar);
+                    if (category.Action != CrawlerAction.None && rule.Type == MatchType.PathExpandEnvVars &&
+                        Directory.Exists(folder) && !folders.Contains(folder))
+                    {
+                        folders.Add(folder);
+                    }
+                }
+            }
+            folders.Sort();
+            return folders.FindAll(folder => !folders.Exists(other => folder.StartsWith(other + Path.DirectorySeparatorChar)));
         }
 
         /// <summary>

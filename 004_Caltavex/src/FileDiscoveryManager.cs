@@ -8,14 +8,11 @@ using Caltavex.Common.DataInspector;
 using Caltavex.Common.InspectionEngine;
 using Caltavex.Common.InspectionEngine.InspectionJobs;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.ServiceAgent.ControllerEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Collections;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.Trace;
 
-using YMessage.Parser;
-using YMessage.YMessage;
 
 namespace Caltavex
 {
@@ -168,7 +165,7 @@ namespace Caltavex
                 var job = new InspectionJob(activeUserName_, activeUserSID_, preProcessor_, 
                     dispatcher, null, null, new DummyMessageHandler(), "$$$discovery", tracer_)
                 {
-                    Priority = SchedulerPriority.DISCOVERY,
+                    Priority = SchedulerPriority.Lowest,
                     YMData = message
                 };
                 dataInspector_.Inspect(job);
@@ -187,15 +184,15 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// Blocks until the job is Finished, Blocked, Cancelled or Error. A job that never reaches
+        /// Blocks until the job is completed, failed, terminated or threw. A job that never reaches
         /// one of these states blocks the crawler thread.
         /// </summary>
         private void WaitForCompletion_(IInspectionStatus status)
         {
-            while (status.Status != JobStatus.Finished
-                   && status.Status != JobStatus.Blocked
-                   && status.Status != JobStatus.Cancelled
-                   && status.Status != JobStatus.Error)
+            while (status.Status != JobStatus.InspectionCompleted
+                   && status.Status != JobStatus.InspectionFailed
+                   && status.Status != JobStatus.InspectionTerminated
+                   && status.Status != JobStatus.ExceptionOccured)
             {
                 status.WaitForNewStatus();
             }

@@ -34,7 +34,7 @@ namespace Caltavex
                     // Its entries take their context from the original item.
                     TreatDirectory_(dataItemBag.Bytes.FilePath, newItems, dataItemBag.Context, idGenerator,
                         rawBytesRepos, false);
-                    dataItemBag.Context.AddInfo("DataFormat", FileFormats.Directory.ToString(), true);
+                    dataItemBag.Context.AddInfo("DataFormat", FileFormats.Folder.ToString(), true);
                     dataItemBag.Bytes.DeleteFileDirectoryOnDisposal = true;
                     dataItemBag.Bytes.DeleteFileOnDisposal = true;
                 }
@@ -90,7 +90,7 @@ namespace Caltavex
             result.Bytes = null;
             result.Context = initialContext.Clone(idGenerator);
             result.Context.AddInfo("DataLocation", directoryPath, true);
-            result.Context.AddInfo("DataFormat", FileFormats.Directory.ToString(), true);
+            result.Context.AddInfo("DataFormat", FileFormats.Folder.ToString(), true);
             return result;
         }
 
@@ -104,7 +104,7 @@ namespace Caltavex
             // FileSize and DataSize both carry the file's byte size.
             result.Context.AddInfo("FileSize", result.Bytes.Size.ToString(), true);
             result.Context.AddInfo("DataSize", result.Bytes.Size.ToString(), true);
-            result.Context.AddInfo("DataFormat", FileFormats.Unknown.ToString(), true);
+            result.Context.AddInfo("DataFormat", FileFormats.Unknown_Fmt.ToString(), true);
             return result;
         }
     }

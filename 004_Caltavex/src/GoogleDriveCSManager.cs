@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Caltavex.Common.CloudStorageInspection;
-using Caltavex.Common.Utils;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DB.SQLite;
 using Caltavex.Utils.OS;

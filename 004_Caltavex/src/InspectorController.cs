@@ -1,18 +1,14 @@
 using System;
 using Caltavex.Common;
 using Caltavex.Common.Policy;
-using Caltavex.Common.Utils;
 using Caltavex.Common.Agent;
 using Caltavex.Common.Events;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Utils;
 using Caltavex.Utils.Config;
-using Caltavex.Common.AppSignature;
+using Caltavex.Utils.Trace;
 using Caltavex.Utils.DependencyInjection;
-using Caltavex.Common.CommonControllerService;
-using Caltavex.Utils.DotNet;
-using Caltavex.Utils.Msgs;
 
 namespace Caltavex
 {
@@ -65,7 +61,7 @@ namespace Caltavex
             appMgr_ = DIUtils.GetComponent<IApplicationManager>();
             // The state starts as NoConfig. Its effective policies are filled only by
             // UpdateEffectivePolicies_, which runs on a PolicyUpdated event.
-            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.NoConfig); // initial status of NoConfig.
+            state_ = new DefaultContollerState(SecurityFeature, ProtectionStatus.NotActive); // initial status of NoConfig.
         }
 
         #region IAgentController implementation

@@ -21,7 +21,7 @@ namespace Caltavex
         private EmailDataEncryptor dataEncryptor_;
 
         public InspectorEmailChannelPreProcessor(IDataEncryptor dataEncryptor)
-            : base(SchedulerPriority.High)
+            : base(SchedulerPriority.AboveNormal)
         {
             // Only an EmailDataEncryptor is accepted; any other IDataEncryptor becomes null and
             // fails the guard.
@@ -33,7 +33,7 @@ namespace Caltavex
         {
             ItemData itemData = base.InternalProcess_(initialContext, idGenerator, rawBytesRepos, initialItemsList);
             PopulateDataEncryptor_(initialItemsList);
-            DataItemBag body = GetItem_(initialItemsList, ItemTypes.Body);
+            DataItemBag body = GetItem_(initialItemsList, ItemTypes.EmailBody);
             if (body != null)
             {
                 AddLocationToBody_(rawBytesRepos, body, initialItemsList);
@@ -89,7 +89,7 @@ namespace Caltavex
 
                 // Enum.Parse throws on an ItemType name that is not a member of ItemTypes.
                 ItemTypes itemType = (ItemTypes)Enum.Parse(typeof(ItemTypes), item.Context["ItemType"][0]);
-                if (itemType == ItemTypes.Body || itemType == ItemTypes.Location)
+                if (itemType == ItemTypes.EmailBody || itemType == ItemTypes.Location)
                 {
                     continue;
                 }

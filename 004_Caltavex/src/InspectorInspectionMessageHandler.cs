@@ -72,18 +72,18 @@ namespace Caltavex
             // Throws if the context has no "Channel" value or if that value is not a Channels
             // name.
             Channels channel = (Channels)Enum.Parse(typeof(Channels), context["Channel"][0]);
-            // Therenthood messages go only to file channels; informative and sensitivity messages
-            // go only to web-browser and application channels.
-            if (messageType == InspectionMessageType.Therenthood)
+            // Non-spooled printer messages go only to printer channels; inspection begin and end
+            // messages go only to web and application channels.
+            if (messageType == InspectionMessageType.NonSpooledPrinters)
             {
-                if (channel == Channels.File || channel == Channels.FileOnAssignment)
+                if (channel == Channels.LocalPrinter || channel == Channels.NetworkPrinter)
                 {
                     return true;
                 }
             }
-            if (channel == Channels.WebBrowser || channel == Channels.WebBrowserOnAssignment || channel == Channels.Application || channel == Channels.ApplicationOnAssignment)
+            if (channel == Channels.Web || channel == Channels.Webmail || channel == Channels.ApplicationGroup)
             {
-                if (messageType == InspectionMessageType.Informative || messageType == InspectionMessageType.Sensetivity)
+                if (messageType == InspectionMessageType.InspectionBegin || messageType == InspectionMessageType.InspectionEnd)
                 {
                     return true;
                 }
@@ -98,13 +98,13 @@ namespace Caltavex
         /// <param name="msgCtx">Message context to be populated</param>
         protected override void AddToMessageContext_(AgentIncidentInfo incident, Caltavex.Common.Policy.Inspector.Context ctx, ref MessageContext msgCtx)
         {
-            msgCtx[MessageContextItems.Scope] = Event.Scopes.Inspection.ToString();
+            msgCtx[MessageContextItems.Scope] = Event.Scopes.Data.ToString();
 
-            // With no window handle on a file channel, a zero parent handle is added explicitly.
+            // With no window handle on a printer channel, a zero parent handle is added explicitly.
             if (!ctx.Contains("WindowHandleInt32") && ctx.Contains("Channel"))
             {
-                if ((Channels)Enum.Parse(typeof(Channels), ctx["Channel"][0]) == Channels.File ||
-                    (Channels)Enum.Parse(typeof(Channels), ctx["Channel"][0]) == Channels.FileOnAssignment)
+                if ((Channels)Enum.Parse(typeof(Channels), ctx["Channel"][0]) == Channels.LocalPrinter ||
+                    (Channels)Enum.Parse(typeof(Channels), ctx["Channel"][0]) == Channels.NetworkPrinter)
                 {
                     // add zero window handle - message center needs this...
                     msgCtx[MessageContextItems.ParentWindowHandle_Int] = 0;
@@ -114,15 +114,15 @@ namespace Caltavex
             SecurityDecision decision = incident.SecurityDecision;
             // The dialog step follows the action: PromptAllowed asks for a justification, Prompt
             // asks for a confirmation, and ClassifyData shows the classification checklist.
-            if (decision.Action == SecurityActions.PromptAllowed)
+            if (decision.Action == SecurityActions.AskUserProceed)
             {
                 msgCtx[MessageContextItems.AskUserStep] = "Justification";
             }
-            else if (decision.Action == SecurityActions.Prompt)
+            else if (decision.Action == SecurityActions.AskUser)
             {
                 msgCtx[MessageContextItems.AskUserStep] = "Confirmation";
             }
-            else if (decision.Action == SecurityActions.ClassifyData)
+            else if (decision.Action == SecurityActions.Classify)
             {
                 msgCtx[MessageContextItems.ManualClassification] = ClassificationRulesToCheckListEntries_(incident.EvaluatedClassificationRulesMetadata);
             }
@@ -145,35 +145,35 @@ namespace Caltavex
             SecurityDecision decision = incident.SecurityDecision;
             tracer_.Info("Security decision prior to processing user result = {0}", decision.Action.ToString());
             // Allow the user to override an ask/classify metadata/encrypt operation
-            if (decision.Action == SecurityActions.Prompt || decision.Action == SecurityActions.ClassifyData || decision.Action == SecurityActions.EncryptFile)
+            if (decision.Action == SecurityActions.AskUser || decision.Action == SecurityActions.Classify || decision.Action == SecurityActions.EncryptFile)
             {
                 // An empty result means the dialog gave no answer. Prompt and EncryptFile then
                 // fail closed to Block, while ClassifyData falls back to Allow.
                 if (result == string.Empty)
                 {
                     tracer_.Error("Message center failed to return DialogResult");
-                    decision.Action = (decision.Action == SecurityActions.Prompt || decision.Action == SecurityActions.EncryptFile) ? SecurityActions.Block : SecurityActions.Allow;
+                    decision.Action = (decision.Action == SecurityActions.AskUser || decision.Action == SecurityActions.EncryptFile) ? SecurityActions.Block : SecurityActions.Allow;
                     return;
                 }
             }
 
             // Allow the user to override an ask/classify metadata/encrypt operation
-            if (decision.Action == SecurityActions.Prompt)
+            if (decision.Action == SecurityActions.AskUser)
             {
                 // if the user chose Cancel, set as cancelled, otherwise as allowed (the user confirmed the operation)
-                decision.Action = (result == "Cancel") ? SecurityActions.PromptCancelled : SecurityActions.PromptAllowed;
+                decision.Action = (result == "Cancel") ? SecurityActions.AskUserAbort : SecurityActions.AskUserProceed;
             }
-            else if (decision.Action == SecurityActions.ClassifyData)
+            else if (decision.Action == SecurityActions.Classify)
             {
                 if (result == "Cancel")
                 {
-                    decision.Action = SecurityActions.ClassifyDataCancelled;
+                    decision.Action = SecurityActions.ClassifyAbort;
                     // When classification is cancelled, the method returns here, so no
                     // justification or free text is recorded.
                     return;
                 }
 
-                decision.Action = SecurityActions.ClassifyDataAllowed;
+                decision.Action = SecurityActions.ClassifyProceed;
                 // Get the extra justification data only here.
                 if (resultCtx.ContainsKey(MessageContextItems.ManualClassification))
                 {
@@ -184,7 +184,7 @@ namespace Caltavex
             }
             else if (decision.Action == SecurityActions.EncryptFile)
             {
-                decision.Action = (result == "Cancel") ? SecurityActions.KeepFileUnencrypted : SecurityActions.EncryptFileConfirmed;
+                decision.Action = (result == "Cancel") ? SecurityActions.EncryptFileAbort : SecurityActions.EncryptFileProceed;
             }
 
             // Justification fields are recorded for every action that gets this far, not only for
@@ -224,9 +224,9 @@ namespace Caltavex
             // Configured rules are added unchecked, so only evaluated rules start out ticked.
             // Duplicates are found by Text, which includes the level suffix, for example "PII
             // (High)".
-            if (serviceConfig_.HasItem(SettingsPolicyProperties.ContentInspection.ClassificationRules.ToString()))
+            if (serviceConfig_.HasItem(SettingsPolicyProperties.ContentInspection.UserVisibleClassificationRulesMetadata.ToString()))
             {
-                string configItem = Convert.ToString(serviceConfig_[SettingsPolicyProperties.ContentInspection.ClassificationRules.ToString()]);
+                string configItem = Convert.ToString(serviceConfig_[SettingsPolicyProperties.ContentInspection.UserVisibleClassificationRulesMetadata.ToString()]);
                 metadatas = Caltavex.Common.Policy.Inspector.ClassificationRule.ParseMetadata(configItem);
                 foreach (Caltavex.Common.Policy.Inspector.ClassificationRule.Metadata metadata in metadatas)
                 {

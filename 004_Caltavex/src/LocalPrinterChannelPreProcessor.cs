@@ -16,13 +16,13 @@ namespace Caltavex
     public class LocalPrinterChannelPreProcessor : BaseChannelPreProcessor
     {
         public LocalPrinterChannelPreProcessor()
-            : base(SchedulerPriority.NORMAL_NEAR_CHANNEL)
+            : base(SchedulerPriority.Normal)
         {
         }
 
         protected override bool ShouldProcess_(Channels channel, Context initialContext, IList<DataItemBag> initialItemsList)
         {
-            return channel == Channels.PrintToFileExternStorage || channel == Channels.PrintToFileNonIOAPI;
+            return channel == Channels.LocalPrinter || channel == Channels.NetworkPrinter;
         }
 
         protected override Common.DataInspector.ItemData InternalProcess_(Context initialContext,

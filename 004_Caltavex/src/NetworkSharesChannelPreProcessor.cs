@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils;
-using YMessage.Parser;
-using YMessage.YMessage;
 
 namespace Caltavex
 {
@@ -25,7 +23,7 @@ namespace Caltavex
 
         protected override bool ShouldProcess_(Channels channel, Context initialContext, IList<DataItemBag> initialItemsList)
         {
-            return channel == Channels.NetworkShares;
+            return channel == Channels.NetworkShare;
         }
 
         #endregion

@@ -1,11 +1,12 @@
 using System;
-using ClientConstants;
+using static ClientConstants;
 using Caltavex.Utils.Xml;
 using System.Xml;
 using Caltavex.Common.Policy;
+using TrayIconSources = Caltavex.Common.Policy.TrayIconSources;
 
-using SimonMessageXml = ClientConstants.SimonMessageXml.SimonMessageXml;
-using NotificationMessageXml = ClientConstants.SimonMessageXml.NotificationMessageXml;
+using SimonMessageXml = ClientConstants.SimonMessageXml;
+using NotificationMessageXml = ClientConstants.NotificationMessageXml;
 using System.Text;
 
 namespace Caltavex

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 
 using Caltavex.Common.InspectorEntities;
-using Caltavex.Common.DataAccess.Helper;
 using Caltavex.Common.Events;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
@@ -14,12 +13,9 @@ using Caltavex.Common.Cluster;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.Agent;
 
-using Caltavex.Utils.SmartSaveTemplates;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Config;
-using Caltavex.Utils.MarshallHelpers;
 using Caltavex.Utils.Trace;
-using Caltavex.Utils.Status;
 using Caltavex.Utils;
 using Caltavex.Utils.Files;
 using Caltavex.Utils.Crypto;
@@ -123,7 +119,7 @@ namespace Caltavex
             ICustomCommands customCommands = DIUtils.GetComponent<ICustomCommands>();
             customCommands.CustomCommandArrived +=
                 delegate(ClientConstants.ServerControlCommands command) { simonController_.SendCommand((int)command); };
-            state_ = new ProtectorControllerState(SecurityFeature, ProtectionStatus.eProtectionStatusON);
+            state_ = new ProtectorControllerState(SecurityFeature, ProtectionStatus.Protected);
         }
 
         #region IAgentController interface implementation
@@ -178,9 +174,9 @@ namespace Caltavex
 
                 FillHardDiskEncryptionItems_(simonConfig);
             }
-            else if (this.serviceConfig_.HasItem(SecurityAgentConfigKeys.SAFENDCLIENTSTATE.ToString()))
+            else if (this.serviceConfig_.HasItem(SecurityAgentConfigKeys.ProtectionStatus.ToString()))
             {
-                state_.ClientState = (ProtectionStatus)serviceConfig_[SecurityAgentConfigKeys.SAFENDCLIENTSTATE.ToString()];
+                state_.ClientState = (ProtectionStatus)serviceConfig_[SecurityAgentConfigKeys.ProtectionStatus.ToString()];
             }
 
             return state_;
@@ -191,7 +187,7 @@ namespace Caltavex
         /// </summary>
         public void Suspend()
         {
-            protectionStatus_ = ProtectionStatus.eProtectionStatusSuspended;
+            protectionStatus_ = ProtectionStatus.Suspended;
 
             ForceUpdate();
         }
@@ -201,7 +197,7 @@ namespace Caltavex
         /// </summary>
         public void Resume()
         {
-            protectionStatus_ = ProtectionStatus.eProtectionStatusON;
+            protectionStatus_ = ProtectionStatus.Protected;
             ForceUpdate();
         }
 
@@ -286,7 +282,7 @@ namespace Caltavex
         /// <param name="args">Event Arguments</param>
         private void simonController_SimonRunError_(Object sender, SimonRunErrorEventArgs args)
         {
-            Event evt = new Event(Event.Ids.eAgentSimonRunError, Event.Scopes.eRoleServer);
+            Event evt = new Event(Event.Ids.ClientInternalError, Event.Scopes.Internal);
             evt[Event.Attributes.Details] = args.Error;
             eventDispatcher_.Dispatch(evt);
         }
@@ -298,10 +294,10 @@ namespace Caltavex
         /// <param name="args">Event Arguments</param>
         private void simonController_SimonExitedUnexpectedly_(Object sender, SimonExitedUnexpectedlyEventArgs args)
         {
-            Event evt = new Event(Event.Ids.eAgentTamperingDetected, Event.Scopes.ePlatform);
-            // An unexpected engine exit is reported as communications tampering at platform scope,
+            Event evt = new Event(Event.Ids.ClientTampering, Event.Scopes.Tampering);
+            // An unexpected engine exit is reported as tampering (the engine's process was killed),
             // not as a run error.
-            evt[Event.Attributes.TamperingCode] = Event.SubIds.eCommunicationsTampering.ToString();
+            evt[Event.Attributes.TamperingCode] = Event.SubIds.ProcessKilled.ToString();
 
             evt[Event.Attributes.Details] = args.Details;
             this.eventDispatcher_.Dispatch(evt);
@@ -314,7 +310,7 @@ namespace Caltavex
 
         private void FillHardDiskEncryptionItems_(IConfiguration protectorConfig)
         {
-            AuthenticationStatus authenticationStatus = AuthenticationStatus.eAuthenticationNotRequired;
+            AuthenticationStatus authenticationStatus = AuthenticationStatus.Authenticated;
             int encryptionProgress = 0;
             ClientConstants.HardDiskEncryptionStatus hardDiskEncryptionStatus =
                 ClientConstants.HardDiskEncryptionStatus.eHardDiskEncryptionStatusMin;
@@ -331,7 +327,7 @@ namespace Caltavex
 
                 // Live status and crawler progress are reported only when authentication is
                 // required. Otherwise the last stored values are reported.
-                if (AuthenticationStatus.eAuthenticationIsRequired == authenticationStatus)
+                if (AuthenticationStatus.NotAuthenticated == authenticationStatus)
                 {
                     hardDiskEncryptionStatus = currentStatus;
                     encryptionProgress = Convert.ToInt32(protectorConfig[SimonController.SimonInfoConfigKeys.CrawlerProgress]);
@@ -355,7 +351,7 @@ namespace Caltavex
                 }
             }
             state_.AuthenticationStatus = authenticationStatus;
-            state_.EncryptionStatus = hardDiskEncryptionStatus;
+            state_.EncryptionStatus = (Common.Encryptor.HardDiskEncryptionStatus)hardDiskEncryptionStatus;
             state_.EncryptionProgress = encryptionProgress;
 
             state_.IsTechnicianUser = "1" == Convert.ToString(GetConfigItem_(
@@ -374,14 +370,14 @@ namespace Caltavex
         {
             if (ClientConstants.HardDiskEncryptionStatus.eHardDiskEncryptionStatusMax == hdeStatus)
             {
-                return AuthenticationStatus.eAuthenticationNotRequired;
+                return AuthenticationStatus.Authenticated;
             }
             else if (ClientConstants.HardDiskEncryptionStatus.eHardDiskEncryptionStatusOffAuthenticationRequired == hdeStatus)
             {
-                return AuthenticationStatus.eAuthenticationMustChangePassword;
+                return AuthenticationStatus.Pending;
             }
 
-            return AuthenticationStatus.eAuthenticationIsRequired;
+            return AuthenticationStatus.NotAuthenticated;
         }
 
         private IPublishChainProvider CreatePublishChainProvider_()
@@ -487,7 +483,7 @@ namespace Caltavex
                 // otherwise. Any non-OK result throws, so the effective state below is not updated
                 // for this run.
                 SimonErrors simonError = outputPolicies ? this.simonController_.RefreshPolicy() : this.simonController_.ReadPolicy();
-                if (SimonErrors.SimonOk != simonError)
+                if (SimonErrors.Success != simonError)
                 {
                     throw new Exception("Simon failed to read policies from the registry");
                 }
@@ -576,19 +572,19 @@ namespace Caltavex
         {
             state_.EffectivePolicies.Clear();
             // Encryptor
-            state_.EffectivePolicies.AddRange(AgentUtils.GetEffectivePolicyList(encryptorMachinePolicies, ClientServerConstants.FEATURE_ENCRYPTOR, PolicyTypes.ePolicyMachine));
+            state_.EffectivePolicies.AddRange(AgentUtils.GetEffectivePolicyList(encryptorMachinePolicies, ClientServerConstants.FEATURE_ENCRYPTOR, PolicyTypes.Machine));
 
             // Protector
             // Effective user policy overrides effective machine policy
             if (userProtectorPolicies.Count > 0)
             {
                 state_.EffectivePolicies.AddRange(AgentUtils.GetEffectivePolicyList(userProtectorPolicies,
-                    ClientServerConstants.FEATURE_PROTECTOR, PolicyTypes.ePolicyUser));
+                    ClientServerConstants.FEATURE_PROTECTOR, PolicyTypes.User));
             }
             else
             {
                 state_.EffectivePolicies.AddRange(AgentUtils.GetEffectivePolicyList(protectorMachinePolicies,
-                    ClientServerConstants.FEATURE_PROTECTOR, PolicyTypes.ePolicyMachine));
+                    ClientServerConstants.FEATURE_PROTECTOR, PolicyTypes.Machine));
             }
         }
 
@@ -739,7 +735,7 @@ namespace Caltavex
                     this.tracer_.Info("Going to process {0} user policies", userPolicies.Count);
 
                     publishConfig.AcquireModificationLock();
-                    publishConfig[PublishConstants.ConfigKeys.PolicyType] = PolicyTypes.ePolicyUser;
+                    publishConfig[PolicyPublisher.ConfigItems.PolicyType] = PolicyTypes.User;
                     publishConfig.ReleaseModificationLock();
 
                     // for now, just add it to the registry so Simon can read it
@@ -771,7 +767,7 @@ namespace Caltavex
                     this.tracer_.Info("Going to process {0} machine policies", protectorMachinePolicies.Count);
 
                     publishConfig.AcquireModificationLock();
-                    publishConfig[PublishConstants.ConfigKeys.PolicyType] = PolicyTypes.ePolicyMachine;
+                    publishConfig[PolicyPublisher.ConfigItems.PolicyType] = PolicyTypes.Machine;
                     publishConfig.ReleaseModificationLock();
                     
                     // for now, just add it to the registry so Simon can read it
@@ -812,17 +808,17 @@ namespace Caltavex
                 if (null != basePolicies && basePolicies.Count > 0)
                 {
                     // currently only 1 Protector base policy exists per client
-                    config[PublishConstants.ConfigKeys.BaseAgentPolicyBody] = basePolicies[0].GetBody(
+                    config[TranslationSink.ConfigItems.BaseAgentPolicyBodyString] = basePolicies[0].GetBody(
                         ClientServerConstants.FEATURE_PROTECTOR_AGENT).ToString();
                 }
                 else
                 {
-                    config[PublishConstants.ConfigKeys.BaseAgentPolicyBody] = dataStorage_.GetData("defaultProtectorAgentPolicy", true);
+                    config[TranslationSink.ConfigItems.BaseAgentPolicyBodyString] = dataStorage_.GetData("defaultProtectorAgentPolicy", true);
                 }
 
                 // Suspend and Resume take effect here. Their ForceUpdate republishes with this
                 // flag, so suspension reaches the engine through the registry.
-                config[PublishConstants.ConfigKeys.SuspendedBoolean] = this.protectionStatus_ == ProtectionStatus.eProtectionStatusSuspended;
+                config[PolicyPublisher.ConfigItems.SuspendedBoolean] = this.protectionStatus_ == ProtectionStatus.Suspended;
             }
             finally
             {
@@ -862,7 +858,7 @@ namespace Caltavex
         {
             List<String> customGroups = new List<String>();
             IDictionary<ClassificationRule,IList<AgentDataSecurityRule>> dataSecurityRules =
-                inspectionData.GetAllDataSecurityRulesForChannel(Channels.eExternalStorage, null);
+                inspectionData.GetAllDataSecurityRulesForChannel(Channels.ExternalStorage, null);
 
             foreach (IList<AgentDataSecurityRule> rules in dataSecurityRules.Values)
             {
@@ -884,7 +880,7 @@ namespace Caltavex
             }
 
             config.AcquireModificationLock();
-            config[PublishConstants.ConfigKeys.ExternalStorageCustomGroups] = customGroups;
+            config[PolicyPublisher.ConfigItems.ExternalStorageCustomGroups] = customGroups;
             config.ReleaseModificationLock();
         }
 
@@ -913,34 +909,34 @@ namespace Caltavex
 
         private void UpdateContentInspectionConfig_(IConfiguration config, ProcessedInspectionData inspectionData)
         {
-            bool externalStorageNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eExternalStorage);
+            bool externalStorageNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.ExternalStorage);
             tracer_.Info("External storage inspection enabled: {0}", externalStorageNeedsInspection);
 
-            bool networkPrintersNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eNetworkPrint);
+            bool networkPrintersNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.NetworkPrinter);
             tracer_.Info("Network printer inspection enabled: {0}", networkPrintersNeedsInspection);
 
-            bool localPrintersNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eLocalPrint);
+            bool localPrintersNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.LocalPrinter);
             tracer_.Info("Local printer inspection enabled: {0}", localPrintersNeedsInspection);
 
-            bool applicationGroupsNeedInspection = inspectionData.ChannelRequiresMonitoring(Channels.eApplicationGroups);
+            bool applicationGroupsNeedInspection = inspectionData.ChannelRequiresMonitoring(Channels.ApplicationGroup);
             tracer_.Info("Application groups inspection enabled: {0}", applicationGroupsNeedInspection);
 
-            bool webNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eWeb);
+            bool webNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.Web);
             tracer_.Info("Web inspection enabled: {0}", webNeedsInspection);
 
-            bool wpdNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eWpd);
+            bool wpdNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.WPD);
             tracer_.Info("WPD inspection enabled: {0}", wpdNeedsInspection);
 
-            bool networkShareNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eNetworkShare);
+            bool networkShareNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.NetworkShare);
             tracer_.Info("Network Share inspection enabled: {0}", networkShareNeedsInspection);
 
-            bool ftpNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eFtp);
+            bool ftpNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.FTP);
             tracer_.Info("FTP inspection enabled: {0}", ftpNeedsInspection);
 
-            bool emailNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eEmail);
+            bool emailNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.Email);
             tracer_.Info("E-Mail inspection enabled: {0}", emailNeedsInspection);
 
-            bool cloudStorageNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.eCloudStorage);
+            bool cloudStorageNeedsInspection = inspectionData.ChannelRequiresMonitoring(Channels.CloudStorage);
             tracer_.Info("Cloud Storage inspection enabled: {0}", cloudStorageNeedsInspection);
 
             // Only external storage inspection needs this driver. All other inspected channels are
@@ -970,11 +966,11 @@ namespace Caltavex
 
                 // When external storage is allowed, content inspection is switched off in the
                 // global policy body. The body is parsed, changed and written back as text.
-                if (inspectionData.IsChannelAllowed(Channels.eExternalStorage, null))
+                if (inspectionData.IsChannelAllowed(Channels.ExternalStorage, null))
                 {
                     SettingsPolicyBody baseAgentPolicy =
                         new SettingsPolicyBody((string)config["globalPolicyBody"]);
-                    baseAgentPolicy[SettingsPolicyProperties.ContentInspection.Enabled.ToString()] = false;
+                    baseAgentPolicy[SettingsPolicyProperties.ContentInspection.ContentInspectionEnabled.ToString()] = false;
                     config["globalPolicyBody"] = baseAgentPolicy.ToString();
                 }
             }
@@ -1077,7 +1073,7 @@ namespace Caltavex
                     {
                         return String.Empty;
                     }
-                    return (string)key.GetValue(PublishConstants.RegistryKeys.PoliciesHash, string.Empty);
+                    return (string)key.GetValue(PublishConstants.PoliciesHash, string.Empty);
                 }
             }
             catch (Exception ex)
@@ -1102,7 +1098,7 @@ namespace Caltavex
                     if (key != null)
                     {
                         tracer_.Info("Writing policies hash to registry: {0}", policiesHash);
-                        key.SetValue(PublishConstants.RegistryKeys.PoliciesHash, policiesHash);
+                        key.SetValue(PublishConstants.PoliciesHash, policiesHash);
                     }
                 }
             }
@@ -1137,7 +1133,7 @@ namespace Caltavex
                 return null;
             }
             IConfiguration simonConfig;
-            if (SimonErrors.SimonOk != simonController_.GetInfo(out simonConfig))
+            if (SimonErrors.Success != simonController_.GetInfo(out simonConfig))
             {
                 tracer_.Error("GetInfo failed");
                 return null;

@@ -32,7 +32,7 @@ namespace Caltavex
         {
             // The tray icon source is stored as the enum member's name string, so whatever reads
             // it must compare by that text rather than by the enum value.
-            msgCtx[MessageContextItems.TrayIconSource] = TrayIconSources.Protector.ToString();
+            msgCtx[MessageContextItems.TrayIconSource] = TrayIconSources.File.ToString();
             // The scope is a fixed literal, set the same for every incident and context, since
             // neither parameter is read here.
             msgCtx[MessageContextItems.Scope] = "Simon";

@@ -1,16 +1,16 @@
 using System;
 using Caltavex.Utils.Xml;
-using ClientConstants;
+using static ClientConstants;
 
-using SimonMessageXml = ClientConstants.SimonMessageXml.SimonMessageXml;
-using EncryptionMessageXml = ClientConstants.SimonMessageXml.EncryptionMessageXml;
+using SimonMessageXml = ClientConstants.SimonMessageXml;
+using EncryptionMessageXml = ClientConstants.SimonEncryptionMessageXml;
 using System.Xml;
 using System.Text;
-using NotificationMessageXml = ClientConstants.SimonMessageXml.NotificationMessageXml;
-using DeviceEncryptOptionsMessageXml = ClientConstants.SimonMessageXml.DeviceEncryptOptionsMessageXml;
-using ScadMessageXml = ClientConstants.SimonMessageXml.ScadMessageXml;
-using AVMessageXml = ClientConstants.SimonMessageXml.AntivirusMessageXml;
-using UserNameChangedMessageXml = ClientConstants.SimonMessageXml.UserNameChangedXml;
+using NotificationMessageXml = ClientConstants.NotificationMessageXml;
+using DeviceEncryptOptionsMessageXml = ClientConstants.DeviceEncryptOptionsMessageXml;
+using ScadMessageXml = ClientConstants.ScadMessageXml;
+using AVMessageXml = ClientConstants.AntivirusMessageXml;
+using UserNameChangedMessageXml = ClientConstants.UserNameChangedXml;
 
 
 namespace Caltavex

@@ -1,4 +1,3 @@
-using Caltavex.Common.Agent.Forensics;
 
 namespace Caltavex
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 
-using Caltavex.Common.Utils;
 using Caltavex.Utils.OS.WinOS;
 using Caltavex.Utils.Users;
 

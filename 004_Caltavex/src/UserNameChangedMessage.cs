@@ -1,12 +1,11 @@
-using ClientConstants;
-using Caltavex.SimonLib;
+using static ClientConstants;
 using Caltavex.Utils.Xml;
 
 using System;
 using System.Xml;
 using System.Text;
 
-using UserNameChangedMessageXml = ClientConstants.SimonMessageXml.UserNameChangedXml;
+using UserNameChangedMessageXml = ClientConstants.UserNameChangedXml;
 
 namespace Caltavex
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Caltavex.Common.Policy.Inspector;
-using Caltavex.Common.Agent.Inspector;
 
 namespace Caltavex
 {
@@ -16,7 +15,7 @@ namespace Caltavex
 
 		protected override bool ShouldProcess_(Channels channel, Context initialContext, IList<DataItemBag> initialItemsList)
 		{
-			return (Channels.WPDRead == channel);
+			return (Channels.WPD == channel);
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Caltavex
 		#region abstract
 		protected override bool ShouldProcess_(Channels channel, Context initialContext, IList<DataItemBag> initialItemsList)
 		{
-			return (channel == Channels.WebIMExchange || channel == Channels.RemovableStorageExchange);
+			return (channel == Channels.Web || channel == Channels.Webmail);
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Caltavex.Utils.Trace;
 using Caltavex.Common.Events;
+using Caltavex.Common.Policy;
 using Caltavex.Common.DataInspector;
 using Caltavex.Common.Policy.Inspector;
 
@@ -18,7 +19,7 @@ namespace Caltavex
 
         protected override Event.Scopes GetEventScope_()
         {
-            return Event.Scopes.IncidentInspection;
+            return Event.Scopes.WiFi;
         }
         
         protected override void AddToEvent_(AgentIncidentInfo incident, Event eve)
@@ -34,8 +35,8 @@ namespace Caltavex
             AddContextIfExists_(eve, context, "MACAddress", null);
             // Only authentication and encryption fall back, to the numeric OPEN value as text; the
             // other four attributes stay unset when absent.
-            AddContextIfExists_(eve, context, "Authentication", Convert.ToString((int)Event.NetwrokAuthenticationTypes.OPEN));
-            AddContextIfExists_(eve, context, "Encryption", Convert.ToString((int)Event.NetwrokEncryptionTypes.OPEN));
+            AddContextIfExists_(eve, context, "Authentication", Convert.ToString((int)WifiAuthTypes.Open));
+            AddContextIfExists_(eve, context, "Encryption", Convert.ToString((int)WifiEncryptTypes.Off));
         }
 
         private void AddContextIfExists_(Event ev, Context context, string param, string defaultValue)

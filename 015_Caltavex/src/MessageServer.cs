@@ -65,8 +65,8 @@ namespace Caltavex
 
         public bool Running
         {
-            // Throws if Start has never been called, since the thread is created only there.
-            get { return thread_.IsAlive; }
+            // False before Start and after Stop, which forgets the joined thread.
+            get { return thread_ != null && thread_.IsAlive; }
         }
 
         /// <summary>
@@ -96,6 +96,9 @@ namespace Caltavex
             if (thread_ != null)
             {
                 thread_.Join();
+                // Forgotten once joined, so that the finalizer's Stop (ReleaseHandle) does not join it
+                // again: Mono aborts on that while the process or domain shuts down.
+                thread_ = null;
             }
         }
 

@@ -7,12 +7,14 @@ namespace Caltavex.Utils.Config
 {
     /// <summary>
     /// The items of one section of an XML file, read once: the first element named like the
-    /// section, anywhere in the file, holds items of the form &lt;add key="..." value="..."/&gt;.
+    /// section, anywhere in the file, holds items of the form &lt;add key="..." value="..."/&gt;; an
+    /// item with a type="System.Double" (or other type name) attribute holds a value of that type.
     /// </summary>
     public class ReadOnlyXmlFileBasedConfiguration : IConfiguration
     {
         private const string ITEM_KEY = "key";
         private const string ITEM_VALUE = "value";
+        private const string ITEM_TYPE = "type";
         private readonly Dictionary<string, object> items_ = new Dictionary<string, object>();
 
         public ReadOnlyXmlFileBasedConfiguration(string file, string sectionName)
@@ -27,7 +29,7 @@ namespace Caltavex.Utils.Config
                 XmlElement item = node as XmlElement;
                 if (item != null && item.HasAttribute(ITEM_KEY))
                 {
-                    items_[item.GetAttribute(ITEM_KEY)] = item.GetAttribute(ITEM_VALUE);
+                    items_[item.GetAttribute(ITEM_KEY)] = ConfigurationUtils.ValueFromText(item.GetAttribute(ITEM_VALUE), item.GetAttribute(ITEM_TYPE));
                 }
             }
         }

@@ -1,4 +1,6 @@
+using System.Data;
 using Caltavex.Common.Domain;
+using Caltavex.Utils.Exceptions;
 using Xunit;
 
 namespace Caltavex.Tests
@@ -6,21 +8,47 @@ namespace Caltavex.Tests
     /// <summary>The eDirectory provider over LDAP, against the OpenLDAP server of tests/db/start-slapd.sh.</summary>
     public class DirectoryTests
     {
-        private static IDirectoryProvider Provider(string password)
+        private static DirectoryProviderConfig Config(string password)
         {
-            return DirectoryProviderFactory.GetProvider(new DirectoryProviderConfig("<provider provider=\"eDirectory\" server=\"127.0.0.1:3890\" " +
-                "baseDn=\"o=caltavex\" eDirUser=\"cn=admin,o=caltavex\" eDirPassword=\"" + password + "\" />", ServerDb.Tracer));
+            return new DirectoryProviderConfig("<provider provider=\"eDirectory\" server=\"127.0.0.1:3890\" " +
+                "baseDn=\"o=caltavex\" eDirUser=\"cn=admin,o=caltavex\" eDirPassword=\"" + password + "\" />", ServerDb.Tracer);
         }
 
         /// <summary>
-        /// Binds and reads the base entry. (Under Mono, System.DirectoryServices returns every
-        /// attribute as text and a refused bind as an LdapException, so the synchronisation, which
-        /// reads the binary GUIDs, and the refusal's COMException path are not reached here.)
+        /// A synchronisation as the server runs it: the OUs, groups and users go into the domain
+        /// tables, and the resolver then finds a user with its OU and its group.
         /// </summary>
         [Fact]
-        public void TheDirectoryServerIsReachedWithTheConfiguredUser()
+        public void UsersAndGroupsAreSynchronisedFromTheDirectory()
         {
-            Provider("caltavex").Validate();
+            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("caltavex"));
+            IDirectoryProvider provider = DirectoryProviderFactory.Provider;
+            DBDomainManagerDataSource domain = new DBDomainManagerDataSource(ServerDb.Factory, (Caltavex.Common.Events.SubmitServerEventDelegate)null, null);
+            provider.Validate();
+            string dcPath;
+            bool incremental = provider.BeginSynchronization(true, null, out dcPath);
+            using (ILock syncLock = domain.SynchronizationLock)
+            {
+                Assert.True(domain.UpdateContainers(provider.GetAllDomainsAndOUs(), syncLock, !incremental, true));
+                DataTable containers = domain.GetAllContainers(syncLock);
+                Assert.True(domain.UpdateGroups(provider.GetAllGroups(), containers, syncLock, !incremental));
+                int users;
+                Assert.True(domain.UpdateUsers(provider.GetAllUsers(), containers, syncLock, !incremental, out users));
+                Assert.Equal(2, users);
+            }
+            provider.EndSynchronization(null);
+
+            uint[] paths, types, groups;
+            Assert.NotEqual(0u, new CachingDomainObjectResolver(domain).GetDomainInfoForUser("alice.sales.caltavex", out paths, out types, out groups));
+            Assert.Contains((uint)DirectoryObject.ObjectType.OU, types);
+            Assert.Equal("Staff.Sales.caltavex", domain.GetDirectoryObjects(new[] { DirectoryObject.ObjectType.Group }, groups, new[] { "" })[0].Name);
+        }
+
+        [Fact]
+        public void ARefusedLoginIsAFailureToConnect()
+        {
+            SOperationAbortedException e = Assert.Throws<SOperationAbortedException>(() => DirectoryProviderFactory.GetProvider(Config("wrong")).Validate());
+            Assert.Equal(Errors.Communication_DirectoryConnectFailed, e.Error);
         }
     }
 }

@@ -6,8 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Caltavex.Utils.Trace;
 using Caltavex.Utils.WinOS;
-using Caltavex.DataProtectionAgent.Agents.Common.CommonTypes;
-using Caltavex.DataProtectionAgent.Agents.UI.Common.NetworkMonitorBase;
+using Caltavex.Utils;
 
 namespace Caltavex
 {
@@ -104,7 +103,7 @@ namespace Caltavex
 
 			if (!File.Exists(inFilePath))
 			{
-				return FileEncryptorErrorCodes.FileNotFound;
+				return FileEncryptorErrorCodes.PathNotFound;
 			}
 
 			string fileToEncrypt = null;
@@ -155,7 +154,7 @@ namespace Caltavex
 					File.Delete(outFilePath);
 				}
 
-				return FileEncryptorErrorCodes.Error;
+				return FileEncryptorErrorCodes.InternalError;
 			}
 			finally
 			{
@@ -233,7 +232,7 @@ namespace Caltavex
 		    catch (Exception exc)
 		    {
 		        tracer_.Error(exc, "Error while preparing temporary folder to Scrambl");
-		        return FileEncryptorErrorCodes.Error;
+		        return FileEncryptorErrorCodes.InternalError;
 		    }
 		}
 
@@ -276,7 +275,7 @@ namespace Caltavex
 			// this check has to be done here so that this class can be used by other applications as well
 			if (File.Exists(scramblsPath_) == false)
 			{
-				return FileEncryptorErrorCodes.ScramblsNotInstalled;
+				return FileEncryptorErrorCodes.MissingDependency;
 			}
 
 			if (File.Exists(outFilePath))
@@ -295,7 +294,7 @@ namespace Caltavex
 			{
 				tracer_.Error(exc, "Error while calling Scrambls");
 
-				return FileEncryptorErrorCodes.Error;
+				return FileEncryptorErrorCodes.InternalError;
 			}
 
 			if (errorCode == FileEncryptorErrorCodes.Success)
@@ -304,7 +303,7 @@ namespace Caltavex
 				{
 					// An exit code of 0 without the expected output file is not treated as
 					// success.
-					return FileEncryptorErrorCodes.ScramblsDidntReport;
+					return FileEncryptorErrorCodes.ExternalToolError;
 				}
 			}
 			else
@@ -323,7 +322,7 @@ namespace Caltavex
 			// this check has to be done here so that this class can be used by other applications as well
 			if (File.Exists(scramblsPath_) == false)
 			{
-				return FileEncryptorErrorCodes.ScramblsNotInstalled;
+				return FileEncryptorErrorCodes.MissingDependency;
 			}
 			
 			// A new GUID is drawn until the name is not taken in the folder. The list file sits
@@ -345,7 +344,7 @@ namespace Caltavex
 			{
 				tracer_.Error(exc, "Error while calling Scrambls");
 
-				return FileEncryptorErrorCodes.Error;
+				return FileEncryptorErrorCodes.InternalError;
 			}
 
 			if (errorCode != FileEncryptorErrorCodes.Success)
@@ -515,20 +514,20 @@ namespace Caltavex
 				case ScramblsErrorCodes.ERR_OPEN_FILE_FAILED:
 				case ScramblsErrorCodes.ERR_FILE_IN_USE:
 				case ScramblsErrorCodes.ERR_ACCESS_PATH_FAILED:
-					// All of these exit codes are reported as FileAlreadyEncrypted, not as
+					// All of these exit codes are reported as AccessDenied, not as
 					// separate failures.
-					return FileEncryptorErrorCodes.FileAlreadyEncrypted;
+					return FileEncryptorErrorCodes.AccessDenied;
 					
 				case ScramblsErrorCodes.ERR_FILE_NOT_FOUND:
-					return FileEncryptorErrorCodes.FileNotFound;
+					return FileEncryptorErrorCodes.PathNotFound;
 				
 				case ScramblsErrorCodes.ERR_CANCELED:
-					return FileEncryptorErrorCodes.Canceled;
+					return FileEncryptorErrorCodes.UserAborted;
 
 				default:
 					// Any exit code not listed above, such as login or connection failures,
-					// becomes ScramblsDidntReport.
-					return FileEncryptorErrorCodes.ScramblsDidntReport;
+					// becomes ExternalToolError.
+					return FileEncryptorErrorCodes.ExternalToolError;
 			}
 		}
 

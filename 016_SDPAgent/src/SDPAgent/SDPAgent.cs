@@ -4,7 +4,7 @@ using System.Threading;
 using System.ServiceProcess;
 using System.IO;
 using Caltavex;
-using Caltavex.ClientConstants;
+using static ClientConstants;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Resources;
 using Caltavex.Utils.WinOS;

@@ -218,7 +218,8 @@ namespace Syncfusion.Windows.Forms.Tools
             {
                 return size;
             }
-            if (control.AutoSize)
+            // A text box's AutoSize sets only its height (to its font's); its width is its own.
+            if (control.AutoSize && !(control is TextBoxBase))
             {
                 return control.PreferredSize;
             }

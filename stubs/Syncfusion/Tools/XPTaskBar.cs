@@ -9,9 +9,18 @@ using System.Windows.Forms;
 
 namespace Syncfusion.Windows.Forms.Tools
 {
-    public class XPTaskBar : Panel
+    public class XPTaskBar : Panel, ISupportInitialize
     {
         private int verticalPadding_;
+
+        /// <summary>Designer code brackets its settings with these; the layout follows each setting.</summary>
+        void ISupportInitialize.BeginInit()
+        {
+        }
+
+        void ISupportInitialize.EndInit()
+        {
+        }
 
         /// <summary>Space beside the items inside the boxes.</summary>
         public int HorizontalPadding { get; set; }

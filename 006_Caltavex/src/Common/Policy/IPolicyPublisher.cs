@@ -12,9 +12,11 @@ namespace Caltavex.Common.Policy
     /// </summary>
     public enum PolicyPublishTypes
     {
-        DLP, Legacy, Broadcast,
+        DLP, Legacy,
+        /// <summary>The gateway's name (DirectDBPolicyReader) for the chains that PolicyEncoder reads as DLP.</summary>
+        Broadcast = DLP,
         /// <summary>An agent's publishing of its policies to its own protection engine.</summary>
-        Agent
+        Agent = 3
     }
 
 	/// <summary>

@@ -518,13 +518,13 @@ namespace Agent.App.UI.TrayIconApplication
                     if (ClientConstants.SimbaIconTypes.ReadOnly == policyActionIcon)
                     {
                         tracer_.Info("Encryption fallback action is ReadOnly");
-                        newMessage[MessageContextItems.TrayIconSource] = TrayIconSources.PatternMatch.ToString();
+                        newMessage[MessageContextItems.TrayIconSource] = TrayIconSources.File.ToString();
                         newMessage[MessageContextItems.SecurityAction] = SecurityActions.ReadOnly.ToString();
                     }
                     else if (ClientConstants.SimbaIconTypes.Allow == policyActionIcon)
                     {
                         tracer_.Info("Encryption fallback action is allow");
-                        newMessage[MessageContextItems.TrayIconSource] = TrayIconSources.PatternMatch.ToString();
+                        newMessage[MessageContextItems.TrayIconSource] = TrayIconSources.File.ToString();
                         newMessage[MessageContextItems.SecurityAction] = SecurityActions.Allow.ToString();
                     }
                     else if (ClientConstants.SimbaIconTypes.Block == policyActionIcon)
@@ -670,7 +670,7 @@ namespace Agent.App.UI.TrayIconApplication
             WindowsIdentity myWindowsIdentity = WindowsIdentity.GetCurrent();
             if (myWindowsIdentity != null)
             {
-                userSid = myWindowsIdentity.User.ToString();
+                userSid = Win32PrincipalUtils.GetCurrentUserSid();
                 userName = myWindowsIdentity.Name;
             }
 
