@@ -22,10 +22,10 @@ namespace Caltavex.Examples
     /// The management server's policy path on its database (dbinfo.xml beside this program): a
     /// definition and a policy that uses it are created, the policy is checked out, changed,
     /// committed and published, a computer registers and takes a licence seat, the policy is
-    /// associated with it, and PolicyRequestHandler serves the policy encoded for that computer
-    /// (the first argument names it, e.g. the gateway's host). It also writes what the server keeps
-    /// for the gateway (SDPAgent in External mode): its configuration items and, when missing, the
-    /// built-in global settings policy.
+    /// associated with it, and PolicyRequestHandler serves the policy encoded for that computer. It
+    /// also writes what the server keeps for the gateway (SDPAgent in External mode): its
+    /// configuration items and, when missing, the built-in global settings policy; the policy is also
+    /// associated with Not In Domain, where the gateway's host is.
     /// </summary>
     public static class Program
     {
@@ -44,7 +44,6 @@ namespace Caltavex.Examples
 
             DBPolicyDataSource policies = new DBPolicyDataSource(tracer, factory, "<exportImportPlugIns/>");
             string suffix = DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture);
-            string computer = args.Length > 0 ? args[0] : ComputerName + "-" + suffix;
             // 0. the built-in global settings policy, which every machine gets (the server makes it when
             //    installed), with the settings of the agents' package
             if (!policies.IsPolicyNameUsed(SccMaker.GlobalSettingsPolicy(PolicyServer).Name))
@@ -53,7 +52,8 @@ namespace Caltavex.Examples
             }
 
             // 1. a policy whose settings body has a definition, which gets one item
-            string xml = "<dlpPolicy version=\"4\"><metadata name=\"Demo policy " + suffix + "\" revision=\"0\" isPublished=\"False\" source=\"Unknown\" description=\"demo\" policyOptions=\"ApplyToMachineAndUser\" unclassifiedDevicesSecurity=\"Block\" policyVisibility=\"true\" useGlobalPolicyVisibility=\"false\">" +
+            string xml = "<dlpPolicy version=\"4\"><metadata name=\"Demo policy " + suffix + "\" revision=\"0\" isPublished=\"False\" source=\"Unknown\" description=\"demo\" policyOptions=\"ApplyToMachineAndUser\"" +
+                         " unclassifiedDevicesSecurity=\"Block\" policyVisibility=\"true\" useGlobalPolicyVisibility=\"false\">" +
                          "<customAttributes /></metadata><bodies><body feature=\"$$$settings\" version=\"7\">" +
                          "<configuration><add key=\"RefreshInterval\" value=\"30\" type=\"System.Int32\" /></configuration>" +
                          "<definition builtin=\"False\" name=\"Blocked devices " + suffix + "\" revision=\"0\" />" +
@@ -88,15 +88,18 @@ namespace Caltavex.Examples
             // 5. a computer registers and is served a licence seat; the policy is associated with it
             DBDomainManagerDataSource domain = new DBDomainManagerDataSource(factory, (Caltavex.Common.Events.SubmitServerEventDelegate)null, null);
             string guid = null;
-            domain.InsertClient("client-" + suffix, AgentTypes.Windows, computer, ref guid);
+            domain.InsertClient("client-" + suffix, AgentTypes.Windows, ComputerName + "-" + suffix, ref guid);
             bool served = domain.ServeClient(ApplicationFeatures.Protector, "client-" + suffix, AgentTypes.Windows, HardwareTypes.Computer,
-                                             computer, 100, null);
+                                             ComputerName + "-" + suffix, 100, null);
             CachingDomainObjectResolver resolver = new CachingDomainObjectResolver(domain);
-            uint computerId = resolver.GetComputerId(computer);
-            Console.WriteLine("Computer {0} registered as {1}, served: {2}", computer, computerId, served);
+            uint computerId = resolver.GetComputerId(ComputerName + "-" + suffix);
+            Console.WriteLine("Computer {0} registered as {1}, served: {2}", ComputerName + "-" + suffix, computerId, served);
 
             DBPolicyServerDataSource associations = new DBPolicyServerDataSource(tracer, factory);
-            associations.AssociatePolicyToEntity(computerId, DirectoryObjectTypeValues.Computer, computer, Convert.ToUInt32(policy.Id));
+            associations.AssociatePolicyToEntity(computerId, DirectoryObjectTypeValues.Computer, ComputerName + "-" + suffix, Convert.ToUInt32(policy.Id));
+            // and with the container of the machines the directory does not know, such as the gateway's host
+            associations.AssociatePolicyToEntity(DBDomainManagerDataSource.NOT_IN_DOMAIN_DNPK, DirectoryObjectTypeValues.Domain, "Not In Domain",
+                                                 Convert.ToUInt32(policy.Id));
 
             // 6. the computer asks for its machine policy
             PublishChainProvider chains = new PublishChainProvider();
@@ -116,7 +119,7 @@ namespace Caltavex.Examples
             IList<byte[]> payloads, signatures;
             IList<PublishedPolicy> served_;
             IDictionary<uint, int> distances;
-            PolicyRequestHandler.GetPolicyData(computer, true, AgentTypes.Windows, AgentVersion.Current,
+            PolicyRequestHandler.GetPolicyData(ComputerName + "-" + suffix, true, AgentTypes.Windows, AgentVersion.Current,
                 new[] { SecurityFeatures.SETTINGS }, out hash, out features, out payloads, out signatures, out served_, out distances);
             foreach (PublishedPolicy published in served_)
             {

@@ -31,7 +31,7 @@ namespace Caltavex.Tests
         {
             string bin = Path.GetDirectoryName(typeof(AgentStartTests).Assembly.Location);
             Directory.CreateDirectory(folder_);
-            foreach (string pattern in new[] { "*.dll", "SDPAgent.exe*", "AgentConfig.xml", "AgentLocalization.config" })
+            foreach (string pattern in new[] { "*.dll", "*.so", "SDPAgent.exe*", "SimonPro.exe*", "AgentConfig.xml", "AgentLocalization.config" })
             {
                 foreach (string file in Directory.GetFiles(bin, pattern))
                 {

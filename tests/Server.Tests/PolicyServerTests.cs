@@ -25,7 +25,8 @@ namespace Caltavex.Tests
         private static DlpPolicy Template(string name, string definitionName)
         {
             return DlpPolicy.CreatePolicy("<dlpPolicy version=\"4\"><metadata name=\"" + name + "\" revision=\"0\" isPublished=\"False\" source=\"Unknown\" " +
-                "description=\"\" policyOptions=\"ApplyToMachineAndUser\"><customAttributes /></metadata><bodies><body feature=\"$$$settings\" version=\"7\">" +
+                "description=\"\" policyOptions=\"ApplyToMachineAndUser\" unclassifiedDevicesSecurity=\"Block\" policyVisibility=\"true\" useGlobalPolicyVisibility=\"false\">" +
+                "<customAttributes /></metadata><bodies><body feature=\"$$$settings\" version=\"7\">" +
                 "<configuration><add key=\"RefreshInterval\" value=\"30\" type=\"System.Int32\" /></configuration>" +
                 "<definition builtin=\"False\" name=\"" + definitionName + "\" revision=\"0\" /></body></bodies></dlpPolicy>", null, false);
         }
