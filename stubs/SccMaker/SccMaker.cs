@@ -91,7 +91,7 @@ namespace Caltavex.Stubs
                     serverKeys.ReleaseModificationLock();
                     Directory.CreateDirectory(Path.Combine(serverFolder, "policies"));
                     File.WriteAllText(Path.Combine(serverFolder, "ServerKeys.config"), ConfigurationUtils.WriteToString(serverKeys));
-                    File.WriteAllText(Path.Combine(serverFolder, "policies", "GlobalSettings.xml"), GlobalSettingsPolicy(server).ToString(true, true));
+                    File.WriteAllText(Path.Combine(serverFolder, "policies", "GlobalSettings.xml"), GlobalSettingsPolicy(server).ToString(false, true));
                 }
             }
 
