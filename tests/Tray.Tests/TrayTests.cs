@@ -14,6 +14,7 @@ using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Policy;
 using Caltavex.UI.Common.Messaging;
 using Caltavex.Utils;
+using Caltavex.Utils.Config;
 using Caltavex.Utils.Platform.Features;
 using Caltavex.Utils.Resources;
 using Caltavex.Utils.Trace;
@@ -174,8 +175,9 @@ namespace Caltavex.Tests
 			Environment.SetEnvironmentVariable("ProgramFiles(x86)", bin);
 			Environment.SetEnvironmentVariable("ProgramFiles", bin);
 			MessageCenterProxy proxy = new MessageCenterProxy(null, null, null, null, TRACER);
-			IFileEncryptor encryptor = (IFileEncryptor)proxy.GetUserSessionHostedObject(
-				new ReflectionUtils.TypeDetails("Caltavex.ScramblsFileEncryptor, Agent")).Unwrap();
+			// The type the agent's UserSessionFileEncryptor asks the session for, as the agent ships it.
+			string type = (string)new ReadOnlyXmlFileBasedConfiguration(Path.Combine(bin, "AgentConfig.xml"), "SDPAgent")["RemoteFileEncryptorType"];
+			IFileEncryptor encryptor = (IFileEncryptor)proxy.GetUserSessionHostedObject(new ReflectionUtils.TypeDetails(type)).Unwrap();
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, "salary list: 4111 1111 1111 1111");
 			string encrypted = null;
