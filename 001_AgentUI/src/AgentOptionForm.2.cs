@@ -522,9 +522,10 @@ namespace Agent.UI
             foreach (var label in policyNamesLabels)
             {
                 label.AutoEllipsis = true;
-                // The height is limited to one line of the font plus one pixel, so a long name is
-                // clipped with an ellipsis instead of wrapping onto a second line.
-                label.MaximumSize = new Size(maxPolicyNameWidth, (int)(label.Font.GetHeight() + 1));
+                // The height is limited to the label's one-line height, so a long name is clipped
+                // with an ellipsis instead of wrapping onto a second line. (The font's GetHeight() + 1
+                // is less than a drawn line under Mono, and a label shorter than its line draws no text.)
+                label.MaximumSize = new Size(maxPolicyNameWidth, label.PreferredHeight);
             }
 
             // This empty panel sits in column 5 with weight 1 and takes up the spare width. That
@@ -665,8 +666,10 @@ namespace Agent.UI
         private void RefreshTabs_()
         {
             // Controls can only be touched on the UI thread. When called from elsewhere, the
-            // refresh is re-posted there without waiting for it.
-            if(InvokeRequired)
+            // refresh is re-posted there without waiting for it. Under Mono InvokeRequired is false
+            // while the form's handle is still being created (during Load, which queues this
+            // refresh), so the service tasks thread is recognised by itself.
+            if(InvokeRequired || System.Threading.Thread.CurrentThread == tasksThread_)
             {
                 BeginInvoke(new MethodInvoker(RefreshTabs_));
             }

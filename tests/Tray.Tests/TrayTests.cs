@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows.Forms;
 using Agent.App.UI.TrayIconApplication;
 using Agent.UI;
+using Caltavex;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Policy;
@@ -102,7 +103,12 @@ namespace Caltavex.Tests
 			Agent_ agent = new Agent_();
 			agent.State.ComputerName = "box";
 			agent.State.ServerHostNames = "policy.example";
+			DefaultContollerState settings = new DefaultContollerState("Settings", ProtectionStatus.Protected);
+			settings.EffectivePolicies.Add(new EffectivePolicyInfo("$$$settings", "Branch office", 3, PolicyTypes.Machine));
+			agent.State.ClientStates["Settings"] = settings;
 			Dictionary<string, string> shown = new Dictionary<string, string>();
+			List<string> policyRow = new List<string>();
+			bool rowDrawable = true;
 			Timer timer = new Timer();
 			timer.Interval = 500;
 			timer.Tick += delegate
@@ -116,6 +122,17 @@ namespace Caltavex.Tests
 				foreach (string name in new[] { "Text", "protectionStatusLblValue_", "machineNameTxtBox_", "oneServerNameTxtBox_", "policyUpdateLblValue_" })
 				{
 					shown[name] = name == "Text" ? form.Text : ((Control)typeof(AgentOptionForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text;
+				}
+				// The row's controls belong to the window's thread (else their paint never comes) and
+				// each label is at least one line tall (else it draws no text).
+				foreach (Control control in ((Control)typeof(AgentOptionForm).GetField("effectivePoliciesPnl_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Controls)
+				{
+					Label label = control as Label;
+					rowDrawable &= !control.InvokeRequired && (label == null || label.Height >= label.PreferredHeight);
+					if (label != null)
+					{
+						policyRow.Add(label.Text);
+					}
 				}
 				form.Close();
 			};
@@ -131,6 +148,8 @@ namespace Caltavex.Tests
 			Assert.Equal("box", shown["machineNameTxtBox_"]);
 			Assert.Equal("policy.example", shown["oneServerNameTxtBox_"]);
 			Assert.Equal("Never", shown["policyUpdateLblValue_"]);
+			Assert.Equal(new[] { "Settings:", "Branch office", " (revision 3)", "(Machine)" }, policyRow);
+			Assert.True(rowDrawable);
 		}
 
 		[Fact]
