@@ -11,7 +11,7 @@ namespace Caltavex
         {
             if (incidentContext != null && incidentContext.Contains("WindowsSessionIdInt32"))
             {
-                return new UserSessionFileEncryptor((uint)incidentContext.GetNonString("WindowsSessionIdInt32"));
+                return new UserSessionFileEncryptor(Convert.ToUInt32(incidentContext.GetNonString("WindowsSessionIdInt32")));
             }
             else
             {

@@ -250,7 +250,7 @@ namespace Caltavex
             UInt32 sessionId;
             if (ctx != null && ctx.Contains("WindowsSessionIdInt32"))
             {
-                sessionId = (UInt32)ctx.GetNonString("WindowsSessionIdInt32");
+                sessionId = Convert.ToUInt32(ctx.GetNonString("WindowsSessionIdInt32"));
             }
             else
             {
