@@ -33,7 +33,7 @@ namespace Caltavex.SimonMessageProtocol
         {
             /// <summary>A ProtectionStatus.</summary>
             public const string ProtectionStatus = "ProtectionStatus";
-            /// <summary>The seconds of suspension left, a long.</summary>
+            /// <summary>The milliseconds of suspension left, a long (the engine answers seconds).</summary>
             public const string SuspensionLeft = "SuspensionLeft";
             /// <summary>A ClientConstants.HardDiskEncryptionStatus number, as text.</summary>
             public const string HDEncryptionStatus = "HDEncryptionStatus";
@@ -362,7 +362,7 @@ namespace Caltavex.SimonMessageProtocol
             XmlElement response = Request_(Requests.SuspendProtection, REQUEST_TIMEOUT_MILLISECONDS,
                 Xml.ATTR_PASSWORD, password, Xml.ATTR_ADMIN, admin ? "1" : "0");
             string result = Result_(response);
-            duration = string.IsNullOrEmpty(result) ? 0 : long.Parse(result, CultureInfo.InvariantCulture);
+            duration = string.IsNullOrEmpty(result) ? 0 : long.Parse(result, CultureInfo.InvariantCulture) * 1000;
             return GetError_(response);
         }
 
@@ -401,7 +401,7 @@ namespace Caltavex.SimonMessageProtocol
                     }
                     else if (key == SimonInfoConfigKeys.SuspensionLeft)
                     {
-                        info[key] = long.Parse(value, CultureInfo.InvariantCulture);
+                        info[key] = long.Parse(value, CultureInfo.InvariantCulture) * 1000;
                     }
                     else
                     {

@@ -64,19 +64,7 @@ namespace Caltavex.Tests
         [Fact]
         public void TheAgentStartsServesItsStateAndTheLogonAndStopsOnEnter()
         {
-            Caltavex.Stubs.SccMaker.Make(Path.Combine(folder_, "policy", "ClientConfig.scc"), "http://localhost:8080");
-            agent_ = Run_("-debug");
-            Assert.Contains("SDPAgent running", agent_.StandardOutput.ReadLine() + agent_.StandardOutput.ReadLine());
-
-            // The agent's trace tells when its remoting factory is served.
-            string log = Path.Combine(folder_, "SDPAgent.log");
-            Assert.NotNull(Eventually_(() => File.Exists(log) && ReadShared_(log).Contains("IPC Channel was registered") ? log : null));
-
-            // The tray's way in: the factory hands out a pipe of its own to this session.
-            ISecurityAgentFactory factory = (ISecurityAgentFactory)RemotingUtils.GetMarshaledRemoteObject(
-                typeof(ISecurityAgentFactory), SecurityAgentConsts.IPCFullServicePath);
-            string url = Eventually_(() => factory.GetSecurityAgentPipe(0, "test"));
-            ISecurityAgent securityAgent = (ISecurityAgent)RemotingUtils.GetMarshaledRemoteObject(typeof(ISecurityAgent), url);
+            ISecurityAgent securityAgent = Start_(null);
             AgentState state = securityAgent.GetConfiguration(0);
             // The settings of the package's global settings policy, merged by SettingsController.
             Assert.Equal("http://localhost:8080/DataTunnel", state.ServerHostNames);
@@ -119,6 +107,44 @@ namespace Caltavex.Tests
             agent_.StandardInput.WriteLine();
             Assert.True(agent_.WaitForExit(30000));
             Assert.Equal(0, agent_.ExitCode);
+        }
+
+        [Fact]
+        public void ASuspensionWithTheAdminPasswordIsTheAgentsStateUntilItResumes()
+        {
+            ISecurityAgent securityAgent = Start_("secret");
+            long duration;
+            Assert.Equal(SecurityAgentErrors.WrongPassword, securityAgent.SuspendProtection(0, "wrong", true, out duration));
+            Assert.Equal(ProtectionStatus.Protected, securityAgent.GetConfiguration(0).ProtectionStatus);
+
+            Assert.Equal(SecurityAgentErrors.Success, securityAgent.SuspendProtection(0, "secret", true, out duration));
+            // The engine stand-in suspends for a day; the agent counts it in milliseconds.
+            Assert.Equal(TimeSpan.FromDays(1), TimeSpan.FromMilliseconds(duration));
+            AgentState state = securityAgent.GetConfiguration(0);
+            Assert.Equal(ProtectionStatus.Suspended, state.ProtectionStatus);
+            Assert.InRange(((ProtectorControllerState)state.ClientStates["$$$protector"]).SuspensionLeft, duration - 60000, duration);
+
+            Assert.Equal(SecurityAgentErrors.Success, securityAgent.ResumeProtection(0));
+            Assert.Equal(ProtectionStatus.Protected, securityAgent.GetConfiguration(0).ProtectionStatus);
+        }
+
+        /// <summary>The agent's first start from a package with this admin password, reached as the tray reaches it.</summary>
+        private ISecurityAgent Start_(string adminPassword)
+        {
+            Caltavex.Stubs.SccMaker.AdminPassword = adminPassword;
+            Caltavex.Stubs.SccMaker.Make(Path.Combine(folder_, "policy", "ClientConfig.scc"), "http://localhost:8080");
+            agent_ = Run_("-debug");
+            Assert.Contains("SDPAgent running", agent_.StandardOutput.ReadLine() + agent_.StandardOutput.ReadLine());
+
+            // The agent's trace tells when its remoting factory is served.
+            string log = Path.Combine(folder_, "SDPAgent.log");
+            Assert.NotNull(Eventually_(() => File.Exists(log) && ReadShared_(log).Contains("IPC Channel was registered") ? log : null));
+
+            // The tray's way in: the factory hands out a pipe of its own to this session.
+            ISecurityAgentFactory factory = (ISecurityAgentFactory)RemotingUtils.GetMarshaledRemoteObject(
+                typeof(ISecurityAgentFactory), SecurityAgentConsts.IPCFullServicePath);
+            string url = Eventually_(() => factory.GetSecurityAgentPipe(0, "test"));
+            return (ISecurityAgent)RemotingUtils.GetMarshaledRemoteObject(typeof(ISecurityAgent), url);
         }
 
         [Fact]
