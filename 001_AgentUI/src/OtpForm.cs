@@ -427,6 +427,11 @@ namespace Agent.UI
 				}
 				else
 				{
+					if (txtBox.Text != content)
+					{
+						txtBox.Text = content;
+					}
+
 					// Keeps the caret at the end of the box's text.
 					txtBox.SelectionStart = MAX_TEXTBOX_LENGTH;
 				}
