@@ -798,9 +798,9 @@ namespace Caltavex
                 }
                 if (!string.IsNullOrEmpty(version))
                 {
-                    // Filters on ProductVersionField, a FileTable column name, while the query
-                    // reads MsiTable.
-                    whereColumnClauses.Add(PredicateUtils.CreateEqualsPredicate(builder_, ProductVersionField, version));
+                    // Filters on MsiVersionField, the version column of MsiTable, which the query
+                    // reads.
+                    whereColumnClauses.Add(PredicateUtils.CreateEqualsPredicate(builder_, MsiVersionField, version));
                 }
 
                 IPredicate where = PredicateUtils.CombinePredicates(builder_, whereColumnClauses, BinOperators.And);
@@ -1173,7 +1173,7 @@ namespace Caltavex
                                     builder_.ColumnAssignment(ProductNameField, builder_.Value(productName)),
                                     builder_.ColumnAssignment(MsiNameField, builder_.Value(msi)),
                                     builder_.ColumnAssignment(ProductCodeField, builder_.Value(productCode)),
-                                    builder_.ColumnAssignment(ProductVersionField, builder_.Value(version)),
+                                    builder_.ColumnAssignment(MsiVersionField, builder_.Value(version)),
                                     builder_.ColumnAssignment(PublisherField, builder_.Value(publisher)),
                                     builder_.ColumnAssignment(HelpLinkField, builder_.Value(helpLink)),
                                     builder_.ColumnAssignment(URLInfoAboutField, builder_.Value(urlInfoAbout)),
