@@ -936,18 +936,22 @@ namespace Caltavex {
         /// </summary>
         private void InitInstallerArray_() {
 
-            if (null == this.appDb_) {
-                this.appDb_ = new ApplicationDB();
-                this.tracer_.Info("Are tables empty {0}", this.appDb_.AreTablesEmptyInDb());
+            try {
+                if (null == this.appDb_) {
+                    this.appDb_ = new ApplicationDB();
+                    this.tracer_.Info("Are tables empty {0}", this.appDb_.AreTablesEmptyInDb());
+                }
+
+                this.PopulateInstallerArrayWithMSI_();
+
+                this.FillRegistryCache_();
+            } catch (Exception e) {
+                this.tracer_.Error(e);
+            } finally {
+                // Waiters are released even when a step above fails, so callers of
+                // WaitForCacheReady_ never block forever.
+                this.cacheReady_.Set();
             }
-
-            this.PopulateInstallerArrayWithMSI_();
-
-            this.FillRegistryCache_();
-
-            // If an exception escapes the steps above, this is never reached and every caller of
-            // WaitForCacheReady_ blocks forever.
-            this.cacheReady_.Set();
 
             // Force a garbage collection of unused objects
             GC.Collect();
