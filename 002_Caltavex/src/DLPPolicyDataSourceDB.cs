@@ -1221,11 +1221,15 @@ namespace Caltavex
 				{
 					using (XmlReader reader = XmlReader.Create(fs))
 					{
-						while (reader.Read())
+						while (!reader.EOF)
 						{
 							if (reader.NodeType == XmlNodeType.Element && reader.Name == "definition")
 							{
 								_SaveDef(PolicyDefinition.ImportDefinition(reader.ReadOuterXml()), true, dbManager);
+							}
+							else
+							{
+								reader.Read();
 							}
 						}
 						GC.Collect();
@@ -1542,6 +1546,12 @@ namespace Caltavex
 				{
 					tracer_.Info("Received 0 user policies - clearing list");
 					_DeleteAll(false, policiesDbManager);
+					return;
+				}
+
+				if (policiesTableNameUser_ == null)
+				{
+					tracer_.Warning("No user is set. The received user policies are not saved");
 					return;
 				}
 
