@@ -148,13 +148,14 @@ namespace Caltavex
                     catch (Exception e)
                     {
                         tracer_.Error(e, "Failed to send events");
-                        // A failed transfer of one dictionary reports every session in the whole
-                        // batch as Failed, not only those in this dictionary.
+                        // A failed transfer of one dictionary reports as Failed only the sessions
+                        // tagged with this dictionary's id.
                         if (transmitEventCallback_ != null)
                         {
                             foreach (EventSession events in sessions)
                             {
-                                if (events.RepositoryFile != null)
+                                if (events.RepositoryFile != null &&
+                                    entry.Key.Equals(events.RepositoryFile[(uint)EventSessionStores2DLP.DataTunnelSessionId]))
                                 {
                                     var fileInfo = new FileInfo(events.RepositoryFile.Path);
                                     transmitEventCallback_(fileInfo, EventTransmitResult.Failed);
@@ -393,6 +394,7 @@ namespace Caltavex
                     // Skip non-file entries
                     var fileName = fileName_responseResult.Key;
                     if (fileName.Equals(DataTunnelTransmitterKeys.TransmissionIDParam) ||
+                        fileName.Equals(DataTunnelTransmitterKeys.TransmissionType) ||
                         fileName.Equals(DataTunnelTransmitterKeys.ClientIdParam) ||
                         fileName.Equals(DataTunnelTransmitterKeys.ClientTokenParam) ||
                         fileName.Equals(DataTunnelTransmitterKeys.TransmissionResult))
@@ -542,7 +544,10 @@ namespace Caltavex
                 }
 
                 // update the tag of the session file to the dictionary it was put in
-                eventSession.RepositoryFile[(uint)EventSessionStores2DLP.DataTunnelSessionId] = dataTunnelSessionId;
+                if (eventSession.RepositoryFile != null)
+                {
+                    eventSession.RepositoryFile[(uint)EventSessionStores2DLP.DataTunnelSessionId] = dataTunnelSessionId;
+                }
             }
             // The last dictionary is always added, even when every file was skipped as missing.
             // That request then carries only the header keys.
