@@ -231,7 +231,8 @@ namespace Caltavex
                 timingSynchronizerEvent_.Set();
 			}
 			eventsQueue_.DisableWait();
-			transmitter_.Dispose();
+			if (transmitter_ != null)
+				transmitter_.Dispose();
 		}
 
 		public bool AreEventQueuesEmpty()
@@ -505,6 +506,12 @@ namespace Caltavex
 			{
 				EnqueueErrorAlert_(Event.Ids.LogError, Event.Scopes.EventDispatcher, e.ToString(), qEve, true, true);
 			}
+			catch (OverflowException e)
+			{
+				tracer_.Error(e, "Failed to shadow data for event {0} of type {1}", qEve.Id, qEve.Event.Id);
+				EnqueueErrorAlert_(Event.Ids.LogError, Event.Scopes.EventDispatcher, e.ToString(), qEve, true, true);
+				return;
+			}
 
 			string processChainError;
 			ProcessWithChain_(qEve, out processChainError);
@@ -578,6 +585,7 @@ namespace Caltavex
                             qEve.Id, qEve.Event.Id);
 						tracer_.Error(e, error);
 						EnqueueErrorAlert_(Event.Ids.EventDispatcherError, Event.Scopes.EventDispatcher, error, qEve, false, false);
+						return;
 					}
 				}
 
@@ -633,8 +641,7 @@ namespace Caltavex
 					}
 				}
 
-				// This is reached with eveSession still null when the first creation failed for a
-				// reason other than lack of space.
+				// This is reached only when eveSession was created, on disk or in memory.
 				if (relevantFiles != null && relevantFiles.Count > 0)
 				{
 				    string errorMessage;
@@ -1289,6 +1296,7 @@ namespace Caltavex
 						catch (Exception except)
 						{
 							tracer_.Error(except, "Unable to trasmit or create error alert with data: " + errorMessage);
+							return;
 						}
 					}
 					else
@@ -2128,7 +2136,7 @@ namespace Caltavex
                 // j advances inside the inner loop, so each outer pass consumes up to
                 // maxSessionsToSend eligible sessions plus any skipped ones. For example, with 5
                 // eligible sessions and a limit of 2, the batches are 2, 2 and 1.
-                for (int j = 0; j < sessionsCount; )
+                for (int j = 0; j < sessionsCount || (eventRepositoryErrors != null && j == sessionsCount); )
 				{
 					if (relevantFiles.Count > 0)
 						relevantFiles.Clear();
@@ -2137,7 +2145,7 @@ namespace Caltavex
 						relevantSessions.Clear();
 
 					int sessionsFound;
-					for (sessionsFound = 0; sessionsFound < maxSessionsToSend && j < sessions.Length; )
+					for (sessionsFound = 0; sessionsFound < maxSessionsToSend && j < sessionsCount; )
 					{
 						EventSession session = sessions[j];
 
@@ -2169,7 +2177,8 @@ namespace Caltavex
 					}
 
 					// When the repository reported errors, one error alert is added to the final
-					// partial batch. The j++ moves j past sessionsCount so the outer loop ends.
+					// partial batch, or sent alone after a full one. The j++ moves j past
+					// sessionsCount so the outer loop ends.
 					// When there are no sessions at all, it becomes the single item sent.
 					if (eventRepositoryErrors != null && sessionsFound != maxSessionsToSend && j == sessionsCount)
 					{
