@@ -395,14 +395,9 @@ namespace Caltavex
         [Throws(Errors.File_IO_Fail, "Thrown when an IO error have occured")]
         public void Delete()
         {
-            // The repository file is deleted before the streams are released.
+            // The streams are released before the repository file is deleted.
             lock (synchLock_)
             {
-                if (file_ != null)
-                {
-                    file_.Delete();
-                }
-
                 if (fileStream_ != null)
                 {
                     fileStream_.Dispose();
@@ -413,6 +408,11 @@ namespace Caltavex
                 {
                     memoryStream_.Dispose();
                     memoryStream_ = null;
+                }
+
+                if (file_ != null)
+                {
+                    file_.Delete();
                 }
             }
         }
@@ -436,7 +436,12 @@ namespace Caltavex
                     return memoryStream_.ToArray();
                 }
 
-                using (FileStream repositoryStream = file_.GetStream(FileMode.Open, FileAccess.Read, FileShare.Read))
+                if (fileStream_ != null)
+                {
+                    fileStream_.Flush();
+                }
+
+                using (FileStream repositoryStream = file_.GetStream(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var content = new byte[repositoryStream.Length];
                     repositoryStream.Read(content, 0, content.Length);
@@ -504,16 +509,16 @@ namespace Caltavex
                     toAdd = buffer;
                 }
 
-                // This is keyed on file_, not on the Repository flag. A file passed in with a
-                // Memory-only store would leave fileStream_ null when this line runs.
-                if (file_ != null)
+                // This is keyed on the open file stream, not on the Repository flag. A file passed
+                // in with a Memory-only store leaves fileStream_ null, so only memory is written.
+                if (fileStream_ != null)
                 {
                     fileStream_.Write(toAdd, 0, toAdd.Length);
                 }
                 if (memoryStream_ != null)
                 {
                     // dubble check that a file is defiend and get insync to be sure
-                    if (file_ != null && (toAdd.Length + memoryStream_.Length) > maximumInMemorySize_)
+                    if (fileStream_ != null && (toAdd.Length + memoryStream_.Length) > maximumInMemorySize_)
                     {
                         // From here on the Memory flag is cleared for good, so WriteBuffer stops
                         // writing to memory and GetContent falls back to reading the file.
