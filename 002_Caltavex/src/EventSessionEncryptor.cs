@@ -10,7 +10,7 @@ namespace Caltavex
     /// </summary>
     public class EventSessionEncryptor
     {
-        const int IV_SIZE = 8;
+        const int IV_SIZE = 16;
         ISecurityLayer _securedStorage;
         int _publicKeyHandle;
         int _tempKeyHandle;
@@ -81,8 +81,8 @@ namespace Caltavex
 
         /// <summary>
         /// Closes the public key handle as well, which a copy made by the second constructor also
-        /// holds. _tempKeyHandle is not reset here, so the finalizer will later try to close the
-        /// same temporary handle again.
+        /// holds. _tempKeyHandle is reset here, so the finalizer does not close the same temporary
+        /// handle again.
         /// </summary>
         public void Close()
         {
@@ -90,6 +90,7 @@ namespace Caltavex
             {
                 _tracer.Debug("EventSessionEncryptor - Calling CloseKeyHandle in Secure Storage for temp key handle");
                 _securedStorage.CloseKeyHandle(_tempKeyHandle);
+                _tempKeyHandle = -1;
                 _tracer.Debug("EventSessionEncryptor - Called CloseKeyHandle in Secure Storage successfully");
             }
             _tracer.Debug("EventSessionEncryptor - Calling CloseKeyHandle in Secure Storage for public key handle");
@@ -127,7 +128,7 @@ namespace Caltavex
             _tracer.Debug("EventSessionEncryptor - Called GenerateIV in Secure Storage successfully");
 
             _tracer.Debug("EventSessionEncryptor - Calling GetIV in Secure Storage");
-            // Asks for IV_SIZE (8) bytes of the IV held by the temporary key.
+            // Asks for IV_SIZE (16) bytes of the IV held by the temporary key.
             _IV = _securedStorage.GetIV(_tempKeyHandle, EventSessionEncryptor.IV_SIZE);
             _tracer.Debug("EventSessionEncryptor - Called GetIV in Secure Storage successfully");
         }
