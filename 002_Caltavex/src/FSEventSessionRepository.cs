@@ -60,7 +60,7 @@ namespace Caltavex {
       }
 
       // Each new session gets its own EventSessionEncryptor built from the shared one. Sessions
-      // loaded from files use the shared encryptor itself, with a memory size of 0.
+      // loaded from files get one too, with a memory size of 0.
       EventSession eventSession = new EventSession(file, type, storeOpt, this.maxSessionMemorySize_, new EventSessionEncryptor(this.encryptor_, this.tracer_.Clone("EventSessionEncryptor")), tracer_);
       tracer_.Info("New event session was created by the FS event repository, with Id: {0}", eventSession.SessionId);
 
@@ -125,7 +125,7 @@ namespace Caltavex {
         try {
           IFileRepositoryFile file = eventsRepository_.GetFileById(id);
           Caltavex.Common.Events.Event.Types et = GetEventType_(file.Path);
-          sessions.Add(new EventSession(file, et, EventSessionStores.Repository, 0, this.encryptor_, tracer_));
+          sessions.Add(new EventSession(file, et, EventSessionStores.Repository, 0, this.CloneEncryptor_(), tracer_));
         } catch(Exception e) {
           string message = string.Format("Failed to load event session file from repository, for file Id {0}", id);
           this.tracer_.Error(e, message);
@@ -141,12 +141,19 @@ namespace Caltavex {
       try {
         IFileRepositoryFile file = eventsRepository_.GetFileById(id);
         Caltavex.Common.Events.Event.Types et = GetEventType_(file.Path);
-        return new EventSession(file, et, EventSessionStores.Repository, 0, this.encryptor_, tracer_);
+        return new EventSession(file, et, EventSessionStores.Repository, 0, this.CloneEncryptor_(), tracer_);
       } catch(Exception e) {
         string message = string.Format("Failed to load event session file from repository, for file Id {0}", id);
         this.tracer_.Error(e, message);
         throw new EventRepositoryException(message, e, id);
       }
+    }
+
+    private EventSessionEncryptor CloneEncryptor_() {
+      if(null == this.encryptor_) {
+        return null;
+      }
+      return new EventSessionEncryptor(this.encryptor_, this.tracer_.Clone("EventSessionEncryptor"));
     }
 
     private static Caltavex.Common.Events.Event.Types GetEventType_(String filePath) {
