@@ -236,13 +236,15 @@ namespace Caltavex
                 tracer_.Error(e, "Failed to transmit shadow");
                 if (incompleteList.Count > 0 && transmitShadowCallback_ != null)
                 {
-                    // Casts each IFileRepositoryFile to RawBytes. If an entry is not RawBytes, the
-                    // cast throws inside the catch block and the exception escapes.
-                    foreach (RawBytes fsFile in incompleteList)
+                    // Wraps each unsent IFileRepositoryFile in RawBytes, as on the success path, and
+                    // reports it for a later retry.
+                    foreach (IFileRepositoryFile fsFile in incompleteList)
                     {
                         try
                         {
-                            transmitShadowCallback_(fsFile, EventTransmitResult.RetryLater);
+                            RawBytes rawBytes = new RawBytes(fsFile.Path, rawBytesRepos_);
+                            rawBytes.Id = fsFile[ShadowFileNameAttribute_];
+                            transmitShadowCallback_(rawBytes, EventTransmitResult.RetryLater);
                         }
                         catch (Exception ex)
                         {
