@@ -320,13 +320,18 @@ namespace Caltavex
 
         private void OnUserChanged_(LogonTypes.EventTypes eventTypes, LogonTypes.UserData userData)
         {
-            // UserChanged is read twice without a local copy, so a handler removed between the
-            // test and the call could leave it null.
-            if (UserChanged != null)
+            // UserChanged is read once into a local copy, so a handler removed after the test
+            // cannot leave it null.
+            LogonTypes.UserChangedEventHandler handlers = UserChanged;
+            if (handlers != null)
             {
                 // BeginInvoke runs handlers on a thread-pool thread, so the pipe reply is not held
-                // up by them. This delegate form of BeginInvoke requires exactly one subscriber.
-                UserChanged.BeginInvoke(eventTypes, userData, new AsyncCallback(UserChangedAsyncCallback_), null);
+                // up by them. This delegate form of BeginInvoke requires exactly one subscriber, so
+                // each subscriber is invoked on its own.
+                foreach (LogonTypes.UserChangedEventHandler handler in handlers.GetInvocationList())
+                {
+                    handler.BeginInvoke(eventTypes, userData, new AsyncCallback(UserChangedAsyncCallback_), handler);
+                }
             }
         }
 
@@ -334,7 +339,14 @@ namespace Caltavex
         {
             // EndInvoke rethrows any exception a handler threw, here on the thread-pool callback
             // thread.
-            UserChanged.EndInvoke(ar);
+            try
+            {
+                ((LogonTypes.UserChangedEventHandler)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception e)
+            {
+                tracer_.Error(e, "UserChanged handler failed");
+            }
         }
 
         #endregion methods
