@@ -25,6 +25,10 @@ namespace Caltavex
 			readonly PolicyUpdaterSessionContext sessionContext_;
 			readonly IReadWritePolicyRepository policyDataSource_;
 			readonly string computerName_;
+			readonly byte[] userRequestSignature_;
+			readonly int userRequestSnapshot_;
+			readonly byte[] machineRequestSignature_;
+			readonly int machineRequestSnapshot_;
 
 			/// <summary>
 			/// Initializes a new instance of <see cref="PolicyUpdater.UpdateRunner"/> class.
@@ -47,6 +51,11 @@ namespace Caltavex
 				policyDataSource_ = policyDataSource;
 				// Machine and user session keys in the pool are built from this computer name.
 				computerName_ = Convert.ToString(config_["ComputerName"]);
+				// Request state is recorded before any provider fetches, so later requests can be detected.
+				userRequestSignature_ = sessionPool_.GetSignature(computerName_, sessionContext_.UserSID, sessionContext_.UserName);
+				userRequestSnapshot_ = sessionPool_.GetSnapshot(computerName_, sessionContext_.UserSID, sessionContext_.UserName);
+				machineRequestSignature_ = sessionPool_.GetSignature(computerName_, null, null);
+				machineRequestSnapshot_ = sessionPool_.GetSnapshot(computerName_, null, null);
 			}
 
 			/// <summary>
@@ -137,8 +146,8 @@ namespace Caltavex
 			/// </summary>
 			bool CheckSessionWasPreceded_(IPolicyUpdateProvider provider)
 			{
-				byte[] requestSignature = sessionPool_.GetSignature(computerName_, sessionContext_.UserSID, sessionContext_.UserName);
-				int requestSnapshot = sessionPool_.GetSnapshot(computerName_, sessionContext_.UserSID, sessionContext_.UserName);
+				byte[] requestSignature = userRequestSignature_;
+				int requestSnapshot = userRequestSnapshot_;
 
 				if (provider.UserPoliciesRecieved && 
 					CheckRequestMostRecent_(sessionContext_.UserSID, sessionContext_.UserName, requestSignature, requestSnapshot) == false)
@@ -147,8 +156,8 @@ namespace Caltavex
 										  sessionContext_.UserName);
 				}
 
-				requestSignature = sessionPool_.GetSignature(computerName_, null, null);
-				requestSnapshot = sessionPool_.GetSnapshot(computerName_, null, null);
+				requestSignature = machineRequestSignature_;
+				requestSnapshot = machineRequestSnapshot_;
 				if (CheckRequestMostRecent_(null, null, requestSignature, requestSnapshot) == false)
 				{
 					this.tracer_.Warning("Another call for machine policy update preceded the current one. Aborting.");
