@@ -304,9 +304,16 @@ namespace Caltavex
 
 			// If there is still no FileRepositoryMetadataSymmetricKey we generate one
 			this.tracer_.Info("Verify FileRepositoryMetadataSymmetricKey in secure storage");
-			// Called on every run; the comment above says it only creates the key when it is
-			// missing.
-			secureStorage.GenerateKey(ClientConstants.SSLKeyTypes.LocalEncryptionKey, EncryptionKeyIndexes.FileRepositoryMetadataSymmetricKey);
+			// The key is only created when it cannot be opened from secure storage.
+			try
+			{
+				secureStorage.CloseKeyHandle(secureStorage.OpenKey(EncryptionKeyIndexes.FileRepositoryMetadataSymmetricKey,
+				                                                   ClientConstants.SSLEncryptionAlgorithms.AES128));
+			}
+			catch (SecurityLayerException)
+			{
+				secureStorage.GenerateKey(ClientConstants.SSLKeyTypes.LocalEncryptionKey, EncryptionKeyIndexes.FileRepositoryMetadataSymmetricKey);
+			}
 		}
 
 		public IDBManagerFactory GetDBManagerFactory(AgentDataSources dsType)
