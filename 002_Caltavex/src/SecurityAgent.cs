@@ -255,9 +255,8 @@ namespace Caltavex
         }
         
         /// <summary>
-        /// Templates are built at most once per call, from the user name of the first session in
-        /// key order, and that one string goes to every session. When updateTemplates is false,
-        /// null is sent in place of templates.
+        /// Templates are built for each session from that session's user name. When
+        /// updateTemplates is false, null is sent in place of templates.
         /// </summary>
         public void UpdateConfiguration(bool updateTemplates)
         {
@@ -276,7 +275,7 @@ namespace Caltavex
 
                     foreach (uint key in keys)
                     {
-                        if (updateTemplates && config == null)
+                        if (updateTemplates)
                         {
                             config = GetMessageCenterTemplates_(messageCenterProxyMap_[key].UserName);
                         }
