@@ -175,7 +175,7 @@ namespace Caltavex
         private void CompressShadow_(string guid, string inFilePath, string outFilePath)
         {
             using (var outFile = new FileStream(outFilePath,
-                                                FileMode.OpenOrCreate,
+                                                FileMode.Create,
                                                 FileAccess.Write,
                                                 FileShare.Read))
             {
