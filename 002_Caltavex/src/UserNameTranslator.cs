@@ -102,7 +102,7 @@ namespace Caltavex
         private void AddToCache_(string name, string translatedName)
         {
             lock (lock_)
-                translationCache_.Add(name, new CacheItem(translatedName));
+                translationCache_[name] = new CacheItem(translatedName);
 
             // The count is read outside the lock. Trimming starts only once the cache grows past
             // maximalSize_.
@@ -119,6 +119,7 @@ namespace Caltavex
             long deleteCount;
             SortedDictionary<DateTime, string> itemsToDelete;
             DateTime maxTimeStamp;
+            DateTime stamp;
             CacheItem item;
 
             lock (lock_)
@@ -137,15 +138,16 @@ namespace Caltavex
                     item = translationCache_[key];
                     if (itemsToDelete.Count < deleteCount)
                     {
-                        // The dictionary is keyed by timestamp, so two entries with the same
-                        // timestamp make Add throw.
-                        itemsToDelete.Add(item.TimeStamp, key);
-                        if (item.TimeStamp > maxTimeStamp)
-                            maxTimeStamp = item.TimeStamp;
+                        // The dictionary is keyed by timestamp, so an equal timestamp is moved
+                        // forward by a tick to keep the keys distinct.
+                        stamp = UniqueStamp_(itemsToDelete, item.TimeStamp);
+                        itemsToDelete.Add(stamp, key);
+                        if (stamp > maxTimeStamp)
+                            maxTimeStamp = stamp;
                     }
                     else if (item.TimeStamp < maxTimeStamp)
                     {
-                        itemsToDelete.Add(item.TimeStamp, key);
+                        itemsToDelete.Add(UniqueStamp_(itemsToDelete, item.TimeStamp), key);
                         // Keeps exactly deleteCount of the oldest candidates, with maxTimeStamp
                         // tracking the newest one retained.
                         maxTimeStamp = DeleteLastItem_(itemsToDelete);
@@ -156,6 +158,13 @@ namespace Caltavex
                 foreach (string keyValue in itemsToDelete.Values)
                     translationCache_.Remove(keyValue);
             }
+        }
+
+        private static DateTime UniqueStamp_(SortedDictionary<DateTime, string> itemsToDelete, DateTime stamp)
+        {
+            while (itemsToDelete.ContainsKey(stamp))
+                stamp = stamp.AddTicks(1);
+            return stamp;
         }
 
         /// <summary>
