@@ -32,6 +32,7 @@ namespace Caltavex
             // Reset per call, because the fields are shared by the whole instance. Overlapping
             // calls on one instance would mix their results.
             returnValue_ = null;
+            returnValueSet_ = 0;
             try
             {
                 if (userSessions.Count == 0)
@@ -142,8 +143,7 @@ namespace Caltavex
         #region Fields
         private RET returnValue_;
         /// <summary>
-        /// Returns to 0 only when the instance is created. After one reply, later calls on the same
-        /// instance never store a new result.
+        /// Returns to 0 at the start of each call, so every call can store its own first reply.
         /// </summary>
         private int returnValueSet_ = 0; // Legal values are 0 or 1. This is required to act as a lock mechanism, as in C# bool values are not guaranteed to be atomic.
         private readonly Tracer tracer_;
