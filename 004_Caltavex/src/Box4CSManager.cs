@@ -24,7 +24,7 @@ namespace Caltavex
         /// Read under HKLM. If the value is missing or empty, the install path falls back to the
         /// default Program Files folder.
         /// </summary>
-        private const string INSTALL_PATH_REG_KEY = @"\Software\Box\BoxSync";
+        private const string INSTALL_PATH_REG_KEY = @"Software\Box\BoxSync";
         private const string INSTALL_PATH_REG_VALUE = "InstallPath";
         private const string SYNC_DB_RELATIVE_PATH = @"Box Sync\item_status.db";
 
