@@ -141,6 +141,7 @@ namespace Caltavex
         {
             string subjectPrefix = string.Empty;
 
+            fullSubject = fullSubject ?? string.Empty;
             string mainSubject = fullSubject;
             if (!string.IsNullOrEmpty(normalizedSubject))
             {
@@ -347,6 +348,10 @@ namespace Caltavex
                             if (inputLine[openingTagIndex] != '>')
                             {
                                 output.Write("<HTML");
+                            }
+                            else
+                            {
+                                ++openingTagIndex;
                             }
 
                             output.Write(inputLine.Substring(openingTagIndex));
