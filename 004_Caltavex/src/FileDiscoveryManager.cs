@@ -159,7 +159,7 @@ namespace Caltavex
 
                 // Any literal braces in the template besides {0} would make string.Format throw
                 // here.
-                var message = string.Format(discoveryXml_, filePath);
+                var message = string.Format(discoveryXml_, System.Security.SecurityElement.Escape(filePath));
                 var dispatcher = CreateInspectionEventDispatcher_();
 
                 var job = new InspectionJob(activeUserName_, activeUserSID_, preProcessor_, 
