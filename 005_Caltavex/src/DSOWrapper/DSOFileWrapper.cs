@@ -87,7 +87,7 @@ namespace Caltavex.DSOWrapper
             }
 
             // Custom names share one map with the fixed keys, so a custom property named like one
-            // of them (e.g. "Title") or a repeated name makes Add throw ArgumentException.
+            // of them (e.g. "Title") or a repeated name is skipped and the earlier value is kept.
             foreach (DSOFile.CustomProperty customProperty in customProperties)
             {
                 // Unnamed custom properties cannot form a key and are skipped.
@@ -95,7 +95,7 @@ namespace Caltavex.DSOWrapper
                 {
                     object value = customProperty.Value;
 
-                    if (value != null)
+                    if (value != null && !metadata.ContainsKey(customProperty.Name))
                     {
                         metadata.Add(customProperty.Name, value.ToString());
                     }
