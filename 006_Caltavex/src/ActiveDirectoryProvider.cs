@@ -306,9 +306,10 @@ namespace Caltavex
             try
             {
                 impersonator_.Impersonate();
-                // Search_ is lazy, so the query runs when the caller enumerates the result. That
-                // happens after this finally block has already run.
-                return Search_(groupsSearchFilter_, GROUP_SEARCH_PROPERTIES, GroupFromResult_);
+                // Search_ is lazy, so the query runs when the caller enumerates the result. This
+                // method is an iterator too, so that happens before this finally block runs.
+                foreach (DirectoryObject group in Search_(groupsSearchFilter_, GROUP_SEARCH_PROPERTIES, GroupFromResult_))
+                    yield return group;
             }
             finally
             {
@@ -324,7 +325,8 @@ namespace Caltavex
             try
             {
                 impersonator_.Impersonate();
-                return Search_(usersSearchFilter_, USER_SEARCH_PROPERTIES, UserFromResult_);
+                foreach (DirectoryObject user in Search_(usersSearchFilter_, USER_SEARCH_PROPERTIES, UserFromResult_))
+                    yield return user;
             }
             finally
             {
@@ -340,7 +342,8 @@ namespace Caltavex
             try
             {
                 impersonator_.Impersonate();
-                return Search_(computersSearchFilter_, COMPUTER_SEARCH_PROPERTIES, ComputerFromResult_);
+                foreach (DirectoryObject computer in Search_(computersSearchFilter_, COMPUTER_SEARCH_PROPERTIES, ComputerFromResult_))
+                    yield return computer;
             }
             finally
             {
