@@ -352,8 +352,8 @@ namespace Caltavex
                 if (contextPredicate.ContextParameter == "Channel")
                 {
                     // Only the first value of a Channel context predicate is taken. A second rule
-                    // naming the same channel id makes Dictionary.Add throw.
-                    channels.Add(contextPredicate.Values[0].Id, contextPredicate.Values[0].Value);
+                    // naming the same channel id reuses the existing entry.
+                    channels[contextPredicate.Values[0].Id] = contextPredicate.Values[0].Value;
                 }
             }
 
