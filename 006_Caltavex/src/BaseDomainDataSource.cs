@@ -272,8 +272,9 @@ namespace Caltavex
 					else
 					{
 						where = PredicateUtils.CombinePredicates(builder, BinOperators.And, new IPredicate[] {
-								PredicateUtils.CreateInSetPredicate(builder, "Name", com),
-								PredicateUtils.CreateInSetPredicate(builder, "DN", dns),
+								builder.BinaryPred(BinOperators.Or,
+									PredicateUtils.CreateInSetPredicate(builder, "Name", com),
+									PredicateUtils.CreateInSetPredicate(builder, "DN", dns)),
 								WhereNotUnserved_(builder) });
 					}
 					// Must run before the update below for the same reason: once EndpointStatus is
@@ -755,7 +756,7 @@ namespace Caltavex
         protected IPredicate WhereUserIds_(IQueryBuilder builder, IList userIds)
         {
 			return builder.BinaryPred(
-				BinOperators.Equals,
+				BinOperators.In,
 				builder.ColumnName("UserId"),
 				builder.Set(ConvertToValues_(builder, userIds))
 			);
