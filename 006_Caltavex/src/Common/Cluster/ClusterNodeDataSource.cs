@@ -198,13 +198,15 @@ namespace Caltavex.Common.Cluster
             string serverName,
             ClusterNodeRole nodeRole)
         {
-            // Returns true when any row matches the name and role.
+            // Returns true when any active row matches the name and role.
             return dbMgrFactory_.ExecuteDBMethod(
                 (dbManager, builder) =>
                     {
                         ISelect sel = builder.Select(builder.AllColumns,
                                                      fromNodes_,
-                                                     GetServerNamePredicate_(serverName, nodeRole, builder));
+                                                     builder.BinaryPred(BinOperators.and,
+                                                                        GetServerNamePredicate_(serverName, nodeRole, builder),
+                                                                        GetActivePredicate_(builder)));
                         using (DataTable activeNodes = dbManager.Select(sel))
                         {
                             return activeNodes.Rows.Count != 0;
