@@ -5,6 +5,7 @@ namespace Caltavex.Common.Cluster{
     /// <summary>
     /// Exception that is thrown when a the required node is not available in the cluster
     /// </summary>
+    [Serializable]
     public class NodeNotFoundException:System.ApplicationException{
         private readonly ClusterNodeRole serverRole_;
         private readonly string serverName_=String.Empty;
@@ -24,7 +25,7 @@ namespace Caltavex.Common.Cluster{
         
 
 #region ISerializable impl
-        public NodeNotFoundException(SerializationInfo info,StreamingContext context)
+        public NodeNotFoundException(SerializationInfo info,StreamingContext context):base(info,context)
 
         {
             // Reads the same keys GetObjectData writes; a stream without them throws
@@ -35,6 +36,7 @@ namespace Caltavex.Common.Cluster{
         
         public override void GetObjectData ( SerializationInfo info, StreamingContext context )
         {
+            base.GetObjectData(info,context);
             info.AddValue(SERVER_NAME,serverName_);
             info.AddValue(SERVER_ROLE,serverRole_);
         }
