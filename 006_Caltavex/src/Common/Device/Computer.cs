@@ -71,9 +71,10 @@ namespace Caltavex.Common.Device
                 computer._userName = _GetStringAttribute(xr, Computer.XmlNames.USER);
                 computer._status =  _GetStringAttribute(xr, Computer.XmlNames.STATUS);
                 // Move past the start element to the first child.
+                bool empty = xr.IsEmptyElement;
                 bool success = xr.Read();
 
-                while (success && !_IsEndTag(xr))
+                while (!empty && success && !_IsEndTag(xr))
                 {   // not ending with a close TAG
                     try
                     {
@@ -83,9 +84,9 @@ namespace Caltavex.Common.Device
                     catch (Exception) { success = xr.Read(); }
                 }
 
-                ended = _IsEndTag(xr);
+                ended = empty || _IsEndTag(xr);
                 // Advances past the end tag so the caller's loop continues with the next sibling.
-                xr.Read();
+                if (!empty) xr.Read();
             }
             catch (XmlException xe)
             {
