@@ -594,10 +594,11 @@ namespace Caltavex.Common.Device
 			//assuming that the reader is positioned on a start tag
 			//advance to the text element (we assume the xml is well formed) or end tag to complete the element
 			string current = xr.Name;
+			bool hasContent = XmlNodeType.Element == xr.NodeType && !xr.IsEmptyElement;
 			xr.Read();
 			if (XmlNodeType.Text != xr.NodeType)
 			{
-				if (XmlNodeType.EndElement == xr.NodeType)
+				if (hasContent && XmlNodeType.EndElement == xr.NodeType)
 				{
 					xr.Read();
 				}
