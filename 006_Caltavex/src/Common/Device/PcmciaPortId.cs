@@ -347,7 +347,7 @@ namespace Caltavex.Common.Device
     }
 
     /// <summary>
-    /// Always formats as 32-bit, even when the id was parsed as 16-bit.
+    /// Formats in the form of the port the id was parsed as.
     /// </summary>
     internal static void GetInstanceIdProperties(string deviceId, out string id, out ComparisonOperator compOp, out IdTypes compareWith)
     {
@@ -359,7 +359,7 @@ namespace Caltavex.Common.Device
       string subsys;
 
       port = PcmciaExtract(deviceId, out vendor, out model, out revision, out sn, out subsys);
-      id = PcmciaFormatId(RestrictedPort.Pcmcia32, vendor, model, subsys, revision, sn);
+      id = PcmciaFormatId(port, vendor, model, subsys, revision, sn);
 
       compOp = ComparisonOperator.Equality;
       compareWith = IdTypes.DeviceInstanceId;
