@@ -41,10 +41,10 @@ namespace Caltavex.Common.Events.Inspector
                 // value from an earlier item must not carry over.
                 assembly = null;
                 //write value attribute
-                XmlUtils.SetAttributeValue(item, DictionaryXml.VALUE_ATTR, ReflectionUtils.ToString(kv.Value, ref assembly), false);
+                XmlUtils.SetAttributeValue(item, DictionaryXml.VALUE_ATTR, kv.Value == null ? null : ReflectionUtils.ToString(kv.Value, ref assembly), false);
 
                 //write type attributer
-                XmlUtils.SetAttributeValue(item, DictionaryXml.TYPE_ATTR, kv.Value.GetType().FullName, false);
+                XmlUtils.SetAttributeValue(item, DictionaryXml.TYPE_ATTR, kv.Value == null ? null : kv.Value.GetType().FullName, false);
 
                 //write assembly attribute
                 XmlUtils.SetAttributeValue(item, DictionaryXml.ASSEMBLY_ATTR, assembly, false);
@@ -98,7 +98,7 @@ namespace Caltavex.Common.Events.Inspector
                     val = XmlUtils.GetAttributeValue(node, DictionaryXml.VALUE_ATTR, true);
                     assembly = XmlUtils.GetAttributeValue(node, DictionaryXml.ASSEMBLY_ATTR, true);
 
-                    obj = ReflectionUtils.GetTypedObject(val, typeName, assembly);
+                    obj = typeName.Length == 0 ? null : ReflectionUtils.GetTypedObject(val, typeName, assembly);
 
                     // A duplicate key makes Add throw, which is reported as FormatException.
                     dic.Add(key, obj);
