@@ -69,8 +69,11 @@ namespace Caltavex.Common.Events.Inspector
                     sb.Append(l + ",");
                 }
                 // Drops the trailing comma, e.g. locations 4 and 17 give "4,17". With no locations
-                // the builder is empty and this Remove throws.
-                sb.Remove(sb.Length - 1, 1);
+                // the builder is empty and nothing is removed.
+                if (sb.Length > 0)
+                {
+                    sb.Remove(sb.Length - 1, 1);
+                }
 
                 ele.SetAttributeValue(Xml.LOCATION_ATTR, sb.ToString());
             }
@@ -115,7 +118,7 @@ namespace Caltavex.Common.Events.Inspector
                 obj._locations = new List<int>();
                 // Parses the comma list written by ToXml; "-1" from a lexem-less item yields a
                 // single location of -1.
-                string[] list = piece.Split(new char[] { ',' });
+                string[] list = piece.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in list)
                 {
                     obj._locations.Add(int.Parse(str));
