@@ -51,6 +51,7 @@ namespace Caltavex.Common.Events {
         /// </summary>
         public PoliciesManager(string xmlString) {
             _document = new XmlDocument();
+            _PoliciesByBodies = new Dictionary<string, IDictionary<string, PolicyInformation>>();
             _document.LoadXml(xmlString);
             _rootElement = _document[XML.TAG];
         }
@@ -80,6 +81,10 @@ namespace Caltavex.Common.Events {
             XmlElement documentBodyNode, policyNode;
 
             foreach( string body in _PoliciesByBodies.Keys) {
+                XmlNode oldBodyNode = _GetBody(body);
+                if( oldBodyNode != null) {
+                    oldBodyNode.ParentNode.RemoveChild(oldBodyNode);
+                }
                 documentBodyNode = _document.CreateElement(XML.BODY);
                 XmlUtils.SetAttributeValue(documentBodyNode, XML.TYPE, body);
                 foreach( PolicyInformation policy in 
