@@ -64,6 +64,8 @@ namespace Caltavex.Common.Events
 		{						
 			// The first Read moves past the wrapper element that holds QueryFields.
 			reader.Read();
+			reader.MoveToContent();
+			bool queryFieldsEmpty = reader.IsEmptyElement;
 			reader.ReadStartElement(QUERY_FIELDS_TAG);
             // Each item must hold key then value in that order; an unknown key name makes
             // Enum.Parse throw.
@@ -81,6 +83,8 @@ namespace Caltavex.Common.Events
 			}
 
 			reader.ReadEndElement();
+			if (!queryFieldsEmpty)
+				reader.ReadEndElement();
 		}
 
 		public void WriteXml(XmlWriter writer)
