@@ -42,7 +42,7 @@ namespace Caltavex.Common.InspectorEntities
         {
             info.AddValue("RawBytes", bytes_);
             info.AddValue("Context", context_);
-            info.AddValue("string", text_);
+            info.AddValue("string", GetText());
         }
 
         #endregion ISerializable Members
