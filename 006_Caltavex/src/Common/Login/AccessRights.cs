@@ -118,9 +118,9 @@ namespace Caltavex.Common.Login
 
 		public bool HasRights(string resourceName, Rights rights)
 		{
-			// True if any one of the requested bits is present, not all of them; an unknown
-			// resource gives 0 and so false.
-			return ((_GetRights(resourceName) & rights) != 0);
+			// True only if all of the requested bits are present; an unknown resource gives 0
+			// and so false for any non-empty request.
+			return ((_GetRights(resourceName) & rights) == rights);
 		}
 
 		public void AddRights(string resourceName, Rights rights)
