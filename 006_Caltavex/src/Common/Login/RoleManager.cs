@@ -138,7 +138,7 @@ namespace Caltavex.Common.Login
 		{
             lock (_lock)
             {
-                if (_GetRoleElement(roleName, false) != null)
+                if ((_GetRoleElement(roleName, false) != null) || (_GetRoleElement(XmlUtils.XmlEscape(roleName), false) != null))
                 {
                     throw new InvalidOperationException(string.Format("role '{0}' already exists", roleName));
                 }
