@@ -126,8 +126,8 @@ namespace Caltavex.Common.Mail
 		public void SetSender(MailSender sender)
 		{
 			MailSender existing = GetSender(sender.From);
-			// AddSender also sets RefCount to 0, so the carried-over count is overwritten before
-			// the new element is built.
+			// AddSender also sets RefCount to 0, so the carried-over count is written back after
+			// the new element is added.
 			sender.RefCount = 0;
 			if (existing != null)
 			{
@@ -136,6 +136,11 @@ namespace Caltavex.Common.Mail
 			}
 
 			AddSender(sender);
+			if (existing != null)
+			{
+				sender.RefCount = existing.RefCount;
+				_WriteSender(sender);
+			}
 		}
 
 		public MailSender GetSender(string from)
@@ -157,9 +162,10 @@ namespace Caltavex.Common.Mail
 				throw new SOperationAbortedException(Errors.ERR_AS_INVALID_MAIL_SENDER, _ADDRESS_NOT_FOUND_ERROR, from);
 			}
 
-			// Changes the count on an object parsed from the XML; the stored element is not
+			// Changes the count on an object parsed from the XML; the stored element is then
 			// written back here.
 			sender.RefCount++;
+			_WriteSender(sender);
 		}
 
 		public void SenderUnselected(string from)
@@ -176,6 +182,7 @@ namespace Caltavex.Common.Mail
 			{
 				sender.RefCount = 0;
 			}
+			_WriteSender(sender);
 		}
 
 		public int GetSenderRefCount(string from)
@@ -198,6 +205,16 @@ namespace Caltavex.Common.Mail
 		public override string ToString()
 		{
 			return XmlUtils.ToString(ToXml().DocumentElement, true);
+		}
+
+		private void _WriteSender(MailSender sender)
+		{
+			XmlElement senderElem = _GetSenderElement(sender.From, false);
+			XmlNode senderNode = sender.ToXml().FirstChild;
+			foreach (XmlAttribute attr in senderNode.Attributes)
+			{
+				XmlUtils.SetAttributeValue(senderElem, attr.Name, attr.Value, false);
+			}
 		}
 
 		private void _RemoveSender(string from)
