@@ -91,14 +91,14 @@ namespace Caltavex.Common.Policy
 		#region IEnumerable Members
 
 		/// <summary>
-		/// Returns null rather than an empty enumerator when no hit was ever added, so a foreach
-		/// over this object throws in that case.
+		/// Returns an empty enumerator when no hit was ever added, so a foreach
+		/// over this object yields nothing in that case.
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
 			if (_hits == null)
 			{
-				return null;
+				return new object[0].GetEnumerator();
 			}
 			return _hits.Keys.GetEnumerator();
 		}
