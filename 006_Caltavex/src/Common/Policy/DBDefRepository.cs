@@ -138,9 +138,9 @@ namespace Caltavex.Common.Policy
                     //The def items is inserted later
                     DefModifications mod = def.ModificationsDescriptor;
                     // The descriptor is detached before ToString(true) so that pending
-                    // modifications are not serialized into the metadata column. It is not
-                    // reattached afterwards, so a second SaveDef of the same object only rewrites
-                    // the definition row.
+                    // modifications are not serialized into the metadata column. It is reattached
+                    // once the insert is built and cleared only after a successful commit, so a
+                    // failed save keeps its pending modifications.
                     def.ModificationsDescriptor = null;
                     // Column order must match allDefinitionsColumns_: Id, Revision, Metadata,
                     // Name, Feature. The feature column always starts empty here.
@@ -151,6 +151,7 @@ namespace Caltavex.Common.Policy
                         qb.Value(def.ToString(true)),
                         qb.Value(def.Name),
                         qb.Value("") });
+                    def.ModificationsDescriptor = mod;
                     dbManager.Insert(defInsert);
 
                     //Delete/Insert the definition items.
@@ -201,6 +202,7 @@ namespace Caltavex.Common.Policy
                     // Commit is reached only after every statement has succeeded. Any exception
                     // inside rolls back the definition replacement together with the item changes.
                     dbManager.Commit();
+                    def.ModificationsDescriptor = null;
                     return;
                 }
                 catch(Exception)
