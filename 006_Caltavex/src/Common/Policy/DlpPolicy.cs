@@ -243,7 +243,7 @@ namespace Caltavex.Common.Policy
 		/// The XML is cloned, so the copy never shares nodes with the source. The clone still goes
 		/// through HandleVersionMismatch_, which overwrites its revision.
 		/// </summary>
-		private DlpPolicy(DlpPolicy policy, Object id, UInt32 revision) : this((XmlDocument)policy.policyXml_.Clone(), id, policy.BuiltIn)
+		private DlpPolicy(DlpPolicy policy, Object id, UInt32 revision) : this((XmlDocument)policy.ToXml(false).Clone(), id, policy.BuiltIn)
 		{
 			// Overrides the revision that came from the cloned metadata.
 			XmlUtils.SetAttributeValue(metadataElement_, Xml.ATTR_REVISION, revision.ToString(), false);
@@ -1066,7 +1066,7 @@ namespace Caltavex.Common.Policy
 		{
 			// Goes through the XmlDocument constructor, so readOnly_ and filtered_ are reset to
 			// false. isValid_ is copied explicitly.
-			DlpPolicy result = CreatePolicy((XmlDocument)policyXml_.Clone(), id, builtin_);
+			DlpPolicy result = CreatePolicy((XmlDocument)ToXml(false).Clone(), id, builtin_);
 			result.isValid_ = IsValid;
 			CopyAssociations_(result, this);
 			return result;
