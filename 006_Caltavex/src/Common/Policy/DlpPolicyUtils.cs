@@ -512,7 +512,7 @@ namespace Caltavex.Common.Policy
                     if (PredicateTypes.Context == node.Type)
                     {
                         ContextPredicate channelPred = node as ContextPredicate;
-                        if (channelPred.Values == null || channelPred.Values.Count == 0 || CompareIds(channelPred.ParameterValuesDefinition.Id, ReservedDefinitions.ApplicationGroupsRepository))
+                        if (channelPred.ContextParameter != "Channel" || channelPred.Values == null || channelPred.Values.Count == 0 || CompareIds(channelPred.ParameterValuesDefinition.Id, ReservedDefinitions.ApplicationGroupsRepository))
                         {
                             continue;
                         }
@@ -560,6 +560,10 @@ namespace Caltavex.Common.Policy
                 }
             }
 
+            if (def == null)
+            {
+                return new List<DefItemRef>();
+            }
             bool hasMoreChunks;
             uint defRevision;
             PolicyDefinition definitionNode;
@@ -981,10 +985,9 @@ namespace Caltavex.Common.Policy
                 XmlElement newPropertyNode = doc.CreateElement("property");
                 newPropertyNode.SetAttributeValue("name", propertyName);
                 newPropertyNode.SetAttributeValue("vendorXPath", propertyXPath);
-                // A new value is set through InnerXml and parsed as markup, while an existing
-                // value is set through InnerText and escaped. The same string can therefore be
-                // stored differently on the two paths.
-                newPropertyNode.InnerXml = propertyValue;
+                // A new value is set through InnerText and escaped, the same as an existing
+                // value, so the same string is stored identically on both paths.
+                newPropertyNode.InnerText = propertyValue;
                 doc.DocumentElement.AppendChild(newPropertyNode);
             }
 
