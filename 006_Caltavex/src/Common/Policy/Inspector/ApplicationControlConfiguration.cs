@@ -146,7 +146,7 @@ namespace Caltavex.Common.Policy.Inspector
 			if (appNode.InnerXml.Contains(RelativePathIdentifier))
 			{
 				// Replacement is upper-cased, matching the upper-cased special folders.
-				appNode.InnerXml = appNode.InnerXml.Replace(RelativePathIdentifier, relativePath.ToUpper());
+				appNode.InnerXml = appNode.InnerXml.Replace(RelativePathIdentifier, System.Security.SecurityElement.Escape(relativePath.ToUpper()));
 			}
 			return appNode;
 		}
