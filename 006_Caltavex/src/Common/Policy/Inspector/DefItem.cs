@@ -376,13 +376,6 @@ namespace Caltavex.Common.Policy.Inspector
             // Keep track whether builtin or not
             XmlUtils.SetAttributeValue(itemNode, Xml.ATTR_BUILTIN, builtin_.ToString(), false);
 
-            // ToXml already appends childrenStr_, so a non-empty children string appears twice in
-            // the exported element.
-            if (childrenStr_ != null && childrenStr_.Length > 0)
-            {
-                itemNode.InnerXml += childrenStr_;
-            }
-
             return XmlUtils.ToString(itemNode, false);
 		}
 
