@@ -56,9 +56,9 @@ namespace Caltavex.Common.Policy.Inspector
 			{
 				get
 				{
-					// Int64.Parse throws on a null or non-numeric attribute, unlike the Convert
+					// Convert.ToInt64 returns 0 for a null attribute, like the Convert
 					// calls used by the other getters.
-					return Int64.Parse(GetAttribute_(DiscoveryXmlAttributes.LOG_LIMIT));
+					return Convert.ToInt64(GetAttribute_(DiscoveryXmlAttributes.LOG_LIMIT));
 				}
 				set
 				{
