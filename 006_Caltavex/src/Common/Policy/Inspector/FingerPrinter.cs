@@ -113,6 +113,7 @@ namespace Caltavex.Common.Policy.Inspector
             LinkedList<LinkedList<string>> listOfListOfWords = new LinkedList<LinkedList<string>>();
             int paragraphCount = 0;
             int sentenceCount = 0;
+            LinkedList<int> sentencesInParagraphs = new LinkedList<int>();
             int wordCount = 0;
             if (config_.Unit == FingerPrintUnit.Sentence)
             {
@@ -121,6 +122,7 @@ namespace Caltavex.Common.Policy.Inspector
                     // One list collects the words of every kept sentence in this paragraph, so the
                     // paragraph is the unit later removed from the window.
                     LinkedList<string> sentenceWordsList = new LinkedList<string>();
+                    int sentencesInParagraph = 0;
                     // Regex.Split also returns the text of captured groups, so parts that match
                     // the delimiter itself are skipped along with empty parts.
                     if (!paragraphDelimeter.IsMatch(p) && p.Length > 0)
@@ -151,10 +153,12 @@ namespace Caltavex.Common.Policy.Inspector
                                 else
                                 {
                                     sentenceCount++;
+                                    sentencesInParagraph++;
                                 }
                             }
                         }
                         listOfListOfWords.AddLast(sentenceWordsList);
+                        sentencesInParagraphs.AddLast(sentencesInParagraph);
                         // A window is emitted only at the end of a paragraph, so a paragraph
                         // holding several sentences can reach or pass NumberOfUnits in one step.
                         while (sentenceCount >= config_.NumberOfUnits)
@@ -163,8 +167,9 @@ namespace Caltavex.Common.Policy.Inspector
                             for (int i = 0; i < config_.StepSizeInRoundToUnits && listOfListOfWords.Count > 0; i++)
                             {
                                 listOfListOfWords.RemoveFirst();
+                                sentenceCount -= sentencesInParagraphs.First.Value;
+                                sentencesInParagraphs.RemoveFirst();
                             }
-                            sentenceCount -= config_.StepSizeInRoundToUnits;
                         }
                     }
                 }
