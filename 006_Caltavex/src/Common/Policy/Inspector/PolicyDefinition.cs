@@ -235,6 +235,7 @@ namespace Caltavex.Common.Policy.Inspector
             // New definitions default to full download, matching the "true" default used when the
             // attribute is absent from XML.
             fullDownloadHint_ = true;
+            additionalAttributes_ = new Dictionary<string, string>();
         }
 
         /// <summary>
@@ -991,8 +992,8 @@ namespace Caltavex.Common.Policy.Inspector
             // Names are trimmed and lower-cased, so " Owner " and "owner" refer to the same entry.
             string attrName = attributeName.Trim().ToLower();
             ArgumentGuard.NotNullOrEmpty(attrName, "attributeName");
-            // Attributes read from XML are stored under their original case, so a mixed-case name
-            // from XML will not be found by this lower-cased lookup.
+            // Attributes read from XML are stored under lower-cased names, so this lower-cased
+            // lookup matches them.
             if (additionalAttributes_.ContainsKey(attrName))
             {
                 return additionalAttributes_[attrName];
@@ -1095,7 +1096,7 @@ namespace Caltavex.Common.Policy.Inspector
 
             foreach (object attrName in attrsMap.Keys)
             {
-                this.additionalAttributes_.Add(attrName.ToString(), attrsMap[attrName].ToString());
+                this.additionalAttributes_[attrName.ToString().ToLower()] = attrsMap[attrName].ToString();
             }
         }
 
