@@ -75,9 +75,9 @@ namespace Caltavex.Common.Policy.Inspector
 			}
 		}
 
-		public SettingsPolicyBody(SettingsPolicyBody other)
+		public SettingsPolicyBody(SettingsPolicyBody other) : this(other.ToString())
 		{
-			config_ = new ReadWriteMemoryConfiguration(other.config_);
+			config_ = new ReadWriteMemoryConfiguration(other.Config_);
 		}
 
 		public override BasePolicyBody Clone()
