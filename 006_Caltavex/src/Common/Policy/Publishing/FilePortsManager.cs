@@ -47,12 +47,15 @@ namespace Caltavex.Common.Policy.Publishing
 				// if the policy was added first, the port allow policy will override it from the use policy).
 				return;
 
-			// Removes the entire FTC list, not only this raw port, so other raw ports grouped
-			// under FTC are lost as well.
+			// Removes only this raw port from FTC; other raw ports grouped under FTC are kept.
 			if (port == FileStoragePorts.Allow && list.ContainsKey(FileStoragePorts.FTC) && list[FileStoragePorts.FTC].Contains(rawPort))
+			{
 				//If someone already added the port as third party only, the port
 				// allow overrides it.
-				list.Remove(FileStoragePorts.FTC);
+				list[FileStoragePorts.FTC].RemoveAll(p => p.Equals(rawPort));
+				if (list[FileStoragePorts.FTC].Count == 0)
+					list.Remove(FileStoragePorts.FTC);
+			}
 
 			if (!list.ContainsKey(port))
 				list.Add(port, new List<RawPorts>());
@@ -77,11 +80,15 @@ namespace Caltavex.Common.Policy.Publishing
 				// if the policy was added first, the port allow policy will override it from the use policy).
 				return;
 
-			// Removes the whole FTC whitelist list for this access direction.
+			// Removes only this whitelist entry from FTC for this access direction.
 			if (port == FileStoragePorts.Allow && list.ContainsKey(FileStoragePorts.FTC) && list[FileStoragePorts.FTC].Contains(portWhitelist))
+			{
 				//If someone already added the port as third party only, the port
 				// allow overrides it.
-				list.Remove(FileStoragePorts.FTC);
+				list[FileStoragePorts.FTC].RemoveAll(w => w == portWhitelist);
+				if (list[FileStoragePorts.FTC].Count == 0)
+					list.Remove(FileStoragePorts.FTC);
+			}
 
 			if (!list.ContainsKey(port))
 				list.Add(port, new List<string>());
