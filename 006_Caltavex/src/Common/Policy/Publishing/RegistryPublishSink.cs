@@ -153,7 +153,7 @@ namespace Caltavex.Common.Policy.Publishing
 
 
 		/// <summary>
-		/// The key must be "BASE\sub\path"; only HKEY_LOCAL_MACHINE/HKLM and HKEY_USERS/HKCU base
+		/// The key must be "BASE\sub\path"; only HKEY_LOCAL_MACHINE/HKLM, HKEY_CURRENT_USER/HKCU and HKEY_USERS base
 		/// names are accepted, anything else aborts before any value is written.
 		/// </summary>
 		private void WritePolicies_(IConfiguration config, string key, byte[] payload, byte[] signature)
@@ -175,9 +175,13 @@ namespace Caltavex.Common.Policy.Publishing
 				{
 					rootKey = Registry.LocalMachine.CreateSubKey(subKey);
 				}
-				else if (baseKey == "HKEY_USERS" || baseKey == "HKCU")
+				else if (baseKey == "HKEY_CURRENT_USER" || baseKey == "HKCU")
 				{
-					// Both HKEY_USERS and the HKCU name open under Registry.Users, so the sub-key
+					rootKey = Registry.CurrentUser.CreateSubKey(subKey);
+				}
+				else if (baseKey == "HKEY_USERS")
+				{
+					// HKEY_USERS opens under Registry.Users, so the sub-key
 					// path is resolved relative to HKEY_USERS.
 					rootKey = Registry.Users.CreateSubKey(subKey);
 				}
