@@ -3320,9 +3320,7 @@ namespace Caltavex.Common.Policy.Publishing
             bool parsed = int.TryParse(portFlags, out portFlagValue);
             if (parsed == true)
             {
-                // The flag is removed by subtracting it, which assumes the bit is set. If it is
-                // not set, the value goes wrong.
-                usbPort.Attributes["portFlags"].Value = (portFlagValue - 65536).ToString(); //Remove BL whitelist flag
+                usbPort.Attributes["portFlags"].Value = (portFlagValue & ~65536).ToString(); //Remove BL whitelist flag
             }
 
             //mobile handling is now on the same port as Erik
@@ -3346,9 +3344,8 @@ namespace Caltavex.Common.Policy.Publishing
                 }
             }
 
-            // This returns the unmodified input string. The XML edits above are made on a parsed
-            // copy that is not serialized.
-            return agentPolicy;
+            // This returns the edited XML, serialized from the parsed copy.
+            return XmlUtils.ToString(agentPolicyRoot, true);
         }
 
         /// <summary>
