@@ -75,6 +75,7 @@ namespace Caltavex.Common.Policy {
         /// <returns>Technician object</returns>
         public static Technician FromXml(string technicianXmlFragment) {
             XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
             doc.LoadXml(technicianXmlFragment);
             return FromXml(doc.DocumentElement);
         }
