@@ -151,8 +151,8 @@ namespace Caltavex.Common.Reporting
 			try
 			{
 				// The ID type is stored as a full type name; Type.GetType returns null for types
-				// outside this assembly and mscorlib unless the name is assembly-qualified.
-				id_ = info.GetValue("_id", System.Type.GetType((string)info.GetValue("_idType", typeof(string))));
+				// outside this assembly and mscorlib, in which case the ID is read as object.
+				id_ = info.GetValue("_id", System.Type.GetType((string)info.GetValue("_idType", typeof(string))) ?? typeof(object));
 			}
 			catch (SerializationException)
 			{
