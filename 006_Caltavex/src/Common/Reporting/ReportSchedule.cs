@@ -487,9 +487,9 @@ namespace Caltavex.Common.Reporting
 				return;
 			}
 
-			// Split keeps empty entries, so a trailing separator as written by GetAddressees adds
-			// an addressee with an empty address.
-			string[] addr = to.Split(separator);
+			// Empty entries are dropped, so a trailing separator as written by GetAddressees adds
+			// no addressee.
+			string[] addr = to.Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries);
 			this.SetAddressees(addr);
 		}
 
