@@ -9,10 +9,11 @@ namespace Caltavex.Common.Secrets
 	public static class SecretUtils
 	{
 		/// <summary>
-		/// Neither pattern is anchored, so any string containing 9 (or 8) hex digits in a row
-		/// matches, and longer input passes the check.
+		/// The validation pattern is anchored only at the start, so it needs 9 hex digits at the
+		/// beginning and longer input passes the check. The computation pattern is not anchored,
+		/// so any string containing 8 hex digits in a row matches.
 		/// </summary>
-		private static readonly Regex _VALIDATION_FORMAT = new Regex("[A-Fa-f0-9]{9}", RegexOptions.Compiled);
+		private static readonly Regex _VALIDATION_FORMAT = new Regex("^[A-Fa-f0-9]{9}", RegexOptions.Compiled);
 		private static readonly Regex _COMPUTATION_FORMAT = new Regex("[A-Fa-f0-9]{8}", RegexOptions.Compiled);
 		private const int _HEXADECIMAL_RADIX = 16;
 		private const int _BLOCK_LENGTH = 8;
