@@ -188,7 +188,7 @@ namespace Caltavex
 					builder.UnaryPred(UnOperators.Not, builder.ColumnName(DataColumns.AuthenticationToken))
 					);
 
-				IUpdateFromValues updateCommand = builder.UpdateFromValues(Tables.Computers.ToString(),
+				IUpdateFromValues updateCommand = builder.UpdateFromValues(Tables.Users.ToString(),
 					new IColumnAssignment[] { InitUserIdColumnAssignment_(builder) },
 					where);
 				return dbManager.Update(updateCommand);
@@ -883,6 +883,9 @@ namespace Caltavex
 			{
 				colAssignments.Add(builder.ColumnAssignment(DataColumns.LAST_LOGGED_ON_MACHINE, builder.Value(computerName)));
 			}
+
+			if (colAssignments.Count == 0)
+				return;
 
 			IUpdateFromValues updateCommand = builder.UpdateFromValues(Tables.Users.ToString(),
                 colAssignments, builder.BinaryPred(BinOperators.EqualTo,builder.ColumnName(DataColumns.NAME),builder.Value(userName)));
