@@ -3303,7 +3303,7 @@ namespace Caltavex
                 paths = new uint[0];
                 return;
             }
-            paths = new uint[table.Rows.Count + 1];
+            paths = new uint[table.Rows.Count];
             int index = 0;
             foreach (DataRow row in table.Rows)
             {
