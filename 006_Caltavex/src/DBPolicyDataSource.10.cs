@@ -158,7 +158,7 @@ namespace Caltavex
 					itm.AllowOnlyDirectDeletion = true;
 					// The new group's ID is stored as the item's Value. Later moves use that
 					// string as the target group ID.
-					itm.Value = this.GetNewApplicationGroupID_().ToString();
+					itm.Value = this.GetNewApplicationGroupID_(policiesDbManager).ToString();
 					itm = this.CommitItemTrees_(new DefItem[] { itm }, false, true, policiesDbManager)[0];
 					ApplicationGroup qry = new ApplicationGroup(itm);
 					// appIdsInGroup and exeIdsInGroup are dereferenced without a null check, so
@@ -195,12 +195,10 @@ namespace Caltavex
 			}
 		}
 
-		private UInt64 GetNewApplicationGroupID_()
+		private UInt64 GetNewApplicationGroupID_(DBManager policiesDbManager)
 		{
-			DBManager policiesDbManager = null;
 			try
 			{
-				policiesDbManager = this.dbMgrFactory_.AcquireConnectedDBManager();
 				IQueryBuilder builder = policiesDbManager.QueryBuilder;
 				// Only values below UNCATEGORIZED_APPS_GROUP_ID count toward the maximum, so new
 				// IDs are allocated beneath the uncategorized group's ID. For example, if the
@@ -220,11 +218,6 @@ namespace Caltavex
 				this.tracer_.Error(e, "GetNewApplicationGroupID_ failed");
 				throw SOperationAbortedException.FromException(e, Errors.AttemptedToModifyDataFromDbConflict);
 			}
-			finally
-			{
-				this.ReleaseDBManager_(policiesDbManager);
-			}
-
 		}
 
 		public void MoveApplicationsToGroup(IList<object> exeIds, IList<object> appIds, object targetGroupId)
