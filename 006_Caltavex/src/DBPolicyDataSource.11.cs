@@ -131,7 +131,7 @@ namespace Caltavex
 			}
 
 			insertCommands.Add(queryBuilder.InsertFromValues(APP_INFO_TABLE, insertColumns, values));
-			if (application[TableColumns.applicationid.ToString()] != null)
+			if (application[TableColumns.applicationid.ToString()] != null && application[TableColumns.applicationid.ToString()] != DBNull.Value)
 			{
 			    insertCommands.Add(AttachExeToApplication_(application[TableColumns.id.ToString()].ToString(), application[TableColumns.applicationid.ToString()].ToString(), policiesDbManager));
 			}
