@@ -321,22 +321,28 @@ namespace Caltavex
                             child.PrivateInfo =  EmbedEntryToPrivateField_(child.PrivateInfo, childEntry.ToString());
 
                             // wherever looks for real definition use startswith, dont use object.Equals
+                            PolicyDefinition matchedDefinition = null;
                             foreach (PolicyDefinition definition in definitionsList)
                             {
-                                // Matching is by prefix, not equality, because the copied
+                                // Matching falls back to prefix, not equality, because the copied
                                 // definition's name may differ from the exported one past its
-                                // start. The first definition whose name starts with the child's
-                                // old definition name wins. For example, with "Rules" and
-                                // "RulesExtra" both present, whichever comes first in
-                                // definitionsList is picked.
-                                if (definition.Name.StartsWith(child.Definition.Name))
+                                // start. A definition whose name equals the child's old definition
+                                // name is preferred; otherwise the first one whose name starts
+                                // with it is picked.
+                                if (definition.Name == child.Definition.Name)
                                 {
-                                    // The child is attached to at most one definition. If no name
-                                    // matches, it stays bound to its old definition object.
-                                    child.Definition = definition;
-                                    definition.ModificationsDescriptor.AddItem(child);
+                                    matchedDefinition = definition;
                                     break;
                                 }
+                                if (matchedDefinition == null && definition.Name.StartsWith(child.Definition.Name))
+                                    matchedDefinition = definition;
+                            }
+                            // The child is attached to at most one definition. If no name
+                            // matches, it stays bound to its old definition object.
+                            if (matchedDefinition != null)
+                            {
+                                child.Definition = matchedDefinition;
+                                matchedDefinition.ModificationsDescriptor.AddItem(child);
                             }
 
                             // A definition-parent row is fully handled above, so the item-parent
@@ -951,7 +957,6 @@ namespace Caltavex
                 policy = DlpPolicy.CreatePolicy(false, row[PoliciesTablesColumns.Id.ToString()],
                         Convert.ToUInt32(row[PoliciesTablesColumns.Revision.ToString()]),
                         Convert.ToBoolean(row[PoliciesTablesColumns.BuiltIn.ToString()]));
-                policiesDbManager.Rollback();
                 return policy;
             }
 
