@@ -163,10 +163,22 @@ namespace Caltavex
                             break;
                         }                        
                     }
-                    // oldToNewEntries is overwritten for each body with definitions, so after the
-                    // loop it holds only the mapping from the last such body. It stays null when
-                    // no body has definitions.
-                    IDictionary<string, PolicyDefinition> defs = CommitDefsOfTrees_(body.Definitions, release, force, policiesDbManager, policy.Id, importing, importSettingsMap, out oldToNewEntries);
+                    // oldToNewEntries collects the mappings of every body with definitions. It
+                    // stays null when no body has definitions.
+                    IDictionary<string, string> bodyOldToNewEntries;
+                    IDictionary<string, PolicyDefinition> defs = CommitDefsOfTrees_(body.Definitions, release, force, policiesDbManager, policy.Id, importing, importSettingsMap, out bodyOldToNewEntries);
+                    if (oldToNewEntries == null)
+                    {
+                        oldToNewEntries = bodyOldToNewEntries;
+                    }
+                    else if (bodyOldToNewEntries != null)
+                    {
+                        oldToNewEntries = new Dictionary<string, string>(oldToNewEntries);
+                        foreach (KeyValuePair<string, string> entry in bodyOldToNewEntries)
+                        {
+                            oldToNewEntries[entry.Key] = entry.Value;
+                        }
+                    }
                     // The keys are copied first because the loop below assigns into
                     // body.Definitions, and changing a dictionary while enumerating its Keys
                     // throws.
@@ -494,7 +506,7 @@ namespace Caltavex
                 if (data.Rows.Count == 0)
                 {
                     /// No Such policy found in the DB.
-                    tracer_.Warning("Could not find policy {0} ({1})", policyId);
+                    tracer_.Warning("Could not find policy {0}", policyId);
                     throw new SOperationAbortedException(Errors.ObjectNotFound, policyId);
                 }
 
