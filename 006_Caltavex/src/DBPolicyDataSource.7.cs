@@ -629,6 +629,11 @@ namespace Caltavex
                             // maximum. The next free id is then cached. If the maximum is 4 and
                             // there are two additions, they get 5 and 6, and 7 is stored.
                             itemMaxId = GetDefItemMaxId_(dbManager, defChild.Id);
+                            if (modifications == null)
+                            {
+                                definitions[defChild.Id] = new System.Collections.Generic.KeyValuePair<Caltavex.Common.Policy.Inspector.PolicyDefinition, ulong>(defChild, ++itemMaxId);
+                                continue;
+                            }
                             foreach (Caltavex.Common.Policy.Inspector.DefItem item in modifications.AddedItems)
                             {
                                 item.LastSaved = GetUniversalTime_();
