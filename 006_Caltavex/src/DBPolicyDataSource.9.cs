@@ -744,8 +744,8 @@ namespace Caltavex
 		}
 
 		/// <summary>
-		/// The count has no Archived condition, so the result is true whenever any row with this id
-		/// exists, archived or not.
+		/// The count only includes archived rows, so the result is true whenever an archived row
+		/// with this id exists.
 		/// </summary>
 		private bool IsPolicyIdArchived_(
 			object policyId,
@@ -757,7 +757,11 @@ namespace Caltavex
 				new IExpression[] {
 					builder.FuncCount(builder.ColumnName("*"))},
 				fromPolicies_,
-				GetIdPredicate_(builder, policyId),
+				PredicateUtils.CombinePredicates(
+					builder, 
+					GetIdPredicate_(builder, policyId), 
+					GetArchivedPredicate_(builder, true), 
+					BinOperators.And),
 				null, null));
 			if ((count == null) || (count.Equals(DBNull.Value)))
 			{
