@@ -601,11 +601,12 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// The manager is not released here, only its transaction is ended.
+        /// The transaction is ended and the manager is then released.
         /// </summary>
         public void EndPolicyTransaction(object transactionContext, bool commit) {
+            DBManager dbManager = null;
             try {
-                DBManager dbManager = ValidateTransactionState_(transactionContext);
+                dbManager = ValidateTransactionState_(transactionContext);
                 if (commit) {
                     dbManager.Commit();
                 } else {
@@ -615,6 +616,9 @@ namespace Caltavex
             catch (Exception e) {
                 tracer_.Error(e, "EndPolicyTransaction failed");
                 throw SOperationAbortedException.FromException(e, Errors.DataSourceError);
+            }
+            finally {
+                ReleaseDBManager_(dbManager);
             }
         }
 
