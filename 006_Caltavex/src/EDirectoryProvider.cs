@@ -168,11 +168,12 @@ namespace Caltavex
 			tracer_.Debug(">>> Getting all Groups");
 			try
 			{
-				// Search_ is an iterator, so this returns before any query runs. The finally
-				// disposes the impersonator and logs "Got" before the caller enumerates anything.
+				// Search_ is an iterator, so the query runs while the caller enumerates. The finally
+				// disposes the impersonator and logs "Got" once enumeration ends.
 				impersonator_.Impersonate();
-				return Search_(GROUP_SEARCH_FILTER,
-					GROUP_SEARCH_PROPERTIES, GroupFromResult_);
+				foreach (DirectoryObject obj in Search_(GROUP_SEARCH_FILTER,
+					GROUP_SEARCH_PROPERTIES, GroupFromResult_))
+					yield return obj;
 			}
 			finally
 			{
@@ -187,8 +188,9 @@ namespace Caltavex
 			try
 			{
 				impersonator_.Impersonate();
-				return Search_(USER_SEARCH_FILTER,
-					USER_SEARCH_PROPERTIES, UserFromResult_);
+				foreach (DirectoryObject obj in Search_(USER_SEARCH_FILTER,
+					USER_SEARCH_PROPERTIES, UserFromResult_))
+					yield return obj;
 			}
 			finally
 			{
@@ -203,8 +205,9 @@ namespace Caltavex
 			try
 			{
 				impersonator_.Impersonate();
-				return Search_(COMPUTER_SEARCH_FILTER,
-					COMPUTER_SEARCH_PROPERTIES, ComputerFromResult_);
+				foreach (DirectoryObject obj in Search_(COMPUTER_SEARCH_FILTER,
+					COMPUTER_SEARCH_PROPERTIES, ComputerFromResult_))
+					yield return obj;
 			}
 			finally
 			{
@@ -221,7 +224,7 @@ namespace Caltavex
 				impersonator_.Impersonate();
 				// The member value is cut back to start at the first "cn=", because a full DN may
 				// name a root this account cannot reach.
-				string filter = string.Format("(&(objectClass=Group)(member={0}))", GetPartialDn_(dn));
+				string filter = string.Format("(&(objectClass=Group)(member={0}))", GetPartialDn_(dn).Replace(@"\", @"\5c").Replace("(", @"\28").Replace(")", @"\29").Replace("*", @"\2a"));
 				using (DirectoryEntry root = GetRoot_())
 				using (DirectorySearcher searcher = new DirectorySearcher(root, filter, new string[] { "GUID" }, SearchScope.Subtree))
 				{
