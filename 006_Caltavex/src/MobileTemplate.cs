@@ -239,7 +239,10 @@ namespace Caltavex
             XmlNode valueNode = XmlUtils.GetChildElement(bodyTypeEle, Xml.Text, false);
             // Writes only the first child of the Text element; this matches parsing only when Text
             // has a single child, since parsing keeps the last child's text.
-            valueNode.ChildNodes[0].InnerText = subject_.Value;
+            if (valueNode.ChildNodes.Count == 0)
+                valueNode.InnerText = subject_.Value;
+            else
+                valueNode.ChildNodes[0].InnerText = subject_.Value;
         }	
 	}
 }
