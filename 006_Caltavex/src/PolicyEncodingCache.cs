@@ -125,13 +125,16 @@ namespace Caltavex
                 {
                     foreach (_PerRequestTypeCache perRequestTypeCache in _cache.Values)
                     {
-                        foreach (_PolicyCache policyCache in perRequestTypeCache.PolicyKeyToPolicyCache.Values)
+                        lock (perRequestTypeCache.PolicyKeyToPolicyCache)
                         {
-                            if (policyCache.SourcePolicies.Contains(policyId))
+                            foreach (_PolicyCache policyCache in perRequestTypeCache.PolicyKeyToPolicyCache.Values)
                             {
-                                lock (policyCache)
+                                if (policyCache.SourcePolicies != null && policyCache.SourcePolicies.Contains(policyId))
                                 {
-                                    policyCache.IsValid = false;
+                                    lock (policyCache)
+                                    {
+                                        policyCache.IsValid = false;
+                                    }
                                 }
                             }
                         }
