@@ -285,7 +285,6 @@ namespace Caltavex
 		{
 			// 1. create the id-to-policies cache:
 			//    a. create the cache by reading from the data source
-			idsToPoliciesCache_ = null;
 			PopulateIdsToPoliciesCache_();
 
 			//    b. if we've already created it, rely on its invalidator thread - otherwise, create a new one:
