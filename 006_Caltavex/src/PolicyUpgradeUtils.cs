@@ -1203,6 +1203,8 @@ namespace Caltavex
                 dataSecurityRule =
                     new Common.Policy.Inspector.DataSecurityRule(defItemRef.TargetItem);
                 dataSecurityRule.DataLabel = Common.Policy.DataLabeling.NotDefined;
+                defItemRef.TargetItem = dataSecurityRule.ToDefItem();
+                defItemRef.ToDefItem();
                 // Rules already in the edited list are not entered a second time.
                 if (!hasEdit)
                 {
@@ -1216,6 +1218,8 @@ namespace Caltavex
                 dataSecurityRule =
                     new Common.Policy.Inspector.DataSecurityRule(defItemRef.TargetItem);
                 dataSecurityRule.DataLabel = Common.Policy.DataLabeling.NotDefined;
+                defItemRef.TargetItem = dataSecurityRule.ToDefItem();
+                defItemRef.ToDefItem();
                 inspectorDefinition.ModificationsDescriptor.AddItem(ruleItem);
             }
             upgradedPolicy.SetBody(body, 9);
@@ -4140,7 +4144,7 @@ namespace Caltavex
                 // string.Replace inserts the attribute before every "/>" in the value, not only
                 // the first.
                 predItem.Value = predItem.Value.Replace(@"/>",
-                    string.Format("version=\"{0}\"/>", version));
+                    string.Format(" version=\"{0}\"/>", version));
             }
             else
             {
