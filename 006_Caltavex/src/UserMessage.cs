@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Runtime.Serialization;
 
 using Caltavex.Common.Agent.Interfaces;
 
@@ -100,6 +101,12 @@ namespace Caltavex
         public void SetHandled()
         {
             this.handledEvent_.Set();
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized( StreamingContext context )
+        {
+            this.handledEvent_ = new ManualResetEvent(false);
         }
     
         #endregion
