@@ -353,8 +353,8 @@ namespace Caltavex
 
 		public override int GetHashCode()
 		{
-			// The hash is fixed at construction. Identifiers added to a clone after loading are
-			// not folded in, so they can leave the clone's hash out of step with its Equals.
+			// The hash is computed at construction and updated when a clone's identification
+			// key is replaced, so it stays in step with Equals.
 			return hashcode_;
 		}
 
@@ -391,6 +391,12 @@ namespace Caltavex
 				// The XML identifier element is updated to match so that a reload keeps the new
 				// key. The template must already declare an identifier named by IdentificationKey,
 				// otherwise eleIdentification is null.
+				object oldKey;
+				if (newTemplate.identifiers_.TryGetValue(MessageContextItems.IdentificationKey, out oldKey))
+				{
+					newTemplate.hashcode_ ^= oldKey.GetHashCode();
+				}
+				newTemplate.hashcode_ ^= newKey.GetHashCode();
 				newTemplate.identifiers_[MessageContextItems.IdentificationKey] = newKey;
 				var eleIdentification = (XmlElement)newTemplate.config_.DocumentElement.SelectSingleNode
 					(
