@@ -195,7 +195,7 @@ namespace Caltavex
 			// The item must be stored as a double; an unboxing cast throws for any other type or
 			// for null.
 			config.QueryTimeLimit = TimeSpan.FromSeconds((double)configResource["LdapQueryTimeLimitInSeconds"]);
-            config.DomainControllerHostNames = configResource.HasItem("domainControllerHostName") ? config["domainControllerHostName"] : null;
+            config.DomainControllerHostNames = configResource.HasItem("domainControllerHostName") ? configResource["domainControllerHostName"] as string : null;
 
             DirectoryProviderFactory.SetDirectoryProviderConfig(config);
         }
