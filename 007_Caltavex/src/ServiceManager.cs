@@ -184,7 +184,8 @@ namespace Caltavex
                         if (storedComputerName != "")
 	                    {
                             // Stored may be just without domain 
-		                    if (!currentComputerName.Contains(".") || !storedComputerName.Contains("."))
+		                    if (!(!storedComputerName.Contains(".") && currentComputerName.StartsWith(storedComputerName + ".", StringComparison.Ordinal))
+		                        && !(!currentComputerName.Contains(".") && storedComputerName.StartsWith(currentComputerName + ".", StringComparison.Ordinal)))
 		                    {
 		                        tracer.Info("Previous machine name ='{0}', Current='{1}' - sending rename event.", storedComputerName, currentComputerName);
                                 Event machineChangedComputerNameEvent = new Event(Event.Ids.MachineChangedComputerName, Event.Scopes.SingleClientMachine);
