@@ -172,11 +172,14 @@ namespace Caltavex {
 
             // Save the result to the service config and notify our serviceConfig_ that there are changes
             serviceConfig_.AcquireModificationLock();
-            // Items are added and the body is stored under one lock so readers never see a partial
-            // update.
-            serviceConfig_.AddAllItems(settings.ToConfig());
-            serviceConfig_["globalPolicyBody"] = settings.ToString();
-            serviceConfig_.ReleaseModificationLock();
+            try {
+                // Items are added and the body is stored under one lock so readers never see a partial
+                // update.
+                serviceConfig_.AddAllItems(settings.ToConfig());
+                serviceConfig_["globalPolicyBody"] = settings.ToString();
+            } finally {
+                serviceConfig_.ReleaseModificationLock();
+            }
 
             state_.EffectivePolicies = AgentUtils.GetEffectivePolicyList(
                 policies,
