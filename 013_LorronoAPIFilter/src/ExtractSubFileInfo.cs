@@ -1007,7 +1007,6 @@ namespace Lorrono.API.Filter
                 m_outputIsStream = true;
                 
                 m_filePath = null;
-                m_extractDir= null;
             }
         }
 
