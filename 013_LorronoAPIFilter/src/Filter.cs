@@ -301,10 +301,17 @@ namespace Lorrono.API.Filter
 						input.Seek( 0, SeekOrigin.Begin );
 					}
 
-					// A single Read call can return fewer bytes than asked for, and readCnt is not
-					// checked, so the buffer tail may stay zero-filled while m_inputDataLength
-					// still reports the full length.
-					int readCnt = input.Read( m_inputData, 0, ( int ) input.Length );
+					// A single Read call can return fewer bytes than asked for, so Read is repeated
+					// until the buffer is full or the stream ends, and m_inputDataLength reports
+					// the bytes actually read.
+					int readCnt = 0;
+					int lastRead;
+					while ( readCnt < m_inputDataLength
+					       && ( lastRead = input.Read( m_inputData, readCnt, m_inputDataLength - readCnt ) ) > 0 )
+					{
+						readCnt += lastRead;
+					}
+					m_inputDataLength = readCnt;
 				}
 
 				// Stream and file input exclude each other; switching the source also drops the
@@ -569,12 +576,13 @@ namespace Lorrono.API.Filter
 				throw new FilterException ( "Filter Error: Input source not set. You can use SetInputSource first, or use other filter utility methods." );
 			}
 			
-			// Unlike FilterTo, this path does not free outputByte after copying it.
+			// As in FilterTo, outputByte is freed after copying it.
 			if ( IntPtr.Zero != outputByte 
 			    && 0 < m_outputDataLength ) 
 			{
 				tmpByte = new byte [ m_outputDataLength ];
 				Marshal.Copy( outputByte, tmpByte, 0, m_outputDataLength );
+				FilterFreeMemory ( outputByte );
 			}
 			
 			return tmpByte;
