@@ -40,6 +40,7 @@ namespace Caltavex
         private ApplicationControlConfiguration appControlConfig_;
         private object processMappingLock_ = new object();
         private Dictionary<string, ApplicationInfo> applicationCache_;
+        private object applicationCacheLock_ = new object();
         private IAppWhiteListProvider whitelistProvider_;
 
         public ApplicationManager(IConfiguration serviceConfig)
@@ -137,8 +138,11 @@ namespace Caltavex
                     tracer_.Info("appId = " + appId);
                     // These maps are filled only for monitored processes. HandleProcessExit and
                     // HandleAppLaunchFileAccess act only on ids found here.
-                    appIds_[procId] = appId;
-                    exeHashes_[procId] = exeHash;
+                    lock (processMappingLock_)
+                    {
+                        appIds_[procId] = appId;
+                        exeHashes_[procId] = exeHash;
+                    }
                     string userId = (string)serviceConfig_["UserId"];
                     string whitelist = whitelistProvider_.GetWhiteList(appId, userId);
                     // A null whitelist means no list exists yet for this appId and user. Recording
@@ -174,18 +178,17 @@ namespace Caltavex
         {
             int pId = Convert.ToInt32(context["ProcessIdInt32"][0]);
             tracer_.Info("process " + pId + " exited");
-            if (appIds_.ContainsKey(pId))
+            lock (processMappingLock_)
             {
-                // Recording ends with the appId stored at launch, before the id is forgotten.
-                whitelistProvider_.EndRecording(appIds_[pId], pId.ToString(), (string)serviceConfig_["UserId"]);
-                // Removal from appIds_ takes the same lock that HandleAppLaunchFileAccess holds
-                // while reading it.
-                lock (processMappingLock_)
+                if (appIds_.ContainsKey(pId))
                 {
+                    // Recording ends with the appId stored at launch, before the id is forgotten.
+                    whitelistProvider_.EndRecording(appIds_[pId], pId.ToString(), (string)serviceConfig_["UserId"]);
+                    // Removal from appIds_ takes the same lock that HandleAppLaunchFileAccess holds
+                    // while reading it.
                     appIds_.Remove(pId);
+                    exeHashes_.Remove(pId);
                 }
-
-                exeHashes_.Remove(pId);
             }
         }
 
@@ -231,11 +234,11 @@ namespace Caltavex
             string uniqueName = ApplicationInfo.GetUniqueName(applicationName, processId);
 
             ApplicationInfo appInfo;
-            if (applicationCache_.ContainsKey(uniqueName))
+            lock (applicationCacheLock_)
             {
-                appInfo = applicationCache_[uniqueName ];
+                applicationCache_.TryGetValue(uniqueName, out appInfo);
             }
-            else
+            if (appInfo == null)
             {
                 // An empty name returns before resolving, and nothing is cached for it.
                 if (applicationName == null || applicationName.Length == 0)
@@ -252,7 +255,10 @@ namespace Caltavex
                 tracer_.Info("update applcation context:after calling  SetApplicationData_ ");
                 // Adding to the cache after SetApplicationData_ means that a resolution which
                 // throws leaves no entry behind.
-                applicationCache_.Add(uniqueName , appInfo);
+                lock (applicationCacheLock_)
+                {
+                    applicationCache_[uniqueName ] = appInfo;
+                }
             }
 
             // Apps with no group return without adding any group or installer data to the context.
@@ -277,7 +283,12 @@ namespace Caltavex
         {
             IList<string> cleanNames = new List<string>();
 
-            foreach (ApplicationInfo appInfo in applicationCache_.Values)
+            List<ApplicationInfo> cachedApps;
+            lock (applicationCacheLock_)
+            {
+                cachedApps = new List<ApplicationInfo>(applicationCache_.Values);
+            }
+            foreach (ApplicationInfo appInfo in cachedApps)
             {
                 try
                 {
@@ -300,9 +311,12 @@ namespace Caltavex
 
             // Removal happens after the scan because changing a Dictionary while enumerating its
             // Values throws InvalidOperationException.
-            foreach (string cleanName in cleanNames)
+            lock (applicationCacheLock_)
             {
-                applicationCache_.Remove(cleanName);
+                foreach (string cleanName in cleanNames)
+                {
+                    applicationCache_.Remove(cleanName);
+                }
             }
         }
 
@@ -710,7 +724,10 @@ namespace Caltavex
 
             // The cache is cleared so that each process is resolved again against the new policy
             // on its next request.
-            applicationCache_.Clear();
+            lock (applicationCacheLock_)
+            {
+                applicationCache_.Clear();
+            }
         }
 
         private void SendNewAppEvent_(ApplicationProperties appProps)
@@ -1050,15 +1067,21 @@ namespace Caltavex
             // Cache entries are keyed by application name and process id, so one executable
             // running in two processes is resolved twice.
             string uniqueName = ApplicationInfo.GetUniqueName(applicationName, processIdString);
-            if (applicationCache_.ContainsKey(uniqueName))
+            lock (applicationCacheLock_)
             {
-                return applicationCache_[uniqueName];
+                if (applicationCache_.ContainsKey(uniqueName))
+                {
+                    return applicationCache_[uniqueName];
+                }
             }
             ApplicationProperties properties = applicationResolver_.Resolve(applicationName);
             ApplicationInfo appInfo = new ApplicationInfo(applicationName, processIdString, properties);
             SetApplicationData_(appInfo, userName);
             tracer_.Info("GetApplicationInfo_:calling pplicationCache_.Add with uniqueName={0}",uniqueName);
-            applicationCache_.Add(uniqueName, appInfo);
+            lock (applicationCacheLock_)
+            {
+                applicationCache_[uniqueName] = appInfo;
+            }
             // The new-app event is sent only after the app is resolved and cached. It is sent only
             // for a first-time resolution while resolving new applications is enabled.
             if (properties.IsFirstTime && resolveNewApps_)
@@ -1074,19 +1097,22 @@ namespace Caltavex
             bool retVal = false;
             // Only ids present in both the live process list and exeHashes_ can match.
             Process[] processes = Process.GetProcesses();
-            foreach (Process p in processes)
+            lock (processMappingLock_)
             {
-                // The process itself is skipped, so only other live processes that this manager
-                // recorded with the same hash count. A process whose id is no longer in exeHashes_
-                // is ignored.
-                if (p.Id != processId)
+                foreach (Process p in processes)
                 {
-                    if (exeHashes_.ContainsKey(p.Id))
+                    // The process itself is skipped, so only other live processes that this manager
+                    // recorded with the same hash count. A process whose id is no longer in exeHashes_
+                    // is ignored.
+                    if (p.Id != processId)
                     {
-                        if (exeHashes_[p.Id] == exeHash)
+                        if (exeHashes_.ContainsKey(p.Id))
                         {
-                            retVal = true;
-                            break;
+                            if (exeHashes_[p.Id] == exeHash)
+                            {
+                                retVal = true;
+                                break;
+                            }
                         }
                     }
                 }
