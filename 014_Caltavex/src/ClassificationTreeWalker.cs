@@ -263,9 +263,8 @@ namespace Caltavex
             if (!predIdtoResult_.ContainsKey(predId))
                 predIdtoResult_.Add(predId, null);
 
-            // Add throws ArgumentException when two predicates in the tree share the same type and
-            // id.
-            predIdtoCost_.Add(predId, cost);
+            // Predicates in the tree that share the same type and id share one cost entry.
+            predIdtoCost_[predId] = cost;
 
             return cost;
         }
