@@ -235,6 +235,7 @@ namespace Caltavex
                 if (!SendMessage_(incidentInfo, context, inspectionJob.InspectionMessageHandler))
                 {
                     TraceInfo_(incidentInfo, "User chose not to report");
+                    inspectionJob.Status.SetJobStatus(JobStatus.InspectionCompleted, incidentInfo.SecurityDecision);
                     return;
                 }
 
