@@ -326,7 +326,8 @@ namespace Caltavex
             if (!dispose)
                 return;
 
-            filter_.Dispose();
+            if (filter_ != null)
+                filter_.Dispose();
 
             if (currentFile_ != null)
                 currentFile_.Dispose();
@@ -580,9 +581,9 @@ namespace Caltavex
 						}
 						else if (fileExtractInfo.fileName != null)
 						{
-							// The library reported just a name, so the path is rebuilt from the
-							// full sub file name, which may include folders, and checked again.
-							outputFilePath = Path.Combine(TempFilesFolder, fileName);
+							// The library reported just a name, so the path the sub file was
+							// written to is used, and checked again.
+							outputFilePath = subFilePath;
 							if (!IsUnderTempFolder_(outputFilePath))
 							{
 								tracer_.Error("Sub file name {0} resolves outside the extraction folder, skipping", fileName);
