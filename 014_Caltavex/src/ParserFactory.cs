@@ -86,14 +86,21 @@ namespace Caltavex
 			}
 
 			// One prototype is built per name and kept in parsersTable_. Later requests clone the
-			// prototype instead of loading the type again. If creation fails, null is stored, and
-			// the lookups below would dereference that null.
+			// prototype instead of loading the type again. If creation fails, the name is dropped
+			// from both tables, so that parser is not offered.
 			foreach (ParserConfig guess in parsersList)
 			{
 				if (!parsersTable_.ContainsKey(guess.ParserName))
 				{
 					IDataParser newParser = CreateParser_(guess);
-					parsersTable_.Add(guess.ParserName, newParser);
+					if (newParser != null)
+					{
+						parsersTable_.Add(guess.ParserName, newParser);
+					}
+					else
+					{
+						parsersConfigTable_.Remove(guess.ParserName);
+					}
 				}
 			}
 		}
