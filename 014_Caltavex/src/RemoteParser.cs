@@ -190,7 +190,8 @@ namespace Caltavex
         {
             // The connection check runs outside the try, so its failure returns Failed rather than
             // retrying.
-            if( VerifyRemoteConnection_( false ) == RemoteObjectStatus.NoObject )
+            RemoteObjectStatus connectionStatus = VerifyRemoteConnection_( false );
+            if( connectionStatus == RemoteObjectStatus.NoObject )
             {
                 tracer_.Error( "No remote parser {0} was found!", remoteParserName_ );
                 avilableText = null;
@@ -201,6 +202,14 @@ namespace Caltavex
 
             try
             {
+                 if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
+                 {
+                     RawBytesRepository = rawBytesRepository_;
+                     TempFilesFolder = tempFilesFolder_;
+
+                     remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                 }
+
                  retVal = remoteParser_.MoveNext( ref data, out avilableText, extractAll );
 
                  MANAGER.SuccessfulRemoteCall();
