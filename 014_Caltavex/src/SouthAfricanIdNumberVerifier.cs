@@ -51,9 +51,11 @@ namespace Caltavex
                 return false;
             }
 
-            // Only a "00" month or day is rejected here; the day is otherwise not checked against
+            // The month must be 01-12 and the day 01-31; the day is otherwise not checked against
             // the month.
-            if (id.Substring(2, 2) == "00" || id.Substring(4, 2) == "00")
+            int month = int.Parse(id.Substring(2, 2));
+            int day = int.Parse(id.Substring(4, 2));
+            if (month < 1 || month > 12 || day < 1 || day > 31)
             {
                 return false;
             }
