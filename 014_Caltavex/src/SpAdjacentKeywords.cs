@@ -175,7 +175,7 @@ namespace Caltavex
 
             // add middle token to results
             Caltavex.Common.Events.Inspector.MatchedItem mi
-                = new Caltavex.Common.Events.Inspector.MatchedItem(Convert.ToInt32(middleTokenPatternData.PublicInfo), Convert.ToInt32(middleTokenPatternData.PublicInfo)/2,
+                = new Caltavex.Common.Events.Inspector.MatchedItem(middleTokenPatternData.ItemId, Convert.ToInt32(middleTokenPatternData.PublicInfo)/2,
                                           middleTokenPatternData, dataItemId, middleToken.Word, middleToken.Length, middleToken.Location);
             matchedItems.Add(mi);
 
