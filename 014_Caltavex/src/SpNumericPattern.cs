@@ -68,7 +68,7 @@ namespace Caltavex
             {
                 if (string.IsNullOrEmpty(file.FilePath))
                 {
-                    return;
+                    continue;
                 }
 
                 tokenizer.SetFileToTokenize(file.FilePath, file.Encoding);
