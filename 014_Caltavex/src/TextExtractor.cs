@@ -86,6 +86,11 @@ namespace Caltavex
         public ExtractionResult Extract(RawBytes data, Context ctx, Context.IDGenerator idGenerator, out RawInfo[] extractedData, bool extractText)
         {
             DataIterator iterator = CreateIterator(data, ctx, idGenerator);
+            if (iterator == null)
+            {
+                extractedData = new RawInfo[0];
+                return ExtractionResult.ReachedEndWithErrors;
+            }
             List<RawInfo> extracted = new List<RawInfo>();
             ExtractionResult extractResult = ExtractionResult.Succeeded;
             while (extractResult != ExtractionResult.ReachedEnd &&
