@@ -2,6 +2,7 @@ namespace Caltavex
 {
     using System;
     using System.ComponentModel;
+    using System.Diagnostics;
     using System.Runtime.InteropServices;
     using System.Threading;
 
@@ -151,13 +152,13 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// An exception thrown here surfaces on the background thread, not on the caller of Start.
+        /// Failure is traced, since an exception here would surface on the background thread, not on the caller of Start.
         /// </summary>
         private void Start_()
         {
             if (!StartServer_(handle))
             {
-                throw new Win32Exception("StartServer_ failed!");
+                Trace.TraceError(new Win32Exception("StartServer_ failed!").ToString());
             }
         }
 
