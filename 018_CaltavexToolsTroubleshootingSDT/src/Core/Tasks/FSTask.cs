@@ -503,13 +503,13 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core.Tasks
 					tracer_.Error("The destination folder does not exist!");
 					return false;
 				}
-				// Copy then delete instead of a move; the two failure checks only trace, so the
-				// task still returns true if either step fails.
+				// Copy then delete instead of a move; the source is deleted only after a successful
+				// copy, and the failure checks only trace, so the task still returns true.
 				if (!FileUtils.CopyFile(Filename, Destination))
 				{
 					tracer_.Error("Can't copy the file - {0} to {1}",Filename,Destination);
 				}
-                if (!FileUtils.Delete(Filename))
+                else if (!FileUtils.Delete(Filename))
 				{
 					tracer_.Error("Can't delete the file - {0}",Filename);
 				}
@@ -1202,21 +1202,21 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core.Tasks
 
         private void MatchAndCopy_( FileInfo fsInfo )
 		{
-			if( FileContentMatch_( fsInfo, contentFilterOptimized_))
+			try
 			{
-				try
+				if( FileContentMatch_( fsInfo, contentFilterOptimized_))
 				{
                     if (FileUtils.CopyFile(fsInfo.FullName,Path.Combine(DestinationDir,fsInfo.Name)))
                     {
                         copyCount_++;
                     }
                 }
-				catch(Exception ex)
-				{
-                    // A failing copy is traced and skipped so one bad file does not stop
-                    // enumeration of the rest.
-                    tracer_.Error(ex);
-				}
+			}
+			catch(Exception ex)
+			{
+                // A failing read or copy is traced and skipped so one bad file does not stop
+                // enumeration of the rest.
+                tracer_.Error(ex);
 			}
 		}
 
