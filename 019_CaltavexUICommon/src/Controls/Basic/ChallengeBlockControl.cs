@@ -70,7 +70,12 @@ namespace Caltavex.UI.Common.Controls.Basic
                 _challengeStatus = value;
 
                 // While images are hidden, the new status is still stored.
-                if (HideStatusImage) return;
+                if (HideStatusImage)
+                {
+                    if (StatusChanged != null)
+                        StatusChanged(this, EventArgs.Empty);
+                    return;
+                }
 
                 switch (_challengeStatus)
                 {
