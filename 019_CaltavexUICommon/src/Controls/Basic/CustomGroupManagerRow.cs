@@ -17,8 +17,7 @@ namespace Caltavex.UI.Common.Controls.Basic {
         public event CollapseChangedHandler OnCollapseChanged;
 
         /// <summary>
-        /// Only this constructor loads the arrow images; rows built by the other public
-        /// constructors have no images and fail when painted.
+        /// Loads the arrow images and keeps the resource manager.
         /// </summary>
         public CustomGroupManagerRow(ResourceManager resourceManager) {
             GroupImages_ = new Images();
@@ -28,15 +27,17 @@ namespace Caltavex.UI.Common.Controls.Basic {
         }
 
         public CustomGroupManagerRow() {
+          GroupImages_ = new Images();
           headerImages_ = new Dictionary<string, Image>();
           headerColors_ = new Dictionary<string, Color>();
         }
 
         /// <summary>
-        /// Leaves both dictionaries and the images unset, so the null checks in painting and sizing
-        /// matter for rows built this way.
+        /// Loads the arrow images but leaves both dictionaries unset, so the null checks in painting
+        /// and sizing matter for rows built this way.
         /// </summary>
         public CustomGroupManagerRow(RowSelector rowSelector) : base(rowSelector) {
+            GroupImages_ = new Images();
         }
 
         /// <summary>
