@@ -111,12 +111,15 @@ namespace Caltavex.UI.Common.Controls.Basic
 		{
 			RectangleF descriptionSize;
 
-			descriptionSize = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd (Handle), linkLabel_.Text, this.Font);
-
-			if (textLabel_.Text.Length > linkLabel_.Text.Length)
+			using (Graphics graphics = Graphics.FromHwnd(Handle))
 			{
-				descriptionSize.Width = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(Handle), textLabel_.Text, this.Font).Width;
-				textLabel_.Width = (int)descriptionSize.Width;
+				descriptionSize = ControlUtils.MeasureDisplayStringWidth(graphics, linkLabel_.Text, this.Font);
+
+				if (textLabel_.Text.Length > linkLabel_.Text.Length)
+				{
+					descriptionSize.Width = ControlUtils.MeasureDisplayStringWidth(graphics, textLabel_.Text, this.Font).Width;
+					textLabel_.Width = (int)descriptionSize.Width;
+				}
 			}
 
 			if (textLabel_.Text.Length > 0)
