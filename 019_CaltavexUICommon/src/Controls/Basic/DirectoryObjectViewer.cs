@@ -178,11 +178,16 @@ namespace Caltavex.UI.Common.Controls.Basic
 
 
         /// <summary>
-        /// Draws the icon 2 pixels from the left and returns true; unlike the measuring methods, it
-        /// does not check for null or DBNull first.
+        /// Draws the icon 2 pixels from the left and returns true; like the measuring methods, it
+        /// draws nothing for null or DBNull cells.
         /// </summary>
         public bool PaintCellValue(Xceed.Grid.GridPaintEventArgs e, Xceed.Grid.Cell cell)
         {
+            if (cell.Value == null || (cell.Value is DBNull))
+            {
+                return true;
+            }
+
             e.Graphics.DrawImage(_GetImage(cell.Value), 2, 0);
             return true;
         }
