@@ -37,6 +37,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 		private int _southMargin = 0;
 		private int _eastMargin = 0;
 		private bool _canDrag = true;
+		private bool _radioButtonsVisible = true;
 	
 		private Control _clientControl = null;
 
@@ -265,6 +266,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 				// With no description, the whole center panel is hidden. Otherwise only the radio
 				// buttons and the global description hide, so the description label stays visible.
 				// The getter reads whichever one was toggled.
+				_radioButtonsVisible = value;
 				if (!DescriptionVisible)
 				{
 					_centerPanel.Visible  = value;
@@ -419,7 +421,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 			int west;
 			// With the radio buttons hidden, the client is indented only by the offset and the
 			// other margins are ignored.
-			if (RadioButtons)
+			if (_radioButtonsVisible)
 				west = _westMargin;
 			else
 			{
