@@ -407,6 +407,8 @@ namespace Caltavex.UI.Common.Controls.Basic
 			// 1st: set visibleIndex, width & retrieve sortIndex
 			string[] fieldNameArray = new string[columns.Count];
 			int[] sortIndexArray = new int[columns.Count];
+			Column[] columnArray = new Column[columns.Count];
+			int[] visibleIndexArray = new int[columns.Count];
 			int i = 0;
 			foreach (Column column in columns)
 			{
@@ -414,13 +416,21 @@ namespace Caltavex.UI.Common.Controls.Basic
 				// subscribed, so it keeps its present layout.
 				_EnsureColumnExists(column);
 				_ColumnStyle cs = _ColumnStyles[column.FieldName] as _ColumnStyle;
-				// Visible index and width are applied column by column in grid order, so an
-				// earlier assignment can shift the visible index of a column set later.
-				column.VisibleIndex = cs.VisibleIndex;
+				// Stored visible indexes are read before any is applied, since applying one can
+				// shift other columns and change their stored values through the handlers.
+				columnArray[i] = column;
+				visibleIndexArray[i] = cs.VisibleIndex;
 				column.Width = cs.Width;
 				fieldNameArray[i] = column.FieldName;
 				sortIndexArray[i] = cs.SortIndex;
 				i++;
+			}
+
+			// Visible indexes are applied in ascending order, so columns already placed keep their positions.
+			Array.Sort(visibleIndexArray, columnArray);
+			for (int j = 0; j < columnArray.Length; j++)
+			{
+				columnArray[j].VisibleIndex = visibleIndexArray[j];
 			}
 
 			// 2nd: set Sort
