@@ -188,6 +188,7 @@ namespace Caltavex.UI.Common.Controls.Basic
                 // fewer, and UseGrouping reads a fourth as grouping on.
                 grid_.Columns.Add(new Column(GridColumns.ItemName.ToString(), typeof(string)));
                 grid_.Columns.Add(new Column(GridColumns.ItemImage.ToString(), typeof(Image)));
+                grid_.Columns[GridColumns.ItemImage.ToString()].Visible = useImages_;
                 grid_.Columns.Add(new Column(GridColumns.ItemValue.ToString(), typeof(string)));
 
 
@@ -590,11 +591,11 @@ namespace Caltavex.UI.Common.Controls.Basic
 		private void CopySelectedValueToClipboard_()
 		{
             DataRow selectedDataRow = (DataRow)grid_.SelectedRows[0];
-            string cellValue = selectedDataRow.Cells[GridColumns.ItemValue.ToString()].Value.ToString();
+            string cellValue = Convert.ToString(selectedDataRow.Cells[GridColumns.ItemValue.ToString()].Value);
 
 			// Clipboard.SetText throws on an empty string, so empty values are not copied.
 			if (cellValue != string.Empty)
-                Clipboard.SetText(selectedDataRow.Cells[GridColumns.ItemValue.ToString()].Value.ToString());
+                Clipboard.SetText(cellValue);
     	}
 
         ///////////////////////////////////////////
