@@ -43,6 +43,7 @@ namespace Caltavex.UI.Common.Controls.Basic
         private int _captionBorderThickness;
         private BorderStyle _borderStyle;
         private ArrayList _Buttons; // array of FiveImagesButton's             
+        private int _nextButtonIndex; // running index for button names and grid rows, never reused
         private StretchBorders _stretchBorders;
         private LayoutBorderedCaption _borderedCaption;
         private System.Windows.Forms.Panel _lowerPanel;        
@@ -257,7 +258,7 @@ namespace Caltavex.UI.Common.Controls.Basic
                 {
                     // Tags are compared with Equals, so any value-equal tag matches. If several
                     // buttons match, all are pressed and the last one's tag is reported.
-                    aButton.Pressed = aButton.Tag.Equals(tag);
+                    aButton.Pressed = object.Equals(aButton.Tag, tag);
                     if (aButton.Pressed)
                     {
                         itemTag = aButton.Tag;
@@ -323,16 +324,16 @@ namespace Caltavex.UI.Common.Controls.Basic
             navButton.Pressed = pressed;           
 
 	        // The placeholder moves one row below the new button and takes weight 1.0, so it
-	        // absorbs spare height and keeps the buttons packed at the top. Count is read before
-	        // the Add below, so with 2 buttons the new one goes to row 2 and the placeholder to
-	        // row 3.
+	        // absorbs spare height and keeps the buttons packed at the top. The running index is
+	        // read before it is advanced below, so with index 2 the new one goes to row 2 and the
+	        // placeholder to row 3.
 	        _mainGridBagLayout.SetConstraints( _placeHolderPanel,
-		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _Buttons.Count+1, 1, 1, 1.0, 1.0,
+		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _nextButtonIndex+1, 1, 1, 1.0, 1.0,
 				Syncfusion.Windows.Forms.Tools.AnchorTypes.None, Syncfusion.Windows.Forms.Tools.FillType.None,
 				new Syncfusion.Windows.Forms.Tools.Insets(0, 0,0,0), 0, 0, false ));
             
             _mainGridBagLayout.SetConstraints( navButton,
-		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _Buttons.Count, 1, 1, 0.0, 0.0,
+		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _nextButtonIndex, 1, 1, 0.0, 0.0,
 				Syncfusion.Windows.Forms.Tools.AnchorTypes.West, Syncfusion.Windows.Forms.Tools.FillType.Horizontal,
 				new Syncfusion.Windows.Forms.Tools.Insets(1, 1,1,0), 0, 1, false ));
 
@@ -343,6 +344,7 @@ namespace Caltavex.UI.Common.Controls.Basic
         
             _mainPanel.Controls.Add(navButton);
             _Buttons.Add(navButton);
+            _nextButtonIndex++;
             
             return navButton;
         }//Add NavItem
@@ -361,10 +363,10 @@ namespace Caltavex.UI.Common.Controls.Basic
 
         public void RemoveNavigationItem(FiveImagesButton button)
         {
-            // Count is read before the Remove, so the placeholder's row equals the count after
-            // removal.
+            // The placeholder stays below the running index, since the remaining buttons keep
+            // their rows.
             _mainGridBagLayout.SetConstraints( _placeHolderPanel,
-		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _Buttons.Count-1, 1, 1, 1.0, 1.0,
+		        new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, _nextButtonIndex, 1, 1, 1.0, 1.0,
 				Syncfusion.Windows.Forms.Tools.AnchorTypes.None, Syncfusion.Windows.Forms.Tools.FillType.None,
 				new Syncfusion.Windows.Forms.Tools.Insets(0, 0,0,0), 0, 0, false ));
 
@@ -396,9 +398,9 @@ namespace Caltavex.UI.Common.Controls.Basic
             SolidBrush brush = new SolidBrush(Color.Black);
             System.Drawing.Point textLocation = new Point(30, RIGHT_TEXT_MARGIN);
             newButton.SetTextProperties(text, this.Font, brush, textLocation);
-            // The name is the number of buttons at creation time. SelectButton(string) and the
+            // The name is a running index that is never reused. SelectButton(string) and the
             // StateChanged handler find buttons only by this name.
-            newButton.Name = _Buttons.Count.ToString();
+            newButton.Name = _nextButtonIndex.ToString();
 
             newButton.LeftTextMargin = LEFT_TEXT_MARGIN;
 
