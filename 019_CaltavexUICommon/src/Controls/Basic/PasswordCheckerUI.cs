@@ -33,6 +33,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 		public PasswordCheckerUI()
 		{
 			InitializeComponent();
+			nudMinimumLength.Enabled = false;
 			Localize();
 		}
 
@@ -53,6 +54,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 			{
 				chkMinimumLength.Checked = false;
 				nudMinimumLength.Value = 1;
+				nudMinimumLength.Enabled = false;
 			}
 			else
 			{
