@@ -266,10 +266,10 @@ namespace Caltavex.UI.Common.Controls.Basic
 		/// </summary>
 		private void CalculateLogicals_()
 		{
-			// With no children the bounds stay at their start values and the subtractions
-			// overflow, so the logical size is meaningless until at least one control is added.
-			// The logical size is the bounding box of the children, for example children spanning
-			// X 10 to 250 give a width of 240.
+			// With no children the bounds stay at their start values, so the logical size is
+			// meaningless until at least one control is added.
+			// The logical size runs from the origin to the far edge of the children, for example
+			// children spanning X 10 to 250 give a width of 250.
 			int minx = int.MaxValue;
 			int maxx = int.MinValue;
 			int miny = int.MaxValue;
@@ -287,8 +287,8 @@ namespace Caltavex.UI.Common.Controls.Basic
 					maxx = pt.X+child.Width;
 			}
 
-			logicalWidth_ = maxx - minx;
-			logicalHeight_ = maxy - miny;
+			logicalWidth_ = maxx;
+			logicalHeight_ = maxy;
 		}
 		/// <summary>
 		/// Decides which scroll bars are visible and lays out the panel and the scroll bars
