@@ -312,7 +312,9 @@ namespace Caltavex.UI.Common.Controls.Gridable
 			// needed.
 			for(int i=0; i< strings_.Count; ++i)
 			{								
-				RectangleF size = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(this.Handle), (string)strings_[i], this.Font);
+				RectangleF size;
+				using (Graphics g = Graphics.FromHwnd(this.Handle))
+					size = ControlUtils.MeasureDisplayStringWidth(g, (string)strings_[i], this.Font);
 				// The 20 px slack on each width is included in PreferredSize.
 				iWidth = Math.Max(iWidth, (int)size.Width + 20);
 				iHeight = Math.Max(iHeight, (int)size.Height);
