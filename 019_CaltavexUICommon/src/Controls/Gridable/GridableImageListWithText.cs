@@ -40,7 +40,9 @@ namespace Caltavex.UI.Common.Controls.Gridable
             // Find the widest and highest string to determine the size of the  ImageListWithText each time we display something. 
             for(int i = 0 ; i < Strings.Count ; i++) 
             { 
-                RectangleF messureSize = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(Handle) , (string)Strings[i], Font) ; 
+                RectangleF messureSize;
+                using (Graphics graphics = Graphics.FromHwnd(Handle))
+                    messureSize = ControlUtils.MeasureDisplayStringWidth(graphics , (string)Strings[i], Font) ; 
                 maxWidth = Math.Max(maxWidth , (int) messureSize.Width + 20); 
                 maxHeight = Math.Max(maxHeight , (int)messureSize.Height); 
             } 
