@@ -54,14 +54,16 @@ namespace Caltavex.UI.Common.Controls.Gridable
 		{
 			// Fitted height and width come from the longest entry in the list, not from the cell's
 			// own value.
-			return PreferredSize(Graphics.FromHwnd(cell.GridControl.Handle),cell.Font).Height;
+			using (Graphics graphics = Graphics.FromHwnd(cell.GridControl.Handle))
+				return PreferredSize(graphics,cell.Font).Height;
 		}
 		#endregion
 
 		#region ICellViewer members
 		public int GetFittedWidth(Cell cell)
 		{
-			return PreferredSize(Graphics.FromHwnd(cell.GridControl.Handle),cell.Font).Width;
+			using (Graphics graphics = Graphics.FromHwnd(cell.GridControl.Handle))
+				return PreferredSize(graphics,cell.Font).Width;
 		}
 		#endregion
 
