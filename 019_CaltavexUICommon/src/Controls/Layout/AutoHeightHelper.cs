@@ -60,7 +60,11 @@ namespace Caltavex.UI.Common.Controls.Layout
                 
             // Line height comes from a fixed sample string, so it does not depend on the text.
             // Empty text still counts as one line.
-            RectangleF measurements = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(handle), _TEST_STRING, font);
+            RectangleF measurements;
+            using (Graphics graphics = Graphics.FromHwnd(handle))
+            {
+                measurements = ControlUtils.MeasureDisplayStringWidth(graphics, _TEST_STRING, font);
+            }
             int singleLineHeight = (int)Math.Ceiling(measurements.Height);
 
             bool firstLine = true;
@@ -76,8 +80,11 @@ namespace Caltavex.UI.Common.Controls.Layout
             {				
                 currentLine.Append(match.Value);
 
-                measurements = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(handle),
-                            currentLine.ToString(), font);
+                using (Graphics graphics = Graphics.FromHwnd(handle))
+                {
+                    measurements = ControlUtils.MeasureDisplayStringWidth(graphics,
+                                currentLine.ToString(), font);
+                }
 
                 // A word that overflows starts a new line, except the very first word, which stays
                 // on line one even when wider than width.
