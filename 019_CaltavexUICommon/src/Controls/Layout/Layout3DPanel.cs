@@ -184,11 +184,11 @@ namespace Caltavex.UI.Common.Controls.Layout
 		public new System.Drawing.Size PreferredSize
 		{
 			// This property hides the base one with 'new', so code holding a plain Control
-			// reference gets the base value, not this sum.
+			// reference gets the base value, not this size.
 			get
 			{
 				return new Size(
-					_topPanel.Width + _centerPanel.Width + _bottomPanel.Width, 
+					System.Math.Max(_topPanel.Width, System.Math.Max(_centerPanel.Width, _bottomPanel.Width)), 
 					_topPanel.Height + _centerPanel.Height + _bottomPanel.Height);
 			}
 		}
@@ -204,7 +204,7 @@ namespace Caltavex.UI.Common.Controls.Layout
 			get
 			{
 				return new Size(
-					_topPanel.Width + _centerPanel.Width + _bottomPanel.Width, 
+					System.Math.Max(_topPanel.Width, System.Math.Max(_centerPanel.Width, _bottomPanel.Width)), 
 					_topPanel.Height + _centerPanel.Height + _bottomPanel.Height);
 			}
 		}
