@@ -319,8 +319,8 @@ namespace Caltavex.UI.Common.Controls.Layout
 
 		public Size _GetSize()
 		{
-			int width  = _northBorder.Height + _southBorder.Height + _caption.PreferredHeight;
-			int height = _westBorder.Width + _eastBorder.Width + _caption.PreferredHeight;
+			int width  = _westBorder.Width + _eastBorder.Width + _caption.PreferredWidth;
+			int height = _northBorder.Height + _southBorder.Height + _caption.PreferredHeight;
 
 			return new Size(width, height);
 		}
