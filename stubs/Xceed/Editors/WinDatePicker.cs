@@ -16,7 +16,7 @@ namespace Xceed.Editors
             calendar_ = calendar;
         }
 
-        /// <summary>The day names to show, Sunday first (the calendar shows the system's own).</summary>
+        /// <summary>The day names to show, in the header's order from FirstDayOfWeek (the calendar shows the system's own).</summary>
         public string[] DayNames { get; set; }
 
         public DayOfWeek FirstDayOfWeek

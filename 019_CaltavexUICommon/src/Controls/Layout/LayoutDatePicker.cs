@@ -67,14 +67,14 @@ namespace Caltavex.UI.Common.Controls.Layout
 
 		private void Init()
 		{
-			// The culture's abbreviated day names start with Sunday. This moves Sunday to the end,
-			// so the list runs Monday through Sunday.
+			// The culture's abbreviated day names start with Sunday. This rotates them so the list
+			// starts on the culture's first day of the week, matching the header.
 			ArrayList arrayList = new ArrayList(CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames.Length);
-			for (int item = 1; item < CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames.Length; item++)
+			int firstDay = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+			for (int item = 0; item < CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames.Length; item++)
 			{
-				arrayList.Add(CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[item]);
+				arrayList.Add(CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[(firstDay + item) % CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames.Length]);
 			}
-			arrayList.Add(CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[0]);
 
 			base.DisplayFormatSpecifier = "d";
 			base.EditFormatSpecifier = "d";
