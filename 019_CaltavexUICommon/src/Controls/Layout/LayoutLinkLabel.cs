@@ -42,6 +42,8 @@ namespace Caltavex.UI.Common.Controls.Layout
                 }
                 // Any other assignment replaces the owned underlined font with an underlined copy
                 // of the value, so every font set from outside displays underlined.
+                if (value != _underlinedFont)
+                    _regularFont = value;
                 if (_underlinedFont != null)
                     _underlinedFont.Dispose();
                 _underlinedFont = new Font(value, FontStyle.Underline);
@@ -59,7 +61,7 @@ namespace Caltavex.UI.Common.Controls.Layout
             // The plain base font must be captured before the next line underlines it, because it
             // becomes the hover font.
             _regularFont = base.Font;
-            this.Font = new Font(base.Font, FontStyle.Underline);
+            this.Font = base.Font;
         }
 
         #endregion constructors
@@ -105,8 +107,8 @@ namespace Caltavex.UI.Common.Controls.Layout
                 {
                     components.Dispose();
                 }
-                // Only the underlined font is created by this control. The regular font was taken
-                // from base.Font.
+                // Only the underlined font is created by this control. The regular font was supplied
+                // from outside.
                 if (_underlinedFont != null)
                     _underlinedFont.Dispose();
             }
