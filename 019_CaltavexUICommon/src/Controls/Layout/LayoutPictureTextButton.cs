@@ -43,9 +43,10 @@ namespace Caltavex.UI.Common.Controls.Layout
 			get { return _hGap; }
 			set
 			{
-				// Only the size is recomputed here. The label and picture insets were built from
-				// the gap in InitializeComponent, so a new value does not move the children.
+				// The label and picture insets are rebuilt from the new gap, then the size is recomputed.
 				_hGap = value;
+				this.gridBagLayout1.SetConstraints(this._label, new Syncfusion.Windows.Forms.Tools.GridBagConstraints(0, 0, 1, 1, 1D, 0D, Syncfusion.Windows.Forms.Tools.AnchorTypes.West, Syncfusion.Windows.Forms.Tools.FillType.Horizontal, new Syncfusion.Windows.Forms.Tools.Insets(this._hGap,5,5,5), 0, 0, false));
+				this.gridBagLayout1.SetConstraints(this._picture, new Syncfusion.Windows.Forms.Tools.GridBagConstraints(1, 0, 1, 1, 0D, 0D, Syncfusion.Windows.Forms.Tools.AnchorTypes.NorthWest, Syncfusion.Windows.Forms.Tools.FillType.None, new Syncfusion.Windows.Forms.Tools.Insets(0,5,this._hGap,5), 0, 0, false));
 				_SetSize();
 			}
 		}
