@@ -115,7 +115,7 @@ namespace Caltavex.UI.Common.Controls.Layout
           
 				_max = value;
 
-				if (_value > _max)
+				if (_value > _max && !(_enableUnlimited && _value == UnlimitedValue))
 					_value = _max;
 			}
 		}
