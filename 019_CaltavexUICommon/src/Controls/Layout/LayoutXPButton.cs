@@ -220,7 +220,12 @@ namespace Caltavex.UI.Common.Controls.Layout
 			if (Text != "" && autoSize_)
 			{
 				// AutoSize the button...
-				Width = (int)Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(System.Drawing.Graphics.FromHwnd(Handle), Text, Font).Width + 2 * HGap;
+				int width;
+				using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(Handle))
+				{
+					width = (int)Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(graphics, Text, Font).Width + 2 * HGap;
+				}
+				Width = width;
 			}
 		}
 
