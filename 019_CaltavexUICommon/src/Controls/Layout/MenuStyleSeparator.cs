@@ -169,7 +169,8 @@ namespace Caltavex.UI.Common.Controls.Layout
 			// caption height when there is text.
 			Size sizeFromString = new Size(TextSpacing, lineWidth_);
 			if(text_ != null)
-				sizeFromString.Height = (int)Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(Handle), text_, this.Font).Height;
+				using (Graphics g = Graphics.FromHwnd(Handle))
+					sizeFromString.Height = (int)Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(g, text_, this.Font).Height;
 			
 			return sizeFromString;
 		}
