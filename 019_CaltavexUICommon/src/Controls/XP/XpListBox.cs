@@ -18,6 +18,9 @@ namespace Caltavex.UI.Common.Controls.XP
 
         [ DllImport("user32.dll") ]
         private static extern IntPtr GetWindowDC(IntPtr hWnd);
+
+        [ DllImport("user32.dll") ]
+        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 		
         protected  override void WndProc(ref Message m)
         {
@@ -25,10 +28,12 @@ namespace Caltavex.UI.Common.Controls.XP
             base.WndProc(ref m);
 			if (m.Msg == 0x85 /*WM_NCPAINT*/)
 			{
-				Graphics g = Graphics.FromHdc(GetWindowDC(m.HWnd));
+				IntPtr hdc = GetWindowDC(m.HWnd);
+				Graphics g = Graphics.FromHdc(hdc);
 				ControlPaint.DrawBorder(g, 0, 0, Width - 1, Height - 1);
 				DrawInnerBorder(g);
 				g.Dispose();
+				ReleaseDC(m.HWnd, hdc);
 			}
         }
 		
