@@ -110,7 +110,7 @@ namespace Caltavex.UI.Common.Help
             } // KEYWORD
 
             // Keyword association-link struct
-            [StructLayout(LayoutKind.Sequential)]
+            [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
             public class ALINK
             {
                 public int cbStruct;
