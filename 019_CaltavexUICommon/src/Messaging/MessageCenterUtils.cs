@@ -309,9 +309,9 @@ namespace Caltavex.UI.Common.Messaging
             string contextItem = config.Attributes[WindowTemplate.Xml.contextItem].Value;
             var entries = new List<CheckListEntry>((IEnumerable<CheckListEntry>)messages[0][contextItem]);
             XmlNodeList optionNodes = config.SelectNodes(string.Format("./{0}", WindowTemplate.Xml.Option));
-            // Template options get ids 0, -1, -2 and so on, which keeps them apart from message
+            // Template options get ids -1, -2, -3 and so on, which keeps them apart from message
             // entries, assuming those use non-negative ids.
-            int id = 0;
+            int id = -1;
             foreach (XmlNode optionNode in optionNodes)
             {
                 var entry = new CheckListEntry(id--,
