@@ -101,7 +101,7 @@ namespace Caltavex.UI.Common.Messaging
 				windowTopLeft = InvokeSetWindowLocation_(windows_[i], windowTopLeft);
 			}
 			// Add new windows, if there are enough space.
-			for(; (i<windows_.Count) && CanShow_(windows_[i]);i++){
+			for(; (i<windows_.Count) && ((windowTopLeft.Y - Screen.PrimaryScreen.WorkingArea.Top) >= windows_[i].Height);i++){
 				windows_[i].FadeIn(); // Execute the FadeIn animation
 
 				windowTopLeft = InvokeSetWindowLocation_(windows_[i], windowTopLeft);
