@@ -120,7 +120,7 @@ namespace Caltavex.UI.Common.Utils
 				Message m = Message.Create(ms.mouseData, (int)wParam, IntPtr.Zero, ptr);
 				if (!_InvokeFilters(ref m))
 				{
-					return CallNextHookEx(_hookHandle, m.Msg, m.WParam, m.LParam);
+					return CallNextHookEx(_hookHandle, code, wParam, lParam);
 				}
 				return (int)m.Result;
 			}
