@@ -308,6 +308,8 @@ namespace Caltavex.UI.Common.Utils.Platform
 
                 // select the relevant node.
                 XmlNode destNode = docToWrite.SelectSingleNode(string.Format("//{0}[@name='{1}']", Xml.ColumnsConfig, _config_name));
+                // This view's columnsConfig node, whether the document was narrowed or is the default.
+                XmlNode srcNode = _config_xml.SelectSingleNode(string.Format("//{0}[@name='{1}']", Xml.ColumnsConfig, _config_name)) ?? _config_xml.DocumentElement;
                 // The file exists but has no entry for this view, so one is added. Its attributes,
                 // including name, are copied from this view's root node.
                 if (destNode == null)
@@ -315,7 +317,7 @@ namespace Caltavex.UI.Common.Utils.Platform
                     // config preset, in destination, is lacking - add a column config file.
                     destNode = docToWrite.CreateElement(Xml.ColumnsConfig);
                     docToWrite.DocumentElement.AppendChild(destNode);
-                    foreach(XmlAttribute theAttr in _config_xml.DocumentElement.Attributes)
+                    foreach(XmlAttribute theAttr in srcNode.Attributes)
                     {
                         XmlAttribute toenterAttribute = docToWrite.CreateAttribute(theAttr.Name);
                         toenterAttribute.Value = theAttr.Value;
@@ -324,9 +326,9 @@ namespace Caltavex.UI.Common.Utils.Platform
                 }
                  
 
-                // Because of the narrowing in the constructor, FirstChild is this view's
-                // columnsConfig node, and its inner column elements become the stored content.
-                destNode.InnerXml = _config_xml.FirstChild.InnerXml;
+                // The inner column elements of this view's columnsConfig node become the stored
+                // content.
+                destNode.InnerXml = srcNode.InnerXml;
             }
 
             #region Write to file
