@@ -154,6 +154,21 @@ namespace Caltavex.Tests
 		}
 
 		[Fact]
+		public void ADashTypedIntoTheOneTimeCodeIsLeftOut()
+		{
+			BrandingUtils.InitBranding();
+			using (OtpForm form = new OtpForm("Agent", new ResourceManager("Agent.UI.Strings", typeof(OtpForm).Assembly), "box"))
+			{
+				TextBox[] boxes = (TextBox[])typeof(OtpForm).GetField("textBoxes_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				boxes[0].Text = "ABCD-EFGH-IJKL-MNOP-QRST";
+				boxes[4].Text += "-";
+
+				Assert.Equal("ABCDEFGHIJKLMNOPQRST", form.Otp);
+				Assert.True(((Control)typeof(OtpForm).GetField("btnOK_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Enabled);
+			}
+		}
+
+		[Fact]
 		public void TheServicesMessagesAreShownByTheMessageCenterAndItsInspectionsSetTheIconBusy()
 		{
 			List<string> calls = new List<string>();
