@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using Caltavex.Common.Domain;
 using Caltavex.Common.Events;
@@ -129,6 +131,24 @@ namespace Caltavex.Tests
             WritePolicies_(45, 4);
             Assert.Equal("completed", agent_.UpdatePolicies());
             Assert.Equal(new[] { "2147482647:45" }, agent_.StoredPolicies());
+        }
+
+        [Fact]
+        public void EveryDefinitionOfADeltaIsStored()
+        {
+            string first = File.ReadAllText(Path.Combine(serverFolder_, "definitions", "devices.xml"));
+            string second = first.Replace("<definition id=\"" + DefinitionId + "\"", "<definition id=\"" + (DefinitionId + 1) + "\"");
+            using (MemoryStream gzip = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(gzip, CompressionMode.Compress))
+                {
+                    byte[] xml = Encoding.UTF8.GetBytes("<definitions>" + first + second + "</definitions>");
+                    zip.Write(xml, 0, xml.Length);
+                }
+                agent_.CommitDefinitionDelta(server_.Crypto.EncryptPayload(gzip.ToArray()));
+            }
+            Assert.Equal("USB\\VID_0781", agent_.DefinitionItems(DefinitionId));
+            Assert.Equal("USB\\VID_0781", agent_.DefinitionItems(DefinitionId + 1));
         }
 
         [Fact]
@@ -268,6 +288,14 @@ namespace Caltavex.Tests
             return string.Join(",", policies_.GetAllDictionaryItems(defId, 0, 100, out more).Select(i => i.Value));
         }
 
+        /// <summary>A definitions delta as the definitions tunnel brings it, in an update that keeps the machine's policies.</summary>
+        public void CommitDefinitionDelta(byte[] delta)
+        {
+            PackagePolicies update = new PackagePolicies();
+            update.DefinitionDeltas.Add(new RawBytes(delta, null));
+            policies_.CommitPoliciesAndDefinitions(update, null);
+        }
+
         /// <summary>The web service provider alone, against that URL.</summary>
         public ProviderReturnValues GetPoliciesFrom(string url)
         {
@@ -374,12 +402,14 @@ namespace Caltavex.Tests
                 MachineDlpPolicies = machine;
             }
 
+            private readonly List<RawBytes> deltas_ = new List<RawBytes>();
+
             public ProviderReturnValues GetPoliciesAndDefinitions() { return ProviderReturnValues.Success; }
             public ProviderReturnValues PostProcess() { return ProviderReturnValues.Success; }
             public IList<DlpPolicy> UserDlpPolicies { get { return new List<DlpPolicy>(); } }
             public IList<DlpPolicy> MachineDlpPolicies { get; private set; }
             public List<object> DefinitionsToFlush { get { return new List<object>(); } }
-            public List<RawBytes> DefinitionDeltas { get { return new List<RawBytes>(); } }
+            public List<RawBytes> DefinitionDeltas { get { return deltas_; } }
             public List<PolicyDefinition> FullDefinitions { get { return new List<PolicyDefinition>(); } }
             public bool MachinePoliciesUpdated { get { return true; } }
             public bool UserPoliciesUpdated { get { return false; } }
