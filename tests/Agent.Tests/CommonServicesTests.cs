@@ -13,6 +13,7 @@ using Caltavex.Utils.DB;
 using Caltavex.Utils.DB.SQLite;
 using Caltavex.Utils.DependencyInjection;
 using Caltavex.Utils.Exceptions;
+using Caltavex.Utils.Files;
 using Caltavex.Utils.Trace;
 using Microsoft.Win32;
 using Xunit;
@@ -82,6 +83,30 @@ namespace Caltavex.Tests
                 }
                 Assert.Single(Directory.GetFiles(share, "log_*.slg"));
                 agent.Runner.StopDispatcher();
+            }
+        }
+
+        [Fact]
+        public void AnOpenSessionInTheRepositoryGivesAllThatWasWrittenToIt()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Tracer tracer = TracerFactory.GetTracer(typeof(CommonServicesTests));
+            IDBManagerFactory db = PooledDBManagerFactory.Instance(new SQLiteDBProvider(tracer, new DBInfo(string.Empty, Path.Combine(folder, "events.db"), DBProviders.SQLLite)));
+            try
+            {
+                DBFSFileRepository.CreateSQLiteMetadataDB(db, tracer);
+                IFileRepositoryFile file = new DBFSFileRepository(tracer, Path.Combine(folder, "events"), "temp", db, null, new ReadWriteMemoryConfiguration()).CreateFile("log_a.slg");
+                EventSession session = new EventSession(file, Event.Types.Log, EventSessionStores.Repository, 0, null, tracer);
+                session.Open();
+                session.WriteBuffer(new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 1, 2, 3 }, session.GetContent());
+                session.Delete();
+            }
+            finally
+            {
+                db.Dispose();
+                Directory.Delete(folder, true);
             }
         }
 
