@@ -82,6 +82,19 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void FileMoveKeepsTheSourceWhenTheCopyFails()
+        {
+            string source = Path.Combine(Sdt.Dir, "move.txt"), destination = Path.Combine(Sdt.Dir, "moved.txt");
+            File.WriteAllText(source, "keep");
+            // The destination is open in another program, so the copy fails.
+            using (new FileStream(destination, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                Assert.True(Sdt.Task("<FileMove Name='Move'><Param Key='FileName' Value='" + source + "'/><Param Key='Destination' Value='" + destination + "'/></FileMove>").Execute());
+            }
+            Assert.Equal("keep", File.ReadAllText(source));
+        }
+
+        [Fact]
         public void FactoryMatchesTypeNameEndingsAndTaskAssemblies()
         {
             Assert.IsType<GetDateTime>(Sdt.Task("<GetDateTimeTask Name='N1'/>"));
