@@ -49,6 +49,27 @@ namespace Caltavex.Tests
             }
         }
 
+        [Fact]
+        public void ACustomPropertyNamedLikeASummaryOneKeepsTheSummaryValue()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".doc");
+            try
+            {
+                using (RootStorage root = RootStorage.Create(path))
+                {
+                    Write_(root, "\u0005SummaryInformation", PropertySet_(Section_(Summary, Text_(2, "Quarterly report"))));
+                    Write_(root, "\u0005DocumentSummaryInformation", PropertySet_(Section_(DocumentSummary),
+                        Section_(UserDefined, Names_(new Dictionary<uint, string> { { 2, "Title" } }), Text_(2, "Falcon"))));
+                }
+
+                Assert.Equal("Quarterly report", DSOFileWrapper.GetFileMetadata(path)["Title"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private static void Write_(RootStorage root, string name, byte[] data)
         {
             using (CfbStream stream = root.CreateStream(name))
