@@ -89,6 +89,7 @@ namespace Caltavex.Tests
             ClusterNode active = Assert.Single(nodes.GetActiveNodes());
             Assert.Equal("beta", active.Name);
             Assert.Equal(2, nodes.GetActiveNodes(10).Length);
+            Assert.False(nodes.IsNodeActive("alpha", ClusterNodeRole.Management));
             Assert.Equal(1, nodes.DeleteInactiveNodes());
             Assert.Throws<NodeNotFoundException>(() => nodes.GetNodeData("alpha", ClusterNodeRole.Management));
             Assert.True(nodes.IsNodeActive("beta", ClusterNodeRole.Management));
