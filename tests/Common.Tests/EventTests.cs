@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
+using System.Xml.Serialization;
 using Caltavex.Common;
 using Caltavex.Common.Events;
 using Caltavex.Common.Events.Inspector;
@@ -102,6 +104,36 @@ namespace Caltavex.Tests
             Assert.Equal(ConditionalOperators.Exist, read.Operator);
             Assert.Equal("DataFormat", read.Parameter);
             Assert.Equal(4, Assert.Single(read.ItemsRefList).ItemId);
+        }
+
+        [Fact]
+        public void QueryDataInAListIsReadBackWhole()
+        {
+            QueryData first = new QueryData();
+            first[QueryData.Fields.User] = "alice";
+            QueryData second = new QueryData();
+            second[QueryData.Fields.FileName] = "report.docx";
+            XmlSerializer serializer = new XmlSerializer(typeof(List<QueryData>));
+            StringWriter text = new StringWriter();
+            serializer.Serialize(text, new List<QueryData> { first, second });
+
+            List<QueryData> read = (List<QueryData>)serializer.Deserialize(new StringReader(text.ToString()));
+
+            Assert.Equal(2, read.Count);
+            Assert.Equal("alice", read[0][QueryData.Fields.User]);
+            Assert.Equal("report.docx", read[1][QueryData.Fields.FileName]);
+        }
+
+        [Fact]
+        public void IncidentDataWithoutAValueOrLocationsIsWrittenAndReadBack()
+        {
+            IDictionary<string, object> read = DataIncidentXmlHandler.DesearlizeDictionary(
+                DataIncidentXmlHandler.SearlizeDictionary(new Dictionary<string, object> { { "Recipient", null }, { "Size", 12 } }));
+            MatchedItem item = MatchedItem.Parse(new MatchedItem(4, 1, null, 2, "4111", 4).ToXml(new XmlDocument(), true));
+
+            Assert.Null(read["Recipient"]);
+            Assert.Equal(12, read["Size"]);
+            Assert.Empty(item.Locations);
         }
     }
 }
