@@ -4,10 +4,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Caltavex.Common.Cluster;
+using Caltavex.Common.Login;
+using Caltavex.Common.Mail;
 using Caltavex.Utils.Config;
 using Caltavex.Utils.DB;
 using Caltavex.Utils.DB.SQLite;
 using Caltavex.Utils.DependencyInjection;
+using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Licensing;
 using Caltavex.Utils.Trace;
 using Xunit;
@@ -146,6 +149,31 @@ namespace Caltavex.Tests
                 Assert.False(seats.ServeSeat("Protector", 1, "pc4", 2));
             }
             File.Delete(dbPath);
+        }
+
+        [Fact]
+        public void AMailSenderInUseKeepsItsCountAndCannotBeRemoved()
+        {
+            MailManager mail = new MailManager("<mailSenders/>");
+            mail.AddSender(MailSender.GetSender("alerts@corp", "smtp", "25", false));
+            mail.SenderSelected("alerts@corp");
+            mail.SetSender(MailSender.GetSender("alerts@corp", "smtp2", "25", false));
+
+            Assert.Equal(1, mail.GetSenderRefCount("alerts@corp"));
+            Assert.Throws<SOperationAbortedException>(() => mail.RemoveSender("alerts@corp"));
+            mail.SenderUnselected("alerts@corp");
+            mail.RemoveSender("alerts@corp");
+            Assert.False(mail.IsSenderExist("alerts@corp"));
+        }
+
+        [Fact]
+        public void RightsHoldOnlyWhenAllTheRequestedOnesAreGranted()
+        {
+            AccessRights rights = new AccessRights("<accessRights><accessRight resource='policies' right='Read'/></accessRights>");
+
+            Assert.True(rights.HasRights(ServerResourceNames.Policies, AccessRights.Rights.Read));
+            Assert.False(rights.HasRights(ServerResourceNames.Policies, AccessRights.Rights.Read | AccessRights.Rights.Write));
+            Assert.False(rights.HasRights(ServerResourceNames.Logs, AccessRights.Rights.Read));
         }
     }
 }
