@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using Caltavex.Common;
+using Caltavex.Common.Device;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Utils.Exceptions;
@@ -284,6 +287,21 @@ namespace Caltavex.Tests
             Assert.Equal(new[] { "Approved keys" }, ports.GetPortWhitelistsForGenericPort(Caltavex.Common.Policy.Publishing.FileStoragePorts.Allow, false));
 
             Assert.Throws<ArgumentException>(() => new SecurityPolicyFormatter("<securityPolicy />"));
+        }
+
+        [Fact]
+        public void EachComputerOfADeviceReportKeepsItsOwnDevices()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<NetworkInfo><Computer Name='a'/><Computer Name='b'>" +
+                "<DeviceInfo><PID>1</PID><VID/></DeviceInfo><DeviceInfo><VID>2</VID></DeviceInfo></Computer></NetworkInfo>");
+
+            Computer[] computers = new Reader(path, false).Cast<Computer>().ToArray();
+            File.Delete(path);
+
+            Assert.Equal(new[] { "a", "b" }, computers.Select(c => c.Name));
+            Assert.Empty(computers[0].Devices);
+            Assert.Equal(new[] { "", "2" }, computers[1].Devices.Cast<Device>().Select(d => d.VID));
         }
     }
 }
