@@ -1,5 +1,7 @@
+using System;
 using System.Data;
 using Caltavex.Common.Domain;
+using Caltavex.Utils.DB;
 using Caltavex.Utils.Exceptions;
 using Xunit;
 
@@ -42,6 +44,22 @@ namespace Caltavex.Tests
             Assert.NotEqual(0u, new CachingDomainObjectResolver(domain).GetDomainInfoForUser("alice.sales.caltavex", out paths, out types, out groups));
             Assert.Contains((uint)DirectoryObject.ObjectType.OU, types);
             Assert.Equal("Staff.Sales.caltavex", domain.GetDirectoryObjects(new[] { DirectoryObject.ObjectType.Group }, groups, new[] { "" })[0].Name);
+        }
+
+        [Fact]
+        public void UnservingByHostNamesReachesTheClientsNamedAndThoseOfTheConflictingDns()
+        {
+            string single = ServerDb.Unique("pc"), twin = ServerDb.Unique("twin");
+            uint dn = (uint)new Random().Next(1000000, int.MaxValue);
+            ServerDb.Factory.ExecuteDBMethod((db, b) =>
+            {
+                foreach (object[] row in new[] { new object[] { single, 1L }, new object[] { twin, (long)dn } })
+                    db.Insert(b.InsertFromValues("computers", new[] { b.ColumnName("Name"), b.ColumnName("DN"), b.ColumnName("ClientId"), b.ColumnName("EndpointStatus") },
+                        new[] { b.Value(row[0]), b.Value(row[1]), b.Value(row[0]), b.Value(1) }));
+            });
+            DBDomainManagerDataSource domain = new DBDomainManagerDataSource(ServerDb.Factory, (Caltavex.Common.Events.SubmitServerEventDelegate)null, null);
+
+            Assert.Equal(2, domain.UnserveClientsByHostNames(new[] { single }, new[] { dn }));
         }
 
         [Fact]
