@@ -20,6 +20,7 @@ namespace Caltavex.Tests
         [Theory]
         [InlineData("0123ABCD0", ChallengeValidationResult.InvalidChecksum)]
         [InlineData("0123ABCX9", ChallengeValidationResult.InvalidBlockFormat)]
+        [InlineData("x0123ABCD4", ChallengeValidationResult.InvalidBlockFormat)]
         [InlineData("0123abcd4", ChallengeValidationResult.Success)]
         public void ABlockIsCheckedForFormatAndChecksum(string block, ChallengeValidationResult expected)
         {
