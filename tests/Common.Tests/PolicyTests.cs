@@ -100,6 +100,19 @@ namespace Caltavex.Tests
             Assert.Equal(1, version);
         }
 
+        [Fact]
+        public void ABodyChangedInPlaceReachesThePolicysCopies()
+        {
+            Func<DlpPolicy> changed = () =>
+            {
+                DlpPolicy policy = DlpPolicy.CreatePolicy(PolicyXml(Bodies()), 1, false);
+                ((SettingsPolicyBody)policy.GetBody(SecurityFeatures.SETTINGS))["RefreshInterval"] = 45;
+                return policy;
+            };
+            AssertBodies(DlpPolicy.CreatePublishedPolicy(changed(), 3), 45);
+            AssertBodies(changed().Copy(2), 45);
+        }
+
         private static byte[] Encode(string policyText)
         {
             return PolicyUtils.DeflatePolicy(Encoding.Unicode.GetBytes(policyText));
