@@ -113,6 +113,19 @@ namespace Caltavex.Tests
             AssertBodies(changed().Copy(2), 45);
         }
 
+        [Fact]
+        public void SentenceWindowsRoundedToParagraphsHoldTheConfiguredSentences()
+        {
+            FingerPrinter printer = new FingerPrinter(new FingerPrintsConfig("<FingerPrints><Units name=\"Sentence\" windowSize=\"3\" />" +
+                "<RoundToUnits name=\"Paragraph\" stepSize=\"1\" /><HashAlgorithm /><WordsToIgnore /><ElementsSizeInWords />" +
+                "<RegularExceptions sentence=\"[.] \" word=\" \" /><UI /><Enforcement /></FingerPrints>"));
+            int signatures = 0;
+            printer.NewFingerprint += (sender, signature) => signatures++;
+            // paragraphs of two sentences: windows of paragraphs 1-2 and 2-3, none of one paragraph alone
+            printer.InspectText("One two. Three four.\r\n\r\nFive six. Seven eight.\r\n\r\nNine ten. Eleven twelve.");
+            Assert.Equal(2, signatures);
+        }
+
         private static byte[] Encode(string policyText)
         {
             return PolicyUtils.DeflatePolicy(Encoding.Unicode.GetBytes(policyText));
