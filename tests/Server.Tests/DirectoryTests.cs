@@ -46,6 +46,14 @@ namespace Caltavex.Tests
             Assert.Equal("Staff.Sales.caltavex", domain.GetDirectoryObjects(new[] { DirectoryObject.ObjectType.Group }, groups, new[] { "" })[0].Name);
         }
 
+        /// <summary>A DN with an escaped comma or parentheses still gives a valid member filter.</summary>
+        [Fact]
+        public void GroupsOfADnWithSpecialCharactersAreLookedUp()
+        {
+            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("caltavex"));
+            Assert.Empty(DirectoryProviderFactory.Provider.GetGroupsMemberships(@"cn=Jones\, Bob (temp),ou=Sales,o=caltavex"));
+        }
+
         [Fact]
         public void UnservingByHostNamesReachesTheClientsNamedAndThoseOfTheConflictingDns()
         {
