@@ -8,6 +8,7 @@ using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Caltavex.Common.Policy.Publishing;
 using Caltavex.Utils.Config;
+using Caltavex.Utils.DB;
 using Caltavex.Utils.Exceptions;
 using Xunit;
 
@@ -112,6 +113,17 @@ namespace Caltavex.Tests
             // an unserved client keeps the prefix of the clients that hold no seat
             Assert.Equal("id-" + accepted, domain.GetClientId(accepted));
             Assert.Equal("CLIENT_ID_id-" + refused, domain.GetClientId(refused));
+        }
+
+        [Fact]
+        public void AUsersIdIsResetToTheUnservedPrefix()
+        {
+            string name = ServerDb.Unique("user");
+            ServerDb.Factory.ExecuteDBMethod((db, b) => db.Insert(b.InsertFromValues("Users",
+                new[] { b.ColumnName("Name"), b.ColumnName("UserId") }, new[] { b.Value(name), b.Value("id-" + name) })));
+            new DBDomainManagerDataSource(ServerDb.Factory, (Caltavex.Common.Events.SubmitServerEventDelegate)null, null).ResetUserIDs(new[] { "id-" + name });
+            Assert.Equal("USER_ID_" + name, ServerDb.Factory.ExecuteDBMethod((db, b) => db.ExecuteScalar(b.Select(new IExpression[] { b.ColumnName("UserId") },
+                new[] { b.FromClause("Users") }, PredicateUtils.CreateEqualsPredicate(b, "Name", name), null, null))));
         }
 
         [Fact]
