@@ -96,8 +96,8 @@ namespace Caltavex
         {
             foreach (var file in ri.TextBytesList)
             {
-                // An empty path stops the remaining files of this item as well as the current one.
-                if (String.IsNullOrEmpty(file.FilePath)) return;
+                // A file with an empty path is skipped; the remaining files of this item are still scanned.
+                if (String.IsNullOrEmpty(file.FilePath)) continue;
                 tokenizer.SetFileToTokenize(file.FilePath, file.Encoding);
                 ScanInnerFile_(smallerDictionary, largerDictionary, buffer, bufferMiddle, matchedItems, tokenizer, ri.Context.Id);
             }
