@@ -321,7 +321,8 @@ namespace Caltavex
 
             // Returns null both for a missing remote parser and, from the remote side, for an
             // exhausted decomposition.
-            if( VerifyRemoteConnection_( false ) == RemoteObjectStatus.NoObject )
+            RemoteObjectStatus connectionStatus = VerifyRemoteConnection_( false );
+            if( connectionStatus == RemoteObjectStatus.NoObject )
             {
                 tracer_.Error( "No remote parser {0} was found!", remoteParserName_ );
                 return null;
@@ -330,6 +331,14 @@ namespace Caltavex
 
             try
             {
+                if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
+                {
+                    RawBytesRepository = rawBytesRepository_;
+                    TempFilesFolder = tempFilesFolder_;
+
+                    remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                }
+
                 retVal = remoteParser_.GetContext();
 
                 MANAGER.SuccessfulRemoteCall();
@@ -421,7 +430,8 @@ namespace Caltavex
         {
             tracer_.Debug( "RemoteParser: GetText was called" );
             
-            if( VerifyRemoteConnection_( false ) == RemoteObjectStatus.NoObject )
+            RemoteObjectStatus connectionStatus = VerifyRemoteConnection_( false );
+            if( connectionStatus == RemoteObjectStatus.NoObject )
             {
                 tracer_.Error( "No remote parser {0} was found!", remoteParserName_ );
                 return null;
@@ -431,6 +441,14 @@ namespace Caltavex
 
             try
             {   
+                if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
+                {
+                    RawBytesRepository = rawBytesRepository_;
+                    TempFilesFolder = tempFilesFolder_;
+
+                    remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                }
+
                 retVal = remoteParser_.GetText();
 
                 MANAGER.SuccessfulRemoteCall();
