@@ -924,9 +924,9 @@ namespace Caltavex
                         }
                         else if (null != extractInfo.FileName)
                         {
-                            // When only a name is returned, the path is built from the stripped
-                            // name, which may still include subfolders, so it is checked again.
-                            resFilePath = Path.Combine(TempFilesFolder, fileName);
+                            // When only a name is returned, the path the sub file was written
+                            // to is used, and checked again.
+                            resFilePath = filePath;
                             if (!IsInsideTempFolder_(resFilePath))
                             {
                                 tracer_.Error("Sub file {0} resolves outside the temp folder, skipping", fileName);
