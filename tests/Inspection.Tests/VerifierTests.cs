@@ -54,6 +54,8 @@ namespace Caltavex.Tests
             Assert.False(id.Verify("8013015009087"));
             Assert.False(id.Verify("8001005009087"));
             Assert.False(id.Verify("800101500908"));
+            // month 13 with a matching control digit
+            Assert.False(id.Verify("8013015009082"));
         }
     }
 }
