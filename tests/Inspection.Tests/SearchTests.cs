@@ -81,6 +81,20 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void NumericPatternsAreFoundInTheTextFilesAfterOneWithNoPath()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "card 4111 1111 1111 1111", Encoding.Unicode);
+            RawInfo item = Text(null, 1);
+            item.TextBytesList = new List<RawBytes> { new RawBytes(new byte[0], null), new RawBytes(path, null, false, true) { Encoding = Encoding.Unicode } };
+
+            MatchedItem found = Assert.Single(new SpNumericPattern().Search(new[] { item }, new IPattern[] { Pattern(@"\d{4}[- ]?\d{4}[- ]?\d{4}[- ]?\d{4}", 1, 10) }));
+
+            Assert.Equal("4111 1111 1111 1111", found.Lexem);
+            item.Dispose();
+        }
+
+        [Fact]
         public void RegularExpressionPatternsReportEveryMatch()
         {
             RawInfo item = Text("passports AB123456 and cd654321, XY12345", 1);
