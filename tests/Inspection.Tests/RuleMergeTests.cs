@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Caltavex.Common.DataInspector;
+using Caltavex.Common.Events.Inspector;
 using Caltavex.Common.Policy;
 using Caltavex.Common.Policy.Inspector;
 using Xunit;
@@ -50,6 +51,22 @@ namespace Caltavex.Tests
             context.AddInfo("Destination", "partner.example", true);
             SecurityRuleMerger.ProcessRules(rules, incident, context, null);
             Assert.Same(partnersOnly, incident.ClassificationToMergedRule[internalData]);
+        }
+
+        [Fact]
+        public void APredicateUsedTwiceInAClassificationIsEvaluatedOnce()
+        {
+            PolicyBuilder policy = new PolicyBuilder();
+            PolicyDefinition words = PolicyDefinition.CreateDefinition("<definition name=\"Words\" revision=\"0\" />", 5002, false);
+            TokenPredicate secret = policy.Tokens(TokenizationRule.SearchTypes.Keywords, words, 1);
+            ClassificationRule twice = policy.Classification("Twice", secret, secret);
+            int calls = 0;
+
+            ClassificationTreeWalker walker = new ClassificationTreeWalker(twice, new Dictionary<string, bool?>(), new List<BasePredicateTrace>(),
+                                                                           predicate => ++calls > 0);
+
+            Assert.True(walker.RunEvaluation());
+            Assert.Equal(1, calls);
         }
     }
 }
