@@ -104,6 +104,25 @@ namespace Caltavex.Tests
             Assert.NotEqual(first.Id, ExtractorProcess_().Id);
         }
 
+        [Fact]
+        public void ParseGoesOnAfterAnotherParseStartedTheExtractorAgain()
+        {
+            string text = Path.Combine(folder_, "note.txt");
+            File.WriteAllText(text, "parsed across a restart", Encoding.Unicode);
+            Context ctx = new Context();
+            ctx.AddInfo("DataLocation", text, true);
+            DataIterator items = extractor_.CreateIterator(new RawBytes(text, null), ctx, new Context.IDGenerator());
+            Process first = ExtractorProcess_();
+            first.Kill();
+            first.WaitForExit();
+            Assert.Single(Extract_(text));
+
+            int id, parentId;
+            Assert.Equal(ExtractionResult.Succeeded, items.ExtractNext(out id, out parentId));
+            items.ExtractText();
+            Assert.Contains("parsed across a restart", items.CurrentInfo.GetText());
+        }
+
         /// <summary>The SDPExtractor.exe that this process started (its pid is the extractor's argument).</summary>
         private static Process ExtractorProcess_()
         {
