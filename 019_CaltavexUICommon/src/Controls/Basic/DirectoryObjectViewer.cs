@@ -56,8 +56,11 @@ namespace Caltavex.UI.Common.Controls.Basic
             Xceed.Grid.GridElement gridElement)
         {
             Image img = null;
-            // The cast throws unless the value is a boxed ObjectType, so null or DBNull cells fail
-            // here.
+            // Null or DBNull cells get no image; any other value must be a boxed ObjectType.
+            if (value == null || (value is DBNull))
+            {
+                return null;
+            }
             DirectoryObject.ObjectType type = (DirectoryObject.ObjectType)value;
             switch (type)
             {
