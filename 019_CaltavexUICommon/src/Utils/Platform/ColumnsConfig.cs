@@ -294,12 +294,14 @@ namespace Caltavex.UI.Common.Utils.Platform
             #endregion
 
             XmlDocument docToWrite = new XmlDocument();
+            // This view's columnsConfig node, whether the document was narrowed or is the default.
+            XmlNode srcNode = _config_xml.SelectSingleNode(string.Format("//{0}[@name='{1}']", Xml.ColumnsConfig, _config_name)) ?? _config_xml.DocumentElement;
 
             // No file yet: wrap this view's node in a new columnsConfigXml root.
             if (fileRead == string.Empty)
             {
                 // create empty structure.
-                docToWrite.LoadXml(string.Format("<{0}>" + _config_xml.OuterXml + "</{0}>", Xml.ColumnsConfigXml));
+                docToWrite.LoadXml(string.Format("<{0}>" + srcNode.OuterXml + "</{0}>", Xml.ColumnsConfigXml));
             }
             else
             {
@@ -308,8 +310,6 @@ namespace Caltavex.UI.Common.Utils.Platform
 
                 // select the relevant node.
                 XmlNode destNode = docToWrite.SelectSingleNode(string.Format("//{0}[@name='{1}']", Xml.ColumnsConfig, _config_name));
-                // This view's columnsConfig node, whether the document was narrowed or is the default.
-                XmlNode srcNode = _config_xml.SelectSingleNode(string.Format("//{0}[@name='{1}']", Xml.ColumnsConfig, _config_name)) ?? _config_xml.DocumentElement;
                 // The file exists but has no entry for this view, so one is added. Its attributes,
                 // including name, are copied from this view's root node.
                 if (destNode == null)
