@@ -35,8 +35,8 @@ namespace System.Windows.Forms
             int currWidth = 0;
             foreach (ImageComboItem item in this.Items)
             {
-                currWidth = (int) ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(
-                    this.Handle), item.Text, this.Font).Width;
+                using (Graphics graphics = Graphics.FromHwnd(this.Handle))
+                    currWidth = (int) ControlUtils.MeasureDisplayStringWidth(graphics, item.Text, this.Font).Width;
                 _maxTextWidth = Math.Max(_maxTextWidth, currWidth);
             }
             foreach (Image image in this.Images)
