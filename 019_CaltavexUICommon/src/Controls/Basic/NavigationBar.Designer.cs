@@ -545,7 +545,9 @@ namespace Caltavex.UI.Common.Controls.Basic
 		#region private void _CalcMaxWidth(string text)
 		private void _CalcMaxWidth(string text)
 		{
-			int maxWidth = (int)Utils.ControlUtils.MeasureDisplayStringWidth(System.Drawing.Graphics.FromHwnd(this.Handle), text, this.Font).Width + 40;
+			int maxWidth;
+			using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(this.Handle))
+				maxWidth = (int)Utils.ControlUtils.MeasureDisplayStringWidth(graphics, text, this.Font).Width + 40;
 			this._maxWidth = Math.Max(maxWidth, this._maxWidth);
 			return;
 		}
