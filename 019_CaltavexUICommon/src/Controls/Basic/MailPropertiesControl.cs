@@ -232,7 +232,9 @@ namespace Caltavex.UI.Common.Controls.Basic
             {
                 ComboBoxItem cbi = new ComboBoxItem(sender);
                 cbSender.Items.Add(cbi);
-                float width = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(cbSender.TextBoxArea.Handle), sender, cbSender.TextBoxArea.Font).Width;
+                float width;
+                using (Graphics graphics = Graphics.FromHwnd(cbSender.TextBoxArea.Handle))
+                    width = ControlUtils.MeasureDisplayStringWidth(graphics, sender, cbSender.TextBoxArea.Font).Width;
                 maxItemWidth_ = Math.Max(maxItemWidth_, (int)width);
             }
 
