@@ -97,9 +97,11 @@ namespace Caltavex.UI.Common.Controls.Basic
             }
             
             // Calculate the size of the item
-            int width = (int) Caltavex.UI.Common.Utils.ControlUtils.
-                MeasureDisplayStringWidth(Graphics.FromHwnd(Handle), 
-                    tool.Text, this.Font).Width;
+            int width;
+            using (Graphics graphics = Graphics.FromHwnd(Handle))
+                width = (int) Caltavex.UI.Common.Utils.ControlUtils.
+                    MeasureDisplayStringWidth(graphics, 
+                        tool.Text, this.Font).Width;
             // The tool must carry an image, because its width is added here. Example: text
             // measuring 40, a 16-pixel image and 6 padding give 62. For the first tool the total
             // becomes 5 + 5 + 62 + 5 = 77.
