@@ -563,8 +563,9 @@ namespace Caltavex.UI.Common.Controls.Layout
 			{
 				// Measures the format string, not the current text, so the width depends only on
 				// ShowSeconds and the font.
-				RectangleF textSize =
-					ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(tbTime.Handle), (_showSeconds? LONG_FORMAT : SHORT_FORMAT), tbTime.Font);    
+				RectangleF textSize;
+				using (Graphics graphics = Graphics.FromHwnd(tbTime.Handle))
+					textSize = ControlUtils.MeasureDisplayStringWidth(graphics, (_showSeconds? LONG_FORMAT : SHORT_FORMAT), tbTime.Font);    
 				// Extra 20 pixels wide leave room for the up/down buttons, 6 high for the border.
 				Size = new Size((int)textSize.Width+20, (int)textSize.Height+6);
 			}
