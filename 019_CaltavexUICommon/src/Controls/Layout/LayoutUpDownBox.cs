@@ -492,8 +492,12 @@ namespace Caltavex.UI.Common.Controls.Layout
         {
             if (_autoSize)
             {
-                RectangleF stringSize = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(tbNumber.Handle), tbNumber.TextBoxArea.Mask, tbNumber.Font);
-                RectangleF stringSize2 = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(tbNumber.Handle), _unlimitedText, tbNumber.Font);
+                RectangleF stringSize, stringSize2;
+                using (Graphics graphics = Graphics.FromHwnd(tbNumber.Handle))
+                {
+                    stringSize = ControlUtils.MeasureDisplayStringWidth(graphics, tbNumber.TextBoxArea.Mask, tbNumber.Font);
+                    stringSize2 = ControlUtils.MeasureDisplayStringWidth(graphics, _unlimitedText, tbNumber.Font);
+                }
                 // The width covers whichever is wider, the mask or the unlimited text, plus 20 for
                 // the spin buttons and borders. The height adds 6.
                 Size = new Size((int)Math.Max(stringSize.Width, stringSize2.Width) + 20, (int)Math.Max(stringSize.Height,stringSize2.Height) + 6);
