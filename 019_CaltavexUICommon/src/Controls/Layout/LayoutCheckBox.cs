@@ -118,7 +118,9 @@ namespace Caltavex.UI.Common.Controls.Layout
 			{
 				// Runs only when AutoSize is on. Graphics.FromHwnd reads Handle, so calling this
 				// forces the window handle to be created, even from the constructor.
-				RectangleF size = ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(this.Handle), this.Text, this.Font, this._calculateSizeUsingBoldFont);
+				RectangleF size;
+				using (Graphics graphics = Graphics.FromHwnd(this.Handle))
+					size = ControlUtils.MeasureDisplayStringWidth(graphics, this.Text, this.Font, this._calculateSizeUsingBoldFont);
 				// The 30 added to the width leaves room for the check glyph, and HGap is added to
 				// the height. For example, a caption measuring 80 by 15 with HGap 6 gives a size
 				// of 110 by 21.
