@@ -115,7 +115,8 @@ namespace Caltavex.UI.Common.Controls.Layout
                 // The width is the measured sample-string width, truncated, plus 5 pixels. For
                 // example, a measured 87.6 gives 87 + 5 = 92. Reading Handle creates the window
                 // handle if it does not exist yet.
-                this.Width = (int)ControlUtils.MeasureDisplayStringWidth(Graphics.FromHwnd(this.Handle), this._maxString, this.Font).Width + 5;
+                using (Graphics graphics = Graphics.FromHwnd(this.Handle))
+                    this.Width = (int)ControlUtils.MeasureDisplayStringWidth(graphics, this._maxString, this.Font).Width + 5;
             }
         }
     }
