@@ -99,8 +99,11 @@ namespace Caltavex.UI.Common.Controls.Layout
 			if (Text != "" && _autoSize)
 			{
 				// AutoSize the button...
-				Width = (int) Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(System.Drawing.Graphics.FromHwnd(Handle), Text, Font).Width
-					+ BoxRectangle.Width + 15;
+				int width;
+				using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(Handle))
+					width = (int) Caltavex.UI.Common.Utils.ControlUtils.MeasureDisplayStringWidth(graphics, Text, Font).Width
+						+ BoxRectangle.Width + 15;
+				Width = width;
 			}
 		}
 
