@@ -7,6 +7,7 @@ using System.Xml;
 using Caltavex.Common.Agent.Interfaces;
 using Caltavex.Common.Policy;
 using Caltavex.UI.Common.Messaging;
+using Caltavex.UI.Common.Messaging.Controls;
 using Caltavex.UI.Common.Utils.Platform.Menus;
 using Caltavex.Utils.Exceptions;
 using Caltavex.Utils.Platform.Features;
@@ -73,6 +74,21 @@ namespace Caltavex.Tests
 
 			SOperationAbortedException refused = Assert.Throws<SOperationAbortedException>(() => center.ShowMessage(Message_("Warning")));
 			Assert.Equal(Errors.UM_NoTemplateMatch, refused.Error);
+		}
+
+		[Fact]
+		public void TheOptionsOfACheckListTemplateTakeIdsApartFromTheMessagesEntries()
+		{
+			XmlDocument input = new XmlDocument();
+			input.LoadXml("<input type='CheckList' ctlId='ID_RULES' contextItem='Rules' width='300'><option text='None of these' selected='false' type='0'/></input>");
+			MessageContext message = Message_("Block");
+			message["Rules"] = new List<CheckListEntry> { new CheckListEntry(0, "Card numbers", string.Empty, true) };
+
+			McCheckListControl list = (McCheckListControl)MessageCenterUtils.GenerateControl(input.DocumentElement, new List<UserMessage> { new UserMessage(message) }, false);
+			List<CheckListEntry> entries = (List<CheckListEntry>)list.Value;
+
+			Assert.Equal(2, entries.Count);
+			Assert.NotEqual(entries[0].Id, entries[1].Id);
 		}
 
 		[Fact]
