@@ -9,7 +9,7 @@ root=$PWD
 out=$root/bin
 mkdir -p "$out"
 
-for mk in stubs/*/Makefile [0-9][0-9][0-9]_*/native/Makefile; do
+for mk in stubs/*/Makefile */native/Makefile; do
   [ -f "$mk" ] || continue
   make -s -C "$(dirname "$mk")" OUT="$out"
 done

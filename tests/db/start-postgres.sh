@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Starts a throwaway PostgreSQL server for the tests and the example: 127.0.0.1, port $PGPORT
 # (default 55432), data in /tmp/caltavex-pg-<port> (wiped first, with any server left running there),
-# database and user "caltavex" (password "caltavex", as 006_Caltavex/sql/dbinfo.xml says), loaded
-# with 006_Caltavex/sql/server-schema.sql. Installs nothing: needs Debian's postgresql package.
+# database and user "caltavex" (password "caltavex", as Common/sql/dbinfo.xml says), loaded
+# with Common/sql/server-schema.sql. Installs nothing: needs Debian's postgresql package.
 # Stop it with: tests/db/start-postgres.sh stop
 set -euo pipefail
 root=$(cd "$(dirname "$0")/../.." && pwd)
@@ -25,5 +25,5 @@ as_owner "$bin/initdb" -D "$dir/data" -U postgres -E UTF8 --auth-local=trust --a
 as_owner "$bin/pg_ctl" -D "$dir/data" -o "-h 127.0.0.1 -p $port -k $dir" -l "$dir/server.log" -w start >/dev/null
 psql -q -h "$dir" -p "$port" -U postgres -v ON_ERROR_STOP=1 \
   -c "CREATE ROLE caltavex LOGIN PASSWORD 'caltavex'" -c "CREATE DATABASE caltavex OWNER caltavex"
-psql -q -h "$dir" -p "$port" -U caltavex -d caltavex -v ON_ERROR_STOP=1 -f "$root/006_Caltavex/sql/server-schema.sql"
+psql -q -h "$dir" -p "$port" -U caltavex -d caltavex -v ON_ERROR_STOP=1 -f "$root/Common/sql/server-schema.sql"
 echo "PostgreSQL on 127.0.0.1:$port, database caltavex, data in $dir"
