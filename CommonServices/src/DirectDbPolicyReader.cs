@@ -122,7 +122,7 @@ namespace Caltavex {
           DlpPolicy policy = publishedPolicy.Policy.Copy(publishedPolicy.Policy.Id);
           policies.Add(policy);
           // Throws KeyNotFoundException if the handler returned no distance for this policy id.
-          policy.Distance = (int)(distances[Convert.ToUInt32(policy.Id)]);
+          policy.Distance = distances[Convert.ToUInt32(policy.Id)];
           if (!loadBody) {
             // When no body is wanted, a parameterized body for the feature replaces the real one.
             // With an empty feature it is built from that empty value.
