@@ -104,7 +104,7 @@ namespace Caltavex
 		private string effectivePolicies_ = null;
 		private IDictionary eventActionsMapping_ = null;
         private TimeSpan eventsSendInterval_ = new TimeSpan(0, 0, 5);
-        private int eventSessionMaxSize_ = 10;
+        private int eventSessionMaxSize_ = EventDispatcherConsts.EVENT_SESSION_MAX_SIZE;
 		private EventActions defaultAction_ = EventDispatcherConsts.DEFAULT_ACTION;
 		private IFileRepository shadowRepos_ = null;
 		private int transmitLimit_ = EventDispatcherConsts.EVENT_SESSION_TRANSMIT_LIMIT;
