@@ -1120,8 +1120,7 @@ namespace Caltavex
 			}
 
 			secureStorage_.SetIV(policyEncryptionKeyHandle_, IV);
-			byte[] decryptedDelta = secureStorage_.Decrypt(policyEncryptionKeyHandle_, encryptedDelta);
-			return decryptedDelta;
+			return secureStorage_.Decrypt(policyEncryptionKeyHandle_, encryptedDelta);
 		}
 
 		/// <summary>
