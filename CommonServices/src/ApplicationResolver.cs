@@ -155,8 +155,7 @@ namespace Caltavex {
 
             if (result != null && result.Rows.Count != 0) {
                 foreach (DataRow row in result.Rows) {
-                    string fullName = row["FullName"].ToString();
-                    yield return fullName;
+                    yield return row["FullName"].ToString();
                 }
             }
         }
