@@ -121,8 +121,7 @@ namespace Caltavex
 
         public void SetKey(string keyValue, SSLKeyTypes keyType, EncryptionKeyIndexes index)
         {
-            KeyInfo smoothKey = new KeyInfo(keyValue, keyType);
-            keys_[index] = smoothKey;
+            keys_[index] = new KeyInfo(keyValue, keyType);
 
             StoreKeys_();
         }
@@ -149,8 +148,7 @@ namespace Caltavex
                         SSLErrorCodes.ERROR_CODE_SSL_GENERAL_FAILURE);
             }
 
-            KeyInfo smoothKey = new KeyInfo(value, keyType);
-            keys_[keyIndex] = smoothKey;
+            keys_[keyIndex] = new KeyInfo(value, keyType);
 
             StoreKeys_();
 
