@@ -157,8 +157,8 @@ namespace Caltavex
 
         public int OpenKey(EncryptionKeyIndexes keyIndex, SSLEncryptionAlgorithms encryptionAlgorithm)
         {
-            KeyInfo smoothKey = null;
-            if (false == keys_.TryGetValue(keyIndex, out smoothKey))
+            KeyInfo keyInfo = null;
+            if (false == keys_.TryGetValue(keyIndex, out keyInfo))
             {
                 throw new SecurityLayerException("No key stored for index \"" + keyIndex + "\".", null,
                     SSLErrorCodes.ERROR_CODE_SSL_KEY_NOT_FOUND);
@@ -168,13 +168,13 @@ namespace Caltavex
             {
                 case ClientConstants.SSLEncryptionAlgorithms.SSL_ENCRYPTION_SYMMETRIC:
                     SymmetricAlgorithm symmetricAlgorithm = CryptoUtils.GetPolicySymmetricAlgorithmProvider();
-                    symmetricAlgorithm.Key = Convert.FromBase64String(smoothKey.Value);
+                    symmetricAlgorithm.Key = Convert.FromBase64String(keyInfo.Value);
                     symmetricAlgorithm.IV = new byte[TRIPLEDES_IV_SIZE]; // zero IV
-                    return CreateNewHandle_(symmetricAlgorithm, smoothKey.Type);
+                    return CreateNewHandle_(symmetricAlgorithm, keyInfo.Type);
                 case ClientConstants.SSLEncryptionAlgorithms.SSL_ENCRYPTION_ASYMMETRIC:
                     RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
-                    rsa.FromXmlString(smoothKey.Value);
-                    return CreateNewHandle_(rsa, smoothKey.Type);
+                    rsa.FromXmlString(keyInfo.Value);
+                    return CreateNewHandle_(rsa, keyInfo.Type);
                 default:
                     throw new SecurityLayerException("The method or operation is not implemented.", null,
                         SSLErrorCodes.ERROR_CODE_SSL_GENERAL_FAILURE);
