@@ -187,7 +187,7 @@ namespace Caltavex.Common.Cluster
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)dbMgrFactory_).Dispose();
+            dbMgrFactory_.Dispose();
         }
         #endregion
 
