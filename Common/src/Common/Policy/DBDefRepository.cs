@@ -188,14 +188,14 @@ namespace Caltavex.Common.Policy
                             // All deletes run before any insert. Reversing the order would remove
                             // freshly inserted rows for edited items.
                             IBulkDelete bulkDel = qb.BulkDelete(deletes);
-                            dbManager.Delete((IDelete)bulkDel);
+                            dbManager.Delete(bulkDel);
                         }
 
                         //insert all the unsaved ones
                         if (inserts.Count > 0)
                         {
                             IBulkInsert bulkIns = qb.BulkInsert(inserts);
-                            dbManager.Insert((IInsert)bulkIns);
+                            dbManager.Insert(bulkIns);
                         }
                     }
 
@@ -444,7 +444,7 @@ namespace Caltavex.Common.Policy
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)this.dbMgrFactory_).Dispose();
+            this.dbMgrFactory_.Dispose();
         }
         #endregion
 
