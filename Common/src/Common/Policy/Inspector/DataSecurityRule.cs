@@ -116,7 +116,7 @@ namespace Caltavex.Common.Policy.Inspector
         /// <param name="copyObject">The Object to be copied</param>
         /// <param name="keepId">Copy Id - If true, both objects will have the same ID</param>
         protected DataSecurityRule(DataSecurityRule copyObject, bool keepId) :
-            base((BaseRule)copyObject, keepId)
+            base(copyObject, keepId)
         {
         }
 
@@ -487,7 +487,7 @@ namespace Caltavex.Common.Policy.Inspector
         /// <param name="copyObject">The Object to be copied</param>
         /// <param name="keepId">Copy Id - If true, both objects will have the same ID</param>
         protected ApplicationSecurityRule(ApplicationSecurityRule copyObject, bool keepId) :
-            base((BaseRule)copyObject, keepId)
+            base(copyObject, keepId)
         {
         }
         #endregion
