@@ -240,19 +240,19 @@ namespace Caltavex.Common.Policy.Inspector
 
             if( this.dictionaries_.Count > 0 )
             {
-                this.defItem_.Children[ChildrenNames.DICTIONARY] = (IDefItemNode)this.dictionaries_[0];
+                this.defItem_.Children[ChildrenNames.DICTIONARY] = this.dictionaries_[0];
                 for( int i = 1; i < this.dictionaries_.Count; ++i )
                 {
                     // Index i is written as number i + 1, e.g. the third dictionary (i = 2)
                     // becomes "dictionary3", matching LoadDictionaries_.
                     string dictionaryName = String.Format( ChildrenNames.DICTIONARY_FORMAT, ( i + 1 ).ToString() );
-                    this.defItem_.Children[dictionaryName] = (IDefItemNode)this.dictionaries_[i];
+                    this.defItem_.Children[dictionaryName] = this.dictionaries_[i];
                 }
             }
 
             if( this.tokenVerifier_ != null )
             {
-                this.defItem_.Children[ChildrenNames.VERIFIER] = (IDefItemNode)this.tokenVerifier_.ToDefItem();
+                this.defItem_.Children[ChildrenNames.VERIFIER] = this.tokenVerifier_.ToDefItem();
             }
 
             // The serialized XML of the rule becomes the item value, so it is produced after all
@@ -389,7 +389,7 @@ namespace Caltavex.Common.Policy.Inspector
                 if( documentElement[Xml.VERIFIER_ARGS_TAG].ChildNodes.Count > 0 )
                 {
                     this.verifierArgs_ = new Dictionary<string, string>();
-                    foreach( XmlElement verifierArgElement in (XmlNodeList)documentElement[Xml.VERIFIER_ARGS_TAG].ChildNodes )
+                    foreach( XmlElement verifierArgElement in documentElement[Xml.VERIFIER_ARGS_TAG].ChildNodes )
                     {
                         string name = XmlUtils.GetAttributeValue( verifierArgElement, Xml.NAME_ATTR, true );
                         string value = XmlUtils.GetAttributeValue( verifierArgElement, Xml.VALUE_ATTR, true );
