@@ -2958,7 +2958,7 @@ namespace Caltavex.Common.Policy.Publishing
                     (int)ClientConstants.PortRules.Category, (int)agentSecurityAction,
                     out securityRuleIndex);
                 formatter.AddSecurityRuleParam(securityConfigIndex, agentPortIndex, securityRuleIndex,
-                    (int)ClientConstants.SecurityRuleConsts.CATEGORY_NAME_PARAM_INDEX,
+                    ClientConstants.SecurityRuleConsts.CATEGORY_NAME_PARAM_INDEX,
                     (int)ClientConstants.Types.SecurityRuleParamType.String, categoryName);
             }
             else
