@@ -22,7 +22,7 @@ namespace Caltavex.Common.Policy
 		public static SecurityActionAttributes Get(SecurityActions action)
 		{
 			MemberInfo[] fieldInfoArray = typeof(SecurityActions).GetMember(action.ToString());
-			MemberInfo fieldInfo = (MemberInfo)fieldInfoArray[0];
+			MemberInfo fieldInfo = fieldInfoArray[0];
 			
 			return (SecurityActionAttributes)fieldInfo.GetCustomAttributes(typeof(SecurityActionAttributes), false)[0];
 		}
