@@ -105,8 +105,7 @@ namespace Caltavex.Common.Domain
 
             string providerTypeStr = XmlUtils.GetAttributeValue(doc.DocumentElement, DirectoryProviderConfig.ConfigKeys.Provider, true);
 
-            DirectoryProviderType providerType = DirectoryProviderConfig.GetProviderType_(providerTypeStr);
-            return providerType;
+            return DirectoryProviderConfig.GetProviderType_(providerTypeStr);
         }
 
         public static DirectoryProviderConfig CreateEmpty()
