@@ -48,20 +48,16 @@ namespace Caltavex.Common.Events.Inspector
             switch (pred.Type)
             {
                 case PredicateTypes.Complex:
-                    ComplexPredicateTrace cpt = new ComplexPredicateTrace((ComplexPredicate)pred);
-                    return cpt;
+                    return new ComplexPredicateTrace((ComplexPredicate)pred);
 
                 case PredicateTypes.Context:
-                    ContextPredicateTrace ctpt = new ContextPredicateTrace((ContextPredicate)pred);
-                    return ctpt;
+                    return new ContextPredicateTrace((ContextPredicate)pred);
 
                 case PredicateTypes.Tags:
-                    TagPredicateTrace tpt = new TagPredicateTrace((TagPredicate)pred);
-                    return tpt;
+                    return new TagPredicateTrace((TagPredicate)pred);
 
                 case PredicateTypes.Tokens:
-                    TokenPredicateTrace ttpt = new TokenPredicateTrace((TokenPredicate)pred);
-                    return ttpt;
+                    return new TokenPredicateTrace((TokenPredicate)pred);
 
                 default:
                     throw new NotSupportedException("The given predicate type isn't supported!");
