@@ -515,8 +515,7 @@ namespace Caltavex.Common.Policy
 			{
 				String dateString = XmlUtils.GetAttributeValue(metadataElement_, Xml.ATTR_LAST_SAVED, true);
 				// Parsed with DATE_TIME_FORMAT, the same format that the setter writes.
-				DateTime convertedDate = Convert.ToDateTime(dateString, DATE_TIME_FORMAT);
-				return convertedDate;
+				return Convert.ToDateTime(dateString, DATE_TIME_FORMAT);
 			}
 
 			set
