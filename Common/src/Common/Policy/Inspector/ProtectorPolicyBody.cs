@@ -83,8 +83,7 @@ namespace Caltavex.Common.Policy.Inspector
 		/// </summary>
 		public static ProtectorPolicyBody CreateFromBody(ProtectorPolicyBody template) {
 			// Takes only the uiPolicy Tag from the template
-			ProtectorPolicyBody newBody = new ProtectorPolicyBody(XmlUtils.GetChildElement(template.rootElement_, TAG_UI_POLICY, false).OuterXml);
-			return newBody;
+			return new ProtectorPolicyBody(XmlUtils.GetChildElement(template.rootElement_, TAG_UI_POLICY, false).OuterXml);
 		}
 		
 		/// <summary>
