@@ -31,8 +31,7 @@ namespace Caltavex.Common.Policy
         #region XmlOperations
         public virtual XmlElement ToXml(XmlDocument policy)
         {
-            XmlElement propertyValueElement = policy.CreateElement("property");
-            return propertyValueElement;
+            return policy.CreateElement("property");
         }
         /// <summary>
         /// Dispatches on the type attribute. Any name other than Boolean, String or TimeSpan is
