@@ -354,9 +354,8 @@ namespace Caltavex.Common.Events
 		public string ToString(SecurityActions securityActions)
 		{
 			string ret = "";
-			SecurityActions a = securityActions;
 			// Actions with no case here, including combined values, give an empty string.
-			switch (a)
+			switch (securityActions)
 			{
 				case SecurityActions.Allow:
 					ret = LocalizationUtils.GetString(this.resourceManager_, cultureInfo_, ResourceKeys.SecurityActions_Allow);
