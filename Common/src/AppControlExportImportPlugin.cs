@@ -837,7 +837,7 @@ namespace Caltavex
             while (wasLimitReached)
             {
                 uint missingItemsCount;
-                itemIdVal.AddRange(dataSource_.GetAllDefItems(dbManager, ReservedDefinitions.ApplicationGroupsRepository, (uint)1000, iteration++, null, true, true, false, null, out wasLimitReached, out missingItemsCount));
+                itemIdVal.AddRange(dataSource_.GetAllDefItems(dbManager, ReservedDefinitions.ApplicationGroupsRepository, 1000, iteration++, null, true, true, false, null, out wasLimitReached, out missingItemsCount));
             }
             maxRepositoryValue_ = 1;
             applicationRepositoryItems_.Clear();
