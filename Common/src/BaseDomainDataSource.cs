@@ -104,7 +104,7 @@ namespace Caltavex
 						// null.
 						if ((0 == dt.Rows.Count) || (dt.Rows[0].IsNull("ClientId")))
 						{
-							return (string)null;
+							return null;
 						}
 						return Convert.ToString(dt.Rows[0]["ClientId"]);
 					}
@@ -314,7 +314,7 @@ namespace Caltavex
         {
             // Each data source serves a single table; a search aimed only at the other host type
             // gets an empty table instead of a query.
-            HostSearchType type = (HostSearchType) ((dataTable_ == Tables.Computers) ? 
+            HostSearchType type = ((dataTable_ == Tables.Computers) ? 
                 HostSearchType.SearchComputer : HostSearchType.SearchMobileDevice);
             if ((options.HostType != HostSearchType.SearchAll) && (options.HostType != type))
             {
@@ -331,7 +331,7 @@ namespace Caltavex
                     {
                         throw new ArgumentException("Input DnPks list is empty");
                     }
-                    return GetAllExtendedHostsInfoByMachine_((DnPkHostInfoSearchOptions)options, limit);
+                    return GetAllExtendedHostsInfoByMachine_(options, limit);
                 default:
                     // Any non-DN search needs text options; other option types produce null rather
                     // than an exception.
