@@ -153,7 +153,7 @@ namespace Caltavex
             }
             // no need to call the license tracker dispose, since it uses the same db manager factory
 
-            ((IDisposable)dbMgrFactory_).Dispose();
+            dbMgrFactory_.Dispose();
         }
 
         #endregion
@@ -546,7 +546,7 @@ namespace Caltavex
                     // All of a user's translations go in one bulk statement; a DBException here is
                     // caught below, so the user is still written but added is not set by this
                     // user.
-                    dbMgr.Insert((IInsert)builder_.BulkInsert(insertTranslations));
+                    dbMgr.Insert(builder_.BulkInsert(insertTranslations));
 
                     added = true;
                 }
