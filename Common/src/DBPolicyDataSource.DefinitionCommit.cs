@@ -115,7 +115,7 @@ namespace Caltavex
                 while (more)
                 {
                     // Retrieve objects  in pages to save memory
-                    items.AddRange((System.Collections.Generic.IEnumerable<Caltavex.Common.Policy.Inspector.DefItem>)GetAllDefItems(dbManager, templateDef.TemplateId, 1000, page++, null, false, true, false, null, out more, out totalCount));
+                    items.AddRange(GetAllDefItems(dbManager, templateDef.TemplateId, 1000, page++, null, false, true, false, null, out more, out totalCount));
                 }
                 // The template link is cleared on both objects once its items are read, so the
                 // returned definition is not treated as template-based again.
