@@ -28,7 +28,7 @@ namespace Caltavex
 			preds.Add(PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentType.ToString(), 2));
 			preds.Add(PredicateUtils.CreateEqualsPredicate(builder, DefinitionRelationsColumns.ParentId.ToString(), policyId));
 			IPredicate where = PredicateUtils.CombinePredicates(builder, preds, BinOperators.And);
-			ISelect query = builder.Select(this.allDefinitionRelationsColumns_, this.fromDefinitionRelations_, where, (IList)null, (IList)null);
+			ISelect query = builder.Select(this.allDefinitionRelationsColumns_, this.fromDefinitionRelations_, where, null, null);
 			return dbManager.Select(query);
 		}
 
@@ -222,7 +222,7 @@ namespace Caltavex
 			try
 			{
 				IQueryBuilder builder = dbManager.QueryBuilder;
-				ISelect query = builder.Select(this.allDefinitionsColumns_, this.fromDefinitions_, where, (IList)null, (IList)null);
+				ISelect query = builder.Select(this.allDefinitionsColumns_, this.fromDefinitions_, where, null, null);
 
 				using (DataTable res = dbManager.Select(query))
 				{
@@ -349,7 +349,7 @@ namespace Caltavex
 			//CREATE ORDER BY CLAUSE
 			IList orderByClause = new IOrderBy[] { builder.OrderBy(builder.ColumnName(PoliciesTablesColumns.Id.ToString()), SortTypes.ASC) };
 
-			ISelect query = builder.Select(this.idInfoBuiltinChildrenColumns_, this.fromDefItems_, where, orderByClause, (IList)null);
+			ISelect query = builder.Select(this.idInfoBuiltinChildrenColumns_, this.fromDefItems_, where, orderByClause, null);
 			
 			DataTable res  = dbManager.Select(query);
 			IList<DefItem> ret = new List<DefItem>(res.Rows.Count);
@@ -427,7 +427,7 @@ namespace Caltavex
 			//CREATE ORDER BY CLAUSE
 			IList orderByClause = new IOrderBy[] { builder.OrderBy(builder.ColumnName(PoliciesTablesColumns.Id.ToString()), SortTypes.ASC) };
 
-			ISelect query = builder.Select(this.idInfoBuiltinChildrenColumns_, this.fromDefItems_, where, orderByClause, (IList)null);
+			ISelect query = builder.Select(this.idInfoBuiltinChildrenColumns_, this.fromDefItems_, where, orderByClause, null);
 			
 			DataTable res  = dbManager.Select(query);
 			IList<DefItem> ret = new List<DefItem>(res.Rows.Count);
@@ -477,7 +477,7 @@ namespace Caltavex
 				builder.BinaryPred(BinOperators.LessThanOrEquals,
 				builder.ColumnName(PoliciesTablesColumns.Revision.ToString()),
 				builder.Value(revision.Value)), BinOperators.And);
-			ISelect query = builder.Select(this.allDefItemsColumns_, this.fromDefItems_, where, (IList)null, (IList)null);
+			ISelect query = builder.Select(this.allDefItemsColumns_, this.fromDefItems_, where, null, null);
 			DataTable res  = dbManager.Select(query);
 
 			//Filter only newest revisions
