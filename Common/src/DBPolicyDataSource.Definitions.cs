@@ -1081,7 +1081,7 @@ namespace Caltavex
                     // The cast selects the overload that takes a transaction context. That
                     // overload does the work inside the transaction opened here, and this method
                     // commits it or rolls it back.
-                    def = CommitDef((object)dbMgr, def, force, release);
+                    def = CommitDef(dbMgr, def, force, release);
                     dbMgr.Commit();
                     return def;
                 }
