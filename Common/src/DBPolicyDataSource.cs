@@ -215,7 +215,7 @@ namespace Caltavex
         public void Dispose() 
 		{
             // Dispose() of the encapsulated DBManager Factory
-            ((IDisposable)dbMgrFactory_).Dispose();
+            dbMgrFactory_.Dispose();
         }
 
         #endregion IDisposable
@@ -648,7 +648,7 @@ namespace Caltavex
                 try {
                     // The object cast selects the transaction-context overload, which runs inside
                     // the transaction opened here and reuses this manager.
-                    DlpPolicy dlpPolicy = CreatePolicy((object)dbMgr, templatePolicy, checkout, reservedId);
+                    DlpPolicy dlpPolicy = CreatePolicy(dbMgr, templatePolicy, checkout, reservedId);
                     
                     dbMgr.Commit();
 
@@ -737,7 +737,7 @@ namespace Caltavex
                 try {
                     // The object cast selects the context overload, which runs inside the
                     // transaction opened here.
-                    DlpPolicy dlpPolicy = CommitPolicy((object)dbMgrSer, policy, release, force);
+                    DlpPolicy dlpPolicy = CommitPolicy(dbMgrSer, policy, release, force);
                     dbMgrSer.Commit();
                     return dlpPolicy;
                 }
