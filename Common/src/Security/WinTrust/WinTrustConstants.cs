@@ -31,11 +31,11 @@ namespace Security.WinTrust
 	/// </summary>
 	internal enum WinVerifyTrustResult : uint
 	{
-		Success = (uint)0,
-		ProviderUnknown = (uint)0x800b0001,     // Trust provider is not recognized on this system    
-		ActionUnknown = (uint)0x800b0002,       // Trust provider does not support the specified action    
-		SubjectFormUnknown = (uint)0x800b0003,  // Trust provider does not support the form specified for the subject    
-		SubjectNotTrusted = (uint)0x800b0004    // Subject failed the specified verification action 
+		Success = 0,
+		ProviderUnknown = 0x800b0001,     // Trust provider is not recognized on this system    
+		ActionUnknown = 0x800b0002,       // Trust provider does not support the specified action    
+		SubjectFormUnknown = 0x800b0003,  // Trust provider does not support the form specified for the subject    
+		SubjectNotTrusted = 0x800b0004    // Subject failed the specified verification action 
 	}
 
 	internal enum WinTrustDataChoice : uint
