@@ -855,7 +855,7 @@ namespace Caltavex
 				IFromJoin from =
 					builder.FromClause(
 						JoinTypes.Inner,
-						(IFromJoin) builder.FromClause(
+						builder.FromClause(
 							JoinTypes.Left,
 							builder.TableName(
 								APP_GROUPS_TABLE),
