@@ -893,8 +893,7 @@ namespace Caltavex
 					BinOperators.And), 
 					null, null);
 
-				DataTable res = dbManager.Select(select);
-				return res;
+				return dbManager.Select(select);
 			}
 			catch (SOperationAbortedException)
 			{
@@ -962,8 +961,7 @@ namespace Caltavex
 					BinOperators.And), 
 					null, null);
 
-				DataTable res = dbManager.Select(select);
-				return res;
+				return dbManager.Select(select);
 			}
 			catch (SOperationAbortedException)
 			{
