@@ -4343,8 +4343,7 @@ namespace Caltavex
                 }
             }
 
-            int version = int.Parse(versionStr);
-            return version;
+            return int.Parse(versionStr);
         }
 
         /// <summary>
