@@ -164,8 +164,7 @@ namespace Caltavex
 		{
 			uint dnPk;
 			// The lookup by object id always goes to the data source and is never cached.
-			uint pk = GetDomainInfoHelper_(objectID, queryType, out dnPk, out paths, out dn);
-			return pk;
+			return GetDomainInfoHelper_(objectID, queryType, out dnPk, out paths, out dn);
 		}
 		
 		/// <summary>Gets the cached user or computer info.</summary>
