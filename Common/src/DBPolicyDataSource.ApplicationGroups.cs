@@ -151,8 +151,7 @@ namespace Caltavex
 				try
 				{
 					PolicyDefinition def = this.GetDefMetadata(policiesDbManager, ReservedDefinitions.ApplicationGroupsRepository, null, false, true);
-					PolicyDefinition def1 = def;
-					DefItem itm = def1.GenerateDefItem(string.Empty, string.Empty, string.Empty);
+					DefItem itm = def.GenerateDefItem(string.Empty, string.Empty, string.Empty);
 					itm.Name = groupName;
 					itm.Description = groupDescription;
 					itm.AllowOnlyDirectDeletion = true;
