@@ -159,7 +159,7 @@ namespace Caltavex
 					// string as the target group ID.
 					itm.Value = this.GetNewApplicationGroupID_(policiesDbManager).ToString();
 					itm = this.CommitItemTrees_(new DefItem[] { itm }, false, true, policiesDbManager)[0];
-					ApplicationGroup qry = new ApplicationGroup(itm);
+					ApplicationGroup appGroup = new ApplicationGroup(itm);
 					// appIdsInGroup and exeIdsInGroup are dereferenced without a null check, so
 					// callers must pass empty lists instead of null.
 					if (appIdsInGroup.Count > 0) 
@@ -171,7 +171,7 @@ namespace Caltavex
 						this.MovePolicyExecutablesToGroup_(exeIdsInGroup, itm.Value, policiesDbManager);
 					}
 					policiesDbManager.Commit();
-					return qry;
+					return appGroup;
 				}
 				catch 
 				{
