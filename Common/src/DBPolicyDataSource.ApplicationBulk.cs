@@ -56,10 +56,10 @@ namespace Caltavex
 								       inSetPredicate);
 		    policiesDbManager.Update(updateCommand);
 		}
-		catch (Exception e0)
+		catch (Exception e)
 		{
-		    tracer_.Error(e0, "MoveApplicationsToGroup(Impl)  failed");
-		    throw SOperationAbortedException.FromException(e0, Errors.OperationAborted_BadUsageOrConditions);
+		    tracer_.Error(e, "MoveApplicationsToGroup(Impl)  failed");
+		    throw SOperationAbortedException.FromException(e, Errors.OperationAborted_BadUsageOrConditions);
 		}
 	    }
 
