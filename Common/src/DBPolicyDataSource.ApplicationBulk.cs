@@ -108,7 +108,7 @@ namespace Caltavex
 		uint groupId;
 		// The lookup is against the uncategorized group id, and its first returned item receives
 		// the new children.
-		IList<object> groupRow = CheckValueExistsInDef_(1073741825UL, UNCATEGORIZED_APPS_GROUP_ID.ToString(), CompareModes.Equals, policiesDbManager, out groupId);
+		IList<object> groupRow = CheckValueExistsInDef_((ulong)ReservedDefinitions.ApplicationGroupsRepository, UNCATEGORIZED_APPS_GROUP_ID.ToString(), CompareModes.Equals, policiesDbManager, out groupId);
 		IList<DefItem> lastGroupItems = FetchLastItems_(policiesDbManager, groupsDef, groupRow);
 		DefItem uncategorizedGroupItem = lastGroupItems[0];
 		int i = 0;
