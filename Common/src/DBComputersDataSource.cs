@@ -382,7 +382,7 @@ namespace Caltavex
                          builder.BinaryPred(BinOperators.LogicalOr,
                          WhereUnderVirtualOU_(builder),
                          builder.BinaryPred(BinOperators.EqualTo,builder.ColumnName(DataColumns.DN),
-                         builder.Value(2u)))),
+                         builder.Value(NOT_IN_DOMAIN_DNPK)))),
                          WhereStatusNotServed_(builder)), dbManager,doNotArchiveDeleted);
             });      
         }
