@@ -164,7 +164,7 @@ namespace Caltavex
                                 builder.Set(value)),
                             builder.BinaryPred(BinOperators.Or,
                                 WhereUnderVirtualOU_(builder),
-                                builder.BinaryPred(BinOperators.Equal, builder.ColumnName("DN"), builder.Value(2u)))),
+                                builder.BinaryPred(BinOperators.Equal, builder.ColumnName("DN"), builder.Value(NOT_IN_DOMAIN_DNPK)))),
                         WhereStatusNotServed_(builder));
 
                     return DeleteDevice_(dataTable_.ToString(), where, dbManager);
