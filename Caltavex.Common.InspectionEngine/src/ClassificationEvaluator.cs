@@ -337,7 +337,7 @@ namespace Caltavex
                     if (!lexems.TryGetValue(matchedItem.Lexem, out dummy))
                     {
                         lexems.Add(matchedItem.Lexem, true);
-                        weightedCount += (int)matchedItem.Weight;
+                        weightedCount += matchedItem.Weight;
                     }
                 }
             }
