@@ -226,7 +226,7 @@ namespace Caltavex
                     return (predIdtoResult_[predId] = callback_(pred)).Value;
 
                 case PredicateTypes.Complex:
-                    return (predIdtoResult_[predId] = EvaluateComplexPredicate_((ComplexPredicate)(object)pred)).Value;
+                    return (predIdtoResult_[predId] = EvaluateComplexPredicate_((ComplexPredicate)pred)).Value;
 
                 default: // shouldn't get here
                     throw new ArgumentException("Classification contains invalid predicate types");
@@ -241,7 +241,7 @@ namespace Caltavex
             switch (pred.Type)
             {
                 case PredicateTypes.Tokens:
-                    cost = CalcTokenPredicateCost_((TokenPredicate)(object)pred);
+                    cost = CalcTokenPredicateCost_((TokenPredicate)pred);
                     break;
 
                 case PredicateTypes.Context:
@@ -249,7 +249,7 @@ namespace Caltavex
                     break;
 
                 case PredicateTypes.Complex:
-                    cost = CalcComplexPredicateCost_((ComplexPredicate)(object)pred);
+                    cost = CalcComplexPredicateCost_((ComplexPredicate)pred);
                     break;
 
                 default:
