@@ -380,8 +380,7 @@ public class KeyViewFilter : IDisposable
     public Encoding GetOutputEncoding()
     {
         KVCharSet charset = kvFilterInterface_.fpGetTrgCharSet(context_);
-        Encoding encoding = KeyViewUtils.GetEncoding(charset);
-        return encoding;
+        return KeyViewUtils.GetEncoding(charset);
     }
 
 
