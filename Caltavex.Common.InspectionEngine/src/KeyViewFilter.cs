@@ -361,9 +361,9 @@ public class KeyViewFilter : IDisposable
 
     public void SetPDFDirection(LPDF_DIRECTION direction)
     {
-        // The direction is passed as the value of configuration type 5 and converted through int
-        // to the pointer-sized argument.
-        bool success = kvFilterInterface_.fpFilterConfig(context_, (IntPtr)5, (IntPtr)(int)direction, IntPtr.Zero);
+        // The direction is passed as the value of KVFLT_LOGICALPDF and converted through int to
+        // the pointer-sized argument.
+        bool success = kvFilterInterface_.fpFilterConfig(context_, (IntPtr)(int)KVFilterConfigOptions.KVFLT_LOGICALPDF, (IntPtr)(int)direction, IntPtr.Zero);
         if (!success)
         {
             throw new Exception("Failed to free KVSummaryInfoEx structure");
