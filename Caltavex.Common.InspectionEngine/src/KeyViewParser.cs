@@ -492,8 +492,7 @@ namespace Caltavex
 		{
 			using(KeyViewFilter filter = new KeyViewFilter())
 			{
-				Boolean retVal = filter.CanParse(data);
-				return retVal;
+				return filter.CanParse(data);
 			}
 		}
 
