@@ -7,7 +7,7 @@ namespace Lorrono.API.Filter
     internal static string GetCharset(int nCharset)
     {
       // Returns null for a code that is not a member of the enum.
-      return Enum.GetName(typeof (FilterConstant.CharSetConstant), (object) nCharset);
+      return Enum.GetName(typeof (FilterConstant.CharSetConstant), nCharset);
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ namespace Lorrono.API.Filter
 
     internal static string GetDocFormat(int nDocFormat)
     {
-      return Enum.GetName(typeof (FilterConstant.DocFormat), (object) nDocFormat);
+      return Enum.GetName(typeof (FilterConstant.DocFormat), nDocFormat);
     }
 
     internal static int GetDocFormat(string s)
@@ -50,7 +50,7 @@ namespace Lorrono.API.Filter
 
     internal static string GetDocClass(int nDocClass)
     {
-      return Enum.GetName(typeof (FilterConstant.DocClass), (object) nDocClass);
+      return Enum.GetName(typeof (FilterConstant.DocClass), nDocClass);
     }
 
     /// <summary>
@@ -75,7 +75,7 @@ namespace Lorrono.API.Filter
     internal static string GetMetaDataType(int nDataType)
     {
       // Returns null when the code is not a MetadataType member.
-      return Enum.GetName(typeof (FilterConstant.MetadataType), (object) nDataType);
+      return Enum.GetName(typeof (FilterConstant.MetadataType), nDataType);
     }
   }
 }
