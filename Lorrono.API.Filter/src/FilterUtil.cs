@@ -16,17 +16,17 @@ namespace Lorrono.API.Filter
     /// </summary>
     internal static int GetCharset(string s)
     {
-      bool flag = false;
+      bool found = false;
       foreach (string name in Enum.GetNames(typeof (FilterConstant.CharSetConstant)))
       {
         if (s.ToUpper() == name)
         {
-          flag = true;
+          found = true;
           break;
         }
       }
       // Parse is only reached after the exact-name check, so it cannot fail on an unknown name.
-      return !flag ? 0 : (int) Enum.Parse(typeof (FilterConstant.CharSetConstant), s.ToUpper());
+      return !found ? 0 : (int) Enum.Parse(typeof (FilterConstant.CharSetConstant), s.ToUpper());
     }
 
     internal static string GetDocFormat(int nDocFormat)
@@ -36,16 +36,16 @@ namespace Lorrono.API.Filter
 
     internal static int GetDocFormat(string s)
     {
-      bool flag = false;
+      bool found = false;
       foreach (string name in Enum.GetNames(typeof (FilterConstant.DocFormat)))
       {
         if (s.ToUpper() == name)
         {
-          flag = true;
+          found = true;
           break;
         }
       }
-      return !flag ? 0 : (int) Enum.Parse(typeof (FilterConstant.DocFormat), s.ToUpper());
+      return !found ? 0 : (int) Enum.Parse(typeof (FilterConstant.DocFormat), s.ToUpper());
     }
 
     internal static string GetDocClass(int nDocClass)
@@ -58,16 +58,16 @@ namespace Lorrono.API.Filter
     /// </summary>
     internal static int GetDocClass(string s)
     {
-      bool flag = false;
+      bool found = false;
       foreach (string name in Enum.GetNames(typeof (FilterConstant.DocClass)))
       {
         if (s.ToUpper() == name)
         {
-          flag = true;
+          found = true;
           break;
         }
       }
-      if (!flag)
+      if (!found)
         return 0;
       return (int) Enum.Parse(typeof (FilterConstant.DocClass), s.ToUpper());
     }
