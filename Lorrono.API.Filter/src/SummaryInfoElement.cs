@@ -80,12 +80,12 @@ namespace Lorrono.API.Filter
 
 					for (int k = 0; k < 8; k++)
 					{
-						m_dataByteArray[k] = (byte) dateArray[k];
+						m_dataByteArray[k] = dateArray[k];
 					}
 
 					for (int k = 8; k < SumElementInfo.SumDataLength; k++)
 					{
-						timeStamp[k - 8] = (byte) dateArray[k];
+						timeStamp[k - 8] = dateArray[k];
 					}
 
 					// DataByteArray keeps only the 8 date bytes, while Data keeps only the
