@@ -85,8 +85,7 @@ namespace Lorrono.API.Filter
             if (objExtSubFileInfo.SubFileName != IntPtr.Zero) // Check subfile name is empty or not
             {
                 //Convert subfile name to string
-		        string strToDecode = Marshal.PtrToStringAnsi(objExtSubFileInfo.SubFileName, (int)objExtSubFileInfo.SubFileNameLen);
-                m_subFileName = strToDecode;
+                m_subFileName = Marshal.PtrToStringAnsi(objExtSubFileInfo.SubFileName, (int)objExtSubFileInfo.SubFileNameLen);
             }
 
             //Assign subfile type fields to this class member variables
