@@ -68,10 +68,8 @@ namespace Lorrono.API.Filter
 		{
 			get
 			{
-				string sDocClass = m_documentClass;
 				// Underscores become spaces, for example "Word_Processor" reads "Word Processor".
-				sDocClass = m_documentClass.Replace('_', ' ');
-				return sDocClass;
+				return m_documentClass.Replace('_', ' ');
 			}
 		}
 		/*
