@@ -276,8 +276,8 @@ namespace SDPExtractor
           }
           catch { }
 
-          SDPExtractor sample = new SDPExtractor(GetTracer_(), parentProcessId);
-          sample.WaitForParentProcessToExit();
+          SDPExtractor extractor = new SDPExtractor(GetTracer_(), parentProcessId);
+          extractor.WaitForParentProcessToExit();
         }
       }
       finally
