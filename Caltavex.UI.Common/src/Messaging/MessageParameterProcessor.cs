@@ -22,8 +22,7 @@ namespace Caltavex.UI.Common.Messaging
         public string Process(string text)
         {
             // Every token is replaced; text with no tokens comes back unchanged.
-            string resText = ParameterRegex.Replace(text, ProvideContextItemValues_);
-            return resText;
+            return ParameterRegex.Replace(text, ProvideContextItemValues_);
         }
 
         private string ProvideContextItemValues_(Match match)
