@@ -51,7 +51,7 @@ namespace Caltavex.UI.Common.Controls.Gridable
 					// Width is image plus widest caption plus three insets, e.g. 16 + 60 + 15 =
 					// 91.
 					int iHeight = Math.Max(Images.ImageSize.Height, MaxStringSize_().Height);				 				
-					int iWidth = (int)Images.ImageSize.Width + MaxStringSize_().Width + RIGHT_INSET + LEFT_INSET + MIDDLE_INSET;
+					int iWidth = Images.ImageSize.Width + MaxStringSize_().Width + RIGHT_INSET + LEFT_INSET + MIDDLE_INSET;
 
 					return new Size(iWidth, iHeight);
 				}
