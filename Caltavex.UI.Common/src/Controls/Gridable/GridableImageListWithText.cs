@@ -210,7 +210,7 @@ namespace Caltavex.UI.Common.Controls.Gridable
             // text. For example, text "3" with addedText " x" gives " (3 x)".
             if (!(cell.ParentRow.Cells[TextColumn].Value is DBNull))
             {
-                if (((object)cell.ParentRow.Cells[TextColumn].Value).ToString() != string.Empty)
+                if (cell.ParentRow.Cells[TextColumn].Value.ToString() != string.Empty)
                 {
                     if (index == 2 || index == 1)
                         additional = " (" + cell.ParentRow.Cells[TextColumn].Value + addedText_ + ")";
