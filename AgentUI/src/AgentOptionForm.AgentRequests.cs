@@ -75,7 +75,7 @@ namespace Agent.UI
             if (agentState_.LastHandshakeWithServer != null)
             {
                 DateTime lastHandshake = (DateTime)agentState_.LastHandshakeWithServer;
-                return lastHandshake.ToShortDateString() + " " + ((DateTime)agentState_.LastHandshakeWithServer).ToShortTimeString();
+                return lastHandshake.ToShortDateString() + " " + lastHandshake.ToShortTimeString();
             } 
             else
             { 
@@ -90,7 +90,7 @@ namespace Agent.UI
             if(agentState_.LastPolicyUpdate != null)
             {
                 DateTime lastUpdate = (DateTime)agentState_.LastPolicyUpdate;
-                return lastUpdate.ToShortDateString() + " " + ((DateTime)agentState_.LastPolicyUpdate).ToShortTimeString();
+                return lastUpdate.ToShortDateString() + " " + lastUpdate.ToShortTimeString();
             } 
             else
             {
