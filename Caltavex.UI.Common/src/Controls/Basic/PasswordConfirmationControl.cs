@@ -175,8 +175,7 @@ namespace Caltavex.UI.Common.Controls.Basic
 
                     string description = _GetPasswordPolicyDescription();
                     string title = LocalizationUtils.GetString(_resourceManager, "PasswordCheckError_Title");
-                    MessageBoxIcon icon = MessageBoxIcon.Asterisk;
-                    MessageBox.Show(description, title, MessageBoxButtons.OK, icon);
+                    MessageBox.Show(description, title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
                     return false;
                 }
