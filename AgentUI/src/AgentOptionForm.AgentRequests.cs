@@ -420,7 +420,7 @@ namespace Agent.UI
             toolTip_.RemoveAll();
 
             // Now put a meaningfull values
-            int color = 0;
+            int row = 0;
             string localizedPolicyType; 
             Image image;
             List<LayoutLabel> policyNamesLabels = new List<LayoutLabel>();
@@ -456,7 +456,7 @@ namespace Agent.UI
                         toolTip_.SetToolTip(pictureBox, toolTipMessage);
                         effectivePoliciesPnl_.Controls.Add(pictureBox);
                         effectivePoliciesPnlGridBagLayout_.SetConstraints(pictureBox,
-                                                    new GridBagConstraints(0, color, 1, 1, 0, 0,
+                                                    new GridBagConstraints(0, row, 1, 1, 0, 0,
                                                                            AnchorTypes.Left,
                                                                            FillType.None,
                                                                            new Insets(5, 0, 2, 5),
@@ -467,7 +467,7 @@ namespace Agent.UI
                         toolTip_.SetToolTip(layoutLabel, toolTipMessage);
                         effectivePoliciesPnl_.Controls.Add(layoutLabel);
                         effectivePoliciesPnlGridBagLayout_.SetConstraints(layoutLabel,
-                                                    new GridBagConstraints(1, color, 1, 1, 0, 0,
+                                                    new GridBagConstraints(1, row, 1, 1, 0, 0,
                                                                            AnchorTypes.Left,
                                                                            FillType.None,
                                                                            new Insets(0, 0, 15, 5),
@@ -478,7 +478,7 @@ namespace Agent.UI
                         toolTip_.SetToolTip(policyNameLabel, toolTipMessage);
                         effectivePoliciesPnl_.Controls.Add(policyNameLabel);
                         effectivePoliciesPnlGridBagLayout_.SetConstraints(policyNameLabel,
-                                                    new GridBagConstraints(2, color, 1, 1, 0, 0,
+                                                    new GridBagConstraints(2, row, 1, 1, 0, 0,
                                                                            AnchorTypes.Left,
                                                                            FillType.None,
                                                                            new Insets(0, 0, 0, 5),
@@ -488,7 +488,7 @@ namespace Agent.UI
                         toolTip_.SetToolTip(revisionLayoutLabel, toolTipMessage);
                         effectivePoliciesPnl_.Controls.Add(revisionLayoutLabel);
                         effectivePoliciesPnlGridBagLayout_.SetConstraints(revisionLayoutLabel,
-                                                    new GridBagConstraints(3, color, 1, 1, 0, 0,
+                                                    new GridBagConstraints(3, row, 1, 1, 0, 0,
                                                                            AnchorTypes.Left,
                                                                            FillType.None,
                                                                            new Insets(0, 0, 5, 5),
@@ -498,7 +498,7 @@ namespace Agent.UI
                         toolTip_.SetToolTip(policyTypeLayoutLabel, toolTipMessage);
                         effectivePoliciesPnl_.Controls.Add(policyTypeLayoutLabel);
                         effectivePoliciesPnlGridBagLayout_.SetConstraints(policyTypeLayoutLabel,
-                                                    new GridBagConstraints(4, color, 1, 1, 0, 0,
+                                                    new GridBagConstraints(4, row, 1, 1, 0, 0,
                                                                            AnchorTypes.Left,
                                                                            FillType.None,
                                                                            new Insets(0, 0, 5, 5),
@@ -511,7 +511,7 @@ namespace Agent.UI
                             maxPolicyNameWidth = usedPolicyNameWidth;
                         policyNamesLabels.Add(policyNameLabel);
 
-                        color++;
+                        row++;
                     }
                 }
             }
@@ -534,7 +534,7 @@ namespace Agent.UI
             rightRuler.Size = new Size(5, 2);
             effectivePoliciesPnl_.Controls.Add(rightRuler);
             effectivePoliciesPnlGridBagLayout_.SetConstraints(rightRuler,
-                                    new GridBagConstraints(5, color, 1, 1, 1, 1,
+                                    new GridBagConstraints(5, row, 1, 1, 1, 1,
                                                            AnchorTypes.Right,
                                                            FillType.None,
                                                            new Insets(0, 0, 0, 0),
