@@ -167,9 +167,9 @@ namespace Caltavex.UI.Common.Controls.Layout
 			{
 				// Each axis is the layout size plus both margins, e.g. margins 2 and 3 around a
 				// layout height of 40 give 45.
-				int av = (gblMain_.TopMargin + gblMain_.BottomMargin) + gblMain_.MinimumLayoutSize().Height;
-				int at = (gblMain_.HorzNearMargin + gblMain_.HorzFarMargin) + gblMain_.MinimumLayoutSize().Width;
-				return new Size(at, av);
+				int height = (gblMain_.TopMargin + gblMain_.BottomMargin) + gblMain_.MinimumLayoutSize().Height;
+				int width = (gblMain_.HorzNearMargin + gblMain_.HorzFarMargin) + gblMain_.MinimumLayoutSize().Width;
+				return new Size(width, height);
 			}
 
 		}
@@ -180,9 +180,9 @@ namespace Caltavex.UI.Common.Controls.Layout
 		{
 			get
 			{
-				int av = (gblMain_.TopMargin + gblMain_.BottomMargin) + gblMain_.PreferredLayoutSize().Height;
-				int at = (gblMain_.HorzNearMargin + gblMain_.HorzFarMargin) + gblMain_.PreferredLayoutSize().Width;
-				return new Size(at, av);
+				int height = (gblMain_.TopMargin + gblMain_.BottomMargin) + gblMain_.PreferredLayoutSize().Height;
+				int width = (gblMain_.HorzNearMargin + gblMain_.HorzFarMargin) + gblMain_.PreferredLayoutSize().Width;
+				return new Size(width, height);
 			}
 		}
 		#endregion
