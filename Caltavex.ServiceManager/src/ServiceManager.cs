@@ -345,7 +345,7 @@ namespace Caltavex
             
 
             config["AgentId"] = computerName;
-            config["AgentVersion"] = (AgentVersion)(Int32)AgentVersion.Current;
+            config["AgentVersion"] = AgentVersion.Current;
             config["AgentVersionMajorMinor"] = agentBuildVersion;
             config["AgentVersionBuild"] = buildNumber;
             config["ComputerName"] = computerName;
