@@ -229,7 +229,7 @@ namespace Caltavex
 
             try
             {
-                ((IDisposable)DIUtils.GetComponent<IReadOnlyPolicyRepository>()).Dispose();
+                DIUtils.GetComponent<IReadOnlyPolicyRepository>().Dispose();
             }
             catch (Exception e)
             {
