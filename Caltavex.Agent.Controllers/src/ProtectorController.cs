@@ -137,7 +137,7 @@ namespace Caltavex
             ILegacyAgentInitializer legacyInitializer = DIUtils.GetComponent<ILegacyAgentInitializer>();
             // HACK: 20090216: protector is being initialized before Device controller. Normally would be
             // done in Init(), but this won't work here, so in the meantime, it's done here.
-            legacyInitializer.Init((ILegacyHelper)simonController_);
+            legacyInitializer.Init(simonController_);
             // The instance is registered only after the first publish and engine start.
             DIUtils.AddDependencyInstance<ProtectorController>(typeof(IUnmanagedPolicyUpdater).Name, this);
         }
