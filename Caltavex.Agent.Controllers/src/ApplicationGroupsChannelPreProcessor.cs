@@ -51,8 +51,7 @@ namespace Caltavex
                 }
             }
 
-            var result = new ItemData(initialContext.Id, initialContext.ParentId, null, initialContext);
-            return result;
+            return new ItemData(initialContext.Id, initialContext.ParentId, null, initialContext);
         }
 
         /// <summary>
