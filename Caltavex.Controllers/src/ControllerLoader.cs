@@ -42,14 +42,12 @@ namespace Caltavex
             string binPath,
             IConfiguration config)
         {
-            IConfiguration config1 = config;
-
             ICollection<IAgentController> res = new List<IAgentController>();
 
             XmlDocument doc = new XmlDocument();
             // The Controllers item holds an XML fragment as text; it must have a single root
             // element whose children describe the controllers.
-            doc.LoadXml(config1[Xml.CONTROLLERS].ToString());
+            doc.LoadXml(config[Xml.CONTROLLERS].ToString());
             foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {
                 // Text, comment and whitespace nodes are skipped, and so are elements not named
@@ -86,7 +84,7 @@ namespace Caltavex
                         = (IAgentController)System.Activator.CreateInstance(controllerType);
 
                     // Initializes the controller with its config
-                    controller.Init(config1, controllerConfig);
+                    controller.Init(config, controllerConfig);
                     res.Add(controller);
                 }
             }
