@@ -72,17 +72,17 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core
             {
                 string taskName = TaskNameFromElementName_(element.Name);
 
-                Type retType = Task.GetType(taskName, assembly);
+                Type taskType = Task.GetType(taskName, assembly);
 
                 // Batch types need the config element as an extra constructor argument, so that
                 // their children can resolve TaskRef entries.
-                if (IsTypeOrSubclassOf_(retType, typeof (Batch)))
+                if (IsTypeOrSubclassOf_(taskType, typeof (Batch)))
                 {
-                    retVal = CreateBatch_(assembly, retType, configElement, element, context);
+                    retVal = CreateBatch_(assembly, taskType, configElement, element, context);
                 }
                 else
                 {
-                    retVal = CreateTask_(assembly, retType, element, context);
+                    retVal = CreateTask_(assembly, taskType, element, context);
                 }
             }
             catch (Exception e)
