@@ -137,14 +137,14 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core
         /// </summary>
         private static object CreateObject_(Assembly assembly, Type taskType, params object[] parameters)
         {
-            Type[] params1Types = Array.ConvertAll(parameters, o => o.GetType());
+            Type[] parameterTypes = Array.ConvertAll(parameters, o => o.GetType());
 
-            ConstructorInfo constructorInfo = taskType.GetConstructor(params1Types);
+            ConstructorInfo constructorInfo = taskType.GetConstructor(parameterTypes);
 
             if (null == constructorInfo)
             {
                 string requestedTypesString = string.Empty;
-                foreach (Type paramsType in params1Types)
+                foreach (Type paramsType in parameterTypes)
                 {
                     requestedTypesString += "," + paramsType.Name;
                 }
