@@ -318,12 +318,12 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core.Tasks
                         {
                             // -1 is the default returned when a value is absent. The cast assumes
                             // both values are stored as DWORDs; any other kind throws here.
-                            var intValue1 = (int)openSubKey.GetValue("MajorVersion", (object)-1);
-                            var intValue2 = (int)openSubKey.GetValue("MinorVersion", (object)-1);
-                            if (intValue1 != -1 && intValue2 != -1)
+                            var majorVersion = (int)openSubKey.GetValue("MajorVersion", (object)-1);
+                            var minorVersion = (int)openSubKey.GetValue("MinorVersion", (object)-1);
+                            if (majorVersion != -1 && minorVersion != -1)
                             {
                                 // For example, MajorVersion 10 and MinorVersion 0 produce "10.0".
-                                Version version = new Version(intValue1, intValue2);
+                                Version version = new Version(majorVersion, minorVersion);
                                 stream.WriteLine(version.ToString());
                             }
                         }
