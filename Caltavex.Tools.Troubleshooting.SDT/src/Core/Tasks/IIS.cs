@@ -318,8 +318,8 @@ namespace Caltavex.Tools.Troubleshooting.SDT.Core.Tasks
                         {
                             // -1 is the default returned when a value is absent. The cast assumes
                             // both values are stored as DWORDs; any other kind throws here.
-                            var majorVersion = (int)openSubKey.GetValue("MajorVersion", (object)-1);
-                            var minorVersion = (int)openSubKey.GetValue("MinorVersion", (object)-1);
+                            var majorVersion = (int)openSubKey.GetValue("MajorVersion", -1);
+                            var minorVersion = (int)openSubKey.GetValue("MinorVersion", -1);
                             if (majorVersion != -1 && minorVersion != -1)
                             {
                                 // For example, MajorVersion 10 and MinorVersion 0 produce "10.0".
