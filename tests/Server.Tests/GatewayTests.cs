@@ -79,7 +79,7 @@ namespace Caltavex.Tests
 
             // The server commits a new revision and tells the cluster; the gateway reads it from the database.
             DBPolicyDataSource policies = new DBPolicyDataSource(ServerDb.Tracer, ServerDb.Factory, "<exportImportPlugIns/>");
-            DlpPolicy policy = policies.GetPolicy((object)uint.Parse(created.Groups[1].Value), true, false);
+            DlpPolicy policy = policies.GetPolicy(uint.Parse(created.Groups[1].Value), true, false);
             int version;
             ((SettingsPolicyBody)policy.GetBody(SecurityFeatures.SETTINGS, out version))["RefreshInterval"] = 90;
             policies.CommitPolicy(policy, true, false);
