@@ -243,7 +243,7 @@ namespace Caltavex.Common.Policy
 		/// The XML is cloned, so the copy never shares nodes with the source. The clone still goes
 		/// through HandleVersionMismatch_, which overwrites its revision.
 		/// </summary>
-		private DlpPolicy(DlpPolicy policy, Object id, UInt32 revision) : this((XmlDocument)policy.ToXml(false).Clone(), id, policy.BuiltIn)
+		private DlpPolicy(DlpPolicy policy, Object id, UInt32 revision) : this(CloneXml_(policy), id, policy.BuiltIn)
 		{
 			// Overrides the revision that came from the cloned metadata.
 			XmlUtils.SetAttributeValue(metadataElement_, Xml.ATTR_REVISION, revision.ToString(), false);
@@ -1050,7 +1050,8 @@ namespace Caltavex.Common.Policy
 		public XmlDocument ToXml(bool includeId)
 		{
 			// make sure body xml nodes carry updated changes made by calls to setBody()
-			WriteBodiesCollection_();
+			lock (policyXml_)
+				WriteBodiesCollection_();
 			
 			// add id if possible
 			if (includeId && id_ != null)
@@ -1065,7 +1066,7 @@ namespace Caltavex.Common.Policy
 		{
 			// Goes through the XmlDocument constructor, so readOnly_ and filtered_ are reset to
 			// false. isValid_ is copied explicitly.
-			DlpPolicy result = CreatePolicy((XmlDocument)ToXml(false).Clone(), id, builtin_);
+			DlpPolicy result = CreatePolicy(CloneXml_(this), id, builtin_);
 			result.isValid_ = IsValid;
 			CopyAssociations_(result, this);
 			return result;
@@ -1276,6 +1277,16 @@ namespace Caltavex.Common.Policy
 
 			// change the policy's version attribute
 			XmlUtils.SetAttributeValue(policyXml_.DocumentElement, Xml.ATTR_VERSION, Version.ToString(), false);
+		}
+
+		/// <summary>
+		/// The policy's XML with its bodies written in, cloned under the lock that ToXml writes them
+		/// under, so copies made on several threads at once of one cached policy never interleave.
+		/// </summary>
+		private static XmlDocument CloneXml_(DlpPolicy policy)
+		{
+			lock (policy.policyXml_)
+				return (XmlDocument)policy.ToXml(false).Clone();
 		}
 
 		private static void CopyAssociations_(DlpPolicy targetPolicy, DlpPolicy sourcePolicy)
