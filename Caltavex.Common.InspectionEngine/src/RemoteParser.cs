@@ -204,10 +204,7 @@ namespace Caltavex
             {
                  if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
                  {
-                     RawBytesRepository = rawBytesRepository_;
-                     TempFilesFolder = tempFilesFolder_;
-
-                     remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                     RestartRemoteParse_();
                  }
 
                  retVal = remoteParser_.MoveNext( ref data, out avilableText, extractAll );
@@ -333,10 +330,7 @@ namespace Caltavex
             {
                 if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
                 {
-                    RawBytesRepository = rawBytesRepository_;
-                    TempFilesFolder = tempFilesFolder_;
-
-                    remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                    RestartRemoteParse_();
                 }
 
                 retVal = remoteParser_.GetContext();
@@ -443,10 +437,7 @@ namespace Caltavex
             {   
                 if( connectionStatus == RemoteObjectStatus.ObjectWasUpdated )
                 {
-                    RawBytesRepository = rawBytesRepository_;
-                    TempFilesFolder = tempFilesFolder_;
-
-                    remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
+                    RestartRemoteParse_();
                 }
 
                 retVal = remoteParser_.GetText();
@@ -772,6 +763,18 @@ namespace Caltavex
             NoChange            = 0x0,
             ObjectWasUpdated    = 0x1,
             NoObject            = 0x2,
+        }
+
+        /// <summary>
+        /// A fresh remote parser has no position: it gets the repository and temp folder through
+        /// this class's setters, then the parse is started again.
+        /// </summary>
+        private void RestartRemoteParse_()
+        {
+            RawBytesRepository = rawBytesRepository_;
+            TempFilesFolder = tempFilesFolder_;
+
+            remoteParser_.StartParse( startParseData_, startParseInitialContext_, idGenerator_ );
         }
 
         /// <summary>
