@@ -88,11 +88,7 @@ namespace Caltavex.Common.Mail
 			XmlElement senderElem = _sendersXml.CreateElement(XmlAttributes.TAG_MAIL_SENDER);
 			// Only the attributes of the sender's own element are copied; child nodes of that XML
 			// are not carried over.
-			XmlNode newSenderNode = sender.ToXml().FirstChild;
-			foreach (XmlAttribute attr in newSenderNode.Attributes)
-			{
-				XmlUtils.SetAttributeValue(senderElem, attr.Name, attr.Value, false);
-			}
+			_WriteSender(senderElem, sender);
 			_sendersXml.DocumentElement.AppendChild(senderElem);
 		}
 
@@ -209,7 +205,11 @@ namespace Caltavex.Common.Mail
 
 		private void _WriteSender(MailSender sender)
 		{
-			XmlElement senderElem = _GetSenderElement(sender.From, false);
+			_WriteSender(_GetSenderElement(sender.From, false), sender);
+		}
+
+		private static void _WriteSender(XmlElement senderElem, MailSender sender)
+		{
 			XmlNode senderNode = sender.ToXml().FirstChild;
 			foreach (XmlAttribute attr in senderNode.Attributes)
 			{
