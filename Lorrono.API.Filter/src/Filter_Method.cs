@@ -520,12 +520,10 @@ namespace Lorrono.API.Filter
 		{
 			int iRetVal = 0;
 			
-			// Runs before SetInputSource, so it checks the previous input: a first call on a new
-			// Filter throws even when inFile is valid.
-			AssertInput( ); // make sure we have a proper input file to use.
-			
 			SummaryInfoStruct filterSumInfo = new SummaryInfoStruct ( );
 			SetInputSource ( inFile );
+			
+			AssertInput( ); // make sure we have a proper input file to use.
 			
 			iRetVal = GetFileSummaryInfo ( ref m_ppContext, 
 			                              ref filterSumInfo,

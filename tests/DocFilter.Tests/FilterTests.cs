@@ -151,6 +151,22 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void SummaryInfoOfANewFilterIsReadFromTheInputGiven()
+        {
+            // The stand-in reports no summary elements, so a readable input gives no list rather than an error.
+            string path = File_("plain.txt", Encoding.UTF8.GetBytes("Secret plan"));
+            Filter filter = NewFilter_("KVCS_UNKNOWN");
+            try
+            {
+                Assert.Null(filter.GetSummaryInfo(path));
+            }
+            finally
+            {
+                filter.ShutdownFilter();
+            }
+        }
+
+        [Fact]
         public void TextWithoutMarkIsReadInTheCodePageNamed()
         {
             Encoding hebrew = Encoding.GetEncoding(1255);
