@@ -559,10 +559,9 @@ namespace Lorrono.API.Filter
 		{
 			int iRetVal = 0;
 			
-			// As in the file overload, this checks the input that was set before this call.
-			AssertInput( );
 			SummaryInfoStruct filterSumInfo = new SummaryInfoStruct ( );
 			SetInputSource ( in_Renamed );
+			AssertInput( );
 			
 			iRetVal = GetStreamSummaryInfo ( ref m_ppContext, 
 			                                ref filterSumInfo, 

@@ -164,6 +164,15 @@ namespace Caltavex.Tests
             {
                 filter.ShutdownFilter();
             }
+            filter = NewFilter_("KVCS_UNKNOWN");
+            try
+            {
+                Assert.Null(filter.GetSummaryInfo(new MemoryStream(Encoding.UTF8.GetBytes("Secret plan"))));
+            }
+            finally
+            {
+                filter.ShutdownFilter();
+            }
         }
 
         [Fact]
