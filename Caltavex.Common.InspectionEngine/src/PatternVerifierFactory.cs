@@ -55,9 +55,8 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// Passes the argument keys, not their values, as constructor arguments in dictionary
-        /// order. The target type needs a constructor that takes that many strings, or none when
-        /// the args are null.
+        /// Passes the argument values as constructor arguments in dictionary order. The target type
+        /// needs a constructor that takes that many strings, or none when the args are null.
         /// </summary>
         private static IPatternVerifier _CreateVerifierDynamically(TokenizationRule.TokenVerifier verifierData)
         {
@@ -68,7 +67,7 @@ namespace Caltavex
             {
                 objArgs = new object[args.Count];
                 int i = 0;
-                foreach (string currArg in args.Keys)
+                foreach (string currArg in args.Values)
                 {
                     objArgs[i] = currArg;
                     i++;

@@ -188,4 +188,20 @@ namespace Caltavex.Tests
         {
         }
     }
+
+    /// <summary>A verifier that a policy names by type and assembly: text of the configured length passes.</summary>
+    internal class LengthVerifier : IPatternVerifier
+    {
+        private readonly int length_;
+
+        public LengthVerifier(string length)
+        {
+            length_ = int.Parse(length);
+        }
+
+        public bool Verify(string str)
+        {
+            return str.Length == length_;
+        }
+    }
 }

@@ -11,12 +11,12 @@ namespace Caltavex.Tests
             return PatternVerifierFactory.GetVerifier(VerifierData(type, args));
         }
 
-        internal static TokenizationRule.TokenVerifier VerifierData(string type, string args)
+        internal static TokenizationRule.TokenVerifier VerifierData(string type, string args, string assembly = "Caltavex.Common.InspectionEngine")
         {
             PolicyDefinition verifiers = PolicyDefinition.CreateDefinition(
                 "<definition name=\"PatternRulesVerifiers\" revision=\"0\" />", (ulong)ReservedDefinitions.PatternRulesVerifiers, true);
             string xml = "<verifierConfig><displayNameKey>key</displayNameKey><type>" + type +
-                         "</type><assembly>Caltavex.Common.InspectionEngine</assembly><verifierArgs>" + args +
+                         "</type><assembly>" + assembly + "</assembly><verifierArgs>" + args +
                          "</verifierArgs></verifierConfig>";
             DefItem item = DefItem.CreateDefItem(1, xml, "", "", verifiers, false);
             return new TokenizationRule.TokenVerifier(item);
@@ -56,6 +56,16 @@ namespace Caltavex.Tests
             Assert.False(id.Verify("800101500908"));
             // month 13 with a matching control digit
             Assert.False(id.Verify("8013015009082"));
+        }
+
+        [Fact]
+        public void AVerifierOfAnotherAssemblyIsBuiltWithTheConfiguredValues()
+        {
+            IPatternVerifier verifier = PatternVerifierFactory.GetVerifier(
+                VerifierData(typeof(LengthVerifier).FullName, "<arg name=\"length\" value=\"4\" />", "Inspection.Tests"));
+
+            Assert.True(verifier.Verify("1234"));
+            Assert.False(verifier.Verify("12345"));
         }
     }
 }
