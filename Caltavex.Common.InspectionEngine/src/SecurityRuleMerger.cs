@@ -286,12 +286,13 @@ namespace Caltavex
             if (merged == null)
                 return rule;
 
-            // Changes the earlier rule object in place, or takes over the new rule when the
-            // earlier one had no action. Either way, a repository rule object may end up modified.
+            // Changes a copy of the earlier rule, or of the new rule when the earlier one had no
+            // action, so the repository's rule objects keep their own values.
             AgentDataSecurityRule mergedRule = merged;
 
             if (merged.Action == SecurityActions.NotDefined && rule.Action != SecurityActions.NotDefined)
                 mergedRule = rule;
+            mergedRule = CopyRule_(mergedRule);
 
             // Each property keeps the first value that is not the default (NotDefined).
             mergedRule.EventAction = merged.EventAction != EventActions.NotDefined ? merged.EventAction : rule.EventAction;            
@@ -299,6 +300,17 @@ namespace Caltavex
             mergedRule.DataLabel = merged.DataLabel != DataLabeling.NotDefined ? merged.DataLabel : rule.DataLabel;
 
             return mergedRule;
+        }
+
+        /// <summary>
+        /// A copy with its own def item, keeping the rule's id, priority and whitelist flag.
+        /// </summary>
+        private static AgentDataSecurityRule CopyRule_(AgentDataSecurityRule rule)
+        {
+            AgentDataSecurityRule copy = new AgentDataSecurityRule((DefItem)rule.ToDefItem().Clone(true));
+            copy.Priority = rule.Priority;
+            copy.IsWhitelistRule = rule.IsWhitelistRule;
+            return copy;
         }
 
         /// <summary>

@@ -41,6 +41,8 @@ namespace Caltavex.Tests
             Assert.Equal(SecurityActions.Block, merged.Action);
             Assert.Equal(EventActions.Log, merged.EventAction);
             Assert.Equal(MonitoringLevels.IncidentOnly, merged.MonitoringLevel);
+            // the policy's own rule keeps its event action for the next incident
+            Assert.Equal(EventActions.Alert, block.EventAction);
             // the whitelisted rule does not hold for this destination
             Assert.Same(allow, incident.ClassificationToMergedRule[internalData]);
             Assert.Equal(new[] { SecurityActions.Block, SecurityActions.Allow }, incident.SecurityActionToClassification.Keys.ToArray());
