@@ -205,13 +205,7 @@ namespace Caltavex.Tests
 		[Fact]
 		public void TheServicesFileEncryptorLivesInTheSessionAndEncryptsThroughScrambls()
 		{
-			string bin = Path.GetDirectoryName(typeof(TrayTests).Assembly.Location);
-			Environment.SetEnvironmentVariable("ProgramFiles(x86)", bin);
-			Environment.SetEnvironmentVariable("ProgramFiles", bin);
-			MessageCenterProxy proxy = new MessageCenterProxy(null, null, null, null, TRACER);
-			// The type the agent's UserSessionFileEncryptor asks the session for, as the agent ships it.
-			string type = (string)new ReadOnlyXmlFileBasedConfiguration(Path.Combine(bin, "AgentConfig.xml"), "SDPAgent")["RemoteFileEncryptorType"];
-			IFileEncryptor encryptor = (IFileEncryptor)proxy.GetUserSessionHostedObject(new ReflectionUtils.TypeDetails(type)).Unwrap();
+			IFileEncryptor encryptor = SessionFileEncryptor_();
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, "salary list: 4111 1111 1111 1111");
 			string encrypted = null;
@@ -235,6 +229,47 @@ namespace Caltavex.Tests
 					File.Delete(encrypted);
 				}
 			}
+		}
+
+		[Fact]
+		public void SeveralFilesThatCannotBeEncryptedLeaveNoPlaintextCopyBehind()
+		{
+			IFileEncryptor encryptor = SessionFileEncryptor_();
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			string name = Guid.NewGuid().ToString("N");
+			Directory.CreateDirectory(Path.Combine(folder, "Scrambls", "key"));
+			string[] files = { Path.Combine(folder, name + "-a.txt"), Path.Combine(folder, name + "-b.txt") };
+			File.WriteAllText(files[0], "salary list: 4111 1111 1111 1111");
+			string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			try
+			{
+				ICollection<string> encrypted;
+				// The second file is missing: the copying stops after the first.
+				Assert.Equal(FileEncryptorErrorCodes.InternalError, encryptor.EncryptFiles(files, out encrypted));
+				File.WriteAllText(files[1], "salary list: 5500 0000 0000 0004");
+				// scrambls cannot read its key (a folder stands in its place): it fails after the files are copied.
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+				Assert.Equal(FileEncryptorErrorCodes.AccessDenied, encryptor.EncryptFiles(files, out encrypted));
+
+				Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "735FB82422ED4D279E25719AC6DF7DFF-*")
+					.SelectMany(copies => Directory.GetFiles(copies, name + "*")));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>The file encryptor the agent's UserSessionFileEncryptor asks the session for, as the agent ships it.</summary>
+		private static IFileEncryptor SessionFileEncryptor_()
+		{
+			string bin = Path.GetDirectoryName(typeof(TrayTests).Assembly.Location);
+			Environment.SetEnvironmentVariable("ProgramFiles(x86)", bin);
+			Environment.SetEnvironmentVariable("ProgramFiles", bin);
+			MessageCenterProxy proxy = new MessageCenterProxy(null, null, null, null, TRACER);
+			string type = (string)new ReadOnlyXmlFileBasedConfiguration(Path.Combine(bin, "AgentConfig.xml"), "SDPAgent")["RemoteFileEncryptorType"];
+			return (IFileEncryptor)proxy.GetUserSessionHostedObject(new ReflectionUtils.TypeDetails(type)).Unwrap();
 		}
 
 		/// <summary>An agent service that records the calls made to it.</summary>

@@ -219,21 +219,32 @@ namespace Caltavex
 				}
 			}
 
-			string folderPath;
+			string folderPath = null;
+			List<string> filePaths = null;
+			FileEncryptorErrorCodes errorCode = FileEncryptorErrorCodes.InternalError;
 
 			outFilePaths = null;
 
 		    try
 			{
-				var filePaths = CopyFilesToTempFolder_(inFilePathsAndDisplayNames, out folderPath);
+				filePaths = CopyFilesToTempFolder_(inFilePathsAndDisplayNames, out folderPath);
 
-				return EncryptFolder_(folderPath, filePaths, out outFilePaths);
+				return errorCode = EncryptFolder_(folderPath, filePaths, out outFilePaths);
 			}
 		    catch (Exception exc)
 		    {
 		        tracer_.Error(exc, "Error while preparing temporary folder to Scrambl");
 		        return FileEncryptorErrorCodes.InternalError;
 		    }
+			finally
+			{
+				// a failed run takes its plaintext copies, the list file and any partial output with it,
+				// so nothing is left unencrypted and the folder is free again for later runs
+				if (filePaths != null && errorCode != FileEncryptorErrorCodes.Success)
+				{
+					Directory.Delete(folderPath, true);
+				}
+			}
 		}
 
 		public bool CanEncrypt(string filePath)
@@ -388,16 +399,26 @@ namespace Caltavex
 				tracer_.Debug("Created temporary folder '{0}' for encrypted files", tempFolder);
 
 				var filePaths = new List<string>(inFilePathsAndDisplayNames.Count);
-				foreach (var fileNameAndDisplayName in inFilePathsAndDisplayNames)
+				try
 				{
-					// use the provided display name if requested
-					string fileName = String.IsNullOrEmpty(fileNameAndDisplayName.Value) ?
-						Path.GetFileName(fileNameAndDisplayName.Key) : fileNameAndDisplayName.Value;
-					string filePath = Path.Combine(tempFolder, fileName);
-					// Copy is called without overwrite, so two inputs with the same file name or
-					// display name throw here. The caller turns that into Error.
-					File.Copy(fileNameAndDisplayName.Key, filePath);
-					filePaths.Add(filePath);
+					foreach (var fileNameAndDisplayName in inFilePathsAndDisplayNames)
+					{
+						// use the provided display name if requested
+						string fileName = String.IsNullOrEmpty(fileNameAndDisplayName.Value) ?
+							Path.GetFileName(fileNameAndDisplayName.Key) : fileNameAndDisplayName.Value;
+						string filePath = Path.Combine(tempFolder, fileName);
+						// Copy is called without overwrite, so two inputs with the same file name or
+						// display name throw here. The caller turns that into InternalError.
+						File.Copy(fileNameAndDisplayName.Key, filePath);
+						filePaths.Add(filePath);
+					}
+				}
+				catch
+				{
+					// the copies made so far go with the folder, still under the lock, so no other run
+					// has taken it
+					Directory.Delete(tempFolder, true);
+					throw;
 				}
 
 				tracer_.Debug("Copied {0} files to a temporary folder. Calling Scrambls on it.",
