@@ -209,6 +209,7 @@ namespace Caltavex.Tests
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(file, "salary list: 4111 1111 1111 1111");
 			string encrypted = null;
+			ICollection<string> named = null;
 			try
 			{
 				Assert.Equal(FileEncryptorErrorCodes.Success, encryptor.EncryptFile(file, out encrypted));
@@ -220,6 +221,10 @@ namespace Caltavex.Tests
 
 				string notThere;
 				Assert.Equal(FileEncryptorErrorCodes.PathNotFound, encryptor.EncryptFile(file + ".gone", out notThere));
+
+				// One file without a display name keeps its original name, as several do.
+				Assert.Equal(FileEncryptorErrorCodes.Success, encryptor.EncryptFiles(new[] { file }, out named));
+				Assert.Equal(Path.GetFileName(file) + ".scb", Path.GetFileName(named.Single()));
 			}
 			finally
 			{
@@ -227,6 +232,10 @@ namespace Caltavex.Tests
 				if (encrypted != null)
 				{
 					File.Delete(encrypted);
+				}
+				if (named != null)
+				{
+					File.Delete(named.Single());
 				}
 			}
 		}

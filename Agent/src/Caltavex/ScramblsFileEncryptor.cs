@@ -206,11 +206,17 @@ namespace Caltavex
 			// if there's just one file, encrypt it the "usual" way
 			if (inFilePathsAndDisplayNames.Count == 1)
 			{
-				// This loop body always returns on the first element, so the folder path below
-				// runs only for zero or two or more entries. An empty collection still creates a
-				// temp folder and runs the tool on an empty list.
+				// The usual way names its output after the display name only. A file without one goes
+				// through the folder below, which keeps its original name, as do zero or two or more
+				// entries. An empty collection still creates a temp folder and runs the tool on an
+				// empty list.
 				foreach (KeyValuePair<string, string> filePathAndDisplayName in inFilePathsAndDisplayNames)
 				{
+					if (String.IsNullOrEmpty(filePathAndDisplayName.Value))
+					{
+						break;
+					}
+
 					string outFilePath;
 					FileEncryptorErrorCodes result = EncryptFile(filePathAndDisplayName.Key, filePathAndDisplayName.Value, out outFilePath);
 					outFilePaths = new string[] { outFilePath };
