@@ -225,6 +225,11 @@ namespace Caltavex.Tests
 				// One file without a display name keeps its original name, as several do.
 				Assert.Equal(FileEncryptorErrorCodes.Success, encryptor.EncryptFiles(new[] { file }, out named));
 				Assert.Equal(Path.GetFileName(file) + ".scb", Path.GetFileName(named.Single()));
+
+				// A file already in the temp folder, named as its display name, is not lost.
+				string same;
+				encryptor.EncryptFile(file, Path.GetFileName(file), out same);
+				Assert.True(File.Exists(file));
 			}
 			finally
 			{

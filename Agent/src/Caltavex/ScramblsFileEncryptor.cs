@@ -148,8 +148,9 @@ namespace Caltavex
 				tracer_.Error(exc, "Error Scrambling file: {0}", inFilePath);
 
 				// outFilePath is only set once the tool step or the already-scrambled copy has
-				// begun. A partial output left by an exception is removed here.
-				if (!String.IsNullOrEmpty(outFilePath))
+				// begun. A partial output left by an exception is removed here, but not an
+				// already-scrambled input that sits in the temp folder under its display name.
+				if (!String.IsNullOrEmpty(outFilePath) && outFilePath != inFilePath)
 				{
 					File.Delete(outFilePath);
 				}
@@ -159,8 +160,9 @@ namespace Caltavex
 			finally
 			{
 				// This also runs on success, because the temp copy is never returned to the
-				// caller.
-				if (!String.IsNullOrEmpty(fileToEncrypt))
+				// caller. A file already in the temp folder under its display name is the input
+				// itself (the copy onto it failed), and stays.
+				if (!String.IsNullOrEmpty(fileToEncrypt) && fileToEncrypt != inFilePath)
 				{
 					File.Delete(fileToEncrypt);
 				}
