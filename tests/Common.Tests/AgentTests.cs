@@ -1,7 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using Caltavex.Common.Agent;
 using Caltavex.Common.Agent.Interfaces;
+using Caltavex.Common.Device;
 using Caltavex.Common.InspectorEntities;
 using Caltavex.Common.Policy;
 using Xunit;
@@ -57,6 +60,20 @@ namespace Caltavex.Tests
             Assert.Equal("ipc://" + SecurityAgentConsts.IPCRemotingServicePort + "/" + SecurityAgentConsts.IPCRemotingServiceURI, SecurityAgentConsts.IPCFullServicePath);
             Assert.Equal("SDPAgentService", SecurityAgentConsts.IPCRemotingServicePort);
             Assert.Equal("App_3p1", SecurityAgentConsts.GetSpecificSessionName("App", 3, "p1"));
+        }
+
+        [Fact]
+        public void AnOldReportsDeviceWithoutASetupClassIsReadWithAnEmptyClassGuid()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<NetworkInfo><Computer Name='a'><DeviceInfo><VID>0781</VID><SetupClass>__NOSuchProp__</SetupClass></DeviceInfo></Computer></NetworkInfo>");
+
+            Computer computer = new Reader(path, false).Cast<Computer>().Single();
+            File.Delete(path);
+
+            Device device = Assert.Single(computer.Devices.Cast<Device>());
+            Assert.Equal("0781", device.VID);
+            Assert.Equal(Guid.Empty, device.ClassGuid);
         }
     }
 }

@@ -642,9 +642,10 @@ namespace Caltavex.Common.Device
 			else 
 			if (OldXmlNames.ClassGuid == current)
 			{
-				// As in the new format, an empty or malformed SetupClass throws FormatException
-				// here; that is not an XmlException, so it passes through the catch unwrapped.
-				dev._classGuid = new Guid(_GetStringElement(xr));
+				// The missing-property placeholder leaves Guid.Empty, as an empty element does; a
+				// malformed SetupClass throws FormatException, which passes the catch unwrapped.
+				string classGuid = _GetStringElement(xr);
+				dev._classGuid = 0 == classGuid.Length ? Guid.Empty : new Guid(classGuid);
 			}
 			else 
 			if (OldXmlNames.CompatibleId == current)
