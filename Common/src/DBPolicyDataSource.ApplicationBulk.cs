@@ -111,7 +111,7 @@ namespace Caltavex
 		IList<object> groupRow = CheckValueExistsInDef_((ulong)ReservedDefinitions.ApplicationGroupsRepository, UNCATEGORIZED_APPS_GROUP_ID.ToString(), CompareModes.Equals, policiesDbManager, out groupId);
 		IList<DefItem> lastGroupItems = FetchLastItems_(policiesDbManager, groupsDef, groupRow);
 		DefItem uncategorizedGroupItem = lastGroupItems[0];
-		int i = 0;
+		int i = uncategorizedGroupItem.Children.Count;
 		foreach (DataRow application in applicationData.Rows)
 		{
 		    if ((application[TableColumns.id.ToString()] != null) && (existingDataSet.Rows.Find(application[TableColumns.id.ToString()]) == null))
@@ -142,8 +142,8 @@ namespace Caltavex
 
 			// Update application inspector policy definition
 			DefItem defItem = def.GenerateDefItem(application[TableColumns.id.ToString()].ToString(), UNCATEGORIZED_APPS_GROUP_ID.ToString(), string.Empty);
-			// Child names restart at App_0 on every call and count only the rows that are actually
-			// added.
+			// Child names go on from the group's existing children and count only the rows that
+			// are actually added.
 			string name = "App_" + i.ToString();
 
 			uncategorizedGroupItem.Children.Add(name, defItem);
