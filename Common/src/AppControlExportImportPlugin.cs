@@ -412,9 +412,9 @@ namespace Caltavex
             }
         }
 
-        private IDictionary<int, KeyValuePair<int, ulong>> LoadAppInfoDataFromFile_(DirectoryInfo dirInfo, IDictionary<string, string> oldEntriesToNew, DBManager dbManager, PolicyDefinition groupPolicyDef)
+        private IDictionary<int, KeyValuePair<int, IList<ulong>>> LoadAppInfoDataFromFile_(DirectoryInfo dirInfo, IDictionary<string, string> oldEntriesToNew, DBManager dbManager, PolicyDefinition groupPolicyDef)
         {
-            IDictionary<int, KeyValuePair<int, ulong>> appIds = new Dictionary<int, KeyValuePair<int, ulong>>();
+            IDictionary<int, KeyValuePair<int, IList<ulong>>> appIds = new Dictionary<int, KeyValuePair<int, IList<ulong>>>();
 
             FileInfo[] appInfoFiles = dirInfo.GetFiles(AppInfoChannelFilePrefix + "*");
             if (appInfoFiles.Length == 0)
@@ -459,7 +459,7 @@ namespace Caltavex
             return applicationRepositoryItems_[Convert.ToUInt64(newPackageGroupEntry.ItemId)];
         }
 
-        private void InsertAppToDB_(DBManager dbManager, PolicyDefinition groupPolicyDef, IDictionary<int, KeyValuePair<int, ulong>> appIds, ulong groupId, IQueryBuilder builder,
+        private void InsertAppToDB_(DBManager dbManager, PolicyDefinition groupPolicyDef, IDictionary<int, KeyValuePair<int, IList<ulong>>> appIds, ulong groupId, IQueryBuilder builder,
                                     DataRow row)
         {
             // Any existing application with the same product name is removed, together with its
@@ -491,19 +491,21 @@ namespace Caltavex
                                           builder.Value(row[ApplicationInfoColumns.Website.ToString()])
                                       }));
 
-            // Maps the exported primary key to the new database key and target group. The new key
+            // Maps the exported primary key to the new database key and target groups. The new key
             // is found again by product name right after the insert, so it assumes product names
-            // are unique in applicationinfo. If the same exported key appears twice, the later
-            // entry wins.
-            appIds[Convert.ToInt32(row[ApplicationInfoColumns.pk.ToString()])] =
-                    new KeyValuePair<int, ulong>(GetPkFromAppTable_(row, dbManager), groupId);
+            // are unique in applicationinfo. If the same exported key appears in several group
+            // files, the later key wins and the application keeps every one of those groups.
+            int exportedPk = Convert.ToInt32(row[ApplicationInfoColumns.pk.ToString()]);
+            IList<ulong> groupIds = appIds.ContainsKey(exportedPk) ? appIds[exportedPk].Value : new List<ulong>();
+            groupIds.Add(groupId);
+            appIds[exportedPk] = new KeyValuePair<int, IList<ulong>>(GetPkFromAppTable_(row, dbManager), groupIds);
 
             CreateKnownAppDefItemIfNeeded_(dbManager, groupPolicyDef, Convert.ToString(row[ApplicationInfoColumns.ProductName.ToString()]), groupId.ToString());
         }
 
-        private IDictionary<int, KeyValuePair<int, ulong>> LoadExeInfoDataFromFile_(DirectoryInfo dirInfo, IDictionary<string, string> oldEntriesToNew, DBManager dbManager, PolicyDefinition groupPolicyDef)
+        private IDictionary<int, KeyValuePair<int, IList<ulong>>> LoadExeInfoDataFromFile_(DirectoryInfo dirInfo, IDictionary<string, string> oldEntriesToNew, DBManager dbManager, PolicyDefinition groupPolicyDef)
         {
-            IDictionary<int, KeyValuePair<int, ulong>> exeIds = new Dictionary<int, KeyValuePair<int, ulong>>();
+            IDictionary<int, KeyValuePair<int, IList<ulong>>> exeIds = new Dictionary<int, KeyValuePair<int, IList<ulong>>>();
 
             FileInfo[] exeInfoFiles = dirInfo.GetFiles(ExeInfoChannelFilePrefix + "*");
             if (exeInfoFiles.Length <= 0)
@@ -527,7 +529,7 @@ namespace Caltavex
             return exeIds;
         }
 
-        private void InsertExeToDB_(DBManager dbManager, PolicyDefinition groupPolicyDef, IDictionary<int, KeyValuePair<int, ulong>> exeIds, ulong groupId, IQueryBuilder builder,
+        private void InsertExeToDB_(DBManager dbManager, PolicyDefinition groupPolicyDef, IDictionary<int, KeyValuePair<int, IList<ulong>>> exeIds, ulong groupId, IQueryBuilder builder,
                                     DataRow row)
         {
             // Executables are identified by Hash. A matching existing row is deleted along with
@@ -563,8 +565,12 @@ namespace Caltavex
                                       }));
 
             // The new key is re-read by hash after the insert, and the link and group loaders use
-            // this map to translate exported keys.
-            exeIds[Convert.ToInt32(row[ExecutableInfoColumns.pk.ToString()])] = new KeyValuePair<int, ulong>(GetPkFromExeTable_(row, dbManager), groupId);
+            // this map to translate exported keys. An executable exported in several groups keeps
+            // every one of them.
+            int exportedPk = Convert.ToInt32(row[ExecutableInfoColumns.pk.ToString()]);
+            IList<ulong> groupIds = exeIds.ContainsKey(exportedPk) ? exeIds[exportedPk].Value : new List<ulong>();
+            groupIds.Add(groupId);
+            exeIds[exportedPk] = new KeyValuePair<int, IList<ulong>>(GetPkFromExeTable_(row, dbManager), groupIds);
 
             // Each executable registers its hash as a known-application value. When file
             // description, issuer and subject are all present, it also registers a combined
@@ -710,7 +716,7 @@ namespace Caltavex
         }
 
 
-        private static void LoadExecToAppDataFromFile_(DirectoryInfo dirInfo, DBManager dbManager, IDictionary<int, KeyValuePair<int, ulong>> appPkConversions, IDictionary<int, KeyValuePair<int, ulong>> exePkConversions)
+        private static void LoadExecToAppDataFromFile_(DirectoryInfo dirInfo, DBManager dbManager, IDictionary<int, KeyValuePair<int, IList<ulong>>> appPkConversions, IDictionary<int, KeyValuePair<int, IList<ulong>>> exePkConversions)
         {
             // Only the one fixed file name written on export is read. When it is absent, no links
             // are imported.
@@ -755,7 +761,7 @@ namespace Caltavex
             }
         }
 
-        private static void LoadApplicationGroupsData_(DBManager dbManager, IDictionary<int, KeyValuePair<int, ulong>> appPkConversions, IDictionary<int, KeyValuePair<int, ulong>> exePkConversions)
+        private static void LoadApplicationGroupsData_(DBManager dbManager, IDictionary<int, KeyValuePair<int, IList<ulong>>> appPkConversions, IDictionary<int, KeyValuePair<int, IList<ulong>>> exePkConversions)
         {
             RemoveExistingGroups_(dbManager, appPkConversions, exePkConversions);
 
@@ -768,19 +774,25 @@ namespace Caltavex
         /// holds exactly the imported members. The Dictionary serves only as a set of distinct
         /// group ids.
         /// </summary>
-        private static void RemoveExistingGroups_(DBManager dbManager, IDictionary<int, KeyValuePair<int, ulong>> appPkConversions, IDictionary<int, KeyValuePair<int, ulong>> exePkConversions)
+        private static void RemoveExistingGroups_(DBManager dbManager, IDictionary<int, KeyValuePair<int, IList<ulong>>> appPkConversions, IDictionary<int, KeyValuePair<int, IList<ulong>>> exePkConversions)
         {
             IQueryBuilder queryBuilder = dbManager.QueryBuilder;
             IDictionary<ulong, bool> groupsLoaded = new Dictionary<ulong, bool>();
 
             foreach (var group in appPkConversions.Values)
             {
-                groupsLoaded[group.Value] = true;
+                foreach (ulong groupId in group.Value)
+                {
+                    groupsLoaded[groupId] = true;
+                }
             }
 
             foreach (var group in exePkConversions.Values)
             {
-                groupsLoaded[group.Value] = true;
+                foreach (ulong groupId in group.Value)
+                {
+                    groupsLoaded[groupId] = true;
+                }
             }
 
             foreach (var groupId in groupsLoaded.Keys)
@@ -798,28 +810,31 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// One ApplicationGroups row is written for each mapped program, using the new key and
-        /// group. The type column holds the ProgramType value; the export queries read type 1 as
+        /// One ApplicationGroups row is written for each group of each mapped program, using the
+        /// new key. The type column holds the ProgramType value; the export queries read type 1 as
         /// applications and 0 as executables.
         /// </summary>
-        private static void LoadToAppGroups_(DBManager dbManager, IDictionary<int, KeyValuePair<int, ulong>> pkConversions, ProgramType programType)
+        private static void LoadToAppGroups_(DBManager dbManager, IDictionary<int, KeyValuePair<int, IList<ulong>>> pkConversions, ProgramType programType)
         {
             IQueryBuilder queryBuilder = dbManager.QueryBuilder;
-            foreach (KeyValuePair<int, ulong> pair in pkConversions.Values)
+            foreach (KeyValuePair<int, IList<ulong>> pair in pkConversions.Values)
             {
-                dbManager.Insert(queryBuilder.InsertFromValues(ApplicationGroupsTableName,
-                                 new IColumnName[]
-                                      {
-                                          queryBuilder.ColumnName(ApplicationGroupsColumns.GroupId.ToString()),
-                                          queryBuilder.ColumnName(ApplicationGroupsColumns.Type.ToString()),
-                                          queryBuilder.ColumnName(ApplicationGroupsColumns.Id.ToString())
-                                      },
-                                 new IExpression[]
-                                      {
-                                          queryBuilder.Value(pair.Value),
-                                          queryBuilder.Value((int)programType),
-                                          queryBuilder.Value(pair.Key)
-                                      }));
+                foreach (ulong groupId in pair.Value)
+                {
+                    dbManager.Insert(queryBuilder.InsertFromValues(ApplicationGroupsTableName,
+                                     new IColumnName[]
+                                          {
+                                              queryBuilder.ColumnName(ApplicationGroupsColumns.GroupId.ToString()),
+                                              queryBuilder.ColumnName(ApplicationGroupsColumns.Type.ToString()),
+                                              queryBuilder.ColumnName(ApplicationGroupsColumns.Id.ToString())
+                                          },
+                                     new IExpression[]
+                                          {
+                                              queryBuilder.Value(groupId),
+                                              queryBuilder.Value((int)programType),
+                                              queryBuilder.Value(pair.Key)
+                                          }));
+                }
             }
         }
         
@@ -866,8 +881,8 @@ namespace Caltavex
 
             DirectoryInfo dirInfo = new DirectoryInfo(dirPath_);
             PolicyDefinition groupPolicyDef = dataSource_.FetchPolicyDefinition_(dbManager, KnownApplicationsDefinitionId, null);
-            IDictionary<int, KeyValuePair<int, ulong>> appPkConversions = LoadAppInfoDataFromFile_(dirInfo, oldEntriesToNew, dbManager, groupPolicyDef);
-            IDictionary<int, KeyValuePair<int, ulong>> exePkConversions = LoadExeInfoDataFromFile_(dirInfo, oldEntriesToNew, dbManager, groupPolicyDef);
+            IDictionary<int, KeyValuePair<int, IList<ulong>>> appPkConversions = LoadAppInfoDataFromFile_(dirInfo, oldEntriesToNew, dbManager, groupPolicyDef);
+            IDictionary<int, KeyValuePair<int, IList<ulong>>> exePkConversions = LoadExeInfoDataFromFile_(dirInfo, oldEntriesToNew, dbManager, groupPolicyDef);
             LoadExecToAppDataFromFile_(dirInfo, dbManager, appPkConversions, exePkConversions);
             LoadApplicationGroupsData_(dbManager, appPkConversions, exePkConversions);
             dataSource_.CommitDef_(groupPolicyDef, true, true, dbManager, true);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Caltavex.Common.Cluster;
+using Caltavex.Common.Policy.Inspector;
 using Caltavex.Tools.Troubleshooting.SDT.Core;
 using Caltavex.Tools.Troubleshooting.SDT.Core.Tasks;
 using Caltavex.Utils.Broadcast;
@@ -69,6 +70,53 @@ namespace Caltavex.Tests
             exported.ReadXml(Path.Combine(dir, "licenseusage.xml"));
             Assert.Contains(exported.Tables["licenseusage"].Rows.Cast<DataRow>(), row => (string)row["clientid"] == name && (long)row["features"] == 2);
             Assert.True(File.Exists(Path.Combine(dir, "policies.xml")));
+        }
+
+        [Fact]
+        public void AnApplicationExportedInTwoGroupsIsImportedIntoBoth()
+        {
+            DBPolicyDataSource policies = new DBPolicyDataSource(ServerDb.Tracer, ServerDb.Factory, "<exportImportPlugIns/>");
+            PolicyDefinition repository = policies.GetDefsMetadata(new object[] { ReservedDefinitions.ApplicationGroupsRepository })[0];
+            int first = new Random().Next(1000000, 1000000000);
+            string[] groupValues = { first.ToString(), (first + 1).ToString() };
+            foreach (string value in groupValues)
+                repository.GenerateDefItem(value, ServerDb.Unique("group"), "");
+            policies.CommitDef(repository, true, true);
+            bool more;
+            uint revision;
+            IList<DefItem> groups = policies.GetAllDefItems(repository.Id, 65535, 0, null, false, false, false, null, out more, out revision);
+
+            // the exporter's file of each group (AppInfoChannel__<old group item>.xml) holds the same application
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), ServerDb.Unique("appcontrol"))).FullName;
+            string product = ServerDb.Unique("product");
+            Dictionary<string, string> oldEntriesToNew = new Dictionary<string, string>();
+            for (int oldGroup = 0; oldGroup < 2; oldGroup++)
+            {
+                DataTable apps = new DataTable("applicationinfo");
+                foreach (string column in new[] { "pk", "installername", "type", "productname", "productcode", "productversion", "manufacturer", "contactinfo", "website" })
+                    apps.Columns.Add(column, column == "pk" || column == "type" ? typeof(long) : typeof(string));
+                apps.Rows.Add(7L, "setup.msi", 1L, product, "{0}", "1.0", "maker", "", "");
+                apps.WriteXml(Path.Combine(dir, "AppInfoChannel__" + oldGroup + ".xml"), XmlWriteMode.WriteSchema);
+                object newGroup = groups.Single(item => item.Value == groupValues[oldGroup]).Id;
+                oldEntriesToNew[new DefinitionEntry((ulong)ReservedDefinitions.ApplicationGroupsRepository, oldGroup, 0).ToString()] =
+                    new DefinitionEntry((ulong)ReservedDefinitions.ApplicationGroupsRepository, newGroup, 0).ToString();
+            }
+
+            AppControlExportImportPlugin plugin = new AppControlExportImportPlugin("appControl");
+            plugin.Init(policies, dir, null);
+            ServerDb.Factory.ExecuteDBMethod((db, b) =>
+            {
+                db.StartTransaction(IsolationLevel.Serializable);
+                plugin.ImportingDefItem(null, null, db);
+                plugin.ImportedDefItem(oldEntriesToNew, db);
+                db.Commit();
+            });
+
+            DataTable memberships = ServerDb.Factory.ExecuteDBMethod((db, b) => db.Select(b.Select(new IExpression[] { b.ColumnName("groupid") },
+                new[] { b.FromClause("applicationgroups"), b.FromClause("applicationinfo") },
+                PredicateUtils.CombinePredicates(b, new List<IPredicate> { PredicateUtils.CreateEqualsPredicate(b, "productname", product),
+                    PredicateUtils.CreateEqualsPredicate(b, "applicationgroups.type", 1), b.BinaryPred(BinOperators.Eq, b.ColumnName("id"), b.ColumnName("pk")) }, BinOperators.And), null, null)));
+            Assert.Equal(groupValues, memberships.Rows.Cast<DataRow>().Select(row => row[0].ToString()).OrderBy(value => value));
         }
     }
 }
