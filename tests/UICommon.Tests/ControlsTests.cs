@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Caltavex.UI.Common.Controls.Basic;
+using Caltavex.UI.Common.Controls.Gridable;
 using Caltavex.UI.Common.Controls.Layout;
 using Caltavex.UI.Common.Utils;
 using Caltavex.Utils.AppStore;
@@ -89,6 +90,31 @@ namespace Caltavex.Tests
 			Assert.Equal(Color.Orange.ToArgb(), ControlUtils.ColorFromString("Orange").ToArgb());
 			Assert.Throws<FormatException>(() => ControlUtils.ColorFromString("1,2"));
 			Assert.Throws<FormatException>(() => ControlUtils.ColorFromString("1,2,x"));
+		}
+
+		[Fact]
+		public void AnImageComboCellEditorLosesFocusWhenItsComboDoesAndGetsItWhenItsComboDoes()
+		{
+			using (Form form = new Form())
+			{
+				GridableImageComboControl editor = new GridableImageComboControl(4);
+				TextBox other = new TextBox();
+				form.Controls.Add(editor);
+				form.Controls.Add(other);
+				form.Show();
+				Application.DoEvents();
+				string events = string.Empty;
+				editor.GotFocus += delegate { events += "got "; };
+				editor.LostFocus += delegate { events += "lost "; };
+
+				other.Focus();
+				Application.DoEvents();
+				Assert.Equal("lost ", events);
+
+				editor.Controls[0].Focus();
+				Application.DoEvents();
+				Assert.Equal("lost got ", events);
+			}
 		}
 
 		[Fact]

@@ -41,12 +41,12 @@ namespace Caltavex.UI.Common.Controls.Gridable
 		
       private void _comboBox_GotFocus(object sender, System.EventArgs e)
       {
-         this.OnLostFocus( e );
+         this.OnGotFocus( e );
       }
 
       private void _comboBox_LostFocus(object sender, System.EventArgs e)
       {
-         this.OnGotFocus( e );
+         this.OnLostFocus( e );
       }
       
       /// <summary> 
