@@ -10,6 +10,7 @@ using Caltavex.UI.Common.Messaging;
 using Caltavex.UI.Common.Messaging.Controls;
 using Caltavex.UI.Common.Utils.Platform.Menus;
 using Caltavex.Utils.Exceptions;
+using Caltavex.Utils.Platform.Contexts;
 using Caltavex.Utils.Platform.Features;
 using Caltavex.Utils.Platform.Menus;
 using Caltavex.Utils.WinOS;
@@ -176,6 +177,28 @@ namespace Caltavex.Tests
 
 			feature.Available = false;
 			Assert.False(exportItem.Enabled);
+		}
+
+		[Fact]
+		public void AMenuItemWithOnlyExcludingContextsIsEnabledUntilOneOfThemIsEntered()
+		{
+			MenuItemConfig menu = new MenuItemConfig(null, "menu");
+			MenuItemConfig print = new MenuItemConfig(menu, "print");
+			print.ExcludingContexts.Add("MessagingTests.Offline");
+
+			QiosMenuItem printItem = new QiosMenuItem(new QMenuItem("Print"), print, new List<string>());
+			Assert.True(printItem.Enabled);
+
+			UIContextManager.EnterContext("MessagingTests.Offline");
+			try
+			{
+				printItem.Update();
+				Assert.False(printItem.Enabled);
+			}
+			finally
+			{
+				UIContextManager.ExitContext();
+			}
 		}
 
 		private sealed class NoData_ : IAdditionalDataViewer

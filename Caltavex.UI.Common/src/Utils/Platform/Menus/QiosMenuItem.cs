@@ -167,13 +167,14 @@ namespace Caltavex.UI.Common.Utils.Platform.Menus
 
 		private bool TestContexts_()
 		{
-			// An excluding match wins. A true result needs at least one including context present.
+			// An excluding match wins. Otherwise the item is in context when it names no including
+			// context or one of its including contexts is present.
 			if ((excludingContexts_.Count > 0) && (UIContextManager.ContainsAny(excludingContexts_)))
 			{
 				return false;
 			}
 
-			if ((includingContexts_.Count > 0) && (UIContextManager.ContainsAny(includingContexts_)))
+			if ((includingContexts_.Count == 0) || (UIContextManager.ContainsAny(includingContexts_)))
 			{
 				return true;
 			}
