@@ -93,6 +93,23 @@ namespace Caltavex.Tests
 		}
 
 		[Fact]
+		public void ACheckListShowsAndUpdatesTheEntriesAssignedToItsValue()
+		{
+			McCheckListControl list = new McCheckListControl(new List<CheckListEntry> { new CheckListEntry(0, "Card numbers", string.Empty, true), new CheckListEntry(1, "Names", string.Empty, false) });
+			List<CheckListEntry> assigned = new List<CheckListEntry> { new CheckListEntry(0, "Card numbers", string.Empty, false), new CheckListEntry(1, "Names", string.Empty, true) };
+			Control.ControlCollection boxes = list.Controls[0].Controls;
+
+			list.Value = assigned;
+			Assert.False(((CheckBox)boxes[0]).Checked);
+			Assert.True(((CheckBox)boxes[1]).Checked);
+
+			((CheckBox)boxes[0]).Checked = true;
+			List<CheckListEntry> value = (List<CheckListEntry>)list.Value;
+			Assert.Same(assigned[0], value[0]);
+			Assert.True(value[0].IsChecked);
+		}
+
+		[Fact]
 		public void TheTemplateWithTheMostMatchingIdentifiersIsChosen()
 		{
 			MessageCenter center = MessageCenter_(

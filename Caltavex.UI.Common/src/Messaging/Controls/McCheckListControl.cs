@@ -161,9 +161,15 @@ namespace Caltavex.UI.Common.Messaging.Controls
 
             set
             {
-                // Only the list is replaced. The checkboxes still hold and update the entries they
-                // were built from. A null or wrongly typed value makes the List constructor throw.
+                // The checkboxes, built once for the entries given first, now show and update the
+                // new entries in order. A null or wrongly typed value makes the List constructor
+                // throw.
                 entries_ = new List<CheckListEntry>(value as IEnumerable<CheckListEntry>);
+                for (int i = 0; i < checkboxes_.Count; i++)
+                {
+                    checkboxes_[i].Tag = entries_[i];
+                    checkboxes_[i].Checked = entries_[i].IsChecked;
+                }
             }
         }
 
@@ -240,10 +246,9 @@ namespace Caltavex.UI.Common.Messaging.Controls
             LayoutCheckBox checkBox = sender as LayoutCheckBox;
             CheckListEntry entry = checkBox.Tag as CheckListEntry;
 
-            // This toggles the entry instead of copying checkBox.Checked. It stays in step only
-            // because the entry matched the box when it was built and only this handler changes
-            // it.
-            entry.IsChecked = !entry.IsChecked;
+            // The entry takes the box's state, so it stays in step when Value hands the box
+            // another entry.
+            entry.IsChecked = checkBox.Checked;
         }
 
         #endregion
