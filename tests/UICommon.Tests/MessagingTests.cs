@@ -110,6 +110,24 @@ namespace Caltavex.Tests
 		}
 
 		[Fact]
+		public void AWindowWithACheckListTimesOutAndAnswersWithTheEntriesFirstChecks()
+		{
+			string template = Template_("ID_CLASSIFY", "Fixed", Identifier_("Kind", "Classify"), 1)
+				.Replace("<label text='@@File@@ is blocked.'/>", "<input type='CheckList' ctlId='ID_RULES' contextItem='Rules' width='300'/>");
+			MessageCenter center = MessageCenter_(template);
+			MessageContext message = Message_("Classify");
+			message["Rules"] = new List<CheckListEntry> { new CheckListEntry(0, "Card numbers", string.Empty, true) };
+			MessageContext answer = null;
+
+			Thread shown = new Thread(() => answer = center.ShowMessage(message)) { IsBackground = true };
+			shown.Start();
+			Assert.True(shown.Join(15000), "the window did not time out");
+
+			Assert.Equal(MessageContextValues.DialogResult_Cancel, answer[MessageContextItems.DialogResult_String]);
+			Assert.True(((List<CheckListEntry>)answer["ID_RULES"])[0].IsChecked);
+		}
+
+		[Fact]
 		public void TheTemplateWithTheMostMatchingIdentifiersIsChosen()
 		{
 			MessageCenter center = MessageCenter_(

@@ -100,6 +100,7 @@ namespace Caltavex.UI.Common.Messaging.Controls
             : this()
         {
             entries_ = new List<CheckListEntry>(entries);
+            defaultEntries_ = entries_.ConvertAll(entry => new CheckListEntry(entry.Id, entry.Text, entry.ToolTipText, entry.IsChecked));
             checkboxes_ = new List<LayoutCheckBox>();
 
             int checkboxIndex = 0;
@@ -177,7 +178,9 @@ namespace Caltavex.UI.Common.Messaging.Controls
         {
             get
             {
-                throw new NotImplementedException("no default value for this control");
+                // Copies of the entries as they were given, with their first checks; a window that
+                // times out resets the list to them.
+                return defaultEntries_.ConvertAll(entry => new CheckListEntry(entry.Id, entry.Text, entry.ToolTipText, entry.IsChecked));
             }
 
             set
@@ -258,6 +261,7 @@ namespace Caltavex.UI.Common.Messaging.Controls
         private string id_;
 
         private List<CheckListEntry> entries_;
+        private List<CheckListEntry> defaultEntries_;
         private List<LayoutCheckBox> checkboxes_;
         #endregion
     }
