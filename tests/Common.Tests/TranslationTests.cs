@@ -109,6 +109,20 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void FileTypeGroupsAreFoundOnThePortOfTheirAccess()
+        {
+            // in this base policy the file write port lists no Unknown Devices before its file type groups
+            string writePort = "<portPolicy name=\"File Write Operation\" action=\"1\"><deviceCategories>";
+            PolicyFormatterLib.PolicyFormatterClass formatter = new PolicyFormatterLib.PolicyFormatterClass();
+            string error;
+            formatter.Decode(BaseAgentPolicy.Replace(writePort + "<deviceCategory name=\"Unknown Devices\" />", writePort), out error);
+
+            PolicyFormatterInfo info = new PolicyFormatterInfo(formatter);
+            Assert.Equal(0, info.GetSecurityBuiltinFileTypeCategoryIndex(true, RawBuiltinFileTypeGroups.MicrosoftOffice));
+            Assert.Equal(1, info.GetSecurityBuiltinFileTypeCategoryIndex(false, RawBuiltinFileTypeGroups.MicrosoftOffice));
+        }
+
+        [Fact]
         public void ABaseAgentPolicyOfAnotherVersionIsNotTranslated()
         {
             System.Collections.IDictionary errors;

@@ -317,15 +317,14 @@ namespace Caltavex.Common.Policy.Publishing
 		{
 			builtinFileTypeCategoryIndexes_ = new Dictionary<string, int>();
 
-			// The Write port is stored with isWrite false and the Read port with true, so the flag
-			// passed in here is the reverse of the access type; lookups must use the same
-			// convention.
+			// The Write port is stored with isWrite true and the Read port with false, as the
+			// lookups ask for them.
 			InitBuiltinFileTypeCategoryIndexesForSpecificPort_(
 				formatter_.GetBuiltInFileControlPortId(SidneySecurityConfigIndex, (int)ClientConstants.AccessTypes.Write),
-				false);
+				true);
 			InitBuiltinFileTypeCategoryIndexesForSpecificPort_(
 				formatter_.GetBuiltInFileControlPortId(SidneySecurityConfigIndex, (int)ClientConstants.AccessTypes.Read),
-				true);
+				false);
 		}
 
 		private void InitBuiltinFileTypeCategoryIndexesForSpecificPort_(int portPolicyIndex, bool isWrite)
