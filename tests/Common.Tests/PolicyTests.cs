@@ -253,6 +253,22 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void ACopyOfATokenizationRuleWithANewIdSearchesByPattern()
+        {
+            PolicyDefinition dictionaries = NewDefinition(ReservedDefinitions.Tags);
+            TokenizationRule rule = new TokenizationRule(NewDefinition(ReservedDefinitions.TokenizationRules));
+            rule.AddDictionary(dictionaries);
+            // a new rule has no search provider yet
+            Assert.Equal(string.Empty, ((TokenizationRule)rule.Clone(false)).SearchProviderId);
+
+            rule.SearchType = TokenizationRule.SearchTypes.NumericPattern;
+            rule.SearchProviderId = 5;
+            TokenizationRule copy = (TokenizationRule)rule.Clone(false);
+            Assert.Equal(TokenizationRule.SearchTypes.Pattern, copy.SearchType);
+            Assert.Equal(2, copy.SearchProviderId);
+        }
+
+        [Fact]
         public void DefinitionChangesFollowTheItemsLife()
         {
             PolicyDefinition definition = NewDefinition(ReservedDefinitions.Tags);

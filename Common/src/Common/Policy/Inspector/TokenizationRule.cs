@@ -47,9 +47,9 @@ namespace Caltavex.Common.Policy.Inspector
                 {
                     tokenizationRule.SearchType = SearchTypes.Pattern;
                 }
-                // Convert.ToInt32 throws on the empty-string default id, so a clone without keepId
-                // needs a numeric provider id.
-                if( Convert.ToInt32( tokenizationRule.SearchProviderId ) == NumericPatternSearchProviderId )
+                // The id is compared as text: it is a string when read from XML (empty by default)
+                // and an int when set in code.
+                if( Convert.ToString( tokenizationRule.SearchProviderId ) == NumericPatternSearchProviderId.ToString() )
                 {
                     tokenizationRule.SearchProviderId = PatternSearchProviderId;
                 }
