@@ -332,6 +332,20 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void AProtectorPolicyDowngradedToVersion11KeepsTheOldSecurityLists()
+        {
+            string downgraded = SecurityPolicyLegacyUtils.DowngradePolicy(
+                "<uiPolicy version=\"12\"><security><portControl><port name=\"USB\" security=\"NotDefined\" smart=\"Allow\" /></portControl></security></uiPolicy>", 11);
+
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(downgraded);
+            XmlElement port = (XmlElement)doc.SelectSingleNode("//port");
+            Assert.Equal(ProtectorSecurityActions.NotConfigured | ProtectorSecurityActions.AllowSmart,
+                (ProtectorSecurityActions)Enum.Parse(typeof(ProtectorSecurityActions), port.GetAttribute("security")));
+            Assert.False(port.HasAttribute("smart"));
+        }
+
+        [Fact]
         public void EachComputerOfADeviceReportKeepsItsOwnDevices()
         {
             string path = Path.GetTempFileName();

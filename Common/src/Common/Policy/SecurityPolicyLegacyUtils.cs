@@ -173,6 +173,11 @@ namespace Caltavex.Common.Policy
           }
         }
 
+        if (securityAttribute.Value == SecurityActions.NotDefined.ToString())
+        {
+          securityAttribute.Value = ProtectorSecurityActions.NotConfigured.ToString();
+        }
+
         XmlAttribute smartAttribute = securityAttribute.OwnerElement.Attributes["smart"];
         if (smartAttribute != null)
         {
@@ -184,11 +189,6 @@ namespace Caltavex.Common.Policy
             securityAttribute.Value +=
               string.Format(", {0}", ProtectorSecurityActions.AllowSmart.ToString());
           }
-        }
-
-        if (securityAttribute.Value == SecurityActions.NotDefined.ToString())
-        {
-          securityAttribute.Value = ProtectorSecurityActions.NotConfigured.ToString();
         }
       }
 
