@@ -304,13 +304,13 @@ namespace Caltavex
 
 			// If there is still no FileRepositoryMetadataSymmetricKey we generate one
 			this.tracer_.Info("Verify FileRepositoryMetadataSymmetricKey in secure storage");
-			// The key is only created when it cannot be opened from secure storage.
+			// The key is only created when it is not in secure storage.
 			try
 			{
 				secureStorage.CloseKeyHandle(secureStorage.OpenKey(EncryptionKeyIndexes.FileRepositoryMetadataSymmetricKey,
 				                                                   ClientConstants.SSLEncryptionAlgorithms.AES128));
 			}
-			catch (SecurityLayerException)
+			catch (SecurityLayerException ex) when (ex.ErrorCode == ClientConstants.SSLErrorCodes.ERROR_CODE_SSL_KEY_NOT_FOUND)
 			{
 				secureStorage.GenerateKey(ClientConstants.SSLKeyTypes.LocalEncryptionKey, EncryptionKeyIndexes.FileRepositoryMetadataSymmetricKey);
 			}

@@ -46,8 +46,9 @@ namespace Caltavex
         }
 
 		/// <summary>
-		/// The value argument is never read. The stored key is generated only when opening it
-		/// throws, and then it is preserved whether or not it was just created.
+		/// The value argument is never read. The stored key is generated only when it is not in
+		/// storage; any other failure to open it is thrown. It is preserved whether or not it was
+		/// just created.
 		/// </summary>
 		public void SetSignatureKey(string value)
 		{
@@ -57,7 +58,7 @@ namespace Caltavex
                 // key is not in storage.
                 var tmpSignatureKey = SignatureKey_;
             }
-            catch
+            catch (SecurityLayerException e) when (e.ErrorCode == ClientConstants.SSLErrorCodes.ERROR_CODE_SSL_KEY_NOT_FOUND)
 			{
 				tracer_.Info("ProtectorPolicySignatureKey not found - recreating.");
 				string signaturePrivateKey;
@@ -75,17 +76,17 @@ namespace Caltavex
 		}
 
 		/// <summary>
-		/// The value argument is never read. A new symmetric key is generated only when the stored
-		/// key cannot be opened.
+		/// The value argument is never read. A new symmetric key is generated only when no key is
+		/// stored; any other failure to open it is thrown.
 		/// </summary>
 		public void SetEncryptionKey(string value)
 		{
 			try
 			{
-                // Read only to find out whether opening the key throws.
+                // Read only to find out whether the key is in storage.
                 var tmpEncryptionKey = EncryptionKey_;
             }
-			catch
+			catch (SecurityLayerException e) when (e.ErrorCode == ClientConstants.SSLErrorCodes.ERROR_CODE_SSL_KEY_NOT_FOUND)
 			{
 				tracer_.Info("ProtectorPolicyEncryptionKey not found - recreating.");
 				var algorithm = CryptoUtils.GetPolicySymmetricAlgorithmProvider();

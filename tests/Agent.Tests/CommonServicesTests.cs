@@ -110,6 +110,34 @@ namespace Caltavex.Tests
             }
         }
 
+        [Fact]
+        public void APolicyKeyThatCannotBeOpenedForAnotherReasonThanAbsenceIsNotReplaced()
+        {
+            BusySecurityLayer busy = new BusySecurityLayer();
+            using (SecuredPolicyCryptoService crypto = new SecuredPolicyCryptoService(TracerFactory.GetTracer(typeof(CommonServicesTests)), busy))
+            {
+                Assert.Throws<SecurityLayerException>(() => crypto.SetSignatureKey(null));
+                Assert.Throws<SecurityLayerException>(() => crypto.SetEncryptionKey(null));
+            }
+            Assert.Empty(busy.KeysSet);
+        }
+
+        /// <summary>The agent's security layer while its store is busy: opening a key fails, and the keys set are listed.</summary>
+        private sealed class BusySecurityLayer : UnsecureSecurityLayer, ISecurityLayer
+        {
+            public readonly List<EncryptionKeyIndexes> KeysSet = new List<EncryptionKeyIndexes>();
+
+            public new int OpenKey(EncryptionKeyIndexes keyIndex, ClientConstants.SSLEncryptionAlgorithms encryptionAlgorithm)
+            {
+                throw new SecurityLayerException("The store is busy.", null, ClientConstants.SSLErrorCodes.ERROR_CODE_SSL_GENERAL_FAILURE);
+            }
+
+            public new void SetKey(string keyValue, ClientConstants.SSLKeyTypes keyType, EncryptionKeyIndexes index)
+            {
+                KeysSet.Add(index);
+            }
+        }
+
         /// <summary>A fresh folder that an application domain of the agent's code runs in.</summary>
         private sealed class AgentFolder : IDisposable
         {
