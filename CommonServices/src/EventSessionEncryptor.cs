@@ -16,6 +16,7 @@ namespace Caltavex
         int _tempKeyHandle;
         byte[] _encryptedTempKey;
         byte[] _IV;
+        bool _ownsPublicKey = true;
         Caltavex.Utils.Trace.Tracer _tracer;
 
         public EventSessionEncryptor(int publicKeyHandle, Caltavex.Utils.Trace.Tracer tracer)
@@ -29,12 +30,14 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// Shares only the public key handle; the copy creates its own temporary key and IV on
-        /// first use.
+        /// Shares only the public key handle, which stays the source's to close; the copy creates
+        /// its own temporary key and IV on first use.
         /// </summary>
         public EventSessionEncryptor(EventSessionEncryptor encryptor, Caltavex.Utils.Trace.Tracer tracer)
             : this(encryptor._publicKeyHandle, tracer)
-        {}
+        {
+            _ownsPublicKey = false;
+        }
         
         /// <summary>
         /// Finalizer releases only the temporary key handle, never the public key handle, and
@@ -80,9 +83,9 @@ namespace Caltavex
         }
 
         /// <summary>
-        /// Closes the public key handle as well, which a copy made by the second constructor also
-        /// holds. _tempKeyHandle is reset here, so the finalizer does not close the same temporary
-        /// handle again.
+        /// Closes the public key handle as well, unless this is a copy made by the second
+        /// constructor. _tempKeyHandle is reset here, so the finalizer does not close the same
+        /// temporary handle again.
         /// </summary>
         public void Close()
         {
@@ -93,9 +96,12 @@ namespace Caltavex
                 _tempKeyHandle = -1;
                 _tracer.Debug("EventSessionEncryptor - Called CloseKeyHandle in Secure Storage successfully");
             }
-            _tracer.Debug("EventSessionEncryptor - Calling CloseKeyHandle in Secure Storage for public key handle");
-            _securedStorage.CloseKeyHandle(_publicKeyHandle);
-            _tracer.Debug("EventSessionEncryptor - Called CloseKeyHandle in Secure Storage successfully");
+            if (_ownsPublicKey)
+            {
+                _tracer.Debug("EventSessionEncryptor - Calling CloseKeyHandle in Secure Storage for public key handle");
+                _securedStorage.CloseKeyHandle(_publicKeyHandle);
+                _tracer.Debug("EventSessionEncryptor - Called CloseKeyHandle in Secure Storage successfully");
+            }
         }
 
         public byte[] IV

@@ -111,6 +111,17 @@ namespace Caltavex.Tests
         }
 
         [Fact]
+        public void ClosingACopyOfTheEventSessionEncryptorLeavesTheSharedKeyOpen()
+        {
+            using (AgentFolder agent = new AgentFolder())
+            {
+                agent.Runner.MakeScc("init.scc", 1);
+                agent.Runner.Start();
+                Assert.Equal("128", agent.Runner.SessionKeyAfterACopyIsClosed());
+            }
+        }
+
+        [Fact]
         public void APolicyKeyThatCannotBeOpenedForAnotherReasonThanAbsenceIsNotReplaced()
         {
             BusySecurityLayer busy = new BusySecurityLayer();
@@ -318,6 +329,28 @@ namespace Caltavex.Tests
         public void StopDispatcher()
         {
             DIUtils.GetComponent<IEventsDispatcherControl>().Stop();
+        }
+
+        /// <summary>
+        /// The events key opened as the dispatcher opens it for its encryptor; a copy of the encryptor,
+        /// as each event session gets, encrypts and is closed; then the encryptor makes its session key
+        /// (its length, or the error).
+        /// </summary>
+        public string SessionKeyAfterACopyIsClosed()
+        {
+            int key = SecurityLayerFactory.GetInstance().OpenKey(EncryptionKeyIndexes.EventsPublicKey, ClientConstants.SSLEncryptionAlgorithms.AESRandom);
+            EventSessionEncryptor encryptor = new EventSessionEncryptor(key, tracer_);
+            EventSessionEncryptor copy = new EventSessionEncryptor(encryptor, tracer_);
+            copy.Encrypt(new byte[] { 1, 2, 3 });
+            copy.Close();
+            try
+            {
+                return encryptor.GetEncryptedSymethricKey().Length.ToString();
+            }
+            catch (SecurityLayerException e)
+            {
+                return e.Message;
+            }
         }
 
         private sealed class Policies : IPolicyUpdateProvider
