@@ -267,8 +267,8 @@ namespace Caltavex
 		private void UpdateFailed_(bool retryUpdate)
 		{
 			// A retry switches the timer to the retry interval. When no retry is wanted, the timer
-			// is marked normal without a change of period.
-			SetTimerInterval_(SettingsPolicyProperties.Policy.PolicyRefreshRetryInterval.ToString(), !retryUpdate);
+			// goes back to the refresh interval.
+			SetTimerInterval_((retryUpdate ? SettingsPolicyProperties.Policy.PolicyRefreshRetryInterval : SettingsPolicyProperties.Policy.PolicyRefreshInterval).ToString(), !retryUpdate);
 		}
 
 		private void UpdateCompleted_(PolicyUpdaterSessionContext sessionContext, ICollection<string> updatedBodies)

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Security.Cryptography;
+using System.Threading;
 using Caltavex.Common.Agent;
 using Caltavex.Common.Events;
 using Caltavex.Common.Policy;
@@ -107,6 +110,19 @@ namespace Caltavex.Tests
             {
                 db.Dispose();
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void AFailureThatWantsNoRetryPutsTheUpdatesBackOnTheRefreshInterval()
+        {
+            using (AgentFolder agent = new AgentFolder())
+            {
+                agent.Runner.MakeScc("init.scc", 1);
+                agent.Runner.Start();
+                int[] updates = agent.Runner.UpdatesAfterFailures(true, false);
+                Assert.True(updates[0] > 0);
+                Assert.Equal(0, updates[1]);
             }
         }
 
@@ -332,6 +348,45 @@ namespace Caltavex.Tests
         }
 
         /// <summary>
+        /// PolicyManager as the container makes it, with a retry interval of 50 ms, and its updater
+        /// reporting one failure after another (retry wanted or not): after each, the updates its
+        /// timer starts in half a second.
+        /// </summary>
+        public int[] UpdatesAfterFailures(params bool[] retries)
+        {
+            ReadWriteMemoryConfiguration config = new ReadWriteMemoryConfiguration();
+            config.AcquireModificationLock();
+            config["UserName"] = config["UserId"] = config["UserToken"] = string.Empty;
+            config[SettingsPolicyProperties.Policy.PolicyRefreshInterval.ToString()] = TimeSpan.FromHours(1).Ticks;
+            config[SettingsPolicyProperties.Policy.PolicyRefreshRetryInterval.ToString()] = TimeSpan.FromMilliseconds(50).Ticks;
+            config.ReleaseModificationLock();
+            DIUtils.AddComponentInterface(typeof(IReadOnlyPolicyRepository), typeof(IReadWritePolicyRepository));
+            DIUtils.AddDependencyInstance<UserManagementHelper>(typeof(IUserManagementHelper).Name, new UserManagementHelper(new LogonMonitor(tracer_), tracer_));
+            PolicyManager manager = new PolicyManager(config);
+            int updates = 0;
+            typeof(PolicyManager).GetField("policyUpdater_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, Fake<IPolicyUpdater>.Of(method =>
+            {
+                if (method != "BeginUpdatePolicy")
+                {
+                    return null;
+                }
+                Interlocked.Increment(ref updates);
+                return new PolicyUpdaterSessionContext(null, null, null, false);
+            }));
+            MethodInfo failed = typeof(PolicyManager).GetMethod("UpdateFailed_", BindingFlags.NonPublic | BindingFlags.Instance);
+            int[] counts = new int[retries.Length];
+            for (int i = 0; i < retries.Length; i++)
+            {
+                failed.Invoke(manager, new object[] { retries[i] });
+                Thread.Sleep(300);
+                Interlocked.Exchange(ref updates, 0);
+                Thread.Sleep(500);
+                counts[i] = updates;
+            }
+            return counts;
+        }
+
+        /// <summary>
         /// The events key opened as the dispatcher opens it for its encryptor; a copy of the encryptor,
         /// as each event session gets, encrypts and is closed; then the encryptor makes its session key
         /// (its length, or the error).
@@ -375,6 +430,29 @@ namespace Caltavex.Tests
             public bool MachinePoliciesProviderChanged { get { return false; } }
             public bool UserPoliciesProviderChanged { get { return false; } }
             public IConfiguration PublishConfig { get { return new ReadWriteMemoryConfiguration(); } }
+        }
+    }
+
+    /// <summary>A service of the interface whose calls the answer function answers, by the method's name.</summary>
+    internal sealed class Fake<T> : RealProxy
+    {
+        private readonly Func<string, object> answer_;
+
+        private Fake(Func<string, object> answer)
+            : base(typeof(T))
+        {
+            answer_ = answer;
+        }
+
+        public static T Of(Func<string, object> answer)
+        {
+            return (T)new Fake<T>(answer).GetTransparentProxy();
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            return new ReturnMessage(answer_(call.MethodName), null, 0, call.LogicalCallContext, call);
         }
     }
 }
