@@ -10,10 +10,16 @@ namespace Caltavex.Tests
     /// <summary>The eDirectory provider over LDAP, against the OpenLDAP server of tests/db/start-slapd.sh.</summary>
     public class DirectoryTests
     {
-        private static DirectoryProviderConfig Config(string password)
+        /// <summary>
+        /// The searches bind anonymously (the test server lets anyone read): Mono's LDAP library, when
+        /// it closes a connection bound with a password, sends the unbind, closes the socket and then
+        /// aborts its reader thread, which may have ended meanwhile, so a loaded machine fails a
+        /// search now and then with a NullReferenceException inside the library.
+        /// </summary>
+        private static DirectoryProviderConfig Config(string user, string password)
         {
             return new DirectoryProviderConfig("<provider provider=\"eDirectory\" server=\"127.0.0.1:3890\" " +
-                "baseDn=\"o=caltavex\" eDirUser=\"cn=admin,o=caltavex\" eDirPassword=\"" + password + "\" />", ServerDb.Tracer);
+                "baseDn=\"o=caltavex\" eDirUser=\"" + user + "\" eDirPassword=\"" + password + "\" />", ServerDb.Tracer);
         }
 
         /// <summary>
@@ -23,7 +29,7 @@ namespace Caltavex.Tests
         [Fact]
         public void UsersAndGroupsAreSynchronisedFromTheDirectory()
         {
-            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("caltavex"));
+            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("", ""));
             IDirectoryProvider provider = DirectoryProviderFactory.Provider;
             DBDomainManagerDataSource domain = new DBDomainManagerDataSource(ServerDb.Factory, (Caltavex.Common.Events.SubmitServerEventDelegate)null, null);
             provider.Validate();
@@ -50,7 +56,7 @@ namespace Caltavex.Tests
         [Fact]
         public void GroupsOfADnWithSpecialCharactersAreLookedUp()
         {
-            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("caltavex"));
+            DirectoryProviderFactory.SetDirectoryProviderConfig(Config("", ""));
             Assert.Empty(DirectoryProviderFactory.Provider.GetGroupsMemberships(@"cn=Jones\, Bob (temp),ou=Sales,o=caltavex"));
         }
 
@@ -73,7 +79,7 @@ namespace Caltavex.Tests
         [Fact]
         public void ARefusedLoginIsAFailureToConnect()
         {
-            SOperationAbortedException e = Assert.Throws<SOperationAbortedException>(() => DirectoryProviderFactory.GetProvider(Config("wrong")).Validate());
+            SOperationAbortedException e = Assert.Throws<SOperationAbortedException>(() => DirectoryProviderFactory.GetProvider(Config("cn=admin,o=caltavex", "wrong")).Validate());
             Assert.Equal(Errors.Communication_DirectoryConnectFailed, e.Error);
         }
     }
