@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Security.Cryptography;
 using System.Threading;
 using Caltavex.Common.Agent;
@@ -364,9 +362,9 @@ namespace Caltavex.Tests
             DIUtils.AddDependencyInstance<UserManagementHelper>(typeof(IUserManagementHelper).Name, new UserManagementHelper(new LogonMonitor(tracer_), tracer_));
             PolicyManager manager = new PolicyManager(config);
             int updates = 0;
-            typeof(PolicyManager).GetField("policyUpdater_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, Fake<IPolicyUpdater>.Of(method =>
+            typeof(PolicyManager).GetField("policyUpdater_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, Fake<IPolicyUpdater>.Of((method, args) =>
             {
-                if (method != "BeginUpdatePolicy")
+                if (method.Name != "BeginUpdatePolicy")
                 {
                     return null;
                 }
@@ -430,29 +428,6 @@ namespace Caltavex.Tests
             public bool MachinePoliciesProviderChanged { get { return false; } }
             public bool UserPoliciesProviderChanged { get { return false; } }
             public IConfiguration PublishConfig { get { return new ReadWriteMemoryConfiguration(); } }
-        }
-    }
-
-    /// <summary>A service of the interface whose calls the answer function answers, by the method's name.</summary>
-    internal sealed class Fake<T> : RealProxy
-    {
-        private readonly Func<string, object> answer_;
-
-        private Fake(Func<string, object> answer)
-            : base(typeof(T))
-        {
-            answer_ = answer;
-        }
-
-        public static T Of(Func<string, object> answer)
-        {
-            return (T)new Fake<T>(answer).GetTransparentProxy();
-        }
-
-        public override IMessage Invoke(IMessage message)
-        {
-            IMethodCallMessage call = (IMethodCallMessage)message;
-            return new ReturnMessage(answer_(call.MethodName), null, 0, call.LogicalCallContext, call);
         }
     }
 }
