@@ -229,7 +229,6 @@ namespace Caltavex
 
 			string folderPath = null;
 			List<string> filePaths = null;
-			FileEncryptorErrorCodes errorCode = FileEncryptorErrorCodes.InternalError;
 
 			outFilePaths = null;
 
@@ -237,7 +236,7 @@ namespace Caltavex
 			{
 				filePaths = CopyFilesToTempFolder_(inFilePathsAndDisplayNames, out folderPath);
 
-				return errorCode = EncryptFolder_(folderPath, filePaths, out outFilePaths);
+				return EncryptFolder_(folderPath, filePaths, out outFilePaths);
 			}
 		    catch (Exception exc)
 		    {
@@ -247,8 +246,9 @@ namespace Caltavex
 			finally
 			{
 				// a failed run takes its plaintext copies, the list file and any partial output with it,
-				// so nothing is left unencrypted and the folder is free again for later runs
-				if (filePaths != null && errorCode != FileEncryptorErrorCodes.Success)
+				// so nothing is left unencrypted and the folder is free again for later runs (only a
+				// successful run lists its output files)
+				if (filePaths != null && outFilePaths == null)
 				{
 					Directory.Delete(folderPath, true);
 				}
