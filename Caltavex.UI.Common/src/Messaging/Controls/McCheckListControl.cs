@@ -100,7 +100,7 @@ namespace Caltavex.UI.Common.Messaging.Controls
             : this()
         {
             entries_ = new List<CheckListEntry>(entries);
-            defaultEntries_ = entries_.ConvertAll(entry => new CheckListEntry(entry.Id, entry.Text, entry.ToolTipText, entry.IsChecked));
+            defaultEntries_ = CopyEntries_(entries_);
             checkboxes_ = new List<LayoutCheckBox>();
 
             int checkboxIndex = 0;
@@ -180,7 +180,7 @@ namespace Caltavex.UI.Common.Messaging.Controls
             {
                 // Copies of the entries as they were given, with their first checks; a window that
                 // times out resets the list to them.
-                return defaultEntries_.ConvertAll(entry => new CheckListEntry(entry.Id, entry.Text, entry.ToolTipText, entry.IsChecked));
+                return CopyEntries_(defaultEntries_);
             }
 
             set
@@ -239,6 +239,11 @@ namespace Caltavex.UI.Common.Messaging.Controls
             {
                 Height += SystemInformation.HorizontalScrollBarHeight;
             }
+        }
+
+        private static List<CheckListEntry> CopyEntries_(List<CheckListEntry> entries)
+        {
+            return entries.ConvertAll(entry => new CheckListEntry(entry.Id, entry.Text, entry.ToolTipText, entry.IsChecked));
         }
         #endregion
 
