@@ -495,12 +495,20 @@ namespace Caltavex
             // is found again by product name right after the insert, so it assumes product names
             // are unique in applicationinfo. If the same exported key appears in several group
             // files, the later key wins and the application keeps every one of those groups.
-            int exportedPk = Convert.ToInt32(row[ApplicationInfoColumns.pk.ToString()]);
-            IList<ulong> groupIds = appIds.ContainsKey(exportedPk) ? appIds[exportedPk].Value : new List<ulong>();
-            groupIds.Add(groupId);
-            appIds[exportedPk] = new KeyValuePair<int, IList<ulong>>(GetPkFromAppTable_(row, dbManager), groupIds);
+            MapExportedPk_(appIds, Convert.ToInt32(row[ApplicationInfoColumns.pk.ToString()]), GetPkFromAppTable_(row, dbManager), groupId);
 
             CreateKnownAppDefItemIfNeeded_(dbManager, groupPolicyDef, Convert.ToString(row[ApplicationInfoColumns.ProductName.ToString()]), groupId.ToString());
+        }
+
+        /// <summary>
+        /// Maps an exported key to the new database key and adds the group to those it already
+        /// has, so a program exported in several groups keeps them all under its latest key.
+        /// </summary>
+        private static void MapExportedPk_(IDictionary<int, KeyValuePair<int, IList<ulong>>> pkConversions, int exportedPk, int newPk, ulong groupId)
+        {
+            IList<ulong> groupIds = pkConversions.ContainsKey(exportedPk) ? pkConversions[exportedPk].Value : new List<ulong>();
+            groupIds.Add(groupId);
+            pkConversions[exportedPk] = new KeyValuePair<int, IList<ulong>>(newPk, groupIds);
         }
 
         private IDictionary<int, KeyValuePair<int, IList<ulong>>> LoadExeInfoDataFromFile_(DirectoryInfo dirInfo, IDictionary<string, string> oldEntriesToNew, DBManager dbManager, PolicyDefinition groupPolicyDef)
@@ -567,10 +575,7 @@ namespace Caltavex
             // The new key is re-read by hash after the insert, and the link and group loaders use
             // this map to translate exported keys. An executable exported in several groups keeps
             // every one of them.
-            int exportedPk = Convert.ToInt32(row[ExecutableInfoColumns.pk.ToString()]);
-            IList<ulong> groupIds = exeIds.ContainsKey(exportedPk) ? exeIds[exportedPk].Value : new List<ulong>();
-            groupIds.Add(groupId);
-            exeIds[exportedPk] = new KeyValuePair<int, IList<ulong>>(GetPkFromExeTable_(row, dbManager), groupIds);
+            MapExportedPk_(exeIds, Convert.ToInt32(row[ExecutableInfoColumns.pk.ToString()]), GetPkFromExeTable_(row, dbManager), groupId);
 
             // Each executable registers its hash as a known-application value. When file
             // description, issuer and subject are all present, it also registers a combined
